@@ -1,0 +1,43 @@
+using ElreDor.Classes;
+using ElreDor.Classes.Settings;
+using System;
+using System.Collections.Generic;
+using System.Web.Script.Serialization;
+using System.Web.Services;
+
+namespace ElreDor.Calendar
+{
+    public partial class Calendar : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+         
+        }
+
+        /// <summary>
+        /// WebMethod to be called from JavaScript to get holidays and leaves
+        /// </summary>
+        [WebMethod]
+        [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
+        public static string GetHolidaysLeaves()
+        {
+
+
+            try
+            {
+                HolidayClass availabilityClass = new HolidayClass();
+                List<Holidays> data = availabilityClass.GetHolidaysLeave();
+                JavaScriptSerializer serializer = new JavaScriptSerializer();
+                return serializer.Serialize(data);
+            }
+
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine(ex.Message);
+
+                return new JavaScriptSerializer().Serialize(new { error = ex.Message });
+            }
+
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElreDor.FirmDirectory
+{
+    public partial class UserEntryDetail
+    {
+        protected global::System.Web.UI.WebControls.Repeater Repeater1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ElreDor.Marketing
+{
+    public partial class BrandGuide
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl clientDetailBox;
+    }
+}

@@ -1,0 +1,37 @@
+using ElreDor.Classes;
+using System;
+using System.Web;
+using System.Data.SqlClient;
+using System.Security.Cryptography;
+using System.Web.UI.WebControls;
+using System.Web.UI;
+
+
+
+namespace ElreDor
+{
+    public class SecureLinkNotification : System.Web.UI.Page
+    {
+
+        private readonly Classes.FillControls _FillControls = new Classes.FillControls();
+        private readonly Classes.UserClass _UserClass = new Classes.UserClass();
+        private readonly Classes.ErrorLog _ErrorLog = new Classes.ErrorLog();
+        private readonly Classes.Common _CommonClass = new Classes.Common();
+
+        private static string connectionString = DbConfig.GetConnectionString();
+
+        protected System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected string secureLoginLink = "";
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+            if (!IsPostBack)
+            {
+                _ = Session["LoginLink"];
+            }
+        }
+
+
+    }
+}

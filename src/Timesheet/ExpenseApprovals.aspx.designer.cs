@@ -1,0 +1,7 @@
+namespace ElreDor.Timesheet
+{
+    public partial class ExpenseApprovals
+    {
+        protected global::System.Web.UI.WebControls.DropDownList ddlTeam;
+    }
+}
