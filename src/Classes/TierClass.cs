@@ -1,4 +1,4 @@
-using ElreDor.Project.Tier;
+using static ElreDor.Project.Tier;
 using System;
 using System.Collections.Generic;
 using System.Data;

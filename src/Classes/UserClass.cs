@@ -8,7 +8,7 @@ using System.Net.Mail;
 using System.Text;
 using System.Security.Cryptography;
 using ElreDor.Classes;
-using ElreDor.GlobalVars;
+using GlobalVars;
 using System.Linq.Expressions;
 
 

@@ -1558,7 +1558,7 @@ setTimeout(function() {{
 
             using (var output = new MemoryStream())
             {
-                using (var doc = new Document())
+                using (var doc = new iTextSharp.text.Document())
                 {
                     using (var copy = new PdfCopy(doc, output))
                     {

@@ -711,7 +711,7 @@ namespace ElreDor.Timesheet
 
             using (var outputStream = new MemoryStream())
             {
-                using (var document = new Document())
+                using (var document = new iTextSharp.text.Document())
                 {
                     using (var copy = new PdfCopy(document, outputStream))
                     {
