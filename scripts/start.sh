@@ -1,0 +1,71 @@
+#!/bin/bash
+# Starts ElreDor on http://127.0.0.1:8080/: installs what is missing, builds, starts PostgreSQL, the SQL Server
+# stand-in (stubs/sqlserver), the mail stand-in (stubs/smtp), then xsp4.
+# scripts/start.sh              runs xsp4 in the foreground (Ctrl+C stops it; scripts/stop.sh stops the rest)
+# scripts/start.sh --background starts everything in the background and returns once the site answers
+set -e
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+RUN="$ROOT/run"
+mkdir -p "$RUN/mail" "$RUN/logs" "$ROOT/src/App_Data/Documents" "$ROOT/src/App_Data/Marketing"
+export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
+
+need=()
+for p in mono-complete mono-xsp4 postgresql postgresql-contrib python3-aiosmtpd ca-certificates-mono openssl; do
+  dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
+done
+if [ ${#need[@]} -gt 0 ]; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+fi
+
+# Front-end libraries from npm, copied under src/lib (git-ignored).
+if [ ! -f "$ROOT/src/lib/.done" ] || [ "$ROOT/package.json" -nt "$ROOT/src/lib/.done" ]; then
+  (cd "$ROOT" && npm install --no-audit --no-fund --loglevel=error >/dev/null && node scripts/copy-lib.js)
+fi
+
+dotnet build "$ROOT/src/ElreDor.csproj" -nologo -v q -clp:ErrorsOnly
+if [ -f "$ROOT/stubs/sqlserver/SqlServerStandIn.csproj" ]; then
+  dotnet build "$ROOT/stubs/sqlserver/SqlServerStandIn.csproj" -c Release -nologo -v q -clp:ErrorsOnly
+fi
+
+wait_port() { for i in $(seq 1 ${3:-120}); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 1; done; echo "$2 did not start (port $1)"; return 1; }
+
+# PostgreSQL behind the SQL Server stand-in.
+pg_ctlcluster 15 main start 2>/dev/null || true
+wait_port 5432 PostgreSQL 60
+su postgres -c "psql -qc \"ALTER USER postgres PASSWORD 'postgres'\"" >/dev/null
+
+# The SQL Server stand-in (loads db/ into PostgreSQL when the database is empty).
+if [ -f "$ROOT/stubs/sqlserver/SqlServerStandIn.csproj" ] && ! (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; then
+  ELREDOR_DB_DIR="$ROOT/db" nohup dotnet "$ROOT/stubs/sqlserver/bin/Release/net10.0/SqlServerStandIn.dll" >"$RUN/logs/sqlserver.log" 2>&1 &
+  echo $! >"$RUN/sqlserver.pid"
+  wait_port 1433 "SQL Server stand-in" 300
+fi
+
+# The mail stand-in, with a self-signed certificate that Mono trusts.
+if [ ! -f "$RUN/smtp.crt" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" \
+    -keyout "$RUN/smtp.key" -out "$RUN/smtp.crt" 2>/dev/null
+  cp "$RUN/smtp.crt" /usr/local/share/ca-certificates/elredor-smtp.crt
+  update-ca-certificates >/dev/null 2>&1
+  cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1
+fi
+if ! (exec 3<>/dev/tcp/127.0.0.1/2525) 2>/dev/null; then
+  nohup /usr/bin/python3 "$ROOT/stubs/smtp/smtp_server.py" "$RUN/smtp.crt" "$RUN/smtp.key" "$RUN/mail" >"$RUN/logs/smtp.log" 2>&1 &
+  echo $! >"$RUN/smtp.pid"
+  wait_port 2525 "mail stand-in" 30
+fi
+
+echo "ElreDor: http://127.0.0.1:8080/Login.aspx"
+echo "Seeded login: admin@elredor.example (the sign-in link is e-mailed; mail lands in $RUN/mail)"
+cd "$ROOT/src"
+if [ "$1" = "--background" ]; then
+  if ! (exec 3<>/dev/tcp/127.0.0.1/8080) 2>/dev/null; then
+    nohup env LANG=en_US.UTF-8 xsp4 --address 127.0.0.1 --port 8080 --root "$ROOT/src" --nonstop >"$RUN/logs/xsp4.log" 2>&1 &
+    echo $! >"$RUN/xsp4.pid"
+    wait_port 8080 xsp4 120
+  fi
+  curl -s -o /dev/null --max-time 300 http://127.0.0.1:8080/Login.aspx || true
+else
+  exec env LANG=en_US.UTF-8 xsp4 --address 127.0.0.1 --port 8080 --root "$ROOT/src" --nonstop
+fi

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Web;
+
+namespace ElreDor.Tests
+{
+    /// <summary>
+    /// Drives the running site (scripts/start.sh --background) as a browser would: keeps cookies,
+    /// and posts WebForms forms back with their hidden fields.
+    /// </summary>
+    public class SiteClient : IDisposable
+    {
+        public const string BaseUrl = "http://127.0.0.1:8080";
+        public static readonly string MailFolder = Path.Combine(RepoRoot(), "run", "mail");
+
+        private readonly HttpClient http;
+        public string Url { get; private set; }
+        public string Html { get; private set; }
+
+        public SiteClient()
+        {
+            var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true };
+            http = new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(5) };
+        }
+
+        public string Get(string path)
+        {
+            var response = http.GetAsync(path).Result;
+            Url = response.RequestMessage.RequestUri.ToString();
+            Html = response.Content.ReadAsStringAsync().Result;
+            return Html;
+        }
+
+        /// <summary>Posts the page's form back, as a click on the submit control named (by its id suffix) would.</summary>
+        public string PostBack(string button, IDictionary<string, string> values = null, string eventTarget = null)
+        {
+            var fields = FormFields(Html);
+            foreach (var name in fields.Keys.Where(k => IsSubmit(k)).ToList())
+                fields.Remove(name);
+            if (button != null)
+            {
+                string buttonName = FindName(button);
+                fields[buttonName] = InputValue(buttonName) ?? button;
+            }
+            if (eventTarget != null)
+                fields["__EVENTTARGET"] = FindName(eventTarget);
+            if (values != null)
+                foreach (var pair in values)
+                    fields[FindName(pair.Key)] = pair.Value;
+            var form = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+            string action = form.Success ? HttpUtility.HtmlDecode(form.Groups[1].Value) : Url;
+            var response = http.PostAsync(new Uri(new Uri(Url), action), new FormUrlEncodedContent(fields)).Result;
+            Url = response.RequestMessage.RequestUri.ToString();
+            Html = response.Content.ReadAsStringAsync().Result;
+            return Html;
+        }
+
+        /// <summary>The full form name of a control whose name ends with the given id ("btnLogin" → "ctl00$...$btnLogin").</summary>
+        public string FindName(string id)
+        {
+            if (id.Contains("$") || id.StartsWith("__")) return id;
+            var names = Regex.Matches(Html, "name=\"([^\"]+)\"").Cast<Match>().Select(m => HttpUtility.HtmlDecode(m.Groups[1].Value));
+            return names.FirstOrDefault(n => n == id || n.EndsWith("$" + id)) ?? id;
+        }
+
+        private string InputValue(string name)
+        {
+            var m = Regex.Match(Html, "<input[^>]*name=\"" + Regex.Escape(name) + "\"[^>]*value=\"([^\"]*)\"");
+            return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
+        }
+
+        private bool IsSubmit(string name) =>
+            Regex.IsMatch(Html, "<input[^>]*type=\"(submit|button|image)\"[^>]*name=\"" + Regex.Escape(name) + "\"")
+            || Regex.IsMatch(Html, "<input[^>]*name=\"" + Regex.Escape(name) + "\"[^>]*type=\"(submit|button|image)\"");
+
+        private static Dictionary<string, string> FormFields(string html)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(html, "<input[^>]*>", RegexOptions.IgnoreCase))
+            {
+                var name = Regex.Match(input.Value, "name=\"([^\"]+)\"");
+                if (!name.Success) continue;
+                string type = Regex.Match(input.Value, "type=\"([^\"]+)\"").Groups[1].Value.ToLowerInvariant();
+                if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
+                var value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
+                fields[HttpUtility.HtmlDecode(name.Groups[1].Value)] = value.Success ? HttpUtility.HtmlDecode(value.Groups[1].Value) : "";
+            }
+            foreach (Match select in Regex.Matches(html, "<select[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+            {
+                var selected = Regex.Match(select.Groups[2].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"");
+                var first = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                var chosen = selected.Success ? selected : first;
+                if (chosen.Success) fields[HttpUtility.HtmlDecode(select.Groups[1].Value)] = HttpUtility.HtmlDecode(chosen.Groups[1].Value);
+            }
+            foreach (Match area in Regex.Matches(html, "<textarea[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+                fields[HttpUtility.HtmlDecode(area.Groups[1].Value)] = HttpUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
+            return fields;
+        }
+
+        /// <summary>Waits for a new mail to the address in the mail stand-in's folder and returns its text.</summary>
+        public static string WaitForMail(string to, DateTime after)
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                if (Directory.Exists(MailFolder))
+                {
+                    var file = new DirectoryInfo(MailFolder).GetFiles("*.eml")
+                        .Where(f => f.LastWriteTimeUtc >= after.AddSeconds(-1))
+                        .OrderByDescending(f => f.LastWriteTimeUtc)
+                        .FirstOrDefault(f => File.ReadAllText(f.FullName).IndexOf(to, StringComparison.OrdinalIgnoreCase) >= 0);
+                    if (file != null) return File.ReadAllText(file.FullName);
+                }
+                Thread.Sleep(1000);
+            }
+            throw new TimeoutException("No mail to " + to);
+        }
+
+        public static string RepoRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "src")))
+                dir = dir.Parent;
+            return dir?.FullName ?? Directory.GetCurrentDirectory();
+        }
+
+        public void Dispose() => http.Dispose();
+    }
+}
