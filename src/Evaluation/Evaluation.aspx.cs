@@ -2433,10 +2433,10 @@ rptQuestions.DataBind();
                             _SendMail.EvaluationSubmittedToEvaluator(
                                 employeeName: evaluation.EmployeeName,
                                 reviewPeriod: notificationPeriod,
-                                message: notificationMessage,
-                                toAddresses: evaluatorEmails.ToList(),
-                                templatesFolderOnDisk: Server.MapPath("~/Template/"),
-                                linkUrl: linkUrl);
+                                subject: notificationMessage,
+                                evaluatorEmails: evaluatorEmails.ToList(),
+                                htmlTemplateLocation: Server.MapPath("~/Template/"),
+                                loginLink: linkUrl);
                         }
                     }
                     catch (Exception notifyEx)
@@ -3067,12 +3067,12 @@ rptQuestions.DataBind();
 
                                         _SendMail.EvaluationCompletedToEmployee(
                                             employeeName: evalHeaderForNotify.EmployeeName,
-                                            managerName: evaluatorNameForNotify,
+                                            evaluatorName: evaluatorNameForNotify,
                                             reviewPeriod: notificationPeriod,
-                                            message: notificationMessage,
-                                            toAddresses: employeeEmails,
-                                            templatesFolderOnDisk: Server.MapPath("~/Template/"),
-                                            linkUrl: linkUrl);
+                                            subject: notificationMessage,
+                                            employeeEmails: employeeEmails,
+                                            htmlTemplateLocation: Server.MapPath("~/Template/"),
+                                            loginLink: linkUrl);
                                     }
                                 }
                             }

@@ -794,7 +794,7 @@ namespace ElreDor.Evaluation
                                 };
 
                                 iResult = _EvaluationClass.InsertEvaluationRating(objRating);
-                                bool IsUpdate = _EvaluationClass.UpdatEvaluatorsStatus(SessionState._User.UserId, EvaluationID);
+                                _EvaluationClass.UpdatEvaluatorsStatus(SessionState._User.UserId, EvaluationID);
                             }
                         }
                         
