@@ -275,7 +275,7 @@ namespace ElreDor
             return "No data found for the selected country.";
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static bool VerifyUserPassword(string password)
         {
             try
@@ -596,7 +596,7 @@ namespace ElreDor
                 string ClientIDR = Request.QueryString["clientid"];
                 if (!string.IsNullOrEmpty(ClientIDR))
                 {
-                    DataTable PortalDetail = _ClientClass.UpsertClientPortalDetails(detail, Convert.ToInt32(ClientIDR));
+                    _ClientClass.UpsertClientPortalDetails(detail, Convert.ToInt32(ClientIDR));
                 }
 
                 var portalList = Session["PortalDetailsSessionKey"] as List<PortalDetail> ?? new List<PortalDetail>();
@@ -638,7 +638,7 @@ namespace ElreDor
                 return;
             foreach (var portal in portalDetails)
             {
-                DataTable dt = _ClientClass.UpsertClientPortalDetails(portal, ClientID);
+                _ClientClass.UpsertClientPortalDetails(portal, ClientID);
             }
 
         }

@@ -395,7 +395,7 @@ namespace ElreDor
             }
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static bool VerifyUserPassword(string password)
         {
             try
