@@ -83,7 +83,7 @@ namespace ElreDor.FirmDirectory
         private void FillProjectLead()
         {
             DataTable dtProjectLead = _CommonClass.GetManagerUsersDDL().Tables[0];
-            _FillControls.FillListBoxMulti(ddlManager, dtProjectLead, "Name", "Id", reload: true);
+            _FillControls.FillListBoxMulti(ddlManager, dtProjectLead, "Name", "Id");
         }
 
         private void FillCountry()
@@ -341,7 +341,7 @@ namespace ElreDor.FirmDirectory
                 }
 
                 string username = Convert.ToString(row["User_Name"]);
-                _UserClass.SendSecureLoginEmail(username, toEmail, isResend: false);
+                _UserClass.SendSecureLoginEmail(username, toEmail, rememberMe: false);
 
                 ScriptManager.RegisterStartupScript(this, GetType(), "ResetSecuritySuccess", "toastr.success('User security access reset and login email sent successfully.');", true);
             }

@@ -110,7 +110,7 @@ namespace ElreDor.FirmDirectory
                 }
 
                 string username = (Convert.ToString(row["User_Name"]) ?? string.Empty).Trim();
-                _UserClass.SendSecureLoginEmail(username, toEmail, isResend: false);
+                _UserClass.SendSecureLoginEmail(username, toEmail, rememberMe: false);
 
                 BindRepeater();
                 GenericHelper.ShowToastrMessage(this, "User security access reset and login email sent successfully.", "success");
