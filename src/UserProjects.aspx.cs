@@ -105,7 +105,7 @@ namespace ElreDor
                 var ds = new DataSet();
                 if (SessionState._User.role == "Admin")
                 {
-                    ds = _ProjectClass.GetLeadColeadProjects_Test();
+                    ds = _ProjectClass.GetLeadColeadProjects_Test(null, null, null);
                 }
                 else
                 {
