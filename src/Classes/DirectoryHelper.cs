@@ -30,7 +30,7 @@ namespace ElreDor.Classes
             string physicalPath = HostingEnvironment.MapPath(relativeWebPath);
 
             // Apply long path prefix
-            physicalPath = @"\\?\" + physicalPath;
+            if (Path.DirectorySeparatorChar == '\\') physicalPath = @"\\?\" + physicalPath;
 
             // Delete file only
             if (File.Exists(physicalPath))
@@ -60,7 +60,7 @@ namespace ElreDor.Classes
             string physicalPath = HostingEnvironment.MapPath(relativeWebPath);
 
             // Apply long path prefix
-            physicalPath = @"\\?\" + physicalPath;
+            if (Path.DirectorySeparatorChar == '\\') physicalPath = @"\\?\" + physicalPath;
 
             // Delete file only
             if (File.Exists(physicalPath))

@@ -225,7 +225,7 @@ namespace ElreDor.Document
 
             // Apostrophes become %27 because the URL sits inside single quotes, both in the
             // JavaScript argument and in the href attribute.
-            string resolvedPath = ResolveUrl(HttpUtility.UrlPathEncode(filePath)).Replace("'", "%27");
+            string resolvedPath = ResolveUrl(HttpUtility.UrlPathEncode(filePathObj.ToString())).Replace("'", "%27");
 
             bool isImage = System.Text.RegularExpressions.Regex.IsMatch(filePath, @"\.(jpg|jpeg|png|gif|bmp|webp)$");
             bool isVideo = System.Text.RegularExpressions.Regex.IsMatch(filePath, @"\.(mp4|mov|avi|wmv|flv|webm)$");

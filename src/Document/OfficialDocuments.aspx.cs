@@ -213,7 +213,7 @@ namespace ElreDor.Document
 
         private string GetExtendedPath(string path)
         {
-            if (path.StartsWith(@"\\?\"))
+            if (path.StartsWith(@"\\?\") || Path.DirectorySeparatorChar == '/')
                 return path;
 
             if (path.StartsWith(@"\\"))

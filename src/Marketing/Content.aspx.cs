@@ -131,7 +131,7 @@ namespace ElreDor.Marketing
                     // file's parent. Example: folder "a" and parent "a/b/c" give remainder "b/c",
                     // which adds "a/b".
                     if (string.IsNullOrEmpty(normalizedFolder) ||
-                        parent.StartsWith(normalizedFolder, StringComparison.OrdinalIgnoreCase))
+                        parent.StartsWith(normalizedFolder + "/", StringComparison.OrdinalIgnoreCase))
                     {
                         string remainder = string.IsNullOrEmpty(normalizedFolder)
                             ? parent

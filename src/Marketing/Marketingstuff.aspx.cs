@@ -289,7 +289,7 @@ namespace ElreDor.Marketing
             // The \\?\ prefix turns off Windows path normalization, so the path must already be
             // full. A UNC path "\\srv\share\a" becomes "\\?\UNC\srv\share\a", and "C:\a" becomes
             // "\\?\C:\a".
-            if (path.StartsWith(@"\\?\"))
+            if (path.StartsWith(@"\\?\") || Path.DirectorySeparatorChar == '/')
             {
                 return path;
             }

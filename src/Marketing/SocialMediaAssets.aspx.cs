@@ -128,7 +128,7 @@ namespace ElreDor.Marketing
                     // First pass takes the first segment below normalizedFolder from each parent.
                     // Folder "x" and parent "x/y/z" give "x/y".
                     if (string.IsNullOrEmpty(normalizedFolder) ||
-                        parent.StartsWith(normalizedFolder, StringComparison.OrdinalIgnoreCase))
+                        parent.StartsWith(normalizedFolder + "/", StringComparison.OrdinalIgnoreCase))
                     {
                         string remainder = string.IsNullOrEmpty(normalizedFolder)
                             ? parent
