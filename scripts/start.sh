@@ -1,7 +1,9 @@
 #!/bin/bash
 # Starts ElreDor on http://127.0.0.1:8080/: installs what is missing, builds, starts PostgreSQL, the SQL Server
-# stand-in (stubs/sqlserver), the mail stand-in (stubs/smtp), then xsp4.
-# scripts/start.sh              runs xsp4 in the foreground (Ctrl+C stops it; scripts/stop.sh stops the rest)
+# stand-in (stubs/sqlserver), the mail stand-in (stubs/smtp), then the web server: Mono's ASP.NET under
+# fastcgi-mono-server4 behind nginx (Debian's xsp4 4.2 does not start on Mono 6.8: it needs Mono.Security TLS types
+# that Mono 6.8 removed).
+# scripts/start.sh              runs the web server in the foreground (Ctrl+C stops it; scripts/stop.sh stops the rest)
 # scripts/start.sh --background starts everything in the background and returns once the site answers
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -10,7 +12,7 @@ mkdir -p "$RUN/mail" "$RUN/logs" "$ROOT/src/App_Data/Documents" "$ROOT/src/App_D
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
 need=()
-for p in mono-complete mono-xsp4 postgresql postgresql-contrib python3-aiosmtpd ca-certificates-mono openssl; do
+for p in mono-complete mono-fastcgi-server4 nginx-light postgresql postgresql-contrib python3-aiosmtpd ca-certificates-mono openssl; do
   dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
 done
 if [ ${#need[@]} -gt 0 ]; then
@@ -59,13 +61,17 @@ fi
 echo "ElreDor: http://127.0.0.1:8080/Login.aspx"
 echo "Seeded login: admin@elredor.example (the sign-in link is e-mailed; mail lands in $RUN/mail)"
 cd "$ROOT/src"
+sed "s|@RUN@|$RUN|g; s|@SRC@|$ROOT/src|g" "$ROOT/scripts/nginx.conf" >"$RUN/nginx.conf"
+[ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null && sleep 1
+nginx -c "$RUN/nginx.conf" -e "$RUN/logs/nginx.log"
+web=(env LANG=en_US.UTF-8 fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9000)
 if [ "$1" = "--background" ]; then
-  if ! (exec 3<>/dev/tcp/127.0.0.1/8080) 2>/dev/null; then
-    nohup env LANG=en_US.UTF-8 xsp4 --address 127.0.0.1 --port 8080 --root "$ROOT/src" --nonstop >"$RUN/logs/xsp4.log" 2>&1 &
-    echo $! >"$RUN/xsp4.pid"
-    wait_port 8080 xsp4 120
+  if ! (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null; then
+    nohup "${web[@]}" >"$RUN/logs/web.log" 2>&1 &
+    echo $! >"$RUN/web.pid"
+    wait_port 9000 fastcgi-mono-server4 120
   fi
   curl -s -o /dev/null --max-time 300 http://127.0.0.1:8080/Login.aspx || true
 else
-  exec env LANG=en_US.UTF-8 xsp4 --address 127.0.0.1 --port 8080 --root "$ROOT/src" --nonstop
+  exec "${web[@]}"
 fi

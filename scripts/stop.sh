@@ -1,7 +1,7 @@
 #!/bin/bash
 # Stops what scripts/start.sh --background started.
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
-for s in xsp4 smtp sqlserver; do
+for s in web nginx smtp sqlserver; do
   [ -f "$ROOT/run/$s.pid" ] && kill "$(cat "$ROOT/run/$s.pid")" 2>/dev/null
   rm -f "$ROOT/run/$s.pid"
 done
