@@ -12,7 +12,7 @@ mkdir -p "$RUN/mail" "$RUN/logs" "$ROOT/src/App_Data/Documents" "$ROOT/src/App_D
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
 need=()
-for p in mono-complete mono-fastcgi-server4 nginx-light postgresql postgresql-contrib python3-aiosmtpd ca-certificates-mono openssl; do
+for p in mono-complete mono-fastcgi-server4 nginx-light postgresql postgresql-contrib python3-aiosmtpd ca-certificates-mono openssl libgdiplus; do
   dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
 done
 if [ ${#need[@]} -gt 0 ]; then
