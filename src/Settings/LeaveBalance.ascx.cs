@@ -23,7 +23,7 @@ namespace ElreDor.Settings
         private void AuthorizeUser()
         {
             string userRole = ElreDor.Classes.SessionState._User.role;
-            if (userRole != "Admin" && userRole != "HR")
+            if (userRole != "Admin" && !string.Equals(userRole, "HR", StringComparison.OrdinalIgnoreCase))
             {
                 Response.Redirect("~/Unauthorized.aspx");
             }
