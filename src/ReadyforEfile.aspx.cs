@@ -157,7 +157,7 @@ namespace ElreDor
                         DateTime deadline = (DateTime)row["deadline"];
                         string projectLeadID = Convert.ToString(row["ProjectLeadID"]);
                         string projectCoLeadID = Convert.ToString(row["ProjectCoLeadID"]);
-                        string Ids = string.IsNullOrEmpty(projectLeadID) ? projectLeadID : projectLeadID + "," + projectCoLeadID;
+                        string Ids = string.IsNullOrEmpty(projectCoLeadID) ? projectLeadID : projectLeadID + "," + projectCoLeadID;
                         List<string> emails = _userClass.GetUserEmailsById(Ids);
                         string mappedPath = Server.MapPath("~/Template/");
                         string siteUrl = HttpContext.Current.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority + "/";
