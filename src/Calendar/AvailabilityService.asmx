@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="AvailabilityService.asmx.cs" Class="ElreDor.Calendar.AvailabilityService" %>
