@@ -348,7 +348,7 @@ BEGIN
     IF @uid IS NULL OR @Status <> 'Approved' RETURN;
     DELETE FROM dbo.ZALREVIA_TimeSheet WHERE LeaveId = @Id;
     DECLARE @client INT = (SELECT TOP 1 ID FROM dbo.Zalrevia_ClientTimeSheet WHERE ClientTimesheet = 'Time Off');
-    DECLARE @task INT = (SELECT TOP 1 TaskID FROM dbo.Zalrevia_Task WHERE TaskDescription LIKE 'NonChg: Administrative%');
+    DECLARE @task INT = (SELECT TOP 1 TaskID FROM dbo.Zalrevia_Task WHERE TaskCategory LIKE '%NonChg%' OR TaskDescription LIKE 'NonChg%' ORDER BY TaskID);
     DECLARE @days INT = 0, @d DATE = @from;
     WHILE @d <= @to
     BEGIN
