@@ -916,3 +916,24 @@ INSERT INTO dbo.Evaluation_PositionUtilizationGoal (JobTitle, UtilizationGoal) V
 (N'Tax Director', N'60%'),
 (N'Admin / Corp Other', N'N/A');
 GO
+
+-- ---------------------------------------------------------------- menu rows (shell's menu tables)
+
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES
+(N'EVAL', NULL, N'Evaluations', NULL, N'fa fa-star', NULL, 60, 1, 0, 0),
+(N'EVAL_MY', N'EVAL', N'My Evaluations', N'/Evaluation/EmployeeEvaluationDetail.aspx', N'fa fa-user', NULL, 1, 1, 0, 1),
+(N'EVAL_TEAM', N'EVAL', N'Team Evaluations', N'/Evaluation/EvaluationForm.aspx', N'fa fa-users', NULL, 2, 1, 0, 1),
+(N'EVAL_MANAGING', N'EVAL', N'Managing Team Evaluation', N'/Evaluation/ManagingTeamEvaluation.aspx', N'fa fa-sitemap', NULL, 3, 1, 0, 1),
+(N'EVAL_HR', N'EVAL', N'All Evaluations', N'/Evaluation/TeamEvaluation.aspx', N'fa fa-list', NULL, 4, 1, 0, 1),
+(N'EVAL_REPORT', N'EVAL', N'Evaluation Report', N'/Evaluation/EvaluationReport.aspx', N'fa fa-bar-chart', NULL, 5, 1, 0, 1),
+(N'EVAL_OLD', N'EVAL', N'Evaluations (older list)', N'/Evalutions/EvalustionsDetail.aspx', N'fa fa-archive', NULL, 6, 1, 0, 1);
+GO
+
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES
+(N'EVAL_MY', N'Admin'), (N'EVAL_MY', N'Manager'), (N'EVAL_MY', N'HR'), (N'EVAL_MY', N'User'), (N'EVAL_MY', N'Accountant'),
+(N'EVAL_TEAM', N'Admin'), (N'EVAL_TEAM', N'Manager'), (N'EVAL_TEAM', N'HR'),
+(N'EVAL_MANAGING', N'Admin'), (N'EVAL_MANAGING', N'Manager'),
+(N'EVAL_HR', N'Admin'), (N'EVAL_HR', N'HR'),
+(N'EVAL_REPORT', N'Admin'), (N'EVAL_REPORT', N'HR'),
+(N'EVAL_OLD', N'Admin');
+GO

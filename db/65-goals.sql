@@ -351,3 +351,22 @@ INSERT INTO dbo.GoalRatingScale (RatingText, IsActive) VALUES
 (N'Exceeded', 1),
 (N'Significantly Exceeded', 1);
 GO
+
+-- ---------------------------------------------------------------- menu rows (shell's menu tables)
+
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES
+(N'GOAL', NULL, N'Goals', NULL, N'fa fa-bullseye', NULL, 65, 1, 0, 0),
+(N'GOAL_MY', N'GOAL', N'My Goals', N'/Evaluation/IndividualGoallist.aspx', N'fa fa-flag', NULL, 1, 1, 0, 1),
+(N'GOAL_MY_OLD', N'GOAL', N'My Goals (classic)', N'/Evaluation/IndividualGoal.aspx', N'fa fa-flag-o', NULL, 2, 1, 0, 1),
+(N'GOAL_REVIEW', N'GOAL', N'Goals to Review', N'/Evaluation/EmployeeGoalsDetail.aspx', N'fa fa-check-square-o', NULL, 3, 1, 0, 1),
+(N'GOAL_MANAGE', N'GOAL', N'Manage Team Goals', N'/Evaluation/ManageTeamGoal.aspx', N'fa fa-users', NULL, 4, 1, 0, 1),
+(N'GOAL_RATINGS', N'GOAL', N'Goal Ratings', N'/Evaluation/UserGoals.aspx', N'fa fa-line-chart', NULL, 5, 1, 0, 1);
+GO
+
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES
+(N'GOAL_MY', N'Admin'), (N'GOAL_MY', N'Manager'), (N'GOAL_MY', N'HR'), (N'GOAL_MY', N'User'), (N'GOAL_MY', N'Accountant'),
+(N'GOAL_MY_OLD', N'Admin'), (N'GOAL_MY_OLD', N'Manager'), (N'GOAL_MY_OLD', N'HR'), (N'GOAL_MY_OLD', N'User'), (N'GOAL_MY_OLD', N'Accountant'),
+(N'GOAL_REVIEW', N'Admin'), (N'GOAL_REVIEW', N'Manager'), (N'GOAL_REVIEW', N'HR'),
+(N'GOAL_MANAGE', N'Admin'), (N'GOAL_MANAGE', N'HR'),
+(N'GOAL_RATINGS', N'Admin');
+GO
