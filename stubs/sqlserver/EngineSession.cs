@@ -402,7 +402,12 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
         {
             var (value, type) = GetVar(f, name);
             if (type.Kind == SqlKind.Table) throw new TSqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
-            cmd.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = EngineTypes.DbType(type), Value = EngineTypes.ToPg(value, type) });
+            // NULLs and strings go untyped, so PostgreSQL gives them the type their use asks for,
+            // as SQL Server converts implicitly (an id passed as text, a NULL sent as nvarchar)
+            if (value == null || EngineTypes.IsString(type.Kind))
+                cmd.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = value == null ? DBNull.Value : EngineTypes.ToText(value) });
+            else
+                cmd.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = EngineTypes.DbType(type), Value = EngineTypes.ToPg(value, type) });
         }
         return cmd;
     }
