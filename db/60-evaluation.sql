@@ -908,13 +908,29 @@ INSERT INTO dbo.Evaluation_Question (Question, CategoryID, Category, Position, A
 GO
 
 INSERT INTO dbo.Evaluation_PositionUtilizationGoal (JobTitle, UtilizationGoal) VALUES
-(N'Tax Assistant', N'85%'),
-(N'Tax Associate', N'85%'),
-(N'Senior Tax Associate', N'80%'),
+(N'Partner', N'50%'),
 (N'Tax Manager', N'75%'),
-(N'Senior Tax Manager', N'70%'),
-(N'Tax Director', N'60%'),
+(N'Tax Associate', N'85%'),
+(N'Accountant', N'85%'),
+(N'Consultant', N'80%'),
+(N'HR Specialist', N'N/A'),
 (N'Admin / Corp Other', N'N/A');
+GO
+
+-- The evaluation forms compare the rating texts (and use the position "Admin / Corp Other"):
+-- the rating scale of GetRatingQuestion is this one.
+DELETE FROM dbo.ZALREVIA_RatingQuestion;
+INSERT INTO dbo.ZALREVIA_RatingQuestion (Name) VALUES
+(N'Unsatisfactory'), (N'Needs Development'), (N'Fully Satisfactory'), (N'Highly Successful'), (N'Exceptional'), (N'Not Applicable');
+GO
+
+IF NOT EXISTS (SELECT 1 FROM dbo.ZALREVIA_Position WHERE Name = N'Admin / Corp Other')
+    INSERT INTO dbo.ZALREVIA_Position (Name) VALUES (N'Admin / Corp Other');
+GO
+
+-- Saving an evaluation reads the user's hire and last promotion dates.
+UPDATE dbo.ZALREVIA_User SET lastPromotionDate = HiringDate WHERE lastPromotionDate IS NULL AND HiringDate IS NOT NULL;
+UPDATE dbo.ZALREVIA_User SET HiringDate = '2020-01-01', lastPromotionDate = '2020-01-01' WHERE HiringDate IS NULL;
 GO
 
 -- ---------------------------------------------------------------- menu rows (shell's menu tables)
