@@ -378,7 +378,7 @@ BEGIN
         e.MailingAddress1, e.MailingAddress2, e.MailingCity, e.MailingState, e.MailingZip, e.MailingCountry, e.Notes
     FROM Zalrevia_Entity e
     WHERE e.IsDeleted = 0
-    ORDER BY 2, 3;
+    ORDER BY ClientID, RecordLevel, EntityID;
 END
 GO
 
@@ -742,15 +742,19 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT p.Project_id, p.ProjectName, p.ProjectLead, p.LeadDeadline, p.ProjectCoLead, p.Location
-    INTO #p
     FROM Zalrevia_ProjectMaster p
-    WHERE p.EntityID = @Id OR (p.ClientID = @Id AND p.EntityID IN (0, 1));
-    SELECT Project_id, ProjectName, ProjectLead, LeadDeadline, ProjectCoLead, Location FROM #p ORDER BY Project_id;
-    SELECT s.ProjectID, s.TaskCategory FROM Zalrevia_ProjectService s WHERE s.ProjectID IN (SELECT Project_id FROM #p) ORDER BY s.Id;
+    WHERE p.EntityID = @Id OR (p.ClientID = @Id AND p.EntityID IN (0, 1))
+    ORDER BY p.Project_id;
+    SELECT s.ProjectID, s.TaskCategory
+    FROM Zalrevia_ProjectService s
+    JOIN Zalrevia_ProjectMaster p ON p.Project_id = s.ProjectID
+    WHERE p.EntityID = @Id OR (p.ClientID = @Id AND p.EntityID IN (0, 1))
+    ORDER BY s.Id;
     SELECT t.ProjectID, t.TierLevel, u.user_name AS TierUserName
     FROM Zalrevia_ProjectTier t
+    JOIN Zalrevia_ProjectMaster p ON p.Project_id = t.ProjectID
     LEFT JOIN ZALREVIA_User u ON u.user_id = t.UserId
-    WHERE t.ProjectID IN (SELECT Project_id FROM #p)
+    WHERE p.EntityID = @Id OR (p.ClientID = @Id AND p.EntityID IN (0, 1))
     ORDER BY t.TierLevel;
 END
 GO
@@ -1072,23 +1076,23 @@ END
 GO
 
 -- Forms of a state, with the due dates moved from a December year end to the filer's year-end month
--- (@TaxYearMonth "1".."12"; anything else counts as December).
+-- (@TaxYearMonth "1".."12"; anything else counts as December): a June year end files six months later.
 CREATE PROCEDURE GetStateWiseTaxForm
     @StateName NVARCHAR(100) = NULL,
     @TaxYearMonth NVARCHAR(10) = NULL
 AS
 BEGIN
     SET NOCOUNT ON;
-    DECLARE @m INT = 12;
+    DECLARE @m INT = 0;
     IF @TaxYearMonth IN (N'1', N'2', N'3', N'4', N'5', N'6', N'7', N'8', N'9', N'10', N'11', N'12',
                          N'01', N'02', N'03', N'04', N'05', N'06', N'07', N'08', N'09')
-        SET @m = CAST(@TaxYearMonth AS INT);
+        SET @m = CAST(@TaxYearMonth AS INT) % 12;
     SELECT FormType, FormName,
         CONVERT(NVARCHAR(10), CAST(NULLIF(DueDate, N'') AS DATE), 101) AS DueDates,
-        CONVERT(NVARCHAR(10), DATEADD(MONTH, @m - 12, CAST(NULLIF(DueDate, N'') AS DATE)), 101) AS NewDueDates,
+        CONVERT(NVARCHAR(10), DATEADD(MONTH, @m, CAST(NULLIF(DueDate, N'') AS DATE)), 101) AS NewDueDates,
         CONVERT(NVARCHAR(10), CAST(NULLIF(ExtendedDueDate, N'') AS DATE), 101) AS ExtendedDueDates,
         CAST(ExtendedMonth AS NVARCHAR(10)) AS ExtendedMonth,
-        CONVERT(NVARCHAR(10), DATEADD(MONTH, @m - 12, CAST(NULLIF(ExtendedDueDate, N'') AS DATE)), 101) AS ExtensionDueDate
+        CONVERT(NVARCHAR(10), DATEADD(MONTH, @m, CAST(NULLIF(ExtendedDueDate, N'') AS DATE)), 101) AS ExtensionDueDate
     FROM Zalrevia_StateTaxForm
     WHERE StateName = @StateName
     ORDER BY FormType, FormName, StateFormID;
@@ -1260,6 +1264,8 @@ CREATE PROCEDURE sp_Insert_Project_Tiers
 AS
 BEGIN
     SET NOCOUNT ON;
+    CREATE TABLE #rows (RowID INT, Tier1 NVARCHAR(MAX), Tier2 NVARCHAR(MAX), Tier3 NVARCHAR(MAX), ProjectID INT);
+    INSERT INTO #rows (RowID, Tier1, Tier2, Tier3, ProjectID)
     SELECT ci.RowID, ci.Tier1, ci.Tier2, ci.Tier3,
         (SELECT MAX(p.Project_id) FROM Zalrevia_ProjectMaster p
           WHERE (ISNULL(ci.ParentName, N'') = N'' AND p.EntityID IN (0, 1) AND p.ClientID IN
@@ -1270,7 +1276,6 @@ BEGIN
                     (SELECT e.EntityID FROM Zalrevia_Entity e WHERE e.IsDeleted = 0 AND
                         CASE WHEN e.Type = N'Entity' THEN ISNULL(e.BusinessName, N'') ELSE LTRIM(RTRIM(ISNULL(e.FirstName, N'') + N' ' + ISNULL(e.LastName, N''))) END
                         = LTRIM(RTRIM(CASE WHEN ci.RecordType = N'Entity' THEN ci.BusinessName ELSE ci.IndividualName END))))) AS ProjectID
-    INTO #rows
     FROM ClientInformation ci
     WHERE ISNULL(ci.Tier1, N'') <> N'' OR ISNULL(ci.Tier2, N'') <> N'' OR ISNULL(ci.Tier3, N'') <> N'';
 
