@@ -437,3 +437,162 @@ BEGIN
     ORDER BY pm.DueDate, pm.Project_id;
 END
 GO
+
+-- ---------------------------------------------------------------- lookups for project pages (Common.cs)
+
+CREATE TABLE dbo.Zalrevia_ProjectName (
+    Id INT IDENTITY(1,1) PRIMARY KEY,
+    Name NVARCHAR(200) NOT NULL
+)
+GO
+INSERT INTO dbo.Zalrevia_ProjectName (Name) VALUES ('2024 Tax');
+INSERT INTO dbo.Zalrevia_ProjectName (Name) VALUES ('2025 Tax');
+INSERT INTO dbo.Zalrevia_ProjectName (Name) VALUES ('2025 Bookkeeping');
+INSERT INTO dbo.Zalrevia_ProjectName (Name) VALUES ('2025 Advisory');
+GO
+
+CREATE PROCEDURE dbo.GetProjectName
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT Id, Name FROM dbo.Zalrevia_ProjectName ORDER BY Name;
+END
+GO
+
+CREATE PROCEDURE dbo.GetClientsDDL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ClientID AS Id, LTRIM(RTRIM(ISNULL(FirstName, '') + N' ' + ISNULL(LastName, '') + N' ')) + ISNULL(BusinessName, N'') AS Name
+    FROM dbo.Zalrevia_Client
+    WHERE IsDeleted = 0
+    ORDER BY Name;
+END
+GO
+
+-- Users for a project's task rows; IsAdminTeam (INT) marks the project's lead, co-lead and tier users.
+CREATE PROCEDURE dbo.GetUsersDDLTier
+    @ProjectId INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT u.user_id AS Id, u.user_name AS Name,
+           CASE WHEN u.user_id IN (SELECT pm.ProjectLeadID FROM dbo.Zalrevia_ProjectMaster pm WHERE pm.Project_id = @ProjectId)
+                  OR u.user_id IN (SELECT pm.ProjectCoLeadID FROM dbo.Zalrevia_ProjectMaster pm WHERE pm.Project_id = @ProjectId)
+                  OR u.user_id IN (SELECT t.UserId FROM dbo.Zalrevia_ProjectTier t WHERE t.ProjectID = @ProjectId)
+                THEN 1 ELSE 0 END AS IsAdminTeam
+    FROM dbo.ZALREVIA_User u
+    WHERE u.Status = 1 AND ISNULL(u.Role, '') NOT IN ('', 'Removed')
+    ORDER BY u.user_name;
+END
+GO
+
+-- Users on the given projects (lead, co-lead, tiers); every active user when none is set.
+CREATE PROCEDURE dbo.GetProjectusersddltier
+    @ProjectIds NVARCHAR(MAX) = NULL,
+    @ProjectId INT = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    CREATE TABLE #p (ProjectID INT);
+    INSERT INTO #p (ProjectID)
+    SELECT CAST(LTRIM(RTRIM(value)) AS INT) FROM STRING_SPLIT(ISNULL(@ProjectIds, CAST(@ProjectId AS NVARCHAR(20))), ',') WHERE LTRIM(RTRIM(value)) <> '';
+    CREATE TABLE #u (UserId BIGINT);
+    INSERT INTO #u SELECT pm.ProjectLeadID FROM dbo.Zalrevia_ProjectMaster pm INNER JOIN #p p ON p.ProjectID = pm.Project_id;
+    INSERT INTO #u SELECT pm.ProjectCoLeadID FROM dbo.Zalrevia_ProjectMaster pm INNER JOIN #p p ON p.ProjectID = pm.Project_id;
+    INSERT INTO #u SELECT t.UserId FROM dbo.Zalrevia_ProjectTier t INNER JOIN #p p ON p.ProjectID = t.ProjectID;
+    IF NOT EXISTS (SELECT 1 FROM #u WHERE UserId IS NOT NULL)
+        SELECT u.user_id AS Id, u.user_name AS Name FROM dbo.ZALREVIA_User u
+        WHERE u.Status = 1 AND ISNULL(u.Role, '') NOT IN ('', 'Removed') ORDER BY u.user_name;
+    ELSE
+        SELECT u.user_id AS Id, u.user_name AS Name FROM dbo.ZALREVIA_User u
+        WHERE u.user_id IN (SELECT UserId FROM #u) ORDER BY u.user_name;
+    DROP TABLE #u;
+    DROP TABLE #p;
+END
+GO
+
+CREATE PROCEDURE dbo.GetTaskByCategory
+    @TaskCategory NVARCHAR(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT TaskID AS Id, TaskDescription AS Name FROM dbo.Zalrevia_Task
+    WHERE TaskCategory = @TaskCategory AND ISNULL(Is_Active, 1) = 1
+    ORDER BY TaskID;
+END
+GO
+
+-- States with tax forms for the client (or the entity when one is set).
+CREATE PROCEDURE dbo.GetStateTaxDetails
+    @ClientID INT,
+    @EntityID INT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT MIN(ID) AS Id, State AS Name
+    FROM dbo.Zalrevia_StateTaxDetail
+    WHERE ISNULL(State, '') <> ''
+      AND ((@EntityID > 1 AND EntityID = @EntityID) OR (@EntityID <= 1 AND ClientID = @ClientID AND EntityID = 0))
+    GROUP BY State
+    ORDER BY State;
+END
+GO
+
+-- Forms of one state, named "FormName - FormType" (TierClass splits on '-').
+CREATE PROCEDURE dbo.GetFormDetails
+    @ClientID INT,
+    @EntityID INT,
+    @State NVARCHAR(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ID AS Id, ISNULL(FormName, '') + ' - ' + ISNULL(FormType, '') AS Name
+    FROM dbo.Zalrevia_StateTaxDetail
+    WHERE State = @State
+      AND ((@EntityID > 1 AND EntityID = @EntityID) OR (@EntityID <= 1 AND ClientID = @ClientID AND EntityID = 0))
+    ORDER BY FormName;
+END
+GO
+
+-- ---------------------------------------------------------------- menus and page access
+
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuProjects', N'grpProjects', N'All Projects', N'/Project/Projects.aspx', N'fa fa-briefcase', NULL, 1, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuCreateProject', N'grpProjects', N'Create Project', N'/Project/CreateProject.aspx', N'fa fa-plus', NULL, 2, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuUserProjects', N'grpProjects', N'My Projects', N'/Project/UserProjects.aspx', N'fa fa-folder-open', NULL, 3, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuAssignedTasks', N'grpProjects', N'My Tasks', N'/Task/AssignedTasks.aspx', N'fa fa-check-square-o', NULL, 4, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTeamTasks', N'grpProjects', N'Team Tasks', N'/Task/TeamTasks.aspx', N'fa fa-users', NULL, 5, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTaskMonitor', N'grpProjects', N'Task Monitor', N'/Task/TaskMonitor.aspx', N'fa fa-eye', NULL, 6, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTaskDetail', N'grpProjects', N'Tasks by Project', N'/TaskDetail.aspx', N'fa fa-list', NULL, 7, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTaskReports', N'grpProjects', N'Task Reports', N'/Task/TaskReports.aspx', N'fa fa-bar-chart', NULL, 8, 1, 0, 1);
+GO
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuProjects', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuProjects', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCreateProject', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCreateProject', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserProjects', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserProjects', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserProjects', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserProjects', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserProjects', N'Accountant');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAssignedTasks', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAssignedTasks', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAssignedTasks', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAssignedTasks', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAssignedTasks', N'Accountant');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTeamTasks', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTeamTasks', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTeamTasks', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTaskMonitor', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTaskDetail', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTaskReports', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTaskReports', N'Manager');
+GO
+-- Pages reached from the lists (not menus): every role that works on projects.
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Project/ManageTier.aspx', N'Admin');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Project/ManageTier.aspx', N'Manager');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Project/ManageTier.aspx', N'User');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Project/Tier.aspx', N'Admin');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Project/Tier.aspx', N'Manager');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Project/Tier.aspx', N'User');
+GO
