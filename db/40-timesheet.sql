@@ -728,7 +728,7 @@ BEGIN
     END
     SELECT ts.ID, u.Email_id, ts.TimeSheetDate, ts.No_Of_Hours, ISNULL(c.ClientTimesheet, '') AS ClientName,
            ISNULL(t.TaskDescription, '') AS TaskName, ISNULL(ts.[Description], '') AS [Description], ts.[Status],
-           ISNULL(CONVERT(VARCHAR(5), ts.FromTime, 108), '') AS FromTime, ISNULL(CONVERT(VARCHAR(5), ts.ToTime, 108), '') AS ToTime
+           ISNULL(LEFT(CAST(ts.FromTime AS VARCHAR(8)), 5), '') AS FromTime, ISNULL(LEFT(CAST(ts.ToTime AS VARCHAR(8)), 5), '') AS ToTime
     FROM dbo.ZALREVIA_TimeSheet ts
     INNER JOIN dbo.ZALREVIA_User u ON u.user_id = ts.User_Id
     LEFT JOIN dbo.Zalrevia_ClientTimeSheet c ON c.ID = ts.Client
