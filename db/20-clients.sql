@@ -1296,9 +1296,9 @@ INSERT INTO Zalrevia_IRSSite (Name, SiteURL, State) VALUES
     (N'IRS e-Services', N'https://la.www4.irs.gov/e-services/', N'Federal'),
     (N'IRS Online Account', N'https://www.irs.gov/payments/your-online-account', N'Federal'),
     (N'EFTPS', N'https://www.eftps.gov/', N'Federal'),
-    (N'California FTB MyFTB', N'https://www.ftb.ca.gov/myftb/', N'California'),
-    (N'New York Online Services', N'https://www.tax.ny.gov/online/', N'New York'),
-    (N'Texas Comptroller eSystems', N'https://comptroller.texas.gov/taxes/', N'Texas');
+    (N'California FTB MyFTB', N'https://www.ftb.ca.gov/myftb/', N'CA'),
+    (N'New York Online Services', N'https://www.tax.ny.gov/online/', N'NY'),
+    (N'Texas Comptroller eSystems', N'https://comptroller.texas.gov/taxes/', N'TX');
 GO
 
 INSERT INTO Zalrevia_StateTaxForm (StateName, EntityType, FormType, FormName, Description, DueDate, ExtendedDueDate, ExtendedMonth) VALUES
@@ -1313,30 +1313,59 @@ GO
 -- Two clients and their entities, so the client and project pages have rows to show.
 INSERT INTO Zalrevia_Client (Type, FirstName, LastName, CCountry, State, LifecycleStage, TypeofTaxNumber, Number, CountryCode, Phone, Email,
     TaxYearEnd, MailingCountry, MailingAddress1, MailingCity, MailingState, MailingZip, DifficultyType, Tag, ClientNameTimesheet)
-VALUES (N'Individual', N'John', N'Carter', N'United States', N'New York', N'Active', N'S', N'123-45-6789', N'1', N'2125550101', N'john.carter@example.com',
-    N'12/31', N'United States', N'12 Park Avenue', N'New York', N'New York', N'10016', N'Medium', N'VIP', N'John Carter');
+VALUES (N'Individual', N'John', N'Carter', N'USA', N'NY', N'Client', N'S', N'123-45-6789', N'1', N'2125550101', N'john.carter@example.com',
+    N'12/31', N'USA', N'12 Park Avenue', N'New York', N'NY', N'10016', N'Medium', N'VIP', N'John Carter');
 INSERT INTO Zalrevia_Client (Type, BusinessName, CompanyNickName, Industry, CCountry, State, LifecycleStage, TypeofTaxNumber, Number, TypeOfEntity,
     CountryCode, BusinessPhoneNumber, Email, TaxYearEnd, MailingCountry, MailingAddress1, MailingCity, MailingState, MailingZip, DifficultyType, Tag, ClientNameTimesheet)
-VALUES (N'Entity', N'Bluebird Holdings LLC', N'Bluebird', N'Real Estate', N'United States', N'California', N'Active', N'E', N'98-7654321', N'Partnership',
-    N'1', N'4155550199', N'office@bluebird.example', N'12/31', N'United States', N'500 Market Street', N'San Francisco', N'California', N'94105', N'High', N'', N'Bluebird Holdings');
+VALUES (N'Entity', N'Bluebird Holdings LLC', N'Bluebird', N'Real Estate', N'USA', N'CA', N'Client', N'E', N'98-7654321', N'Partnership',
+    N'1', N'4155550199', N'office@bluebird.example', N'12/31', N'USA', N'500 Market Street', N'San Francisco', N'CA', N'94105', N'High', N'', N'Bluebird Holdings');
 GO
 
 INSERT INTO Zalrevia_Entity (ParentEntityID, ClientID, Type, BusinessName, CompanyNickName, Industry, CCountry, State, LifecycleStage, TypeofTaxNumber, Number,
     TypeOfEntity, TaxYearEnd, MailingCountry, MailingAddress1, MailingCity, MailingState, MailingZip, DifficultyType)
-VALUES (NULL, 1, N'Entity', N'Carter Consulting LLC', N'Carter Consulting', N'Consulting', N'United States', N'New York', N'Active', N'E', N'11-2233445',
-    N'S Corporation', N'12/31', N'United States', N'12 Park Avenue', N'New York', N'New York', N'10016', N'Low');
+VALUES (NULL, 1, N'Entity', N'Carter Consulting LLC', N'Carter Consulting', N'Technology', N'USA', N'NY', N'Client', N'E', N'11-2233445',
+    N'S Corporation', N'12/31', N'USA', N'12 Park Avenue', N'New York', N'NY', N'10016', N'Low');
 INSERT INTO Zalrevia_Entity (ParentEntityID, ClientID, Type, BusinessName, CompanyNickName, Industry, CCountry, State, LifecycleStage, TypeofTaxNumber, Number,
     TypeOfEntity, TaxYearEnd, MailingCountry, MailingAddress1, MailingCity, MailingState, MailingZip, DifficultyType)
-VALUES (NULL, 2, N'Entity', N'Bluebird Properties LP', N'Bluebird Properties', N'Real Estate', N'United States', N'California', N'Active', N'E', N'55-6677889',
-    N'Partnership', N'12/31', N'United States', N'500 Market Street', N'San Francisco', N'California', N'94105', N'Medium');
+VALUES (NULL, 2, N'Entity', N'Bluebird Properties LP', N'Bluebird Properties', N'Real Estate', N'USA', N'CA', N'Client', N'E', N'55-6677889',
+    N'Partnership', N'12/31', N'USA', N'500 Market Street', N'San Francisco', N'CA', N'94105', N'Medium');
 INSERT INTO Zalrevia_Entity (ParentEntityID, ClientID, Type, BusinessName, CompanyNickName, Industry, CCountry, State, LifecycleStage, TypeofTaxNumber, Number,
     TypeOfEntity, TaxYearEnd, MailingCountry, MailingAddress1, MailingCity, MailingState, MailingZip, DifficultyType)
-VALUES (1000001, 2, N'Entity', N'Bluebird Oakland Unit 4 LLC', N'Oakland 4', N'Real Estate', N'United States', N'California', N'Active', N'E', N'55-1112223',
-    N'C Corporation', N'12/31', N'United States', N'77 Broadway', N'Oakland', N'California', N'94607', N'Low');
+VALUES (1000001, 2, N'Entity', N'Bluebird Oakland Unit 4 LLC', N'Oakland 4', N'Real Estate', N'USA', N'CA', N'Client', N'E', N'55-1112223',
+    N'C Corporation', N'12/31', N'USA', N'77 Broadway', N'Oakland', N'CA', N'94607', N'Low');
 GO
 
 INSERT INTO Zalrevia_ClientContact (ClientID, EntityID, Name, CountryCode, PhoneNumber, Email, Notes, IsPrimary) VALUES
     (1, 0, N'John Carter', N'1', N'2125550101', N'john.carter@example.com', N'', 1),
     (2, 0, N'Mia Lopez', N'1', N'4155550123', N'mia.lopez@bluebird.example', N'Controller', 1),
     (0, 1000001, N'Sam Reed', N'1', N'4155550144', N'sam.reed@bluebird.example', N'', 1);
+GO
+
+-- Menus of the client pages (under the shell's 'grpClients' group) and who may open them.
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES
+    (N'mnuClients', N'grpClients', N'Clients', N'/Client.aspx', N'fa fa-users', NULL, 1, 1, 0, 1),
+    (N'mnuClientDetail', N'grpClients', N'Client Detail', N'/ClientDetail.aspx', N'fa fa-sitemap', NULL, 2, 1, 0, 1),
+    (N'mnuAddClient', N'grpClients', N'Add Client', N'/AddClient.aspx', N'fa fa-user-plus', NULL, 3, 1, 0, 1),
+    (N'mnuClientsLegacy', N'grpClients', N'Client Import (older)', N'/Clients.aspx', N'fa fa-upload', NULL, 4, 1, 0, 1),
+    (N'mnuGlobalTaxForms', N'grpClients', N'State Tax Forms', N'/GlobalTaxForms.aspx', N'fa fa-file-text-o', NULL, 5, 1, 0, 1),
+    (N'mnuFedralTaxRetruns', N'grpClients', N'Federal Tax Returns', N'/FedralTaxRetruns.aspx', N'fa fa-university', NULL, 6, 1, 0, 1),
+    (N'mnuReadyforEfile', N'grpClients', N'Ready for e-file', N'/Project/ReadyforEfile.aspx', N'fa fa-paper-plane', NULL, 7, 1, 0, 1);
+GO
+
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES
+    (N'mnuClients', N'Admin'), (N'mnuClients', N'Manager'), (N'mnuClients', N'Accountant'),
+    (N'mnuClientDetail', N'Admin'), (N'mnuClientDetail', N'Manager'), (N'mnuClientDetail', N'User'), (N'mnuClientDetail', N'Accountant'),
+    (N'mnuAddClient', N'Admin'), (N'mnuAddClient', N'Manager'),
+    (N'mnuClientsLegacy', N'Admin'),
+    (N'mnuGlobalTaxForms', N'Admin'), (N'mnuGlobalTaxForms', N'Manager'),
+    (N'mnuFedralTaxRetruns', N'Admin'), (N'mnuFedralTaxRetruns', N'Manager'),
+    (N'mnuReadyforEfile', N'Admin'), (N'mnuReadyforEfile', N'Manager'), (N'mnuReadyforEfile', N'Accountant');
+GO
+
+-- Pages reached from the menu pages (edit forms), open to the roles of the page they come from.
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES
+    (N'/AddClientIndividual.aspx', N'Admin'), (N'/AddClientIndividual.aspx', N'Manager'),
+    (N'/Entity.aspx', N'Admin'), (N'/Entity.aspx', N'Manager'), (N'/Entity.aspx', N'Accountant'),
+    (N'/EntitySubEntity.aspx', N'Admin'), (N'/EntitySubEntity.aspx', N'Manager'),
+    (N'/TaxForm.aspx', N'Admin'), (N'/TaxForm.aspx', N'Manager');
 GO
