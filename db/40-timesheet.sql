@@ -591,7 +591,7 @@ BEGIN
                u.user_id AS User_Id, u.user_name AS EmployeeID, u.Email_id AS email_id,
                ISNULL(u.Manager, '') AS TeamManager, @timings AS Timings,
                ISNULL(sb.user_name, '') AS SubmittedBy,
-               ISNULL(a.WorkHours, 0) AS TotalWorkingHours, ISNULL(a.NonWorkHours, 0) AS TotalNonWorkingHours,
+               ISNULL(a.WorkHours, CAST(0 AS DECIMAL(10,2))) AS TotalWorkingHours, ISNULL(a.NonWorkHours, CAST(0 AS DECIMAL(10,2))) AS TotalNonWorkingHours,
                ISNULL((SELECT SUM(ISNULL(TRY_CONVERT(DECIMAL(18,2), e.TotalExpenseAmount), 0)) FROM dbo.ZALREVIA_Expense_Claim e
                        WHERE e.User_Id = u.user_id AND CAST(e.[Date] AS DATE) >= @from AND CAST(e.[Date] AS DATE) <= @to), 0) AS TotalExpenseClaim
         FROM dbo.ZALREVIA_User u
@@ -646,7 +646,7 @@ BEGIN
                     ELSE 'Completed' END AS Status,
                u.user_id AS User_Id, u.user_name AS EmployeeID, u.Email_id AS email_id,
                ISNULL(u.Manager, '') AS TeamManager, @timings AS Timings, '' AS SubmittedBy,
-               ISNULL(a.Hrs, 0) AS TotalWorkingHours, CAST(0 AS DECIMAL(10,2)) AS TotalNonWorkingHours,
+               ISNULL(a.Hrs, CAST(0 AS DECIMAL(10,2))) AS TotalWorkingHours, CAST(0 AS DECIMAL(10,2)) AS TotalNonWorkingHours,
                CAST(0 AS DECIMAL(18,2)) AS TotalExpenseClaim
         FROM dbo.ZALREVIA_User u
         LEFT JOIN (
