@@ -599,8 +599,8 @@ BEGIN
             SELECT ts.User_Id, COUNT(*) AS Cnt,
                    SUM(CASE WHEN ts.[Status] = 'Pending' THEN 1 ELSE 0 END) AS PendingCnt,
                    SUM(CASE WHEN ts.[Status] = 'In Progress' THEN 1 ELSE 0 END) AS ProgressCnt,
-                   SUM(CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN 0 ELSE ts.No_Of_Hours END) AS WorkHours,
-                   SUM(CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN ts.No_Of_Hours ELSE 0 END) AS NonWorkHours,
+                   SUM(CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN CAST(0 AS DECIMAL(10,2)) ELSE ts.No_Of_Hours END) AS WorkHours,
+                   SUM(CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN ts.No_Of_Hours ELSE CAST(0 AS DECIMAL(10,2)) END) AS NonWorkHours,
                    MAX(ts.SubmittedBy) AS SubmittedById
             FROM dbo.ZALREVIA_TimeSheet ts
             LEFT JOIN dbo.Zalrevia_Task t ON t.TaskID = ts.Task
@@ -686,8 +686,8 @@ BEGIN
                         ELSE DATEADD(DAY, 16 - DATEPART(DAY, ts.TimeSheetDate), ts.TimeSheetDate) END AS PStart,
                    CASE WHEN DATEPART(DAY, ts.TimeSheetDate) <= 15 THEN DATEADD(DAY, 15 - DATEPART(DAY, ts.TimeSheetDate), ts.TimeSheetDate)
                         ELSE DATEADD(DAY, -1, DATEADD(MONTH, 1, DATEADD(DAY, 1 - DATEPART(DAY, ts.TimeSheetDate), ts.TimeSheetDate))) END AS PEnd,
-                   CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN 0 ELSE ts.No_Of_Hours END AS WorkH,
-                   CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN ts.No_Of_Hours ELSE 0 END AS NonWorkH
+                   CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN CAST(0 AS DECIMAL(10,2)) ELSE ts.No_Of_Hours END AS WorkH,
+                   CASE WHEN (t.TaskDescription LIKE 'NonChg%' OR t.TaskCategory LIKE '%NonChg%') OR ts.LeaveId IS NOT NULL THEN ts.No_Of_Hours ELSE CAST(0 AS DECIMAL(10,2)) END AS NonWorkH
             FROM dbo.ZALREVIA_TimeSheet ts
             LEFT JOIN dbo.Zalrevia_Task t ON t.TaskID = ts.Task
             WHERE (@Status IS NULL OR ts.[Status] = @Status)
