@@ -228,7 +228,7 @@ BEGIN
 END
 GO
 
--- Leave balances (Employee_LeaveBalance of 45-leave) ---------------------------------------------------
+-- Leave balances (Employee_LeaveBalance of 45-leave, which keeps no NY unpaid sick leave column: shown as 0) ----
 
 CREATE PROCEDURE dbo.GetEmployeeLeaveBalances
 AS
@@ -237,7 +237,7 @@ BEGIN
     SELECT lb.UserEmail AS Email, u.user_name AS EmployeeName,
            lb.Vacation, lb.Bereavement, lb.[Jury Duty] AS JuryDuty, lb.[Sick Time Off] AS SickTimeOff,
            lb.[Unpaid Time Off] AS UnpaidTimeOff, lb.[Paid Timeoff by Management] AS PaidTimeoffManagement,
-           lb.[NY Unpaid Sick Leave] AS NYUnpaidSickLeave
+           CAST(0 AS DECIMAL(10,2)) AS NYUnpaidSickLeave
     FROM dbo.Employee_LeaveBalance lb
     LEFT JOIN dbo.ZALREVIA_User u ON u.Email_id = lb.UserEmail
     ORDER BY u.user_name, lb.UserEmail;
@@ -258,8 +258,7 @@ BEGIN
     SET NOCOUNT ON;
     UPDATE dbo.Employee_LeaveBalance
     SET Vacation = @Vacation, Bereavement = @Bereavement, [Jury Duty] = @JuryDuty, [Sick Time Off] = @SickTimeOff,
-        [Unpaid Time Off] = @UnpaidTimeOff, [Paid Timeoff by Management] = @PaidTimeoffManagement,
-        [NY Unpaid Sick Leave] = @NYUnpaidSickLeave
+        [Unpaid Time Off] = @UnpaidTimeOff, [Paid Timeoff by Management] = @PaidTimeoffManagement
     WHERE UserEmail = @EmailId;
 END
 GO
@@ -372,4 +371,26 @@ INSERT INTO dbo.ZALREVIA_EmailNotificationRoleMapping (NotificationTypeId, RoleN
 INSERT INTO dbo.ZALREVIA_EmailNotificationRoleMapping (NotificationTypeId, RoleName, IsAllowed) SELECT NotificationTypeId, N'User', 1 FROM dbo.ZALREVIA_EmailNotificationType;
 INSERT INTO dbo.ZALREVIA_EmailNotificationRoleMapping (NotificationTypeId, RoleName, IsAllowed) SELECT NotificationTypeId, N'Hr', 1 FROM dbo.ZALREVIA_EmailNotificationType;
 INSERT INTO dbo.ZALREVIA_EmailNotificationRoleMapping (NotificationTypeId, RoleName, IsAllowed) SELECT NotificationTypeId, N'Accountant', 1 FROM dbo.ZALREVIA_EmailNotificationType;
+GO
+
+-- Menus and page access ----------------------------------------------------------------------------
+
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuSettings', N'grpSettings', N'Settings', N'/Settings/Settings.aspx', N'fa fa-cog', NULL, 10, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuUserPermissions', N'grpSettings', N'User Permissions', N'/Settings/UserPermissions.aspx', N'fa fa-user-secret', NULL, 11, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMenuRoleManager', N'grpSettings', N'Menus and Roles', N'/Settings/MenuRoleManager.aspx', N'fa fa-bars', NULL, 12, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuErrorLog', N'grpSettings', N'Error Log', N'/Settings/ErrorLogViewer.aspx', N'fa fa-bug', NULL, 13, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuAuditLog', N'grpSettings', N'Audit Log', N'/Settings/AuditLogViewer.aspx', N'fa fa-history', NULL, 14, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuEmailNotifications', N'grpSettings', N'Email Notifications', N'/ManageEmailNotifications.aspx', N'fa fa-envelope', NULL, 15, 1, 0, 1);
+GO
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuSettings', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuSettings', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserPermissions', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuMenuRoleManager', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuErrorLog', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAuditLog', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuEmailNotifications', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuEmailNotifications', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuEmailNotifications', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuEmailNotifications', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuEmailNotifications', N'Accountant');
 GO

@@ -248,3 +248,32 @@ BEGIN
     SELECT @Updated AS UpdatedCount;
 END
 GO
+
+-- Menus ----------------------------------------------------------------------------------------------
+
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocuments', N'grpDocuments', N'Official Documents', N'/Document/Documents.aspx', N'fa fa-file-text-o', NULL, 1, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocCompliance', N'grpDocuments', N'Compliance', N'/Document/Compliance.aspx', N'fa fa-folder', NULL, 2, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocEmployment', N'grpDocuments', N'Employment', N'/Document/Employment.aspx', N'fa fa-folder', NULL, 3, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocMailingLabels', N'grpDocuments', N'Mailing Labels', N'/Document/MailingLabels.aspx', N'fa fa-folder', NULL, 4, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocNoticeTemplates', N'grpDocuments', N'Notice Templates', N'/Document/NoticeTemplates.aspx', N'fa fa-folder', NULL, 5, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocOfficeTraining', N'grpDocuments', N'Office Training', N'/Document/OfficeTraining.aspx', N'fa fa-folder', NULL, 6, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuDocAdmin', N'grpDocuments', N'Manage Documents', N'/Document/OfficialDocuments.aspx', N'fa fa-upload', NULL, 7, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktBrandGuide', N'grpDocuments', N'Brand Guide', N'/Marketing/BrandGuide.aspx', N'fa fa-paint-brush', NULL, 10, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktContent', N'grpDocuments', N'Marketing Content', N'/Marketing/Content.aspx', N'fa fa-file-text', NULL, 11, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktLogoPackage', N'grpDocuments', N'Logo Package', N'/Marketing/LogoPackage.aspx', N'fa fa-star', NULL, 12, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktPhotography', N'grpDocuments', N'Photography', N'/Marketing/Photography.aspx', N'fa fa-camera', NULL, 13, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktPresentations', N'grpDocuments', N'Presentations', N'/Marketing/Presentations.aspx', N'fa fa-television', NULL, 14, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktSocialMedia', N'grpDocuments', N'Social Media Assets', N'/Marketing/SocialMediaAssets.aspx', N'fa fa-share-alt', NULL, 15, 1, 0, 1);
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuMktAdmin', N'grpDocuments', N'Manage Marketing Files', N'/Marketing/Marketingstuff.aspx', N'fa fa-upload', NULL, 16, 1, 0, 1);
+GO
+
+-- Every role sees the browse pages; only Admin the two admin pages.
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName)
+SELECT m.MenuId, r.RoleName
+FROM dbo.SidebarMenu m CROSS JOIN dbo.Role r
+WHERE m.ParentMenuId = N'grpDocuments' AND m.MenuId NOT IN (N'mnuDocAdmin', N'mnuMktAdmin')
+  AND m.MenuId IN (N'mnuDocuments', N'mnuDocCompliance', N'mnuDocEmployment', N'mnuDocMailingLabels', N'mnuDocNoticeTemplates', N'mnuDocOfficeTraining',
+                   N'mnuMktBrandGuide', N'mnuMktContent', N'mnuMktLogoPackage', N'mnuMktPhotography', N'mnuMktPresentations', N'mnuMktSocialMedia');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuDocAdmin', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuMktAdmin', N'Admin');
+GO
