@@ -18,15 +18,15 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><a href='Task/AddTaskNote.aspx?TaskID=<%# Eval("ID") %>'><%#: Eval("TaskDescription") %></a></td>
-                                <td><%#: Eval("ProjectName") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Entity") %></td>
-                                <td><%#: Eval("Service") %></td>
-                                <td><%#: Eval("ProjectLead") %></td>
-                                <td><%#: Eval("AssignUser") %></td>
+                                <td><a href='Task/AddTaskNote.aspx?TaskID=<%# Eval("ID") %>'><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskDescription"))) %></a></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectLead"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("AssignUser"))) %></td>
                                 <td><%# Eval("Deadline", "{0:MM/dd/yyyy}") %></td>
-                                <td><%#: Eval("InternalStatus") %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("InternalStatus"))) %></td>
                             </tr>
                         </ItemTemplate>
                     </asp:Repeater>

@@ -43,11 +43,11 @@
                     </HeaderTemplate>
                     <ItemTemplate>
                         <tr>
-                            <td><asp:HiddenField ID="hdnTaskID" runat="server" Value='<%# Eval("ID") %>' /><%#: Eval("TaskDescription") %></td>
-                            <td><%#: Eval("TierLevel") %></td>
+                            <td><asp:HiddenField ID="hdnTaskID" runat="server" Value='<%# Eval("ID") %>' /><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskDescription"))) %></td>
+                            <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TierLevel"))) %></td>
                             <td><asp:DropDownList ID="ddlUser" runat="server" Enabled="false" CssClass="form-select form-select-sm labelview" /></td>
                             <td><asp:TextBox ID="txtDeadline" runat="server" Enabled="false" CssClass="form-control form-control-sm labelview" Text='<%# Eval("Deadline", "{0:MM/dd/yyyy}") %>' /></td>
-                            <td><%#: Eval("InternalStatus") %></td>
+                            <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("InternalStatus"))) %></td>
                             <td class="small"><%# Convert.ToBoolean(Eval("IsRecurring")) ? Eval("RecurrenceType") + ", day " + Eval("DayOfPeriod") + "<br/>" + Eval("StartDate", "{0:MM/dd/yyyy}") + " - " + Eval("EndDate", "{0:MM/dd/yyyy}") : "" %></td>
                             <td class="text-nowrap">
                                 <asp:LinkButton ID="btnEdit" runat="server" CommandName="Edit" CommandArgument='<%# Eval("ID") %>' CssClass="btn btn-sm btn-outline-primary" ToolTip="Edit" CausesValidation="false"><i class="fa fa-pencil"></i></asp:LinkButton>

@@ -21,16 +21,16 @@
                         <ItemTemplate>
                             <tr>
                                 <td><%# Eval("Project_id") %></td>
-                                <td><%#: Eval("ProjectName") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Entity") %></td>
-                                <td><%#: Eval("Location") %></td>
-                                <td><%#: Eval("ProjectLead") %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Location"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectLead"))) %></td>
                                 <td><%# Eval("LeadDeadline", "{0:MM/dd/yyyy}") %></td>
-                                <td><%#: Eval("ProjectCoLead") %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectCoLead"))) %></td>
                                 <td><%# Eval("CoLeadDeadline", "{0:MM/dd/yyyy}") %></td>
-                                <td><%#: Eval("Services") %></td>
-                                <td><%#: Eval("FederalTaxReturn") %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Services"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("FederalTaxReturn"))) %></td>
                                 <td><%# Eval("DueDate", "{0:MM/dd/yyyy}") %></td>
                                 <td><a href='CreateProject.aspx?projectid=<%# Eval("Project_id") %>' class="btn btn-sm btn-outline-primary" title="Edit"><i class="fa fa-pencil"></i></a></td>
                             </tr>

@@ -46,37 +46,37 @@
                 <tbody>
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
-                            <tr data-project='<%# Eval("Project_id") %>' data-id='<%# Eval("Id") %>' data-service='<%#: Eval("Service") %>' data-client='<%#: Eval("Client") %>' data-entity='<%#: Eval("Entity") %>'>
+                            <tr data-project='<%# Eval("Project_id") %>' data-id='<%# Eval("Id") %>' data-service='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %>' data-client='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %>' data-entity='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %>'>
                                 <td data-key="select"><span class="chkItem"><asp:CheckBox ID="chkRow" runat="server" /></span><asp:HiddenField ID="hfSN" runat="server" Value='<%# Eval("SNumber") %>' /></td>
                                 <td data-key="sn"><%# Eval("SNumber") %></td>
-                                <td data-key="project"><%#: Eval("ProjectName") %></td>
-                                <td data-key="client"><%#: Eval("Client") %></td>
-                                <td data-key="entity"><%#: Eval("Entity") %></td>
-                                <td data-key="lead"><%#: Eval("ProjectLead") %></td>
+                                <td data-key="project"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td data-key="client"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td data-key="entity"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td data-key="lead"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectLead"))) %></td>
                                 <td data-key="lead-deadline"><%# Eval("LeadDeadline", "{0:MM/dd/yyyy}") %></td>
-                                <td data-key="lead-status"><%#: Eval("LeadStatus") %></td>
-                                <td data-key="co-lead"><%#: Eval("ProjectCoLead") %></td>
+                                <td data-key="lead-status"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("LeadStatus"))) %></td>
+                                <td data-key="co-lead"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectCoLead"))) %></td>
                                 <td data-key="co-lead-deadline"><%# Eval("CoLeadDeadline", "{0:MM/dd/yyyy}") %></td>
-                                <td data-key="co-lead-status"><%#: Eval("CoLeadStatus") %></td>
-                                <td data-key="tier1"><%#: Eval("Tier1") %></td>
+                                <td data-key="co-lead-status"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("CoLeadStatus"))) %></td>
+                                <td data-key="tier1"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Tier1"))) %></td>
                                 <td data-key="tier1-deadline"><%# Eval("Tier1Deadline", "{0:MM/dd/yyyy}") %></td>
-                                <td data-key="tier1-status"><%#: Eval("Tier1Status") %></td>
-                                <td data-key="tier2"><%#: Eval("Tier2") %></td>
+                                <td data-key="tier1-status"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Tier1Status"))) %></td>
+                                <td data-key="tier2"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Tier2"))) %></td>
                                 <td data-key="tier2-deadline"><%# Eval("Tier2Deadline", "{0:MM/dd/yyyy}") %></td>
-                                <td data-key="tier2-status"><%#: Eval("Tier2Status") %></td>
-                                <td data-key="tier3"><%#: Eval("Tier3") %></td>
+                                <td data-key="tier2-status"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Tier2Status"))) %></td>
+                                <td data-key="tier3"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Tier3"))) %></td>
                                 <td data-key="tier3-deadline"><%# Eval("Tier3Deadline", "{0:MM/dd/yyyy}") %></td>
-                                <td data-key="tier3-status"><%#: Eval("Tier3Status") %></td>
+                                <td data-key="tier3-status"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Tier3Status"))) %></td>
                                 <td data-key="deadline"><%# Eval("DeadlineDate", "{0:MM/dd/yyyy}") %></td>
-                                <td data-key="services"><%#: Eval("Service") %></td>
-                                <td data-key="feedback"><a href='ViewProjectFeedback.aspx?projectServiceId=<%# Eval("Id") %>&ProjectId=<%# Eval("Project_id") %>&TaskCategory=<%#: HttpUtility.UrlEncode(Eval("Service").ToString()) %>'><%# Eval("FeedbackCount") %> view</a></td>
-                                <td data-key="status"><span class="badge bg-secondary"><%#: Eval("Status") %></span></td>
+                                <td data-key="services"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %></td>
+                                <td data-key="feedback"><a href='ViewProjectFeedback.aspx?projectServiceId=<%# Eval("Id") %>&ProjectId=<%# Eval("Project_id") %>&TaskCategory=<%# HttpUtility.UrlEncode(Eval("Service").ToString()) %>'><%# Eval("FeedbackCount") %> view</a></td>
+                                <td data-key="status"><span class="badge bg-secondary"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Status"))) %></span></td>
                                 <td data-key="action" class="text-nowrap">
                                     <div class="dropdown">
                                         <button type="button" class="btn btn-sm btn-outline-secondary dropdown-toggle" data-bs-toggle="dropdown">Action</button>
                                         <ul class="dropdown-menu">
-                                            <li><a class="dropdown-item" href='Tier.aspx?projectid=<%# Eval("Project_id") %>&service=<%#: HttpUtility.UrlEncode(Eval("Service").ToString()) %>&ServiceId=<%# Eval("Id") %>'>Tiers</a></li>
-                                            <li><a class="dropdown-item" href='ManageTier.aspx?projectid=<%# Eval("Project_id") %>&service=<%#: HttpUtility.UrlEncode(Eval("Service").ToString()) %>&ServiceId=<%# Eval("Id") %>'>Manage Tasks</a></li>
+                                            <li><a class="dropdown-item" href='Tier.aspx?projectid=<%# Eval("Project_id") %>&service=<%# HttpUtility.UrlEncode(Eval("Service").ToString()) %>&ServiceId=<%# Eval("Id") %>'>Tiers</a></li>
+                                            <li><a class="dropdown-item" href='ManageTier.aspx?projectid=<%# Eval("Project_id") %>&service=<%# HttpUtility.UrlEncode(Eval("Service").ToString()) %>&ServiceId=<%# Eval("Id") %>'>Manage Tasks</a></li>
                                             <li><a class="dropdown-item" href='CreateProject.aspx?projectid=<%# Eval("Project_id") %>'>Edit Project</a></li>
                                             <li><hr class="dropdown-divider" /></li>
                                             <li><a class="dropdown-item status-action" href="#" data-btn="btn_substantially">Substantially Completed</a></li>

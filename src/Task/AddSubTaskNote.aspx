@@ -29,8 +29,8 @@
                 <asp:Repeater ID="rptComments" runat="server">
                     <ItemTemplate>
                         <div class="border rounded p-2 mb-2">
-                            <div class="small text-muted"><strong><%#: Eval("CreatedByName") %></strong> &middot; <%# Eval("CreatedDate", "{0:MM/dd/yyyy HH:mm}") %></div>
-                            <div style="white-space:pre-wrap"><%#: Eval("TaskComment") %></div>
+                            <div class="small text-muted"><strong><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("CreatedByName"))) %></strong> &middot; <%# Eval("CreatedDate", "{0:MM/dd/yyyy HH:mm}") %></div>
+                            <div style="white-space:pre-wrap"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskComment"))) %></div>
                         </div>
                     </ItemTemplate>
                 </asp:Repeater>

@@ -65,8 +65,8 @@
                                     <asp:Repeater ID="rptSubTasks" runat="server">
                                         <ItemTemplate>
                                             <tr>
-                                                <td><a href='AddSubTaskNote.aspx?TaskID=<%# Eval("TaskID") %>&SubTaskID=<%# Eval("SubTaskID") %>'><%#: Eval("SubTaskDescription") %></a></td>
-                                                <td><%#: Eval("InternalStatus") %></td>
+                                                <td><a href='AddSubTaskNote.aspx?TaskID=<%# Eval("TaskID") %>&SubTaskID=<%# Eval("SubTaskID") %>'><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("SubTaskDescription"))) %></a></td>
+                                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("InternalStatus"))) %></td>
                                                 <td class="text-nowrap">
                                                     <asp:Button ID="btnEditSubTask" runat="server" Text="Edit" CssClass="btn btn-outline-primary btn-sm" OnClick="EditSubTask_Click" CommandArgument='<%# Eval("SubTaskID") %>' CausesValidation="false" />
                                                     <asp:Button ID="btnDeleteSubTask" runat="server" Text="Delete" CssClass="btn btn-outline-danger btn-sm" OnClick="DeleteSubTask_Click" CommandArgument='<%# Eval("SubTaskID") %>' CausesValidation="false" OnClientClick="return confirm('Delete this subtask?');" />
@@ -97,13 +97,13 @@
                                     <ItemTemplate>
                                         <div class="border rounded p-2 mb-2 comment" data-id='<%# Eval("CommentID") %>'>
                                             <div class="d-flex justify-content-between small text-muted">
-                                                <span><strong><%#: Eval("CreatedByName") %></strong> &middot; <%# Eval("CreatedDate", "{0:MM/dd/yyyy HH:mm}") %></span>
+                                                <span><strong><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("CreatedByName"))) %></strong> &middot; <%# Eval("CreatedDate", "{0:MM/dd/yyyy HH:mm}") %></span>
                                                 <span>
                                                     <a href="#" class="comment-edit" title="Edit" style='<%# CanEditComment(Eval("CreatedByUserId")) ? "" : "display:none" %>'><i class="fa fa-pencil"></i></a>
                                                     <a href="#" class="comment-delete text-danger ms-2" title="Delete" style='<%# CanEditComment(Eval("CreatedByUserId")) ? "" : "display:none" %>'><i class="fa fa-trash"></i></a>
                                                 </span>
                                             </div>
-                                            <div class="comment-text" style="white-space:pre-wrap"><%#: Eval("TaskComment") %></div>
+                                            <div class="comment-text" style="white-space:pre-wrap"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskComment"))) %></div>
                                         </div>
                                     </ItemTemplate>
                                 </asp:Repeater>
@@ -130,7 +130,7 @@
                 </div>
                 <table class="table table-sm"><thead><tr><th>Contact</th><th>Phone</th><th>Email</th></tr></thead><tbody>
                     <asp:Repeater ID="rptContacts" runat="server"><ItemTemplate>
-                        <tr><td><%#: Eval("Name") %></td><td class="phone"><%#: Eval("PhoneNumber") %></td><td><%#: Eval("Email") %></td></tr>
+                        <tr><td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Name"))) %></td><td class="phone"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("PhoneNumber"))) %></td><td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Email"))) %></td></tr>
                     </ItemTemplate></asp:Repeater>
                 </tbody></table>
                 <asp:Label ID="lblNoContacts" runat="server" Text="No contacts." Visible="false" />

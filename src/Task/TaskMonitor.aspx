@@ -14,16 +14,16 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><a href='AddTaskNote.aspx?TaskID=<%# Eval("ID") %>'><%#: Eval("TaskDescription") %></a></td>
-                                <td><%#: Eval("ProjectName") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Entity") %></td>
-                                <td><%#: Eval("Service") %></td>
-                                <td><%#: Eval("TierLevel") %></td>
-                                <td><%#: Eval("AssignUser") %></td>
+                                <td><a href='AddTaskNote.aspx?TaskID=<%# Eval("ID") %>'><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskDescription"))) %></a></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TierLevel"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("AssignUser"))) %></td>
                                 <td><%# Eval("Deadline", "{0:MM/dd/yyyy}") %></td>
-                                <td><span class="badge bg-secondary"><%#: Eval("InternalStatus") %></span></td>
-                                <td><%#: Eval("ExternalStatus") %></td>
+                                <td><span class="badge bg-secondary"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("InternalStatus"))) %></span></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ExternalStatus"))) %></td>
                                 <td><a href='TaskFeedback.aspx?TaskID=<%# Eval("ID") %>&Success=1' class="btn btn-sm btn-outline-secondary" title="Feedback"><i class="fa fa-star"></i></a></td>
                             </tr>
                         </ItemTemplate>

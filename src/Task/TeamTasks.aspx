@@ -19,18 +19,18 @@
                 <tbody>
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
-                            <tr data-id='<%# Eval("ID") %>' data-client='<%#: Eval("Client") %>' data-entity='<%#: Eval("Entity") %>' data-service='<%#: Eval("Service") %>' data-task='<%#: Eval("TaskDescription") %>'>
+                            <tr data-id='<%# Eval("ID") %>' data-client='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %>' data-entity='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %>' data-service='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %>' data-task='<%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskDescription"))) %>'>
                                 <td><span class="chkItem"><asp:CheckBox ID="chkRow" runat="server" /></span><asp:HiddenField ID="hfSN" runat="server" Value='<%# Eval("ID") %>' /></td>
-                                <td><a href='AddTaskNote.aspx?TaskID=<%# Eval("ID") %>'><%#: Eval("TaskDescription") %></a></td>
-                                <td><%#: Eval("ProjectName") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Entity") %></td>
-                                <td><%#: Eval("Service") %></td>
-                                <td><%#: Eval("TierLevel") %></td>
-                                <td><%#: Eval("AssignUser") %></td>
+                                <td><a href='AddTaskNote.aspx?TaskID=<%# Eval("ID") %>'><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TaskDescription"))) %></a></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TierLevel"))) %></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("AssignUser"))) %></td>
                                 <td><%# Eval("Deadline", "{0:MM/dd/yyyy}") %></td>
-                                <td><span class="badge bg-secondary"><%#: Eval("InternalStatus") %></span></td>
-                                <td><%#: Eval("ExternalStatus") %></td>
+                                <td><span class="badge bg-secondary"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("InternalStatus"))) %></span></td>
+                                <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ExternalStatus"))) %></td>
                             </tr>
                         </ItemTemplate>
                     </asp:Repeater>
