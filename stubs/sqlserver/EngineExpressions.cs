@@ -228,6 +228,10 @@ sealed partial class Gen
                     {
                         var lt = Guess(b.FirstExpression); var rt = Guess(b.SecondExpression);
                         bool ls = lt != null && EngineTypes.IsString(lt.Kind), rs = rt != null && EngineTypes.IsString(rt.Kind);
+                        bool ln = lt != null && IsNumeric(lt.Kind), rn = rt != null && IsNumeric(rt.Kind);
+                        // a number and a string add as numbers (the string converts), as SQL Server does
+                        if (ln && rs) return l + " + CAST(CAST(" + r + " AS text) AS numeric)";
+                        if (rn && ls) return "CAST(CAST(" + l + " AS text) AS numeric) + " + r;
                         if (ls || rs)
                         {
                             // string concatenation: NULL yields NULL; a number on one side is converted
@@ -281,6 +285,8 @@ sealed partial class Gen
         }
         throw new TranslateError("expression not supported: " + e.GetType().Name);
     }
+
+    static bool IsNumeric(SqlKind k) => k is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int or SqlKind.BigInt or SqlKind.Decimal or SqlKind.Money or SqlKind.Float or SqlKind.Real;
 
     bool CaseIsBit(IEnumerable<ScalarExpression?> branches)
     {

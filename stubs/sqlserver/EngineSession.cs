@@ -13,6 +13,8 @@ sealed class Var
     public ColumnType Type = new();
     public object? Value;
     public string? PgTable; // a table variable's temporary table
+    /// <summary>A client's parameter of a text command: its declared type may not fit its use.</summary>
+    public bool Loose;
 }
 
 sealed class Frame
@@ -228,7 +230,7 @@ sealed partial class Session : ISession
                 }
             case "42703":
                 {
-                    var m = System.Text.RegularExpressions.Regex.Match(e.MessageText, "column \"?([^\" ]*)\"? does not exist");
+                    var m = System.Text.RegularExpressions.Regex.Match(e.MessageText, "column \"?(.+?)\"?( of relation .*)? does not exist");
                     var n = m.Success ? m.Groups[1].Value : e.MessageText;
                     if (n.Contains('.')) n = n.Substring(n.LastIndexOf('.') + 1);
                     return new TSqlError(207, $"Invalid column name '{n}'.");
@@ -283,7 +285,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
             if (p?.TableRows != null) FillTable(tv.PgTable!, p.TableColumns ?? new List<Column>(), p.TableRows, p.TableTypeName);
             return;
         }
-        f.Vars[n] = new Var { Type = t, Value = EngineTypes.Convert(value, t) };
+        f.Vars[n] = new Var { Type = t, Value = EngineTypes.Convert(value, t), Loose = true };
     }
 
     Var CreateTableVar(Frame f, string name, string? typeName, List<Column>? cols)
@@ -393,22 +395,41 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
         return t.Length > 400 ? t.Substring(0, 400) + "..." : t;
     }
 
-    NpgsqlCommand Command(PgStatement p, Frame f)
+    NpgsqlCommand Command(PgStatement p, Frame f, bool looseStrings)
     {
         var sql = p.Sql;
         if (p.HasTableVars) sql = ReplaceTableVars(sql, f);
-        var cmd = new NpgsqlCommand(sql, conn);
-        foreach (var name in p.Vars)
+        List<int>? inline = null;
+        var ps = new List<NpgsqlParameter>();
+        for (int i = 0; i < p.Vars.Count; i++)
         {
+            var name = p.Vars[i];
             var (value, type) = GetVar(f, name);
             if (type.Kind == SqlKind.Table) throw new TSqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
-            // NULLs and strings go untyped, so PostgreSQL gives them the type their use asks for,
-            // as SQL Server converts implicitly (an id passed as text, a NULL sent as nvarchar)
-            if (value == null || EngineTypes.IsString(type.Kind))
-                cmd.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = value == null ? DBNull.Value : EngineTypes.ToText(value) });
+            bool loose = f.Vars.TryGetValue(name, out var v) && v.Loose;
+            // a client's NULL (sent as nvarchar whatever the column) is written as a plain NULL;
+            // strings go untyped on a retry, so PostgreSQL converts them as SQL Server would
+            if (value == null && loose) (inline ??= new List<int>()).Add(i + 1);
+            if (value != null && EngineTypes.IsString(type.Kind) && looseStrings)
+                ps.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = EngineTypes.ToText(value) });
             else
-                cmd.Parameters.Add(new NpgsqlParameter { NpgsqlDbType = EngineTypes.DbType(type), Value = EngineTypes.ToPg(value, type) });
+                ps.Add(new NpgsqlParameter { NpgsqlDbType = EngineTypes.DbType(type), Value = EngineTypes.ToPg(value, type) });
         }
+        if (inline != null)
+        {
+            var map = new int[ps.Count + 1];
+            var kept = new List<NpgsqlParameter>();
+            for (int i = 1; i <= ps.Count; i++)
+                if (!inline.Contains(i)) { kept.Add(ps[i - 1]); map[i] = kept.Count; }
+            sql = System.Text.RegularExpressions.Regex.Replace(sql, @"\$(\d+)(?!\d)", m =>
+            {
+                int n = int.Parse(m.Groups[1].Value);
+                return n < map.Length ? (map[n] == 0 ? "NULL" : "$" + map[n]) : m.Value;
+            });
+            ps = kept;
+        }
+        var cmd = new NpgsqlCommand(sql, conn);
+        foreach (var x in ps) cmd.Parameters.Add(x);
         return cmd;
     }
 
@@ -435,21 +456,31 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
     T Run<T>(PgStatement p, Frame f, Func<NpgsqlCommand, T> body)
     {
         bool sp = pgTx;
-        try
+        bool loose = false;
+        while (true)
         {
-            if (sp) Pg("SAVEPOINT __standin_sp");
-            using var cmd = Command(p, f);
-            var r = body(cmd);
-            return r;
-        }
-        catch (PostgresException e)
-        {
-            if (sp) { try { Pg("ROLLBACK TO SAVEPOINT __standin_sp"); } catch { } }
-            throw MapPg(e, p);
-        }
-        catch (NpgsqlException e) when (e.InnerException is not PostgresException)
-        {
-            throw new TSqlError(50000, "stand-in: " + e.Message);
+            try
+            {
+                if (sp) Pg("SAVEPOINT __standin_sp");
+                using var cmd = Command(p, f, loose);
+                var r = body(cmd);
+                return r;
+            }
+            catch (PostgresException e)
+            {
+                if (sp) { try { Pg("ROLLBACK TO SAVEPOINT __standin_sp"); } catch { } }
+                if (!loose && e.SqlState is "42883" or "42804" or "42P08" or "42725"
+                    && p.Vars.Any(n => GetVar(f, n) is { Value: not null } x && EngineTypes.IsString(x.Type.Kind)))
+                {
+                    loose = true;
+                    continue;
+                }
+                throw MapPg(e, p);
+            }
+            catch (NpgsqlException e) when (e.InnerException is not PostgresException)
+            {
+                throw new TSqlError(50000, "stand-in: " + e.Message);
+            }
         }
     }
 

@@ -189,6 +189,7 @@ sealed partial class Gen
                 }
             case BinaryQueryExpression b:
                 {
+                    bool top = depth == 0;
                     var first = Query(b.FirstQueryExpression);
                     int save = depth; depth++;
                     var second = Query(b.SecondQueryExpression);
@@ -204,7 +205,26 @@ sealed partial class Gen
                     if (b.FirstQueryExpression is QuerySpecification f1 && (f1.TopRowFilter != null || f1.OrderByClause != null)) first = "(" + first + ")";
                     if (b.SecondQueryExpression is QuerySpecification f2 && (f2.TopRowFilter != null || f2.OrderByClause != null)) second = "(" + second + ")";
                     var sql = first + " " + op + " " + second;
-                    return sql + OrderOffset(b.OrderByClause, b.OffsetClause, null);
+                    var saveSel = selectAliases;
+                    if (top)
+                    {
+                        // ORDER BY of a UNION names the first query's output columns
+                        QueryExpression lq = b;
+                        while (lq is BinaryQueryExpression lb) lq = lb.FirstQueryExpression;
+                        while (lq is QueryParenthesisExpression qp) lq = qp.QueryExpression;
+                        if (lq is QuerySpecification ls)
+                        {
+                            selectAliases = new Dictionary<string, string>();
+                            foreach (var e in ls.SelectElements.OfType<SelectScalarExpression>())
+                            {
+                                var al = e.ColumnName?.Value ?? (e.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null ? cr.MultiPartIdentifier.Identifiers[^1].Value : null);
+                                if (al != null) selectAliases.TryAdd(al.ToLowerInvariant(), al);
+                            }
+                        }
+                    }
+                    var tail = OrderOffset(b.OrderByClause, b.OffsetClause, null);
+                    selectAliases = saveSel;
+                    return sql + tail;
                 }
         }
         throw new TranslateError("query not supported: " + q.GetType().Name);
@@ -223,13 +243,15 @@ sealed partial class Gen
             if (qs.FromClause != null) from = string.Join(", ", qs.FromClause.TableReferences.Select(TableRef));
             var items = new List<string>();
             var aliasMap = new Dictionary<string, string>();
+            var targets = insertTargets;
+            insertTargets = null;
             foreach (var e in qs.SelectElements)
             {
                 switch (e)
                 {
                     case SelectScalarExpression se:
                         {
-                            var x = Expr(se.Expression);
+                            var x = targets != null && items.Count < targets.Count ? Assigned(targets[items.Count].Table, targets[items.Count].Column, se.Expression) : Expr(se.Expression);
                             string? alias = se.ColumnName?.Value;
                             if (alias == null && se.Expression is ColumnReferenceExpression cr && cr.ColumnType == Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular)
                                 alias = cr.MultiPartIdentifier.Identifiers[^1].Value;
@@ -505,10 +527,13 @@ sealed partial class Gen
                 sb.Append(" DEFAULT VALUES");
                 break;
             case ValuesInsertSource v:
-                sb.Append(" VALUES ").Append(string.Join(", ", v.RowValues.Select(rv => "(" + string.Join(", ", rv.ColumnValues.Select(InsertValue)) + ")")));
+                sb.Append(" VALUES ").Append(string.Join(", ", v.RowValues.Select(rv => "(" + string.Join(", ", rv.ColumnValues.Select((cv, i) =>
+                    i < s.Columns.Count ? Assigned(tn, s.Columns[i].MultiPartIdentifier.Identifiers[^1].Value, cv) : InsertValue(cv))) + ")")));
                 break;
             case SelectInsertSource sel:
+                if (s.Columns.Count > 0 && tn != null) insertTargets = s.Columns.Select(c => ((string?)tn, c.MultiPartIdentifier.Identifiers[^1].Value)).ToList();
                 sb.Append(' ').Append(Query(sel.Select));
+                insertTargets = null;
                 break;
             default:
                 throw new TranslateError("insert source not supported: " + s.InsertSource.GetType().Name);
@@ -521,6 +546,33 @@ sealed partial class Gen
 
     string InsertValue(ScalarExpression e) => e is DefaultLiteral ? "DEFAULT" : Expr(e);
 
+    /// <summary>A value stored into a column takes the column's type (SQL Server converts implicitly).</summary>
+    string Assigned(string? table, string column, ScalarExpression e)
+    {
+        if (e is DefaultLiteral) return "DEFAULT";
+        var x = Expr(e);
+        if (table == null) return x;
+        var t = cat.Tables.TryGetValue(table.ToLowerInvariant(), out var ti)
+            ? ti.Columns.FirstOrDefault(c => string.Equals(c.Name, column, StringComparison.OrdinalIgnoreCase)).Type : null;
+        if (t == null || e is ColumnReferenceExpression) return x;
+        if (t.Kind == SqlKind.Bit && e is IntegerLiteral il) return il.Value.Trim() == "0" ? "false" : "true";
+        if (e is NullLiteral) return "NULL";
+        if (EngineTypes.IsString(t.Kind)) return x;
+        var src = Guess(e);
+        if (src != null && src.Kind == t.Kind) return x;
+        if (t.Kind == SqlKind.Bit && src != null && IsNumeric(src.Kind)) return "CAST(" + x + " AS boolean)";
+        if (t.Kind is SqlKind.Int or SqlKind.BigInt or SqlKind.SmallInt or SqlKind.TinyInt && (src == null || EngineTypes.IsString(src.Kind)))
+            return "CAST(CAST(" + x + " AS text) AS " + EngineTypes.PgType(t) + ")";
+        if (src != null && EngineTypes.IsString(src.Kind) || src == null && (e is CaseExpression || e is CoalesceExpression || e is FunctionCall || e is VariableReference || e is IIfCall))
+            return "CAST(CAST(" + x + " AS text) AS " + EngineTypes.PgType(t) + ")";
+        return x;
+    }
+
+    /// <summary>For INSERT ... SELECT: the target columns' types, applied to the select list.</summary>
+    List<(string? Table, string Column)>? insertTargets;
+
+    string? setTable;
+
     string SetClauses(IList<SetClause> sets)
     {
         var list = new List<string>();
@@ -530,7 +582,7 @@ sealed partial class Gen
             {
                 if (a.Variable != null) throw new TranslateError("SET @var = in UPDATE not supported");
                 var col = Q(a.Column.MultiPartIdentifier.Identifiers[^1].Value);
-                var val = a.NewValue is DefaultLiteral ? "DEFAULT" : Expr(a.NewValue);
+                var val = a.AssignmentKind == AssignmentKind.Equals ? Assigned(setTable, a.Column.MultiPartIdentifier.Identifiers[^1].Value, a.NewValue) : Expr(a.NewValue);
                 val = a.AssignmentKind switch
                 {
                     AssignmentKind.Equals => val,
@@ -583,6 +635,7 @@ sealed partial class Gen
         {
             var target = Target(s.Target, out var tn);
             r.TargetTable = tn;
+            setTable = tn;
             var sb = new StringBuilder(ctes + "UPDATE " + target + " SET " + SetClauses(s.SetClauses));
             if (s.WhereClause?.SearchCondition != null) sb.Append(" WHERE ").Append(Bool(s.WhereClause.SearchCondition));
             if (s.TopRowFilter != null) throw new TranslateError("UPDATE TOP not supported");
@@ -598,6 +651,7 @@ sealed partial class Gen
             if (alias == null) throw new TranslateError("UPDATE target not found in FROM");
             QualifyFor(table ?? alias, alias);
             var from = string.Join(", ", s.FromClause.TableReferences.Select(TableRef));
+            setTable = table;
             var sets = SetClauses(s.SetClauses);
             var sb = new StringBuilder(ctes + "UPDATE " + targetSql + " AS \"__t\" SET " + sets + " FROM " + from + " WHERE \"__t\".ctid = " + Q(alias) + ".ctid");
             if (s.WhereClause?.SearchCondition != null) sb.Append(" AND (").Append(Bool(s.WhereClause.SearchCondition)).Append(')');
@@ -674,13 +728,14 @@ sealed partial class Gen
             sb.Append(" THEN ");
             switch (a.Action)
             {
-                case UpdateMergeAction u: sb.Append("UPDATE SET ").Append(SetClauses(u.SetClauses)); break;
+                case UpdateMergeAction u: setTable = tn; sb.Append("UPDATE SET ").Append(SetClauses(u.SetClauses)); break;
                 case DeleteMergeAction: sb.Append("DELETE"); break;
                 case InsertMergeAction i:
                     sb.Append("INSERT");
                     if (i.Columns.Count > 0) sb.Append(" (").Append(string.Join(", ", i.Columns.Select(c => Q(c.MultiPartIdentifier.Identifiers[^1].Value)))).Append(')');
                     if (i.Source is ValuesInsertSource v && !v.IsDefaultValues)
-                        sb.Append(" VALUES ").Append(string.Join(", ", v.RowValues.Select(rv => "(" + string.Join(", ", rv.ColumnValues.Select(InsertValue)) + ")")));
+                        sb.Append(" VALUES ").Append(string.Join(", ", v.RowValues.Select(rv => "(" + string.Join(", ", rv.ColumnValues.Select((cv, k) =>
+                            k < i.Columns.Count ? Assigned(tn, i.Columns[k].MultiPartIdentifier.Identifiers[^1].Value, cv) : InsertValue(cv))) + ")")));
                     else sb.Append(" DEFAULT VALUES");
                     break;
             }
