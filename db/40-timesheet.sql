@@ -85,10 +85,38 @@ INSERT INTO dbo.ZALREVIA_InvoiceStatus (Name) VALUES (N'Invoiced');
 INSERT INTO dbo.ZALREVIA_InvoiceStatus (Name) VALUES (N'Out of Scope');
 INSERT INTO dbo.ZALREVIA_InvoiceStatus (Name) VALUES (N'Written Off');
 GO
-INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Timesheet Submission Reminder', N'Admin', N'admin@elredor.local', N'Pending');
-INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Timesheet Submission Reminder', N'Sam Staff', N'staff@elredor.local', N'Pending');
-INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Expense Reimbursement Reminder', N'Admin', N'admin@elredor.local', N'Pending');
-INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Expense Reimbursement Reminder', N'Sam Staff', N'staff@elredor.local', N'Pending');
+INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Timesheet Submission Reminder', N'Admin', N'admin@elredor.example', N'Pending');
+INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Timesheet Submission Reminder', N'Uma User', N'uma.user@contoso-staff.example', N'Pending');
+INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Expense Reimbursement Reminder', N'Admin', N'admin@elredor.example', N'Pending');
+INSERT INTO dbo.ZalreVia_EmailQueue (Subject, UserName, Email, Status) VALUES (N'Expense Reimbursement Reminder', N'Uma User', N'uma.user@contoso-staff.example', N'Pending');
+GO
+
+-- Sidebar menus of this area and the roles that see them (pages not listed open for every signed-in role).
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTimesheet', N'grpTimesheet', N'Timesheet', N'/Timesheet/Timesheet.aspx', N'fa fa-clock-o', NULL, 1, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheet', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheet', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheet', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheet', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheet', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTimesheetApprovals', N'grpTimesheet', N'Timesheet Approvals', N'/Timesheet/TimeSheetApprovals.aspx', N'fa fa-check', NULL, 2, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetApprovals', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetApprovals', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetApprovals', N'HR');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuOutofScopeTime', N'grpTimesheet', N'Out of Scope Time', N'/Timesheet/OutofScopeTime.aspx', N'fa fa-calculator', NULL, 3, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuOutofScopeTime', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuOutofScopeTime', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTimesheetReports', N'grpTimesheet', N'Timesheet Reports', N'/Timesheet/TimesheetReports.aspx', N'fa fa-bar-chart', NULL, 4, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetReports', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetReports', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetReports', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetReports', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTimesheetReminder', N'grpTimesheet', N'Timesheet Reminders', N'/Timesheet/TimeSheetEmailReminder.aspx', N'fa fa-envelope', NULL, 5, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetReminder', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimesheetReminder', N'HR');
+GO
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Timesheet/AccountantTimesheetDetail.aspx', N'Accountant');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Timesheet/TimeSheetDetail.aspx', N'Manager');
+INSERT INTO dbo.PageAccess (PageUrl, RoleName) VALUES (N'/Timesheet/TimeSheetDetail.aspx', N'HR');
 GO
 
 -- Half-month periods (Name = Id = 'MM/dd/yyyy-MM/dd/yyyy'), twelve months back and one ahead.

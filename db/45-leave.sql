@@ -108,6 +108,52 @@ LEFT JOIN dbo.Zalrevia_LeaveEntitlements e ON e.PositionTitle = u.JobTitle
 WHERE u.Email_id IS NOT NULL;
 GO
 
+-- Sidebar menus of this area and the roles that see them (pages not listed open for every signed-in role).
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTimeOff', N'grpLeave', N'Time Off', N'/Timesheet/TimeOff.aspx', N'fa fa-plane', NULL, 1, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOff', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOff', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOff', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOff', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOff', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuTimeOutRequest', N'grpLeave', N'Time Off Request', N'/Timesheet/TimeOutRequest.aspx', N'fa fa-paper-plane', NULL, 2, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOutRequest', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOutRequest', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOutRequest', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOutRequest', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuTimeOutRequest', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuManageTimeOff', N'grpLeave', N'Manage Time Off', N'/Timesheet/ManageTimeOutRequest.aspx', N'fa fa-check-square-o', NULL, 3, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuManageTimeOff', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuManageTimeOff', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuManageTimeOff', N'HR');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuLeaveBalance', N'grpLeave', N'Leave Balances', N'/Timesheet/LeaveBalance.aspx', N'fa fa-balance-scale', NULL, 4, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveBalance', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveBalance', N'HR');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuLeaveCalendar', N'grpLeave', N'Leave Calendar', N'/Timesheet/LeaveCalendar.aspx', N'fa fa-calendar', NULL, 5, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveCalendar', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveCalendar', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveCalendar', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveCalendar', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuLeaveCalendar', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuHolidayCalendar', N'grpLeave', N'Holiday Calendar', N'/Calendar/HolidayCalendar.aspx', N'fa fa-calendar-o', NULL, 6, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuHolidayCalendar', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuHolidayCalendar', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuHolidayCalendar', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuHolidayCalendar', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuHolidayCalendar', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuCalendar', N'grpLeave', N'Holidays and Leaves', N'/Calendar/Calendar.aspx', N'fa fa-calendar-check-o', NULL, 7, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCalendar', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCalendar', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCalendar', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCalendar', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuCalendar', N'Accountant');
+INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (N'mnuUserStatus', N'grpLeave', N'Availability', N'/Timesheet/UserStatus.aspx', N'fa fa-user-circle', NULL, 8, 1, 0, 1);
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserStatus', N'Admin');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserStatus', N'Manager');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserStatus', N'User');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserStatus', N'HR');
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuUserStatus', N'Accountant');
+GO
+
 -- ===== Lookups =====
 -- Names carry the year as a 5-character prefix ("2026 Vacation (Paid Time Off)"); callers cut it off.
 CREATE PROCEDURE dbo.GetLeaveCategory
