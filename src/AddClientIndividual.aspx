@@ -26,7 +26,7 @@
                             <asp:Repeater ID="Rpt_Files" runat="server" OnItemDataBound="Rpt_Files_ItemDataBound">
                                 <ItemTemplate>
                                     <li class="list-group-item d-flex justify-content-between align-items-center">
-                                        <a href='<%# GetFileUrl(Eval("FileName")) %>' target="_blank"><%#: Eval("FileName") %></a>
+                                        <a href='<%# GetFileUrl(Eval("FileName")) %>' target="_blank"><%# Server.HtmlEncode(Convert.ToString(Eval("FileName"))) %></a>
                                         <asp:Button ID="btnDelete" runat="server" Text="Delete" CssClass="btn btn-sm btn-outline-danger" OnClick="btnDelete_Click" CommandArgument='<%# Eval("FileName") %>' CausesValidation="false" />
                                     </li>
                                 </ItemTemplate>
@@ -173,11 +173,11 @@
                                 <asp:Repeater ID="rptPortalDetails" runat="server" OnItemDataBound="rptPortalDetails_ItemDataBound" OnItemCommand="rptPortalDetails_ItemCommand">
                                     <ItemTemplate>
                                         <tr>
-                                            <td><%#: Eval("PortalName") %></td>
-                                            <td><%#: Eval("UserName") %></td>
+                                            <td><%# Server.HtmlEncode(Convert.ToString(Eval("PortalName"))) %></td>
+                                            <td><%# Server.HtmlEncode(Convert.ToString(Eval("UserName"))) %></td>
                                             <td><span class="secret" data-index='<%# Container.ItemIndex %>'>••••••</span>
                                                 <button type="button" class="btn btn-link btn-sm p-0 ms-1 reveal-secret" data-index='<%# Container.ItemIndex %>' title="Show"><i class="fa fa-eye"></i></button></td>
-                                            <td><a href='<%#: Eval("PortalLink") %>' target="_blank" rel="noopener"><%#: Eval("PortalLink") %></a></td>
+                                            <td><a href='<%# Server.HtmlEncode(Convert.ToString(Eval("PortalLink"))) %>' target="_blank" rel="noopener"><%# Server.HtmlEncode(Convert.ToString(Eval("PortalLink"))) %></a></td>
                                             <td><asp:LinkButton ID="lnkToggleActive" runat="server" CommandName="ToggleActive" CommandArgument='<%# Container.ItemIndex %>' CausesValidation="false"
                                                     CssClass='<%# Convert.ToBoolean(Eval("IsActive")) ? "badge bg-success" : "badge bg-secondary" %>'
                                                     Text='<%# Convert.ToBoolean(Eval("IsActive")) ? "Active" : "Inactive" %>'></asp:LinkButton></td>

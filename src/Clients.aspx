@@ -37,20 +37,20 @@
                         <ItemTemplate>
                             <tr>
                                 <td><%# Eval("ClientID") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Type") %></td>
-                                <td><%#: Eval("Number") %></td>
-                                <td><%#: Eval("TaxYearEnd") %></td>
-                                <td><%#: Eval("LifecycleStage") %></td>
-                                <td><%#: Eval("ContactPerson") %></td>
-                                <td><%#: Eval("Phone") %></td>
-                                <td><%#: Eval("Email") %></td>
-                                <td><%#: Eval("DifficultyType") %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Type"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Number"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("TaxYearEnd"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("LifecycleStage"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ContactPerson"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Phone"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Email"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("DifficultyType"))) %></td>
                                 <td><a href='Entity.aspx?clientid=<%# Eval("ClientID") %>' class="btn btn-link btn-sm p-0"><i class="fa fa-sitemap"></i> <%# Eval("EntityCount") %></a></td>
                                 <td class="text-nowrap">
                                     <a href='AddClientIndividual.aspx?clientid=<%# Eval("ClientID") %>' class="btn btn-sm btn-outline-primary" title="Edit"><i class="fa fa-pencil"></i></a>
                                     <button type="button" class="btn btn-sm btn-outline-danger delete-client" title="Delete"
-                                        data-id='<%# Eval("ClientID") %>' data-name='<%#: Eval("Client") %>'><i class="fa fa-trash"></i></button>
+                                        data-id='<%# Eval("ClientID") %>' data-name='<%# Server.HtmlEncode(Convert.ToString(Eval("Client"))) %>'><i class="fa fa-trash"></i></button>
                                 </td>
                             </tr>
                         </ItemTemplate>

@@ -7,7 +7,7 @@
                 <asp:Repeater ID="BreadcrumbRepeater" runat="server" OnItemCommand="BreadcrumbRepeater_ItemCommand">
                     <ItemTemplate>
                         <li class="breadcrumb-item">
-                            <asp:LinkButton ID="lnkCrumb" runat="server" CommandName="Navigate" CommandArgument='<%# Eval("EntityID") %>' Text='<%#: Eval("EntityName") %>'></asp:LinkButton>
+                            <asp:LinkButton ID="lnkCrumb" runat="server" CommandName="Navigate" CommandArgument='<%# Eval("EntityID") %>' Text='<%# Server.HtmlEncode(Convert.ToString(Eval("EntityName"))) %>'></asp:LinkButton>
                         </li>
                     </ItemTemplate>
                 </asp:Repeater>
@@ -29,17 +29,17 @@
                         <ItemTemplate>
                             <tr>
                                 <td><%# Eval("EntityID") %></td>
-                                <td><asp:LinkButton ID="lnkSelect" runat="server" CommandName="Select" CommandArgument='<%# Eval("EntityID") %>' Text='<%#: Eval("EntityName") %>'></asp:LinkButton></td>
-                                <td><%#: Eval("Type") %></td>
-                                <td><%#: Eval("Number") %></td>
-                                <td><%#: Eval("TypeOfEntity") %></td>
-                                <td><%#: Eval("TaxYearEnd") %></td>
-                                <td><%#: Eval("LifecycleStage") %></td>
+                                <td><asp:LinkButton ID="lnkSelect" runat="server" CommandName="Select" CommandArgument='<%# Eval("EntityID") %>' Text='<%# Server.HtmlEncode(Convert.ToString(Eval("EntityName"))) %>'></asp:LinkButton></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Type"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Number"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("TypeOfEntity"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("TaxYearEnd"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("LifecycleStage"))) %></td>
                                 <td><%# Eval("ChildCount") %></td>
                                 <td class="text-nowrap">
                                     <a href='EntitySubEntity.aspx?entityid=<%# Eval("EntityID") %>' class="btn btn-sm btn-outline-primary" title="Edit"><i class="fa fa-pencil"></i></a>
                                     <button type="button" class="btn btn-sm btn-outline-danger delete-entity" title="Delete"
-                                        data-id='<%# Eval("EntityID") %>' data-name='<%#: Eval("EntityName") %>'><i class="fa fa-trash"></i></button>
+                                        data-id='<%# Eval("EntityID") %>' data-name='<%# Server.HtmlEncode(Convert.ToString(Eval("EntityName"))) %>'><i class="fa fa-trash"></i></button>
                                 </td>
                             </tr>
                         </ItemTemplate>

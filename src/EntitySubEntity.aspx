@@ -5,7 +5,7 @@
         <nav aria-label="breadcrumb">
             <ol class="breadcrumb">
                 <asp:Repeater ID="BreadcrumbRepeater" runat="server">
-                    <ItemTemplate><li class="breadcrumb-item"><%#: Eval("EntityName") %></li></ItemTemplate>
+                    <ItemTemplate><li class="breadcrumb-item"><%# Server.HtmlEncode(Convert.ToString(Eval("EntityName"))) %></li></ItemTemplate>
                 </asp:Repeater>
             </ol>
         </nav>
@@ -176,11 +176,11 @@
                                         <asp:Repeater ID="rptPortalDetails" runat="server" OnItemDataBound="rptPortalDetails_ItemDataBound" OnItemCommand="rptPortalDetails_ItemCommand">
                                             <ItemTemplate>
                                                 <tr>
-                                                    <td><%#: Eval("PortalName") %></td>
-                                                    <td><%#: Eval("UserName") %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("PortalName"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("UserName"))) %></td>
                                                     <td><span class="secret" data-kind="portal" data-index='<%# Container.ItemIndex %>'>••••••</span>
                                                         <button type="button" class="btn btn-link btn-sm p-0 ms-1 reveal-secret" data-kind="portal" data-index='<%# Container.ItemIndex %>' title="Show"><i class="fa fa-eye"></i></button></td>
-                                                    <td><a href='<%#: Eval("PortalLink") %>' target="_blank" rel="noopener"><%#: Eval("PortalLink") %></a></td>
+                                                    <td><a href='<%# Server.HtmlEncode(Convert.ToString(Eval("PortalLink"))) %>' target="_blank" rel="noopener"><%# Server.HtmlEncode(Convert.ToString(Eval("PortalLink"))) %></a></td>
                                                     <td><asp:LinkButton ID="lnkToggleActive" runat="server" CommandName="ToggleActive" CommandArgument='<%# Container.ItemIndex %>' CausesValidation="false"
                                                             CssClass='<%# Convert.ToBoolean(Eval("IsActive")) ? "badge bg-success" : "badge bg-secondary" %>'
                                                             Text='<%# Convert.ToBoolean(Eval("IsActive")) ? "Active" : "Inactive" %>'></asp:LinkButton></td>
@@ -231,13 +231,13 @@
                                         <asp:Repeater ID="rptBankDetails" runat="server" OnItemCommand="rptBankDetails_ItemCommand">
                                             <ItemTemplate>
                                                 <tr>
-                                                    <td><%#: Eval("BankName") %></td>
-                                                    <td><%#: Eval("AccountType") %></td>
-                                                    <td><%#: Eval("AccountHolderName") %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("BankName"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("AccountType"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("AccountHolderName"))) %></td>
                                                     <td><span class="secret" data-kind="bank" data-index='<%# Container.ItemIndex %>'>••••••</span>
                                                         <button type="button" class="btn btn-link btn-sm p-0 ms-1 reveal-secret" data-kind="bank" data-index='<%# Container.ItemIndex %>' title="Show"><i class="fa fa-eye"></i></button></td>
-                                                    <td><%#: Eval("CreditDebitCardNumber") %></td>
-                                                    <td><%#: Eval("Country") %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("CreditDebitCardNumber"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("Country"))) %></td>
                                                     <td><asp:LinkButton ID="lnkToggleBank" runat="server" CommandName="ToggleActive" CommandArgument='<%# Container.ItemIndex %>' CausesValidation="false"
                                                             CssClass='<%# Convert.ToBoolean(Eval("IsActive")) ? "badge bg-success" : "badge bg-secondary" %>'
                                                             Text='<%# Convert.ToBoolean(Eval("IsActive")) ? "Active" : "Inactive" %>'></asp:LinkButton></td>
@@ -300,13 +300,13 @@
                                             </HeaderTemplate>
                                             <ItemTemplate>
                                                 <tr>
-                                                    <td><%#: Eval("FormType") %></td>
-                                                    <td><%#: Eval("FormName") %></td>
-                                                    <td><%#: Eval("DueDates") %></td>
-                                                    <td><%#: Eval("NewDueDates") %></td>
-                                                    <td><%#: Eval("ExtendedDueDates") %></td>
-                                                    <td><%#: Eval("ExtendedMonth") %></td>
-                                                    <td><%#: Eval("ExtensionDueDate") %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("FormType"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("FormName"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("DueDates"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("NewDueDates"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("ExtendedDueDates"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("ExtendedMonth"))) %></td>
+                                                    <td><%# Server.HtmlEncode(Convert.ToString(Eval("ExtensionDueDate"))) %></td>
                                                     <td><asp:LinkButton ID="lnkRemoveDetail" runat="server" CommandName="RemoveDetail" CommandArgument='<%# Eval("FormName") %>' CausesValidation="false" CssClass="text-danger" ToolTip="Remove"><i class="fa fa-times"></i></asp:LinkButton></td>
                                                 </tr>
                                             </ItemTemplate>

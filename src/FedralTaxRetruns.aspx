@@ -13,18 +13,18 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><%#: Eval("ProjectName") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Entity") %></td>
-                                <td><%#: Eval("FederalTaxReturn") %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("FederalTaxReturn"))) %></td>
                                 <td><%# Eval("Extension") is bool && (bool)Eval("Extension") ? "Yes" : "No" %></td>
-                                <td><%#: Eval("Service") %></td>
-                                <td><%#: Eval("ProjectLead") %></td>
-                                <td><%#: Eval("ProjectCoLead") %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Service"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ProjectLead"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ProjectCoLead"))) %></td>
                                 <td><%# Eval("DueDate", "{0:MM/dd/yyyy}") %></td>
                                 <td><%# Eval("ExternalDeadline", "{0:MM/dd/yyyy}") %></td>
                                 <td><%# Eval("InternalDeadline", "{0:MM/dd/yyyy}") %></td>
-                                <td><%#: Eval("Status") %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Status"))) %></td>
                             </tr>
                         </ItemTemplate>
                     </asp:Repeater>

@@ -16,14 +16,14 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><%#: Eval("StateName") %></td>
-                                <td><%#: Eval("EntityType") %></td>
-                                <td><%#: Eval("FormType") %></td>
-                                <td><%#: Eval("FormName") %></td>
-                                <td><%#: Eval("Description") %></td>
-                                <td><%#: Eval("DueDate") %></td>
-                                <td><%#: Eval("ExtendedDueDate") %></td>
-                                <td><%#: Eval("ExtendedMonth") %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("StateName"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("EntityType"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("FormType"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("FormName"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Description"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("DueDate"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ExtendedDueDate"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ExtendedMonth"))) %></td>
                                 <td><a href='TaxForm.aspx?StateFormID=<%# Eval("StateFormID") %>' class="btn btn-sm btn-outline-primary" title="Edit"><i class="fa fa-pencil"></i></a></td>
                             </tr>
                         </ItemTemplate>

@@ -18,27 +18,27 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><%#: Eval("ProjectName") %></td>
-                                <td><%#: Eval("Client") %></td>
-                                <td><%#: Eval("Entity") %></td>
-                                <td><%#: Eval("TaskCategory") %></td>
-                                <td><%#: Eval("ProjectLead") %></td>
-                                <td><%#: Eval("ProjectCoLead") %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ProjectName"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Client"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("Entity"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("TaskCategory"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ProjectLead"))) %></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("ProjectCoLead"))) %></td>
                                 <td><%# Eval("DeadlineDate", "{0:MM/dd/yyyy}") %></td>
-                                <td><span class="badge bg-info text-dark"><%#: Eval("Status") %></span></td>
-                                <td><%#: Eval("InvoiceNumber") %></td>
+                                <td><span class="badge bg-info text-dark"><%# Server.HtmlEncode(Convert.ToString(Eval("Status"))) %></span></td>
+                                <td><%# Server.HtmlEncode(Convert.ToString(Eval("InvoiceNumber"))) %></td>
                                 <td><%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %></td>
                                 <td><%# Eval("ReceivingDate", "{0:MM/dd/yyyy}") %></td>
                                 <td class="text-nowrap">
                                     <button type="button" class="btn btn-sm btn-outline-primary row-action" data-action="payment"
-                                        data-id='<%# Eval("Id") %>' data-project='<%# Eval("Project_id") %>' data-category='<%#: Eval("TaskCategory") %>'
-                                        data-status='<%#: Eval("Status") %>' data-invoice='<%#: Eval("InvoiceNumber") %>' data-invoicedate='<%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %>'>Waiting for Payment</button>
+                                        data-id='<%# Eval("Id") %>' data-project='<%# Eval("Project_id") %>' data-category='<%# Server.HtmlEncode(Convert.ToString(Eval("TaskCategory"))) %>'
+                                        data-status='<%# Server.HtmlEncode(Convert.ToString(Eval("Status"))) %>' data-invoice='<%# Server.HtmlEncode(Convert.ToString(Eval("InvoiceNumber"))) %>' data-invoicedate='<%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %>'>Waiting for Payment</button>
                                     <button type="button" class="btn btn-sm btn-outline-secondary row-action" data-action="invoice"
-                                        data-id='<%# Eval("Id") %>' data-project='<%# Eval("Project_id") %>' data-category='<%#: Eval("TaskCategory") %>'
-                                        data-status='<%#: Eval("Status") %>' data-invoice='<%#: Eval("InvoiceNumber") %>' data-invoicedate='<%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %>'>Invoice Delivered</button>
+                                        data-id='<%# Eval("Id") %>' data-project='<%# Eval("Project_id") %>' data-category='<%# Server.HtmlEncode(Convert.ToString(Eval("TaskCategory"))) %>'
+                                        data-status='<%# Server.HtmlEncode(Convert.ToString(Eval("Status"))) %>' data-invoice='<%# Server.HtmlEncode(Convert.ToString(Eval("InvoiceNumber"))) %>' data-invoicedate='<%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %>'>Invoice Delivered</button>
                                     <button type="button" class="btn btn-sm btn-outline-success row-action" data-action="efile"
-                                        data-id='<%# Eval("Id") %>' data-project='<%# Eval("Project_id") %>' data-category='<%#: Eval("TaskCategory") %>'
-                                        data-status='<%#: Eval("Status") %>' data-invoice='<%#: Eval("InvoiceNumber") %>' data-invoicedate='<%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %>'>Ready to e-file</button>
+                                        data-id='<%# Eval("Id") %>' data-project='<%# Eval("Project_id") %>' data-category='<%# Server.HtmlEncode(Convert.ToString(Eval("TaskCategory"))) %>'
+                                        data-status='<%# Server.HtmlEncode(Convert.ToString(Eval("Status"))) %>' data-invoice='<%# Server.HtmlEncode(Convert.ToString(Eval("InvoiceNumber"))) %>' data-invoicedate='<%# Eval("InvoiceDate", "{0:MM/dd/yyyy}") %>'>Ready to e-file</button>
                                 </td>
                             </tr>
                         </ItemTemplate>
