@@ -262,7 +262,7 @@ namespace ElreDor
                     string Username = Convert.ToString(detailsDt.Rows[0]["UserName"]);
 
                     // ALWAYS ask for email 2FA
-                    _UserClass.SendSecureLoginEmail(Username, userNameOrEmail, rememberMe);
+                    _UserClass.SendSecureLoginEmail(Username, Convert.ToString(detailsDt.Rows[0]["Email"]), rememberMe);
                     GenericHelper.RegenerateSessionId();
 
                     // redirect to "check your email" page

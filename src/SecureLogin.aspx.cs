@@ -188,7 +188,6 @@ namespace ElreDor
                         cookie.Expires = DateTime.UtcNow.AddHours(2);
                         cookie.HttpOnly = true;
                         cookie.Secure = Request.IsSecureConnection;
-                        cookie.SameSite = SameSiteMode.Strict;
                         Response.Cookies.Add(cookie);
                     }
                     // If no status set for today, set to Available automatically

@@ -232,7 +232,7 @@ namespace ElreDor
             }
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static List<TaskCategoryData> GetUserDashboardDount()
         {
             long UserId = SessionState._User.UserId;
@@ -242,7 +242,7 @@ namespace ElreDor
             return employeeData;
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static List<ClientTaskCount> GetDashboardBarData()
         {
             long UserId = SessionState._User.UserId;
