@@ -103,6 +103,8 @@ sealed partial class Session : ISession
         var key = Catalog.Key(Catalog.BaseName(name));
         var semi = key.IndexOf(';');
         if (semi >= 0) key = key.Substring(0, semi);
+        if (key == "sp_executesql" && parameters.Count > 0)
+            return ExecuteSql(EngineTypes.ToText(parameters[0].Value ?? ""), parameters.Skip(2).ToList(), false);
         if (!cat.Procs.TryGetValue(key, out var proc))
         {
             results.Add(new ErrorResult { Number = 2812, Message = $"Could not find stored procedure '{name}'.", Severity = 16, State = 62 });
@@ -915,7 +917,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
             return ReadResult(r, p, false, out _);
         });
         results.Add(rs);
-        Count(f, rs.Rows.Count);
+        rowCount = rs.Rows.Count; // the front sends the SELECT's own DONE with its count
     }
 
     void ExecDml(DataModificationStatement s, Frame f)
