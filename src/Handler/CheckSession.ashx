@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="CheckSession.ashx.cs" Class="ElreDor.Handler.CheckSession" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="MenuFavorites.ashx.cs" Class="ElreDor.Handler.MenuFavorites" %>
