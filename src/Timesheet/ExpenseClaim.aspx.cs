@@ -196,7 +196,7 @@ namespace ElreDor.Timesheet
                 if (dsClaimDetails.Tables[0].Rows.Count > 0)
                 {
                     DataRow claimDetailsRow = dsClaimDetails.Tables[0].Rows[0];
-                    TxtRemarks.Text = TxtRemarks.Text;
+                    TxtRemarks.Text = claimDetailsRow["Remarks"].ToString();
                     txtTotalExpenseAmount.Text = claimDetailsRow["totalExpenseAmount"].ToString();
                     txtMile.Text = claimDetailsRow["Mile"].ToString();
                     string projectName = claimDetailsRow["project"].ToString();
@@ -214,6 +214,8 @@ namespace ElreDor.Timesheet
                         ddlExpenseType.SelectedIndex = ddlExpenseType.Items.IndexOf(expenseType);
                     }
                     string expenseLink = claimDetailsRow["receiptlink"].ToString();
+                    ListItem currencyItem = ddlCurrency.Items.FindByText(claimDetailsRow["Currency"].ToString());
+                    if (currencyItem != null) { ddlCurrency.ClearSelection(); currencyItem.Selected = true; }
 
                     if (claimDetailsRow["IsExpenseByOffice"] != DBNull.Value)
                     {
@@ -401,6 +403,12 @@ namespace ElreDor.Timesheet
                 bool? isexpensebyoffice = chkIsExpenseByOffice.Checked;
                 bool isAdmin = SessionState._User != null && SessionState._User.Exception;
                 string status = isAdmin ? "Pending" : "In Progress";
+                HttpPostedFile notPdf = fileUpload.PostedFiles.FirstOrDefault(f => Path.GetExtension(f.FileName).ToLower() != ".pdf");
+                if (notPdf != null)
+                {
+                    ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('Error uploading file: " + HttpUtility.JavaScriptStringEncode(notPdf.FileName) + ". Only PDF files are allowed.');", true);
+                    return;
+                }
                 long claimId = _ExpenseClaimClass.InsertOrUpdateExpenseClaim(null, empName, expenseName, projectName, expensedate, remarks, totalexpenseamount, empId, projectId, status, currency, mile, isexpensebyoffice);
                 if (fileUpload.HasFiles)
                 {
