@@ -1485,3 +1485,80 @@ INSERT INTO dbo.ZALREVIA_RatingQuestion (Name) VALUES (N'Communication');
 GO
 INSERT INTO dbo.ZALREVIA_WebsiteURL (EnvironmentType, Project, WebsiteURL) VALUES (N'Local', NULL, N'http://127.0.0.1:8080/');
 GO
+
+-- ===== User dashboard (tasks of 35-tasks, projects of 30-projects, timesheets of 40-timesheet) =====
+
+-- Working days of the last 7 days before today without any timesheet row of the user.
+CREATE PROCEDURE dbo.sp_UserDashboard_GetUsersWithoutTimesheet
+    @UserId BIGINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT d.MissingDate
+    FROM (SELECT CAST(DATEADD(DAY, -n.N, CAST(GETDATE() AS DATE)) AS DATE) AS MissingDate
+          FROM (SELECT 1 AS N UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5 UNION ALL SELECT 6 UNION ALL SELECT 7) n) d
+    WHERE DATENAME(WEEKDAY, d.MissingDate) NOT IN ('Saturday', 'Sunday')
+      AND NOT EXISTS (SELECT 1 FROM dbo.ZALREVIA_TimeSheet t WHERE t.User_Id = @UserId AND t.TimeSheetDate = d.MissingDate)
+    ORDER BY d.MissingDate;
+END
+GO
+
+CREATE PROCEDURE dbo.sp_UserDashboard_GetCountReport
+    @UserId BIGINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT COUNT(*) AS TotalCount,
+           ISNULL(SUM(CASE WHEN InternalStatus = 'Open' THEN 1 ELSE 0 END), 0) AS [Open],
+           ISNULL(SUM(CASE WHEN InternalStatus IN ('Completed', 'Closed') THEN 1 ELSE 0 END), 0) AS [Closed],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'Pending' THEN 1 ELSE 0 END), 0) AS [Pending],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'In Progress' THEN 1 ELSE 0 END), 0) AS [In Progress],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'On Hold' THEN 1 ELSE 0 END), 0) AS [On Hold]
+    FROM dbo.Zalrevia_TaskAssignment
+    WHERE UserID = @UserId;
+END
+GO
+
+CREATE PROCEDURE dbo.sp_UserDashboard_GetTaskCategoryDonut
+    @UserId BIGINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(TaskCategory, 'Other') AS Category, COUNT(*) AS [Count]
+    FROM dbo.Zalrevia_TaskAssignment
+    WHERE UserID = @UserId
+    GROUP BY ISNULL(TaskCategory, 'Other')
+    ORDER BY COUNT(*) DESC;
+END
+GO
+
+CREATE PROCEDURE dbo.sp_UserDashboard_GetClientTaskBar
+    @UserId BIGINT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT ISNULL(pm.Client, 'Other') AS ClientName, COUNT(*) AS TaskCount
+    FROM dbo.Zalrevia_TaskAssignment ta
+    LEFT JOIN dbo.Zalrevia_ProjectMaster pm ON pm.Project_id = ta.ProjectID
+    WHERE ta.UserID = @UserId
+    GROUP BY ISNULL(pm.Client, 'Other')
+    ORDER BY COUNT(*) DESC;
+END
+GO
+
+-- Clients and their entities as one list (Id, Name) for the expense claim's client list.
+CREATE PROCEDURE dbo.sp_GetAllClientsWithEntities
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT x.Id, x.Name
+    FROM (SELECT c.ClientID AS Id, LTRIM(RTRIM(ISNULL(c.FirstName, '') + N' ' + ISNULL(c.LastName, '') + N' ')) + ISNULL(c.BusinessName, N'') AS Name
+          FROM dbo.Zalrevia_Client c
+          WHERE ISNULL(c.IsDeleted, 0) = 0
+          UNION ALL
+          SELECT e.EntityID AS Id, LTRIM(RTRIM(ISNULL(e.FirstName, '') + N' ' + ISNULL(e.LastName, '') + N' ')) + ISNULL(e.BusinessName, N'') AS Name
+          FROM dbo.Zalrevia_Entity e
+          WHERE ISNULL(e.IsDeleted, 0) = 0) x
+    ORDER BY x.Name;
+END
+GO
