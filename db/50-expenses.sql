@@ -187,6 +187,30 @@ BEGIN
 END
 GO
 
+-- Projects of the claim form: every client and entity (Name shown and stored as the claim's Project,
+-- Id stored as Project_id). Only the expense claim form calls it.
+CREATE PROCEDURE dbo.sp_GetAllClientsWithEntities
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SELECT x.Id, x.Name
+    FROM (
+        SELECT CAST(c.ClientID AS NVARCHAR(20)) AS Id,
+               LTRIM(RTRIM(ISNULL(NULLIF(c.BusinessName, ''), ISNULL(c.FirstName, '') + ' ' + ISNULL(c.LastName, '')))) AS Name
+        FROM dbo.Zalrevia_Client c
+        WHERE c.IsDeleted = 0
+        UNION ALL
+        SELECT CAST(e.ClientID AS NVARCHAR(20)) + '-' + CAST(e.EntityID AS NVARCHAR(20)) AS Id,
+               LTRIM(RTRIM(ISNULL(NULLIF(e.BusinessName, ''), ISNULL(e.FirstName, '') + ' ' + ISNULL(e.LastName, '')))) AS Name
+        FROM dbo.Zalrevia_Entity e
+        INNER JOIN dbo.Zalrevia_Client c ON c.ClientID = e.ClientID AND c.IsDeleted = 0
+        WHERE e.IsDeleted = 0
+    ) x
+    WHERE x.Name <> ''
+    ORDER BY x.Name;
+END
+GO
+
 -- ===== Approver views =====
 
 -- One row per employee, half-month period and currency of the claims with @Status ('Approved' takes
@@ -452,4 +476,10 @@ GO
 IF NOT EXISTS (SELECT 1 FROM dbo.ZALREVIA_User WHERE Email_id = N'iqbal.isb@contoso-staff.example')
     INSERT INTO dbo.ZALREVIA_User (user_name, Email_id, Role, Preferred_name, JobTitle, BusinessAddress, Country, Manager, ManagerId, MinHrs, UserType, HiringDate, lastPromotionDate, Exception_Granted, IsEvaluator, Status)
     VALUES (N'Iqbal Islamabad', N'iqbal.isb@contoso-staff.example', N'User', N'Iqbal', N'Tax Associate', N'Islamabad', N'Pakistan', N'Mary Manager', 2, 8, 1, '2022-04-04', '2022-04-04', 0, 0, 1);
+GO
+
+-- The firm's own company in Islamabad: the only project the claim form offers Islamabad employees.
+IF NOT EXISTS (SELECT 1 FROM dbo.Zalrevia_Client WHERE BusinessName = N'BelsaFen Technologies Private Limited')
+    INSERT INTO dbo.Zalrevia_Client (Type, BusinessName, CompanyNickName, CCountry, ClientNameTimesheet)
+    VALUES (N'Entity', N'BelsaFen Technologies Private Limited', N'BelsaFen', N'Pakistan', N'BelsaFen Technologies');
 GO
