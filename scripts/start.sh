@@ -44,11 +44,15 @@ if [ -f "$ROOT/stubs/sqlserver/SqlServerStandIn.csproj" ] && ! (exec 3<>/dev/tcp
   wait_port 1433 "SQL Server stand-in" 300
 fi
 
-# The mail stand-in, with a self-signed certificate that Mono trusts.
+# The mail stand-in, with a certificate for localhost signed by a local CA that Mono trusts (Mono checks the
+# host name only against DNS names, so Web.config names the host "localhost").
 if [ ! -f "$RUN/smtp.crt" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" -addext "subjectAltName=IP:127.0.0.1,DNS:localhost" \
-    -keyout "$RUN/smtp.key" -out "$RUN/smtp.crt" 2>/dev/null
-  cp "$RUN/smtp.crt" /usr/local/share/ca-certificates/elredor-smtp.crt
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ElreDor local mail CA" -keyout "$RUN/smtp-ca.key" -out "$RUN/smtp-ca.crt" 2>/dev/null
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$RUN/smtp.key" -out "$RUN/smtp.csr" 2>/dev/null
+  printf "subjectAltName=DNS:localhost,IP:127.0.0.1\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n" >"$RUN/smtp.ext"
+  openssl x509 -req -in "$RUN/smtp.csr" -CA "$RUN/smtp-ca.crt" -CAkey "$RUN/smtp-ca.key" -CAcreateserial -days 3650 \
+    -extfile "$RUN/smtp.ext" -out "$RUN/smtp.crt" 2>/dev/null
+  cp "$RUN/smtp-ca.crt" /usr/local/share/ca-certificates/elredor-mail-ca.crt
   update-ca-certificates >/dev/null 2>&1
   cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1
 fi

@@ -34,6 +34,9 @@ def main():
     port = int(os.environ.get("SMTP_PORT", "2525"))
     context = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
     context.load_cert_chain(cert, key)
+    # Mono's TLS client offers only older signature algorithms, which OpenSSL 3's default level refuses.
+    context.set_ciphers("DEFAULT:@SECLEVEL=0")
+    context.minimum_version = ssl.TLSVersion.TLSv1
     # Mono's TLS client offers only signature algorithms that OpenSSL 3 refuses at its default level.
     context.set_ciphers("DEFAULT:@SECLEVEL=0")
     controller = Controller(SaveToFolder(folder), hostname="127.0.0.1", port=port, tls_context=context,
