@@ -15,5 +15,16 @@ namespace ElreDor.Tests
                 Assert.Contains("__VIEWSTATE", html);
             }
         }
+
+        [Fact]
+        public void SignInThroughTheMailedLinkReachesTheDashboard()
+        {
+            using (var site = new SiteClient())
+            {
+                site.SignIn();
+                Assert.Contains("/Dashboard/", site.Url);
+                Assert.Contains("Site Admin", site.Html);
+            }
+        }
     }
 }

@@ -103,6 +103,20 @@ namespace ElreDor.Tests
             return fields;
         }
 
+        public const string AdminEmail = "admin@elredor.example";
+
+        /// <summary>Signs in as a person does: the login form, then the link of the e-mailed secure login.</summary>
+        public string SignIn(string email = AdminEmail)
+        {
+            DateTime asked = DateTime.UtcNow;
+            Get("/Login.aspx");
+            PostBack("btnLogin", new Dictionary<string, string> { { "txtUsername", email } });
+            string mail = WaitForMail(email, asked);
+            var link = Regex.Match(mail.Replace("=\r\n", "").Replace("=3D", "="), "https?://[^\"'<> ]*SecureLogin\\.aspx\\?token=[0-9a-fA-F]+");
+            if (!link.Success) throw new InvalidOperationException("No sign-in link in the mail");
+            return Get(new Uri(link.Value).PathAndQuery);
+        }
+
         /// <summary>Waits for a new mail to the address in the mail stand-in's folder and returns its text.</summary>
         public static string WaitForMail(string to, DateTime after)
         {
