@@ -415,7 +415,7 @@ namespace ElreDor.UserProfile
             lbl.Text = string.IsNullOrWhiteSpace(questionText) ? "Not configured" : HttpUtility.HtmlEncode(questionText);
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static bool VerifyUserPassword(string password)
         {
             try
