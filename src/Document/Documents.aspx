@@ -12,7 +12,7 @@
                     <asp:Repeater ID="Repeater1" runat="server" OnItemCommand="Repeater1_ItemCommand">
                         <ItemTemplate>
                             <li class="nav-item">
-                                <asp:LinkButton ID="lnkFolder" runat="server" CommandName="SelectFolder" CommandArgument='<%# Container.DataItem %>' CssClass='<%# GetFolderCssClass(Container.DataItem) %>'><i class="fa fa-folder me-1"></i><%#: Container.DataItem %></asp:LinkButton>
+                                <asp:LinkButton ID="lnkFolder" runat="server" CommandName="SelectFolder" CommandArgument='<%# Container.DataItem %>' CssClass='<%# GetFolderCssClass(Container.DataItem) %>'><i class="fa fa-folder me-1"></i><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Container.DataItem)) %></asp:LinkButton>
                             </li>
                         </ItemTemplate>
                     </asp:Repeater>
@@ -25,7 +25,7 @@
                                     <div class="card-body text-center">
                                         <img id="imgPreview" runat="server" class="img-fluid mb-2" style="max-height:140px" alt="" />
                                         <i id="iconType" runat="server" class="fa fa-file-o fa-4x mb-2 d-block"></i>
-                                        <div class="small text-break"><%#: Eval("FileName") %></div>
+                                        <div class="small text-break"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("FileName"))) %></div>
                                     </div>
                                     <div class="card-footer d-flex justify-content-center gap-2">
                                         <%# GetQuickViewIcon(Eval("FilePath")) %>

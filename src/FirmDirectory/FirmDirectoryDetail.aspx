@@ -26,22 +26,22 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><%#: Eval("User_Name") %></td>
-                                <td><%#: Eval("Preferred_name") %></td>
-                                <td><%#: Eval("Email_Id") %></td>
-                                <td><%#: Eval("JobTitle") %></td>
-                                <td><%#: Eval("BusinessContact") %></td>
-                                <td><%#: Eval("MobileContact") %></td>
-                                <td><%#: Eval("BusinessAddress") %></td>
-                                <td><%#: Eval("Role") %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("User_Name"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Preferred_name"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Email_Id"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("JobTitle"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("BusinessContact"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("MobileContact"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("BusinessAddress"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Role"))) %></td>
                                 <td><%# IsLockedRow(Container.DataItem) ? "<span class='badge bg-danger'>Locked</span>" : "<span class='badge bg-success'>Active</span>" %></td>
                                 <td class="text-nowrap">
                                     <a href='FirmDirectory.aspx?User_Id=<%# Eval("User_Id") %>' class="btn btn-sm btn-outline-primary" title="Edit"><i class="fa fa-pencil"></i></a>
                                     <button type="button" class="btn btn-sm btn-outline-warning btn-lock" title='<%# IsLockedRow(Container.DataItem) ? "Unlock account" : "Lock account" %>'
-                                        data-user='<%#: Eval("Email_Id") %>' data-lock='<%# IsLockedRow(Container.DataItem) ? "false" : "true" %>'>
+                                        data-user='<%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Email_Id"))) %>' data-lock='<%# IsLockedRow(Container.DataItem) ? "false" : "true" %>'>
                                         <i class='<%# IsLockedRow(Container.DataItem) ? "fa fa-unlock" : "fa fa-lock" %>'></i></button>
                                     <button type="button" class="btn btn-sm btn-outline-info btn-reset" title="Reset security access"
-                                        data-id='<%# Eval("User_Id") %>' data-email='<%#: Eval("Email_Id") %>' data-name='<%#: Eval("User_Name") %>'><i class="fa fa-key"></i></button>
+                                        data-id='<%# Eval("User_Id") %>' data-email='<%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Email_Id"))) %>' data-name='<%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("User_Name"))) %>'><i class="fa fa-key"></i></button>
                                     <a href='DeactivateAndReassign.aspx?User_Id=<%# Eval("User_Id") %>' class="btn btn-sm btn-outline-danger" title="Deactivate and reassign"><i class="fa fa-user-times"></i></a>
                                 </td>
                             </tr>

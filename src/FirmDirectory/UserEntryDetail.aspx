@@ -15,11 +15,11 @@
                     <asp:Repeater ID="Repeater1" runat="server">
                         <ItemTemplate>
                             <tr>
-                                <td><%#: Eval("Name") %></td>
-                                <td><%#: Eval("Title") %></td>
-                                <td><%#: Eval("ZoomNumber") %></td>
-                                <td><%#: Eval("Location") %></td>
-                                <td><%#: Eval("Email_Id") %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Name"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Title"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("ZoomNumber"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Location"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Email_Id"))) %></td>
                                 <td><%# Eval("StartDate", "{0:MM/dd/yyyy}") %></td>
                                 <td><a href='UserEntry.aspx?User_Id=<%# Eval("ID") %>' class="btn btn-sm btn-outline-primary" title="Edit"><i class="fa fa-pencil"></i></a></td>
                             </tr>

@@ -61,14 +61,14 @@
                                 <ItemTemplate>
                                     <tr>
                                         <td><input type="checkbox" class="row-check" value='<%# Eval("DocumentID") %>' /></td>
-                                        <td><a href='/Marketing/Download.ashx?path=<%# HttpUtility.UrlEncode(Eval("FilePath").ToString()) %>&amp;mode=view' target="_blank"><%#: Eval("FileName") %></a></td>
-                                        <td class="small text-muted"><%#: Eval("FilePath") %></td>
-                                        <td><%#: Eval("ImageResolution") %></td>
-                                        <td><%#: Eval("UploadedBy") %></td>
+                                        <td><a href='/Marketing/Download.ashx?path=<%# HttpUtility.UrlEncode(Eval("FilePath").ToString()) %>&amp;mode=view' target="_blank"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("FileName"))) %></a></td>
+                                        <td class="small text-muted"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("FilePath"))) %></td>
+                                        <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("ImageResolution"))) %></td>
+                                        <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("UploadedBy"))) %></td>
                                         <td><%# Eval("UploadedDate", "{0:MM/dd/yyyy}") %></td>
                                         <td class="text-nowrap">
                                             <a class="btn btn-sm btn-outline-secondary" title="Download" href='/Marketing/Download.ashx?path=<%# HttpUtility.UrlEncode(Eval("FilePath").ToString()) %>'><i class="fa fa-download"></i></a>
-                                            <button type="button" class="btn btn-sm btn-outline-danger btn-delete-doc" title="Delete" data-id='<%# Eval("DocumentID") %>' data-path='<%#: Eval("FilePath") %>'><i class="fa fa-trash"></i></button>
+                                            <button type="button" class="btn btn-sm btn-outline-danger btn-delete-doc" title="Delete" data-id='<%# Eval("DocumentID") %>' data-path='<%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("FilePath"))) %>'><i class="fa fa-trash"></i></button>
                                         </td>
                                     </tr>
                                 </ItemTemplate>

@@ -26,13 +26,13 @@
                         <ItemTemplate>
                             <tr>
                                 <td><%# Eval("AuditId") %></td>
-                                <td><%#: Eval("TableName") %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("TableName"))) %></td>
                                 <td><%# Eval("RecordId") %></td>
-                                <td><%#: Eval("FieldName") %></td>
-                                <td class="text-break"><%#: Eval("OldValue") %></td>
-                                <td class="text-break"><%#: Eval("NewValue") %></td>
-                                <td><%#: Eval("ActionType") %></td>
-                                <td><%#: Eval("ActionBy") %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("FieldName"))) %></td>
+                                <td class="text-break"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("OldValue"))) %></td>
+                                <td class="text-break"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("NewValue"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("ActionType"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("ActionBy"))) %></td>
                                 <td><%# Eval("ActionTime", "{0:MM/dd/yyyy HH:mm:ss}") %></td>
                             </tr>
                         </ItemTemplate>

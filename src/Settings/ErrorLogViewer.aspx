@@ -25,9 +25,9 @@
                         <ItemTemplate>
                             <tr>
                                 <td><%# Eval("ErrorDate", "{0:MM/dd/yyyy HH:mm:ss}") %></td>
-                                <td><%#: Eval("UserName") %></td>
-                                <td class="text-break"><%#: Eval("ErrorMessage") %></td>
-                                <td><details><summary class="small">show</summary><pre class="small mb-0" style="white-space:pre-wrap"><%#: Eval("StackTrace") %></pre></details></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("UserName"))) %></td>
+                                <td class="text-break"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("ErrorMessage"))) %></td>
+                                <td><details><summary class="small">show</summary><pre class="small mb-0" style="white-space:pre-wrap"><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("StackTrace"))) %></pre></details></td>
                             </tr>
                         </ItemTemplate>
                     </asp:Repeater>

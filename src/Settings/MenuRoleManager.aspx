@@ -51,12 +51,12 @@
                     <asp:Repeater ID="rptMenus" runat="server" OnItemCommand="rptMenus_ItemCommand">
                         <ItemTemplate>
                             <tr>
-                                <td><%#: Eval("MenuId") %></td>
-                                <td><%#: Col(Container.DataItem, "ParentMenuId") %></td>
-                                <td><%#: Eval("MenuTitle") %></td>
-                                <td><%#: Col(Container.DataItem, "MenuUrl") %></td>
-                                <td><%#: Col(Container.DataItem, "SortOrder") %></td>
-                                <td><%#: Col(Container.DataItem, "IsActive") %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("MenuId"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Col(Container.DataItem, "ParentMenuId"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("MenuTitle"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Col(Container.DataItem, "MenuUrl"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Col(Container.DataItem, "SortOrder"))) %></td>
+                                <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Col(Container.DataItem, "IsActive"))) %></td>
                                 <td><asp:LinkButton ID="lnkEditMenu" runat="server" CommandName="EditMenu" CommandArgument='<%# Eval("MenuId") %>' CssClass="btn btn-sm btn-outline-primary"><i class="fa fa-pencil"></i></asp:LinkButton></td>
                             </tr>
                         </ItemTemplate>

@@ -6,9 +6,9 @@
             <asp:Repeater ID="Repeater1" runat="server">
                 <ItemTemplate>
                     <tr>
-                        <td><%#: Eval("User_Name") %></td>
-                        <td><%#: Eval("Email_Id") %></td>
-                        <td class="text-end"><button type="button" class="btn btn-sm btn-outline-success btn-reactivate" data-id='<%# Eval("User_Id") %>' data-name='<%#: Eval("User_Name") %>'><i class="fa fa-undo"></i> Reactivate</button></td>
+                        <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("User_Name"))) %></td>
+                        <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Email_Id"))) %></td>
+                        <td class="text-end"><button type="button" class="btn btn-sm btn-outline-success btn-reactivate" data-id='<%# Eval("User_Id") %>' data-name='<%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("User_Name"))) %>'><i class="fa fa-undo"></i> Reactivate</button></td>
                     </tr>
                 </ItemTemplate>
             </asp:Repeater>

@@ -10,8 +10,8 @@
                     <asp:Repeater ID="Repeater1" runat="server" OnItemDataBound="Repeater1_ItemDataBound">
                         <ItemTemplate>
                     <tr>
-                        <td><%#: Eval("User_Name") %></td>
-                        <td><%#: Eval("Email_Id") %></td>
+                        <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("User_Name"))) %></td>
+                        <td><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("Email_Id"))) %></td>
                         <td>
                             <asp:HiddenField ID="hfUserId" runat="server" Value='<%# Eval("User_Id") %>' />
                             <asp:HiddenField ID="hfUserEmail" runat="server" Value='<%# Eval("Email_Id") %>' />
