@@ -1,4 +1,5 @@
 <%@ Page Title="Expense Claim" Language="C#" AutoEventWireup="true" CodeBehind="ExpenseClaim.aspx.cs" Inherits="ElreDor.Timesheet.ExpenseClaim" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
+<%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <div class="container-fluid py-3" style="max-width: 900px;">
@@ -66,7 +67,7 @@
                     <asp:Label ID="lblExpenseRecipt" runat="server" AssociatedControlID="fileUpload" CssClass="form-label" Text="Receipts (PDF)"></asp:Label>
                     <asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional">
                         <ContentTemplate>
-                            <asp:FileUpload ID="fileUpload" runat="server" AllowMultiple="true" CssClass="form-control" accept=".pdf,application/pdf" />
+                            <stub:MultiFileUpload ID="fileUpload" runat="server" AllowMultiple="true" CssClass="form-control" accept=".pdf,application/pdf" />
                             <asp:RequiredFieldValidator ID="cvFileUpload" runat="server" ControlToValidate="fileUpload" ErrorMessage="Please upload at least one receipt." CssClass="text-danger small" Display="Dynamic" ValidationGroup="claim"></asp:RequiredFieldValidator>
                             <asp:Button ID="btnHiddenUpload" runat="server" CssClass="d-none" CausesValidation="false" />
                             <asp:ListView ID="lvUploadedFiles" runat="server">

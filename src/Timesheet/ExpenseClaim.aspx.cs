@@ -476,6 +476,7 @@ namespace ElreDor.Timesheet
             if (ddlEmployee.Items.FindByValue(userId) != null)
             {
                 ddlEmployee.SelectedValue = userId;
+                SessionState._User.OtherUser = Convert.ToInt32(userId);
                 return;
             }
 

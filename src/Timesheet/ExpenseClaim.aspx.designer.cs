@@ -46,7 +46,7 @@ namespace ElreDor.Timesheet
 
         protected global::System.Web.UI.UpdatePanel UpdatePanel1;
 
-        protected global::System.Web.UI.WebControls.FileUpload fileUpload;
+        protected global::ElreDor.Stubs.MultiFileUpload fileUpload;
 
         protected global::System.Web.UI.WebControls.RequiredFieldValidator cvFileUpload;
 
