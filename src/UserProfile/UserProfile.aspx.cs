@@ -310,7 +310,7 @@ namespace ElreDor.UserProfile
 
                 UserClass userClass2 = new UserClass();
                 userClass2.UpdateZALREVIA_FirmUsers(
-                    userId, position, businessContact, mobileContact, location, hiringDate, lastPromotionDate,
+                    userId, position, businessContact, mobileContact, location, null, null,
                     null, user_Name, emailId, null, minHrs, employmentTypeId, preferredName, joiningDate, lastPromoDate
                 );
 
