@@ -122,10 +122,14 @@ sealed partial class Gen
             case ConvertCall c: return EngineTypes.FromDataType(c.DataType);
             case TryCastCall c: return EngineTypes.FromDataType(c.DataType);
             case TryConvertCall c: return EngineTypes.FromDataType(c.DataType);
-            case SearchedCaseExpression sc: return sc.WhenClauses.Select(w => Guess(w.ThenExpression)).FirstOrDefault(t => t != null) ?? Guess(sc.ElseExpression);
-            case SimpleCaseExpression sc: return sc.WhenClauses.Select(w => Guess(w.ThenExpression)).FirstOrDefault(t => t != null) ?? Guess(sc.ElseExpression);
-            case IIfCall i: return Guess(i.ThenExpression) ?? Guess(i.ElseExpression);
-            case CoalesceExpression c: return c.Expressions.Select(Guess).FirstOrDefault(t => t != null);
+            case SearchedCaseExpression sc: return Branches(sc.WhenClauses.Select(w => w.ThenExpression).Append(sc.ElseExpression));
+            case SimpleCaseExpression sc: return Branches(sc.WhenClauses.Select(w => w.ThenExpression).Append(sc.ElseExpression));
+            case IIfCall i: return Branches(new[] { i.ThenExpression, i.ElseExpression });
+            case CoalesceExpression c:
+                {
+                    var t0 = Guess(c.Expressions[0]);
+                    return t0 != null && EngineTypes.IsString(t0.Kind) ? t0 : Branches(c.Expressions);
+                }
             case NullIfExpression n: return Guess(n.FirstExpression);
             case ColumnReferenceExpression cr when cr.ColumnType == Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular:
                 {
@@ -143,15 +147,19 @@ sealed partial class Gen
             case BinaryExpression be:
                 {
                     var l = Guess(be.FirstExpression); var r = Guess(be.SecondExpression);
-                    if (l != null && EngineTypes.IsString(l.Kind)) return l;
-                    if (r != null && EngineTypes.IsString(r.Kind)) return r;
-                    return l ?? r;
+                    bool ls = l != null && EngineTypes.IsString(l.Kind), rs = r != null && EngineTypes.IsString(r.Kind);
+                    // a number and a string add as numbers (see Expr)
+                    if (ls && r != null && IsNumeric(r.Kind)) return r;
+                    if (rs && l != null && IsNumeric(l.Kind)) return l;
+                    if (ls) return l;
+                    if (rs) return r;
+                    return Higher(l, r);
                 }
             case FunctionCall f:
                 {
                     switch (f.FunctionName.Value.ToLowerInvariant())
                     {
-                        case "isnull": return Guess(f.Parameters.FirstOrDefault());
+                        case "isnull": return Guess(f.Parameters.FirstOrDefault()) ?? Guess(f.Parameters.Skip(1).FirstOrDefault());
                         case "count": return EngineTypes.Make(SqlKind.Int);
                         case "len": case "charindex": case "datediff": case "datepart": case "year": case "month": case "day": return EngineTypes.Make(SqlKind.Int);
                         case "sum": case "min": case "max": return Guess(f.Parameters.FirstOrDefault());
@@ -286,6 +294,27 @@ sealed partial class Gen
         throw new TranslateError("expression not supported: " + e.GetType().Name);
     }
 
+    /// <summary>SQL Server's data type precedence: the type of a CASE, COALESCE or arithmetic result.</summary>
+    static int Rank(SqlKind k) => k switch
+    {
+        SqlKind.DateTimeOffset => 30, SqlKind.DateTime2 => 29, SqlKind.DateTime => 28, SqlKind.SmallDateTime => 27, SqlKind.Date => 26, SqlKind.Time => 25,
+        SqlKind.Float => 24, SqlKind.Real => 23, SqlKind.Decimal => 22, SqlKind.Money => 21, SqlKind.BigInt => 20, SqlKind.Int => 19,
+        SqlKind.SmallInt => 18, SqlKind.TinyInt => 17, SqlKind.Bit => 16, SqlKind.NText => 15, SqlKind.Text => 14, SqlKind.Image => 13,
+        SqlKind.UniqueIdentifier => 12, SqlKind.NVarChar => 11, SqlKind.NChar => 10, SqlKind.VarChar => 9, SqlKind.Char => 8, SqlKind.VarBinary => 7, SqlKind.Binary => 6,
+        _ => 0,
+    };
+
+    static ColumnType? Higher(ColumnType? a, ColumnType? b) => a == null ? b : b == null ? a : Rank(b.Kind) > Rank(a.Kind) ? b : a;
+
+    ColumnType? Branches(IEnumerable<ScalarExpression?> branches)
+    {
+        var list = branches.ToList();
+        if (CaseIsBit(list)) return EngineTypes.Make(SqlKind.Bit);
+        ColumnType? r = null;
+        foreach (var b in list) r = Higher(r, Guess(b));
+        return r;
+    }
+
     static bool IsNumeric(SqlKind k) => k is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int or SqlKind.BigInt or SqlKind.Decimal or SqlKind.Money or SqlKind.Float or SqlKind.Real;
 
     bool CaseIsBit(IEnumerable<ScalarExpression?> branches)
@@ -344,9 +373,12 @@ sealed partial class Gen
         {
             string? from = qs.FromClause != null ? string.Join(", ", qs.FromClause.TableReferences.Select(TableRef)) : null;
             var parts = new List<string>();
+            // without TYPE the text comes back XML-escaped
+            bool escape = qs.ForClause is XmlForClause xf && !xf.Options.Any(o => o.OptionKind == XmlForClauseOptions.Type);
             foreach (var e in qs.SelectElements)
             {
-                if (e is SelectScalarExpression se) parts.Add("COALESCE(CAST(" + Expr(se.Expression) + " AS text), '')");
+                if (e is SelectScalarExpression se && escape) parts.Add("replace(replace(replace(COALESCE(CAST(" + Expr(se.Expression) + " AS text), ''), '&', '&amp;'), '<', '&lt;'), '>', '&gt;')");
+                else if (e is SelectScalarExpression se2) parts.Add("COALESCE(CAST(" + Expr(se2.Expression) + " AS text), '')");
                 else throw new TranslateError("FOR XML PATH with * not supported");
             }
             var item = string.Join(" || ", parts);
@@ -366,6 +398,7 @@ sealed partial class Gen
     {
         if (c.ColumnType == Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Wildcard) return "*";
         if (c.MultiPartIdentifier == null) throw new TranslateError("column not supported: " + c.ColumnType);
+        if (ColumnSql != null && ColumnSql.TryGetValue(c, out var hooked)) return hooked;
         var ids = c.MultiPartIdentifier.Identifiers;
         var col = ids[^1].Value;
         if (ids.Count == 1)
@@ -392,6 +425,7 @@ sealed partial class Gen
     string Cast(ScalarExpression arg, DataTypeReference dt, ScalarExpression? style, bool tryCast)
     {
         var t = EngineTypes.FromDataType(dt);
+        if (EngineTypes.IsString(t.Kind) && dt is SqlDataTypeReference { Parameters.Count: 0 } && t.Length > 0) t.Length = 30; // CAST(x AS varchar) is varchar(30)
         var x = Expr(arg);
         var src = Guess(arg);
         int? st = style is IntegerLiteral il ? int.Parse(il.Value) : null;
@@ -679,7 +713,7 @@ sealed partial class Gen
             case "patindex":
                 return "coalesce(nullif(position(lower(replace(replace(" + Txt(a[0]) + ", '%', ''), '_', '')) in lower(" + Txt(a[1]) + ")), 0), 0)";
             case "replace":
-                return "replace(" + Txt(a[0]) + ", " + Txt(a[1]) + ", " + Txt(a[2]) + ")::citext";
+                return "tsql_replace(" + Txt(a[0]) + ", " + Txt(a[1]) + ", " + Txt(a[2]) + ")";
             case "replicate": return "repeat(" + Txt(a[0]) + ", " + Expr(a[1]) + ")::citext";
             case "space": return "repeat(' ', " + Expr(a[0]) + ")::citext";
             case "reverse": return "reverse(" + Txt(a[0]) + ")::citext";

@@ -626,11 +626,35 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
         {
             return ExecInner(s, f, source);
         }
+        catch (TSqlError e) when (e.Number == 208 && WrittenName(s, e.Message) is { } msg)
+        {
+            throw new TSqlError(208, msg, e.Severity, e.State) { Procedure = e.Procedure, Line = e.Line <= 1 && s.StartLine > 0 && e.Procedure == null ? s.StartLine : e.Line };
+        }
         catch (TSqlError e)
         {
             if (e.Line <= 1 && s.StartLine > 0 && e.Procedure == null) e.Line = s.StartLine;
             throw;
         }
+    }
+
+    /// <summary>"Invalid object name": the name as the statement writes it (PostgreSQL reports it lower-case).</summary>
+    static string? WrittenName(TSqlStatement s, string message)
+    {
+        var m = System.Text.RegularExpressions.Regex.Match(message, "^Invalid object name '(.*)'\\.$");
+        var toks = s.ScriptTokenStream;
+        if (!m.Success || toks == null) return null;
+        for (int i = s.FirstTokenIndex; i <= s.LastTokenIndex && i < toks.Count; i++)
+        {
+            var t = toks[i];
+            if (t.TokenType is not (TSqlTokenType.Identifier or TSqlTokenType.QuotedIdentifier)) continue;
+            if (!string.Equals(t.Text.Trim('[', ']', '"'), m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) continue;
+            var name = t.Text.Trim('[', ']', '"');
+            if (i >= 2 && toks[i - 1].TokenType == TSqlTokenType.Dot && toks[i - 2].TokenType is TSqlTokenType.Identifier or TSqlTokenType.QuotedIdentifier)
+                name = toks[i - 2].Text.Trim('[', ']', '"') + "." + name;
+            var msg = $"Invalid object name '{name}'.";
+            return msg == message ? null : msg;
+        }
+        return null;
     }
 
     Flow ExecInner(TSqlStatement s, Frame f, string? source)
@@ -883,6 +907,11 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
     void ExecSelect(SelectStatement sel, Frame f)
     {
         var p = Translate(sel, f);
+        if (p.Assign != null && sel.QueryExpression is QuerySpecification aqs && SelfAssigned(aqs, p.Assign) is { } refs)
+        {
+            AssignRows(aqs, refs, p.Assign, f);
+            return;
+        }
         if (p.Assign != null)
         {
             var row = Run(p, f, cmd =>
@@ -918,6 +947,85 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
         });
         results.Add(rs);
         rowCount = rs.Rows.Count; // the front sends the SELECT's own DONE with its count
+    }
+
+    /// <summary>SELECT @s = @s + col FROM ...: the column references of the assignments when a variable
+    /// assigned reads itself (row by row, as SQL Server does); null when one row's values do.</summary>
+    static List<ColumnReferenceExpression>? SelfAssigned(QuerySpecification qs, List<string> assign)
+    {
+        if (qs.FromClause == null || qs.GroupByClause != null) return null;
+        var v = new AssignVisitor();
+        foreach (var e in qs.SelectElements) ((SelectSetVariable)e).Expression.Accept(v);
+        if (v.Other || !v.Vars.Any(assign.Contains)) return null;
+        return v.Columns;
+    }
+
+    sealed class AssignVisitor : TSqlFragmentVisitor
+    {
+        public readonly List<ColumnReferenceExpression> Columns = new();
+        public readonly List<string> Vars = new();
+        public bool Other; // an aggregate or a subquery: not row by row
+        public override void Visit(ColumnReferenceExpression node) { if (node.ColumnType == Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular) Columns.Add(node); }
+        public override void Visit(VariableReference node) => Vars.Add(node.Name.ToLowerInvariant());
+        public override void Visit(ScalarSubquery node) => Other = true;
+        public override void Visit(FunctionCall node)
+        {
+            if (node.OverClause == null && node.FunctionName.Value.ToLowerInvariant() is "count" or "count_big" or "sum" or "avg" or "min" or "max" or "string_agg") Other = true;
+        }
+    }
+
+    void AssignRows(QuerySpecification qs, List<ColumnReferenceExpression> refs, List<string> assign, Frame f)
+    {
+        // the rows' values of the columns that the assignments name, in the query's order
+        var src = db.Expressions.GetOrAdd(qs, _ =>
+        {
+            try
+            {
+                var q = new QuerySpecification { FromClause = qs.FromClause, WhereClause = qs.WhereClause, OrderByClause = qs.OrderByClause, TopRowFilter = qs.TopRowFilter, UniqueRowFilter = qs.UniqueRowFilter };
+                for (int i = 0; i < refs.Count; i++)
+                    q.SelectElements.Add(new SelectScalarExpression { Expression = refs[i], ColumnName = new IdentifierOrValueExpression { Identifier = new Identifier { Value = "__c" + i } } });
+                if (refs.Count == 0) q.SelectElements.Add(new SelectScalarExpression { Expression = new IntegerLiteral { Value = "1" } });
+                var g = new Gen(cat, n => VarType(f, n));
+                var sql = g.Query(q);
+                return new PgStatement { Sql = sql, Vars = g.Vars, HasTableVars = g.HasTableVars, Aliases = g.Aliases };
+            }
+            catch (TranslateError te) { throw new TSqlError(50000, "stand-in: cannot translate: " + te.Message + " in: " + Text(qs)); }
+        });
+        var rs = Run(src, f, cmd =>
+        {
+            using var r = cmd.ExecuteReader();
+            return ReadResult(r, src, false, out _);
+        });
+        var names = refs.Select((_, i) => "@__c" + i).ToList();
+        for (int i = 0; i < refs.Count; i++) f.Vars[names[i]] = new Var { Type = rs.Columns[i].Type };
+        try
+        {
+            var sets = qs.SelectElements.Cast<SelectSetVariable>().Select(sv => db.Expressions.GetOrAdd(sv, _ =>
+            {
+                try
+                {
+                    var g = new Gen(cat, n => VarType(f, n)) { ColumnSql = new() };
+                    for (int i = 0; i < refs.Count; i++) g.ColumnSql[refs[i]] = g.Var(names[i]);
+                    return new PgStatement { Sql = "SELECT " + g.Expr(sv.Expression), Vars = g.Vars, HasTableVars = g.HasTableVars };
+                }
+                catch (TranslateError te) { throw new TSqlError(50000, "stand-in: cannot translate: " + te.Message + " in: " + Text(sv)); }
+            })).ToList();
+            foreach (var row in rs.Rows)
+            {
+                for (int i = 0; i < refs.Count; i++) f.Vars[names[i]].Value = row[i];
+                for (int k = 0; k < sets.Count; k++)
+                {
+                    var value = Run(sets[k], f, cmd =>
+                    {
+                        using var r = cmd.ExecuteReader();
+                        return r.Read() && !r.IsDBNull(0) ? FromPg(r.GetValue(0), PgColumnType(r.GetDataTypeName(0), "")) : null;
+                    });
+                    SetVar(f, assign[k], value);
+                }
+            }
+        }
+        finally { foreach (var n in names) f.Vars.Remove(n); }
+        rowCount = rs.Rows.Count;
     }
 
     void ExecDml(DataModificationStatement s, Frame f)

@@ -63,6 +63,14 @@ CREATE OR REPLACE FUNCTION tsql_i_eq_b(integer, boolean) RETURNS boolean LANGUAG
 CREATE OR REPLACE FUNCTION tsql_i_ne_b(integer, boolean) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT ($1 <> 0) <> $2';
 CREATE OR REPLACE FUNCTION tsql_strcat(text, text) RETURNS citext LANGUAGE sql IMMUTABLE STRICT AS 'SELECT ($1 || $2)::citext';
 CREATE OR REPLACE FUNCTION tsql_strcat(citext, citext) RETURNS citext LANGUAGE sql IMMUTABLE STRICT AS 'SELECT ($1::text || $2::text)::citext';
+CREATE OR REPLACE FUNCTION tsql_time_ts(time) RETURNS timestamp LANGUAGE sql IMMUTABLE STRICT AS 'SELECT DATE ''1900-01-01'' + $1';
+DO $d$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = 'time'::regtype AND casttarget = 'timestamp'::regtype) THEN
+    CREATE CAST (time AS timestamp) WITH FUNCTION tsql_time_ts(time) AS ASSIGNMENT;
+  END IF;
+END $d$;
+CREATE OR REPLACE FUNCTION tsql_replace(s text, f text, r text) RETURNS citext LANGUAGE sql IMMUTABLE STRICT AS $f$
+SELECT (CASE WHEN f = '' THEN s ELSE regexp_replace(s, regexp_replace(f, '([^[:alnum:] ])', '\\\1', 'g'), replace(r, '\', '\\'), 'gi') END)::citext $f$;
 CREATE OR REPLACE FUNCTION tsql_ts_add_n(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT $1 + $2 * interval ''1 day''';
 CREATE OR REPLACE FUNCTION tsql_ts_sub_n(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT $1 - $2 * interval ''1 day''';
 DO $d$ BEGIN

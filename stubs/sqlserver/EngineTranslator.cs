@@ -38,6 +38,8 @@ sealed partial class Gen
     public HashSet<string> Aliases = new();
     /// <summary>Renders a variable differently (function bodies: PL/pgSQL names; inlined functions: arguments).</summary>
     public Func<string, string?>? VarSql;
+    /// <summary>Renders given column references differently (SELECT @s = @s + col row by row: the row's values).</summary>
+    public Dictionary<ColumnReferenceExpression, string>? ColumnSql;
     int depth; // 0 = the statement's outermost select list
     readonly Dictionary<string, string> aliasTables = new(); // alias or table name (lower) → table name
     Dictionary<string, string>? qualifyCols; // unqualified column (lower) → qualifier, for UPDATE/DELETE ... FROM
