@@ -41,11 +41,11 @@
                 </div>
                 <div class="col-md-6" id="mileDiv" runat="server">
                     <asp:Label ID="lblMile" runat="server" AssociatedControlID="txtMile" CssClass="form-label" Text="Miles"></asp:Label>
-                    <asp:TextBox ID="txtMile" runat="server" CssClass="form-control" TextMode="Number" step="0.01" min="0"></asp:TextBox>
+                    <stub:Html5TextBox ID="txtMile" runat="server" CssClass="form-control" TextMode="Number" step="0.01" min="0"></stub:Html5TextBox>
                 </div>
                 <div class="col-md-6">
                     <asp:Label ID="lblDate" runat="server" AssociatedControlID="TxtDate" CssClass="form-label" Text="Date"></asp:Label>
-                    <asp:TextBox ID="TxtDate" runat="server" CssClass="form-control" TextMode="Date"></asp:TextBox>
+                    <stub:Html5TextBox ID="TxtDate" runat="server" CssClass="form-control" TextMode="Date"></stub:Html5TextBox>
                     <asp:RequiredFieldValidator ID="rfvDate" runat="server" ControlToValidate="TxtDate" ErrorMessage="Please enter the date." CssClass="text-danger small" Display="Dynamic" ValidationGroup="claim"></asp:RequiredFieldValidator>
                 </div>
                 <div class="col-md-6">

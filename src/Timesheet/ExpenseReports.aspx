@@ -1,4 +1,5 @@
 <%@ Page Title="Expense Reports" Language="C#" AutoEventWireup="true" CodeBehind="ExpenseReports.aspx.cs" Inherits="ElreDor.Timesheet.ExpenseReports" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
+<%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <div class="container-fluid py-3">
@@ -33,9 +34,9 @@
                 </div>
                 <div class="col-md-2">
                     <label class="form-label small" for="txtFromDate">From</label>
-                    <asp:TextBox ID="txtFromDate" runat="server" TextMode="Date" CssClass="form-control form-control-sm"></asp:TextBox>
+                    <stub:Html5TextBox ID="txtFromDate" runat="server" TextMode="Date" CssClass="form-control form-control-sm"></stub:Html5TextBox>
                     <label class="form-label small mt-1" for="txtToDate">To</label>
-                    <asp:TextBox ID="txtToDate" runat="server" TextMode="Date" CssClass="form-control form-control-sm"></asp:TextBox>
+                    <stub:Html5TextBox ID="txtToDate" runat="server" TextMode="Date" CssClass="form-control form-control-sm"></stub:Html5TextBox>
                 </div>
             </div>
             <div class="mt-2 d-flex gap-2">
