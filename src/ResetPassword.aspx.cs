@@ -311,6 +311,7 @@ namespace ElreDor
             {
                 string storedUserName = Convert.ToString(dt.Rows[0]["UserName"]);
                 username = storedUserName;
+                email = Convert.ToString(dt.Rows[0]["Email"]);
             }
             string ipAddress = Classes.GenericHelper.GetClientIpAddress();
             string userAgent = HttpContext.Current.Request.UserAgent;
