@@ -66,7 +66,7 @@
                         <asp:Button ID="WorkDays" runat="server" Text="Working days" CssClass="btn btn-outline-secondary btn-sm" OnClick="WorkDays_Click" />
                         <asp:CheckBox ID="chkTodayEntry" runat="server" CssClass="d-none" />
                         <asp:Button ID="TodayEntry" runat="server" Text="Today" CssClass="btn btn-outline-secondary btn-sm" OnClick="TodayEntry_Click" />
-                        <asp:Button ID="btnCurrentPeriod" runat="server" Text="Current period" CssClass="btn btn-outline-secondary btn-sm" OnClick="btnCurrentPeriod_Click" />
+                        <asp:Button ID="btnCurrentPeriod" runat="server" Text="All days" CssClass="btn btn-outline-secondary btn-sm" OnClick="btnCurrentPeriod_Click" />
                         <asp:Button ID="btnPrevious" runat="server" Text="&laquo; Previous" CssClass="btn btn-outline-primary btn-sm" OnClick="btnPrevious_Click" />
                         <asp:Label ID="lblDateRange" runat="server" CssClass="fw-bold"></asp:Label>
                         <asp:Label ID="lblDateRangeActual" runat="server" CssClass="d-none"></asp:Label>
@@ -257,10 +257,12 @@
                 swStart = Date.now() - window.elapsedMillisecondsFromServer; swTimer = setInterval(swRender, 1000);
             }
         }
+        // Mono indents the (empty) text of the hidden description textareas: drop that whitespace.
+        function trimDescriptions() { $('textarea[id^=txtDesc_]').each(function () { this.value = $.trim(this.value); }); }
         $(function () {
-            initializeSelect2InTable(); makeTimesheetTableResponsive(); stopwatchInit();
+            trimDescriptions(); initializeSelect2InTable(); makeTimesheetTableResponsive(); stopwatchInit();
             if (window.Sys && Sys.WebForms) {
-                Sys.WebForms.PageRequestManager.getInstance().add_endRequest(function () { initializeSelect2InTable(); makeTimesheetTableResponsive(); if (typeof hidePageLoader === 'function') hidePageLoader(); });
+                Sys.WebForms.PageRequestManager.getInstance().add_endRequest(function () { trimDescriptions(); initializeSelect2InTable(); makeTimesheetTableResponsive(); if (typeof hidePageLoader === 'function') hidePageLoader(); });
             }
         });
     </script>

@@ -553,7 +553,7 @@ namespace ElreDor.Timesheet
                 var txtHour = new TextBox
                 {
                     ID = $"txtDay_{rowIndex}_{date:MMdd}",
-                    TextMode = TextBoxMode.Number
+                    TextMode = TextBoxMode.SingleLine // Mono renders neither type nor value for Number
                 };
                 txtHour.Attributes["step"] = "0.01";
                 txtHour.Attributes["min"] = "0";
