@@ -153,13 +153,13 @@ sealed partial class Gen
                     if (rs && l != null && IsNumeric(l.Kind)) return l;
                     if (ls) return l;
                     if (rs) return r;
-                    return Higher(l, r);
+                    return l == null || r == null ? null : Higher(l, r);
                 }
             case FunctionCall f:
                 {
                     switch (f.FunctionName.Value.ToLowerInvariant())
                     {
-                        case "isnull": return Guess(f.Parameters.FirstOrDefault()) ?? Guess(f.Parameters.Skip(1).FirstOrDefault());
+                        case "isnull": return f.Parameters.FirstOrDefault() is NullLiteral ? Guess(f.Parameters.Skip(1).FirstOrDefault()) : Guess(f.Parameters.FirstOrDefault());
                         case "count": return EngineTypes.Make(SqlKind.Int);
                         case "len": case "charindex": case "datediff": case "datepart": case "year": case "month": case "day": return EngineTypes.Make(SqlKind.Int);
                         case "sum": case "min": case "max": return Guess(f.Parameters.FirstOrDefault());
@@ -311,7 +311,13 @@ sealed partial class Gen
         var list = branches.ToList();
         if (CaseIsBit(list)) return EngineTypes.Make(SqlKind.Bit);
         ColumnType? r = null;
-        foreach (var b in list) r = Higher(r, Guess(b));
+        foreach (var b in list)
+        {
+            if (b == null || b is NullLiteral) continue;
+            var t = Guess(b);
+            if (t == null) return null; // a branch of unknown type: the literals of the others don't decide
+            r = Higher(r, t);
+        }
         return r;
     }
 
