@@ -298,7 +298,7 @@ namespace ElreDor.FirmDirectory
             TextBox txtDeadline = e.Item.FindControl("txtDeadline") as TextBox;
             if (txtDeadline != null)
             {
-                DataRow row = e.Item.DataItem as DataRow;
+                DataRow row = (e.Item.DataItem as DataRowView)?.Row;
                 if (row != null)
                 {
                     txtDeadline.Attributes["aria-label"] = "Deadline for task " + Value(row, "ID");
