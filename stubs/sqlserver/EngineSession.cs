@@ -94,6 +94,7 @@ sealed partial class Session : ISession
         catch (TSqlError e) { results.Add(ToError(e, f)); }
         catch (Exception e) { results.Add(new ErrorResult { Number = 50000, Message = "stand-in: " + e.Message }); }
         finally { EndFrame(f); }
+        LogErrors(sql);
         return results;
     }
 
@@ -129,6 +130,7 @@ sealed partial class Session : ISession
         }
         catch (TSqlError e) { results.Add(ToError(e, f)); }
         catch (Exception e) { results.Add(new ErrorResult { Number = 50000, Message = "stand-in: " + e.Message, Procedure = proc.Name }); }
+        LogErrors("EXEC " + proc.Name);
         return results;
     }
 
@@ -159,6 +161,17 @@ sealed partial class Session : ISession
     }
 
     // ---------------------------------------------------------------- errors
+
+    /// <summary>Errors sent to a client go to the log too (not while loading db/: that reports its own).</summary>
+    void LogErrors(string what)
+    {
+        if (loading) return;
+        foreach (var e in results.OfType<ErrorResult>())
+        {
+            var w = System.Text.RegularExpressions.Regex.Replace(what, @"\s+", " ").Trim();
+            Console.Error.WriteLine($"standin: error {e.Number} {(e.Procedure.Length > 0 ? "in " + e.Procedure + " " : "")}line {e.Line}: {e.Message} -- {(w.Length > 300 ? w.Substring(0, 300) + "..." : w)}");
+        }
+    }
 
     ErrorResult ToError(TSqlError e, Frame f) => new()
     {
