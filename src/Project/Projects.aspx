@@ -44,6 +44,6 @@
     <script src="/lib/datatables.net/js/dataTables.min.js"></script>
     <script src="/lib/datatables.net-bs5/js/dataTables.bootstrap5.min.js"></script>
     <script>
-        $(function () { if ($('#projectsTable tbody tr').length) { $('#projectsTable').DataTable({ order: [[0, 'desc']], pageLength: 25 }); } });
+        $(function () { if ($('#projectsTable tbody tr').length) { $('#projectsTable').DataTable({ order: [[0, 'desc']], pageLength: 25 }); } hidePageLoader(); });
     </script>
 </asp:Content>
