@@ -96,7 +96,7 @@
                         </div>
                         <div class="col-md-4">
                             <label class="form-label">Email</label>
-                            <asp:TextBox ID="txtEmail" runat="server" CssClass="form-control" TextMode="Email"></asp:TextBox>
+                            <asp:TextBox ID="txtEmail" runat="server" CssClass="form-control"></asp:TextBox>
                             <asp:RegularExpressionValidator ID="revEmail" runat="server" ControlToValidate="txtEmail" ValidationExpression="^[^@\s]+@[^@\s]+\.[^@\s]+$" ErrorMessage="Enter a valid email." Display="Dynamic" CssClass="text-danger small" ValidationGroup="Details" />
                         </div>
                         <div class="col-md-4">
