@@ -26,7 +26,7 @@
                 <asp:RadioButton ID="rbMidYear" runat="server" GroupName="ReviewPeriod" Text="Mid Year" CssClass="me-3" />
                 <asp:RadioButton ID="rbYearEnd" runat="server" GroupName="ReviewPeriod" Text="Year End" />
                 <asp:CustomValidator ID="cvReviewPeriod" runat="server" ClientValidationFunction="validateReviewPeriod" ValidationGroup="View2Group"
-                    ErrorMessage="Please select a review period." CssClass="text-danger d-block" Display="Dynamic" />
+                    ErrorMessage="Please select a review period." CssClass="text-danger" Display="Dynamic" />
             </div>
             <div class="col-md-4">
                 <asp:Label ID="lblFullTimeHireDate" runat="server" Text="Full-time hire date" CssClass="form-label" AssociatedControlID="txtFullTimeHireDate" />
@@ -202,11 +202,11 @@
     </div>
 
     <div class="d-flex gap-2 mb-4">
-        <div id="btnManagerdiv" runat="server">
+        <div id="btnManagerdiv" runat="server" visible="false">
             <asp:Button ID="btnManagerSave" runat="server" Text="Save" CssClass="btn btn-secondary" CommandArgument="Save" CausesValidation="false" OnClick="btnManager_Click" />
             <asp:Button ID="btnManager" runat="server" Text="Submit" CssClass="btn btn-primary" CommandArgument="Submitted" CausesValidation="true" OnClick="btnManager_Click" />
         </div>
-        <div id="btnHRdiv" runat="server">
+        <div id="btnHRdiv" runat="server" visible="false">
             <asp:Button ID="btnHr" runat="server" Text="Forward to line manager" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnHr_Click" />
         </div>
         <div id="btndiv" runat="server">

@@ -2521,7 +2521,7 @@ rptQuestions.DataBind();
                                         evId,
                                         empRatingValue,
                                         ratingText,
-                                        engagementsText);
+                                        txtEmpNote?.Text);
                                 }
 
                             countQuestion = 1;
