@@ -132,6 +132,7 @@
                 data: JSON.stringify(data), contentType: 'application/json; charset=utf-8', dataType: 'json' });
         }
         function tsEmployeeId() { return $('#ddlEmployee').val() || $('#hfUserId').val(); }
+        function tsEmployeeName() { return $('#ddlEmployee option:selected').text() || $('#EmployeeID').text(); }
         function tsDateOf(input) {
             // ids: txtDay_{row}_{MMdd}; the year comes from the period start (periods never cross a year)
             var parts = input.id.split('_'); var mmdd = parts[2];
@@ -147,7 +148,7 @@
             var hours = parseFloat(input.value || '0');
             if (isNaN(hours) || hours < 0 || hours > 24) { toastr.error('Hours must be between 0 and 24.'); return; }
             var desc = $('#' + input.id.replace('txtDay_', 'txtDesc_')).val() || '';
-            tsPageMethod('SaveHoursAjax', { employeeId: tsEmployeeId(), employeeName: $('#EmployeeID').text(), client: client, task: task,
+            tsPageMethod('SaveHoursAjax', { employeeId: tsEmployeeId(), employeeName: tsEmployeeName(), client: client, task: task,
                 date: tsDateOf(input), hours: hours, description: desc })
                 .done(function () { recalcTotals(); toastr.success('Saved'); })
                 .fail(function () { toastr.error('Could not save.'); });
@@ -175,7 +176,7 @@
             var client = $('#ddlClient_' + row).val(), task = $('#ddlTask_' + row).val();
             if (!client || !task) { toastr.error('Please select client and task first.'); return; }
             $('#' + currentDesc.desc).val($('#modalDesc').val()); $('#' + currentDesc.from).val($('#modalFrom').val()); $('#' + currentDesc.to).val($('#modalTo').val());
-            tsPageMethod('SaveDescAjax', { userId: tsEmployeeId(), userName: $('#EmployeeID').text(), client: client, task: task, date: tsDateOf(hourInput),
+            tsPageMethod('SaveDescAjax', { userId: tsEmployeeId(), userName: tsEmployeeName(), client: client, task: task, date: tsDateOf(hourInput),
                 description: $('#modalDesc').val(), fromTime: $('#modalFrom').val(), toTime: $('#modalTo').val(), duration: hourInput.value || '0' })
                 .done(function () { toastr.success('Description saved'); bootstrap.Modal.getInstance(document.getElementById('descModal')).hide(); })
                 .fail(function () { toastr.error('Could not save the description.'); });

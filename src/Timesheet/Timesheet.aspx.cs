@@ -1169,8 +1169,8 @@ namespace ElreDor.Timesheet
                     {
                         double existinghours1 = Convert.ToDouble(existingHours.Value) + totalHours;
                         _timeSheetClass.UpdateTimesheetHours(SessionState._User.UserId, 
-                            ddlClient1.SelectedItem.Text, 
-                            "Project 2025", ddlTask1.SelectedItem.Text, 
+                            ddlClient1.SelectedItem.Value, 
+                            "Project 2025", ddlTask1.SelectedItem.Value, 
                             DateTime.Today, 
                             (decimal)existinghours1, 
                             SessionState._User.UserId);
