@@ -69,6 +69,23 @@ DO $d$ BEGIN
     CREATE CAST (time AS timestamp) WITH FUNCTION tsql_time_ts(time) AS ASSIGNMENT;
   END IF;
 END $d$;
+CREATE OR REPLACE FUNCTION tsql_int_ts(integer) RETURNS timestamp LANGUAGE sql IMMUTABLE STRICT AS 'SELECT TIMESTAMP ''1900-01-01'' + $1 * interval ''1 day''';
+CREATE OR REPLACE FUNCTION tsql_i_eq_c(integer, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = trim($2::text)::integer';
+CREATE OR REPLACE FUNCTION tsql_c_eq_i(citext, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT trim($1::text)::integer = $2';
+CREATE OR REPLACE FUNCTION tsql_l_eq_c(bigint, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = trim($2::text)::bigint';
+CREATE OR REPLACE FUNCTION tsql_c_eq_l(citext, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT trim($1::text)::bigint = $2';
+DO $d$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = 'integer'::regtype AND casttarget = 'timestamp'::regtype) THEN
+    CREATE CAST (integer AS timestamp) WITH FUNCTION tsql_int_ts(integer) AS ASSIGNMENT;
+  END IF;
+  -- a number compared with a string converts the string (e.g. id IN (SELECT value FROM STRING_SPLIT(...)))
+  IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '=' AND oprleft = 'integer'::regtype AND oprright = 'citext'::regtype) THEN
+    CREATE OPERATOR = (LEFTARG = integer, RIGHTARG = citext, FUNCTION = tsql_i_eq_c);
+    CREATE OPERATOR = (LEFTARG = citext, RIGHTARG = integer, FUNCTION = tsql_c_eq_i);
+    CREATE OPERATOR = (LEFTARG = bigint, RIGHTARG = citext, FUNCTION = tsql_l_eq_c);
+    CREATE OPERATOR = (LEFTARG = citext, RIGHTARG = bigint, FUNCTION = tsql_c_eq_l);
+  END IF;
+END $d$;
 CREATE OR REPLACE FUNCTION tsql_replace(s text, f text, r text) RETURNS citext LANGUAGE sql IMMUTABLE STRICT AS $f$
 SELECT (CASE WHEN f = '' THEN s ELSE regexp_replace(s, regexp_replace(f, '([^[:alnum:] ])', '\\\1', 'g'), replace(r, '\', '\\'), 'gi') END)::citext $f$;
 CREATE OR REPLACE FUNCTION tsql_ts_add_n(timestamp, numeric) RETURNS timestamp LANGUAGE sql IMMUTABLE AS 'SELECT $1 + $2 * interval ''1 day''';
