@@ -131,7 +131,7 @@
         </div>
 
         <div class="d-flex gap-2">
-            <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" ValidationGroup="Project" OnClientClick="if (typeof(Page_ClientValidate) !== 'function' || Page_ClientValidate('Project')) { showPageLoader(); return true; } return false;" />
+            <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" ValidationGroup="Project" OnClientClick="if (typeof(Page_ClientValidate) !== 'function' || Page_ClientValidate('Project')) { showPageLoader(); return true; } Page_BlockSubmit = false; window.validation_result = true; return false;" />
             <asp:Button ID="Button1" runat="server" Text="Cancel" CssClass="btn btn-outline-secondary" OnClick="btnCancel_Click" CausesValidation="false" />
         </div>
     </div>
