@@ -9,6 +9,8 @@
         .hours-input { width: 55px; }
         .readonly { background: #eee; }
         .btn-fav { padding: 0 4px; color: #f0ad4e; }
+        .btn-close-icon { display: inline-block; font-style: normal; color: #dc3545; cursor: pointer; }
+        .btn-close-icon::before { content: "\2715"; }
         .favorite-select { display: flex; align-items: center; gap: 2px; }
         #TimesheetTable td, #TimesheetTable th { padding: 2px 4px; font-size: 12px; }
         #TimesheetTable .select2-container { min-width: 180px; }
