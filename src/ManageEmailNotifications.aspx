@@ -45,7 +45,7 @@
                     <asp:ListItem Value="WeeklyDigest">Weekly digest</asp:ListItem>
                 </asp:DropDownList>
                 <label class="form-label">Time (HH:mm)</label>
-                <asp:TextBox ID="txtBulkTime" runat="server" CssClass="form-control mb-2" TextMode="Time"></asp:TextBox>
+                <asp:TextBox ID="txtBulkTime" runat="server" CssClass="form-control mb-2" placeholder="HH:mm"></asp:TextBox>
                 <label class="form-label">Day (weekly)</label>
                 <asp:DropDownList ID="ddlBulkDay" runat="server" CssClass="form-select">
                     <asp:ListItem Value="">--</asp:ListItem>
@@ -75,7 +75,7 @@
                 </asp:DropDownList>
                 <div id="dmTimeRow">
                     <label class="form-label">Time (HH:mm)</label>
-                    <asp:TextBox ID="txtDeliveryTime" runat="server" CssClass="form-control mb-2" TextMode="Time"></asp:TextBox>
+                    <asp:TextBox ID="txtDeliveryTime" runat="server" CssClass="form-control mb-2" placeholder="HH:mm"></asp:TextBox>
                 </div>
                 <div id="dmWeeklyRow">
                     <label class="form-label">Day</label>
@@ -84,7 +84,7 @@
                         <asp:ListItem Value="4">Thursday</asp:ListItem><asp:ListItem Value="5">Friday</asp:ListItem><asp:ListItem Value="6">Saturday</asp:ListItem><asp:ListItem Value="7">Sunday</asp:ListItem>
                     </asp:DropDownList>
                     <label class="form-label">Time (HH:mm)</label>
-                    <asp:TextBox ID="txtDeliveryDateTimeTime" runat="server" CssClass="form-control" TextMode="Time"></asp:TextBox>
+                    <asp:TextBox ID="txtDeliveryDateTimeTime" runat="server" CssClass="form-control" placeholder="HH:mm"></asp:TextBox>
                 </div>
             </div>
             <div class="modal-footer">

@@ -5,7 +5,7 @@
         <div class="row g-2 align-items-end">
             <div class="col-md-2">
                 <label class="form-label">Category ID</label>
-                <asp:TextBox ID="txtCategoryID" runat="server" CssClass="form-control" TextMode="Number"></asp:TextBox>
+                <asp:TextBox ID="txtCategoryID" runat="server" CssClass="form-control"></asp:TextBox>
             </div>
             <div class="col-md-6">
                 <label class="form-label">Category name</label>
