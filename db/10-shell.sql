@@ -1322,6 +1322,7 @@ GO
 INSERT INTO dbo.ZALREVIA_Location (Name, EndTime) VALUES (N'New York', '17:00:00');
 INSERT INTO dbo.ZALREVIA_Location (Name, EndTime) VALUES (N'Chicago', '17:00:00');
 INSERT INTO dbo.ZALREVIA_Location (Name, EndTime) VALUES (N'Lahore', '18:00:00');
+INSERT INTO dbo.ZALREVIA_Location (Name, EndTime) VALUES (N'Islamabad', '18:00:00');
 GO
 
 INSERT INTO dbo.ZALREVIA_User (user_name, Email_id, Role, Password, Salt, Preferred_name, JobTitle, BusinessContact, MobileContact, BusinessAddress, StateZip, Country, Manager, ManagerId, MinHrs, UserType, HiringDate, Exception_Granted, IsEvaluator, Status)
