@@ -220,6 +220,7 @@
                 .done(function (r) { done(r.d); }).fail(function () { toastr.error('Could not load the column layout.'); });
         }
         $(function () {
+            hidePageLoader();
             callPage('GetUserProjectColumns', {}, function (d) { upColumns = d || []; applyColumns(); });
             $('#btnSaveColumns').on('click', function () {
                 $('#columnChooser tbody tr').each(function () {
