@@ -59,6 +59,7 @@ namespace ElreDor.Classes
         {
             HttpContext context = HttpContext.Current;
             var manager = new SessionIDManager();
+            manager.Initialize();
             string newId = manager.CreateSessionID(context);
             manager.SaveSessionID(context, newId, out bool redirected, out bool cookieAdded);
         }
