@@ -501,7 +501,7 @@ sealed partial class Gen
             case SqlKind.SmallDateTime:
                 if (style != null && (srcString || arg is StringLiteral))
                     return "CAST(tsql_parsedate(CAST(" + x + " AS text), " + Expr(style) + ") AS " + EngineTypes.PgType(t) + ")";
-                if (srcString) return "CAST(CAST(" + x + " AS text) AS " + EngineTypes.PgType(t) + ")";
+                if (srcString) return "CAST(tsql_parsedate(CAST(" + x + " AS text), 0) AS " + EngineTypes.PgType(t) + ")"; // '' is 1900-01-01
                 if (src != null && src.Kind is SqlKind.Int) return "CAST('1900-01-01'::timestamp + " + x + " * interval '1 day' AS " + EngineTypes.PgType(t) + ")";
                 return "CAST(" + x + " AS " + EngineTypes.PgType(t) + ")";
             case SqlKind.Decimal:

@@ -159,6 +159,7 @@ END)::citext $f$;
 CREATE OR REPLACE FUNCTION tsql_parsedate(s text, style integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $f$
 SELECT CASE
   WHEN s IS NULL THEN NULL
+  WHEN btrim(s) = '' THEN TIMESTAMP '1900-01-01'
   WHEN style IN (101, 1, 110, 10) THEN to_timestamp(s, 'MM/DD/YYYY HH24:MI:SS')::timestamp
   WHEN style IN (103, 3, 105, 5, 104, 4) THEN to_timestamp(translate(s, '.-', '//'), 'DD/MM/YYYY HH24:MI:SS')::timestamp
   WHEN style IN (112, 12) THEN to_timestamp(s, 'YYYYMMDD')::timestamp

@@ -130,6 +130,7 @@ static class EngineTypes
     public static DateTime ParseDate(string s)
     {
         s = s.Trim();
+        if (s.Length == 0) return new DateTime(1900, 1, 1);
         if (DateTime.TryParseExact(s, DateFormats, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out var d)) return d;
         if (DateTime.TryParse(s, CultureInfo.GetCultureInfo("en-US"), DateTimeStyles.AllowWhiteSpaces, out d)) return d;
         throw new TSqlError(241, "Conversion failed when converting date and/or time from character string.");
