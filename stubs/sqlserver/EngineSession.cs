@@ -639,9 +639,9 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
         {
             return ExecInner(s, f, source);
         }
-        catch (TSqlError e) when (e.Number == 208 && WrittenName(s, e.Message) is { } msg)
+        catch (TSqlError e) when (e.Number is 208 or 207 && WrittenName(s, e.Message) is { } msg)
         {
-            throw new TSqlError(208, msg, e.Severity, e.State) { Procedure = e.Procedure, Line = e.Line <= 1 && s.StartLine > 0 && e.Procedure == null ? s.StartLine : e.Line };
+            throw new TSqlError(e.Number, msg, e.Severity, e.State) { Procedure = e.Procedure, Line = e.Line <= 1 && s.StartLine > 0 && e.Procedure == null ? s.StartLine : e.Line };
         }
         catch (TSqlError e)
         {
@@ -650,21 +650,21 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
         }
     }
 
-    /// <summary>"Invalid object name": the name as the statement writes it (PostgreSQL reports it lower-case).</summary>
+    /// <summary>"Invalid object/column name": the name as the statement writes it (PostgreSQL reports it lower-case).</summary>
     static string? WrittenName(TSqlStatement s, string message)
     {
-        var m = System.Text.RegularExpressions.Regex.Match(message, "^Invalid object name '(.*)'\\.$");
+        var m = System.Text.RegularExpressions.Regex.Match(message, "^Invalid (object|column) name '(.*)'\\.$");
         var toks = s.ScriptTokenStream;
         if (!m.Success || toks == null) return null;
         for (int i = s.FirstTokenIndex; i <= s.LastTokenIndex && i < toks.Count; i++)
         {
             var t = toks[i];
             if (t.TokenType is not (TSqlTokenType.Identifier or TSqlTokenType.QuotedIdentifier)) continue;
-            if (!string.Equals(t.Text.Trim('[', ']', '"'), m.Groups[1].Value, StringComparison.OrdinalIgnoreCase)) continue;
+            if (!string.Equals(t.Text.Trim('[', ']', '"'), m.Groups[2].Value, StringComparison.OrdinalIgnoreCase)) continue;
             var name = t.Text.Trim('[', ']', '"');
-            if (i >= 2 && toks[i - 1].TokenType == TSqlTokenType.Dot && toks[i - 2].TokenType is TSqlTokenType.Identifier or TSqlTokenType.QuotedIdentifier)
+            if (m.Groups[1].Value == "object" && i >= 2 && toks[i - 1].TokenType == TSqlTokenType.Dot && toks[i - 2].TokenType is TSqlTokenType.Identifier or TSqlTokenType.QuotedIdentifier)
                 name = toks[i - 2].Text.Trim('[', ']', '"') + "." + name;
-            var msg = $"Invalid object name '{name}'.";
+            var msg = $"Invalid {m.Groups[1].Value} name '{name}'.";
             return msg == message ? null : msg;
         }
         return null;
