@@ -59,6 +59,7 @@ CREATE TABLE dbo.ZALREVIA_User (
     IsEvaluator BIT NOT NULL DEFAULT 0,
     Status BIT NOT NULL DEFAULT 1,
     LastWorkingDay DATETIME NULL,
+    LastLoginDate DATETIME NULL,
     CreatedOn DATETIME NOT NULL DEFAULT GETDATE()
 );
 GO
