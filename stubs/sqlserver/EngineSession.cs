@@ -515,6 +515,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
             string outName;
             if (name == "__nn") outName = "";
             else if (p.Aliases.Contains(name)) outName = name;
+            else if (p.StarNames != null && p.StarNames.TryGetValue(name, out var sn)) outName = sn;
             else outName = cat.CaseMap.TryGetValue(name, out var cs) ? cs : name;
             var t = PgColumnType(r.GetDataTypeName(i), name);
             kinds[i] = t;

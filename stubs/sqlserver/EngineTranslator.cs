@@ -15,6 +15,8 @@ sealed class PgStatement
     public bool HasTableVars;
     /// <summary>Aliases written by the query at its top level (result column names to keep as they are).</summary>
     public HashSet<string> Aliases = new();
+    /// <summary>Columns of SELECT *: their names as the tables declare them (lower-case → declared).</summary>
+    public Dictionary<string, string>? StarNames;
     /// <summary>For SELECT @a = x, @b = y: the variables assigned, in order of the select list.</summary>
     public List<string>? Assign;
     /// <summary>For INSERT into a table with an IDENTITY column: the identity value is returned as the last column.</summary>
@@ -36,6 +38,7 @@ sealed partial class Gen
     public readonly List<string> Vars = new();
     public bool HasTableVars;
     public HashSet<string> Aliases = new();
+    public Dictionary<string, string>? StarNames;
     /// <summary>Renders a variable differently (function bodies: PL/pgSQL names; inlined functions: arguments).</summary>
     public Func<string, string?>? VarSql;
     /// <summary>Renders given column references differently (SELECT @s = @s + col row by row: the row's values).</summary>
@@ -94,6 +97,7 @@ sealed partial class Gen
         r.Vars = Vars;
         r.HasTableVars = HasTableVars;
         r.Aliases = Aliases;
+        r.StarNames = StarNames;
         return r;
     }
 
@@ -269,6 +273,15 @@ sealed partial class Gen
                         }
                     case SelectStarExpression star:
                         items.Add(star.Qualifier == null ? "*" : QualifierSql(star.Qualifier.Identifiers) + ".*");
+                        if (top)
+                        {
+                            StarNames ??= new Dictionary<string, string>();
+                            var tables = star.Qualifier == null ? aliasTables.Values.ToList()
+                                : aliasTables.TryGetValue(star.Qualifier.Identifiers[^1].Value.ToLowerInvariant(), out var qt) ? new List<string> { qt } : new List<string>();
+                            foreach (var t in tables)
+                                if (cat.Tables.TryGetValue(t.ToLowerInvariant(), out var sti))
+                                    foreach (var c in sti.Columns) StarNames.TryAdd(c.Name.ToLowerInvariant(), c.Name);
+                        }
                         break;
                     case SelectSetVariable sv:
                         items.Add(Expr(sv.Expression) + " AS \"__a" + items.Count + "\"");
