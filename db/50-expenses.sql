@@ -283,8 +283,8 @@ BEGIN
 END
 GO
 
--- Sets the status of one employee's claims in a period 'start-end'. A range that does not read as two
--- dates changes nothing. 'Approved' records the approver; 'In Progress' (sent back) keeps the reason.
+-- Sets the status of one employee's claims in a period 'start-end' (claims rejected one by one stay so).
+-- A range that does not read as two dates changes nothing. 'Approved' records the approver; 'In Progress' (sent back) keeps the reason.
 CREATE PROCEDURE dbo.UpdateExpenseClaimStatus
     @EmployeeID NVARCHAR(50) = NULL,
     @DateRange NVARCHAR(100) = NULL,
@@ -310,7 +310,8 @@ BEGIN
         ApprovedDate = CASE WHEN @Status = 'Approved' THEN GETDATE() ELSE NULL END,
         ModifiedDate = GETDATE()
     WHERE CAST(User_Id AS NVARCHAR(20)) = LTRIM(RTRIM(@EmployeeID))
-      AND CAST([Date] AS DATE) >= @from AND CAST([Date] AS DATE) <= @to;
+      AND CAST([Date] AS DATE) >= @from AND CAST([Date] AS DATE) <= @to
+      AND [Status] <> 'Rejected';
 END
 GO
 

@@ -2,6 +2,9 @@
 <%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
+    <style>
+        select.aspNetDisabled { pointer-events: none; background-color: #e9ecef; }
+    </style>
     <div class="container-fluid py-3" style="max-width: 900px;">
         <div class="d-flex justify-content-between align-items-center mb-3">
             <h4 class="mb-0"><asp:Label ID="lblFormType" runat="server" Text="Expense Claim"></asp:Label></h4>

@@ -5,6 +5,7 @@
         .status { padding: 2px 8px; border-radius: 10px; font-size: 12px; }
         .stat-warning { background: #fff3cd; } .stat-success { background: #d1e7dd; } .stat-info { background: #cff4fc; } .stat-default { background: #e2e3e5; } .stat-danger { background: #f8d7da; }
         .disabled-link { pointer-events: none; opacity: .5; }
+        select.aspNetDisabled { pointer-events: none; background-color: #e9ecef; }
     </style>
     <div class="container-fluid py-3">
         <div class="d-flex justify-content-between align-items-center mb-3 flex-wrap gap-2">
