@@ -98,7 +98,7 @@ namespace ElreDor
                         string jsSafe = HttpUtility.JavaScriptStringEncode(finalMessage);
 
                         // Show toastr
-                        GenericHelper.ShowToastrMessage(this, jsSafe, "error");
+                        GenericHelper.ShowToastrMessage(this, finalMessage, "error");
                         return;
                     }
                     DataTable dt = _ClientClass.Import_Project_Tiers();

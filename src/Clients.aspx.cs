@@ -98,7 +98,7 @@ namespace ElreDor
 
                         // Show the error in the toastr
                         var safeMsg = HttpUtility.JavaScriptStringEncode(errorMsg);
-                        GenericHelper.ShowToastrMessage(this, safeMsg, "error");
+                        GenericHelper.ShowToastrMessage(this, errorMsg, "error");
                         return;
                     }
 
