@@ -414,7 +414,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
     {
         var sql = p.Sql;
         if (p.HasTableVars) sql = ReplaceTableVars(sql, f);
-        List<int>? inline = null;
+        Dictionary<int, string>? inline = null; // a client's NULL: untyped when sent as a string, else typed as sent
         var ps = new List<NpgsqlParameter>();
         for (int i = 0; i < p.Vars.Count; i++)
         {
@@ -424,7 +424,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
             bool loose = f.Vars.TryGetValue(name, out var v) && v.Loose;
             // a client's NULL (sent as nvarchar whatever the column) is written as a plain NULL;
             // strings go untyped on a retry, so PostgreSQL converts them as SQL Server would
-            if (value == null && loose) (inline ??= new List<int>()).Add(i + 1);
+            if (value == null && loose) (inline ??= new Dictionary<int, string>())[i + 1] = EngineTypes.IsString(type.Kind) ? "NULL" : "NULL::" + EngineTypes.PgType(type);
             if (value != null && EngineTypes.IsString(type.Kind) && looseStrings)
                 ps.Add(new NpgsqlParameter { NpgsqlDbType = NpgsqlDbType.Unknown, Value = EngineTypes.ToText(value) });
             else
@@ -435,11 +435,11 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
             var map = new int[ps.Count + 1];
             var kept = new List<NpgsqlParameter>();
             for (int i = 1; i <= ps.Count; i++)
-                if (!inline.Contains(i)) { kept.Add(ps[i - 1]); map[i] = kept.Count; }
+                if (!inline.ContainsKey(i)) { kept.Add(ps[i - 1]); map[i] = kept.Count; }
             sql = System.Text.RegularExpressions.Regex.Replace(sql, @"\$(\d+)(?!\d)", m =>
             {
                 int n = int.Parse(m.Groups[1].Value);
-                return n < map.Length ? (map[n] == 0 ? "NULL" : "$" + map[n]) : m.Value;
+                return n < map.Length ? (map[n] == 0 ? inline[n] : "$" + map[n]) : m.Value;
             });
             ps = kept;
         }
