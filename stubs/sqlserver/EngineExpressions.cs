@@ -389,7 +389,7 @@ sealed partial class Gen
             }
             var item = string.Join(" || ", parts);
             var order = qs.OrderByClause != null && qs.OrderByClause.OrderByElements.Count > 0
-                ? " ORDER BY " + string.Join(", ", qs.OrderByClause.OrderByElements.Select(o => Expr(o.Expression) + (o.SortOrder == SortOrder.Descending ? " DESC" : "")))
+                ? " ORDER BY " + string.Join(", ", qs.OrderByClause.OrderByElements.Select(o => Expr(o.Expression) + Dir(o)))
                 : "";
             var sb = new StringBuilder("(SELECT string_agg(" + item + ", ''" + order + ")::citext");
             if (from != null) sb.Append(" FROM ").Append(from);
@@ -580,7 +580,7 @@ sealed partial class Gen
             var parts = new List<string>();
             if (f.OverClause.Partitions.Count > 0) parts.Add("PARTITION BY " + string.Join(", ", f.OverClause.Partitions.Select(Expr)));
             if (f.OverClause.OrderByClause != null)
-                parts.Add("ORDER BY " + string.Join(", ", f.OverClause.OrderByClause.OrderByElements.Select(o => Expr(o.Expression) + (o.SortOrder == SortOrder.Descending ? " DESC" : ""))));
+                parts.Add("ORDER BY " + string.Join(", ", f.OverClause.OrderByClause.OrderByElements.Select(o => Expr(o.Expression) + Dir(o))));
             if (f.OverClause.WindowFrameClause != null)
             {
                 var w = f.OverClause.WindowFrameClause;
@@ -631,7 +631,7 @@ sealed partial class Gen
             case "string_agg":
                 {
                     var order = f.WithinGroupClause?.OrderByClause != null
-                        ? " ORDER BY " + string.Join(", ", f.WithinGroupClause.OrderByClause.OrderByElements.Select(o => Expr(o.Expression) + (o.SortOrder == SortOrder.Descending ? " DESC" : "")))
+                        ? " ORDER BY " + string.Join(", ", f.WithinGroupClause.OrderByClause.OrderByElements.Select(o => Expr(o.Expression) + Dir(o)))
                         : "";
                     return "CAST(" + Over("string_agg(" + Distinct() + Txt(a[0]) + ", " + Txt(a[1]) + order + ")") + " AS citext)";
                 }

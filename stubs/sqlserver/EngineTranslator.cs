@@ -311,6 +311,9 @@ sealed partial class Gen
         finally { depth--; }
     }
 
+    /// <summary>SQL Server sorts NULLs as the lowest values.</summary>
+    static string Dir(ExpressionWithSortOrder o) => o.SortOrder == SortOrder.Descending ? " DESC NULLS LAST" : " NULLS FIRST";
+
     string OrderOffset(OrderByClause? ob, OffsetClause? off, TopRowFilter? top)
     {
         var sb = new StringBuilder();
@@ -324,7 +327,7 @@ sealed partial class Gen
                     && selectAliases.TryGetValue(cr.MultiPartIdentifier.Identifiers[0].Value.ToLowerInvariant(), out var al))
                     x = QExact(al);
                 else x = Expr(o.Expression);
-                return x + (o.SortOrder == SortOrder.Descending ? " DESC" : "");
+                return x + Dir(o);
             })));
         }
         if (top != null && !top.Percent)
