@@ -32,6 +32,7 @@
             <asp:Button ID="btn_ApproveAll" runat="server" Text="Approve selected" CssClass="btn btn-success btn-sm" OnClick="btn_ApproveAll_Click" OnClientClick="return confirm('Approve the selected timesheets?');" />
         </div>
 
+        <div class="ts-pane" id="panePending">
         <table class="table table-sm table-bordered align-middle">
             <thead class="table-light"><tr><th><asp:CheckBox ID="chkAll" runat="server" onclick="$('.chkRow input').prop('checked', this.checked);" /></th><th>Employee</th><th>Period</th><th>Manager</th><th>Working hrs</th><th>Non-working hrs</th><th>Expenses</th><th>Status</th><th></th></tr></thead>
             <tbody>
@@ -51,6 +52,13 @@
                     </tr>
                 </ItemTemplate>
             </asp:Repeater>
+            </tbody>
+        </table>
+        </div>
+        <div class="ts-pane" id="paneUnsubmitted" style="display:none">
+        <table class="table table-sm table-bordered align-middle">
+            <thead class="table-light"><tr><th></th><th>Employee</th><th>Period</th><th>Manager</th><th>Working hrs</th><th>Non-working hrs</th><th>Expenses</th><th>Status</th><th></th></tr></thead>
+            <tbody>
             <asp:Repeater ID="RepeaterUnsubmitted" runat="server">
                 <ItemTemplate>
                     <tr><td></td><td><%# Eval("EmployeeID") %></td><td><%# Eval("Timings") %></td><td><%# Eval("TeamManager") %></td>
@@ -58,6 +66,13 @@
                         <td><span class='<%# Eval("CssClass") %>'><%# Eval("Status") %></span></td><td></td></tr>
                 </ItemTemplate>
             </asp:Repeater>
+            </tbody>
+        </table>
+        </div>
+        <div class="ts-pane" id="paneArchive" style="display:none">
+        <table class="table table-sm table-bordered align-middle">
+            <thead class="table-light"><tr><th></th><th>Employee</th><th>Period</th><th>Manager</th><th>Working hrs</th><th>Non-working hrs</th><th>Expenses</th><th>Status</th><th></th></tr></thead>
+            <tbody>
             <asp:Repeater ID="RepeaterArchive" runat="server" OnItemDataBound="RepeaterArchive_ItemDataBound">
                 <ItemTemplate>
                     <tr><td></td><td><a href='<%# DetailUrl(Container.DataItem) %>'><%# Eval("EmployeeID") %></a></td><td><%# Eval("Timings") %></td><td><%# Eval("TeamManager") %></td>
@@ -68,6 +83,7 @@
             </asp:Repeater>
             </tbody>
         </table>
+        </div>
 
         <asp:HiddenField ID="IdEmployee" runat="server" />
         <asp:HiddenField ID="EmailEmployee" runat="server" />
@@ -101,6 +117,7 @@
         $(function () {
             var t = $('#hfActiveTab').val() || '#Pending';
             $('.ts-tabs a').removeClass('active'); $('.ts-tabs a[href="' + t + '"]').addClass('active');
+            $('.ts-pane').hide(); $('#pane' + t.substring(1)).show();
             if (typeof hidePageLoader === 'function') hidePageLoader();
         });
     </script>
