@@ -1409,6 +1409,9 @@ INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAnnounceme
 INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuAnnouncements', N'HR');
 INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuNotificationsAdmin', N'Admin');
 INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES (N'mnuSupportAdmin', N'Admin');
+-- The open menus of Help & Links are listed for every role too: favourites show only menus listed for the role.
+INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName)
+SELECT m.MenuId, r.RoleName FROM dbo.SidebarMenu m CROSS JOIN dbo.Role r WHERE m.ParentMenuId = N'grpHelp';
 GO
 
 INSERT INTO dbo.SupportCategory (Name) VALUES (N'ElreDor Portal');
