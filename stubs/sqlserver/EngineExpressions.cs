@@ -139,9 +139,11 @@ sealed partial class Gen
                     else
                     {
                         foreach (var t in aliasTables.Values)
-                            if (cat.Tables.TryGetValue(t.ToLowerInvariant(), out var ti) && ti.Columns.Any(c => string.Equals(c.Name, ids[0].Value, StringComparison.OrdinalIgnoreCase)))
+                            if (cat.Tables.TryGetValue(t.ToLowerInvariant(), out var ti) && ti.Columns.Any(c => string.Equals(c.Name, ids[0].Value, StringComparison.OrdinalIgnoreCase))
+                                || derivedCols.TryGetValue(t.ToLowerInvariant(), out var dc0) && dc0.ContainsKey(ids[0].Value.ToLowerInvariant()))
                             { table = t; break; }
                     }
+                    if (table != null && derivedCols.TryGetValue(table.ToLowerInvariant(), out var dc) && dc.TryGetValue(ids[^1].Value.ToLowerInvariant(), out var dt)) return dt;
                     return cat.ColumnType(table, ids[^1].Value);
                 }
             case BinaryExpression be:

@@ -45,6 +45,7 @@ sealed partial class Gen
     public Dictionary<ColumnReferenceExpression, string>? ColumnSql;
     int depth; // 0 = the statement's outermost select list
     readonly Dictionary<string, string> aliasTables = new(); // alias or table name (lower) → table name
+    readonly Dictionary<string, Dictionary<string, ColumnType?>> derivedCols = new(); // CTE or derived table (lower) → its columns' types
     Dictionary<string, string>? qualifyCols; // unqualified column (lower) → qualifier, for UPDATE/DELETE ... FROM
     HashSet<string>? outputAliases; // for OUTPUT INSERTED./DELETED. in DML
     Dictionary<string, string>? selectAliases; // top-level ORDER BY may name a select alias
@@ -116,11 +117,30 @@ sealed partial class Gen
             depth++;
             parts.Add(Q(name) + cols + " AS (" + Query(c.QueryExpression) + ")");
             depth--;
+            DerivedColumns(name, c.QueryExpression, c.Columns);
         }
         if (rec) sb.Append("RECURSIVE ");
         sb.Append(string.Join(", ", parts));
         sb.Append(' ');
         return sb.ToString();
+    }
+
+    /// <summary>The types of a CTE's or derived table's columns, guessed from its (first) select list.</summary>
+    void DerivedColumns(string name, QueryExpression q, IList<Identifier> names)
+    {
+        while (q is BinaryQueryExpression bq) q = bq.FirstQueryExpression;
+        while (q is QueryParenthesisExpression qp) q = qp.QueryExpression;
+        if (q is not QuerySpecification qs) return;
+        var cols = new Dictionary<string, ColumnType?>();
+        int i = 0;
+        foreach (var e in qs.SelectElements)
+        {
+            if (e is not SelectScalarExpression se) return; // * : unknown
+            var n = i < names.Count ? names[i].Value : se.ColumnName?.Value ?? (se.Expression is ColumnReferenceExpression cr && cr.MultiPartIdentifier != null ? cr.MultiPartIdentifier.Identifiers[^1].Value : null);
+            i++;
+            if (n != null) cols.TryAdd(n.ToLowerInvariant(), Guess(se.Expression));
+        }
+        derivedCols[name.ToLowerInvariant()] = cols;
     }
 
     static bool RefersTo(TSqlFragment f, string name)
@@ -425,6 +445,7 @@ sealed partial class Gen
                     depth--;
                     var alias = d.Alias?.Value ?? "__dt";
                     aliasTables[alias.ToLowerInvariant()] = alias;
+                    DerivedColumns(alias, d.QueryExpression, d.Columns);
                     var cols = d.Columns.Count > 0 ? "(" + string.Join(", ", d.Columns.Select(c => Q(c.Value))) + ")" : "";
                     return sql + " AS " + Q(alias) + cols;
                 }
