@@ -7,7 +7,7 @@ namespace ElreDor.Document
         protected global::System.Web.UI.WebControls.Label Label2;
         protected global::System.Web.UI.WebControls.DropDownList ddlSubFolders;
         protected global::System.Web.UI.WebControls.Label Label1;
-        protected global::System.Web.UI.WebControls.FileUpload fileUploader;
+        protected global::ElreDor.Stubs.MultiFileUpload fileUploader;
         protected global::System.Web.UI.WebControls.Button btnUpload;
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl DivError;
         protected global::System.Web.UI.WebControls.CheckBox chkAll;

@@ -1,4 +1,5 @@
 <%@ Page Title="Marketing Files" Language="C#" AutoEventWireup="true" CodeBehind="Marketingstuff.aspx.cs" Inherits="ElreDor.Marketing.Marketingstuff" MasterPageFile="~/SiteMaster.Master" %>
+<%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <link rel="stylesheet" href="/lib/jstree/dist/themes/default/style.min.css" />
@@ -18,7 +19,7 @@
                     </div>
                     <div class="col-md-4">
                         <asp:Label ID="Label1" runat="server" AssociatedControlID="fileUploader" CssClass="form-label" Text="Files"></asp:Label>
-                        <asp:FileUpload ID="fileUploader" runat="server" AllowMultiple="true" CssClass="form-control" />
+                        <stub:MultiFileUpload ID="fileUploader" runat="server" AllowMultiple="true" CssClass="form-control" />
                     </div>
                     <div class="col-md-2">
                         <asp:Button ID="btnUpload" runat="server" Text="Upload" CssClass="btn btn-primary w-100" OnClick="btnUpload_Click" OnClientClick="showPageLoader();" />
