@@ -21,7 +21,7 @@
                                 <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("Service"))) %></td>
                                 <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("TierLevel"))) %></td>
                                 <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("AssignUser"))) %></td>
-                                <td><%# Eval("Deadline", "{0:MM/dd/yyyy}") %></td>
+                                <td data-order='<%# Eval("Deadline", "{0:yyyy-MM-dd}") %>'><%# Eval("Deadline", "{0:MM/dd/yyyy}") %></td>
                                 <td><span class="badge bg-secondary"><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("InternalStatus"))) %></span></td>
                                 <td><%# HttpUtility.HtmlEncode(Convert.ToString(Eval("ExternalStatus"))) %></td>
                                 <td><a href='TaskFeedback.aspx?TaskID=<%# Eval("ID") %>&Success=1' class="btn btn-sm btn-outline-secondary" title="Feedback"><i class="fa fa-star"></i></a></td>
