@@ -42,17 +42,17 @@
             </div>
         </div>
 
-        <div id="divMidYearMetaHeader" runat="server" class="mt-4"><h6 class="border-bottom pb-1">Mid Year</h6></div>
+        <div id="divMidYearMetaHeader" runat="server" visible="false" class="mt-4"><h6 class="border-bottom pb-1">Mid Year</h6></div>
         <div class="row g-3">
-            <div class="col-md-3" id="divMidHoursWorked" runat="server">
+            <div class="col-md-3" id="divMidHoursWorked" runat="server" visible="false">
                 <asp:Label ID="lblMidHoursWorked" runat="server" Text="Hours worked" CssClass="form-label" AssociatedControlID="txtMidHoursWorked" />
                 <asp:TextBox ID="txtMidHoursWorked" runat="server" CssClass="form-control" />
             </div>
-            <div class="col-md-3" id="divMidDateOfReview" runat="server">
+            <div class="col-md-3" id="divMidDateOfReview" runat="server" visible="false">
                 <asp:Label ID="lblMidDateOfReview" runat="server" Text="Date of review" CssClass="form-label" AssociatedControlID="txtMidDateOfReview" />
                 <asp:TextBox ID="txtMidDateOfReview" runat="server" CssClass="form-control datepickerinput" />
             </div>
-            <div class="col-md-3" id="divMidChargeabilityGoal" runat="server">
+            <div class="col-md-3" id="divMidChargeabilityGoal" runat="server" visible="false">
                 <asp:Label ID="lblMidChargeabilityGoal" runat="server" Text="Engagements considered" CssClass="form-label" AssociatedControlID="lstEngagementsConsideredClient" />
                 <asp:ListBox ID="lstEngagementsConsideredClient" runat="server" SelectionMode="Multiple" CssClass="form-select select2-multi" />
                 <asp:CustomValidator ID="cvEngagementsConsideredMid" runat="server" OnServerValidate="cvEngagementsConsideredMid_ServerValidate" ValidationGroup="EngagementsGroup"
@@ -60,14 +60,14 @@
                 <asp:CustomValidator ID="cvEngagementsConsideredMidManager" runat="server" ClientValidationFunction="validateEngagementsMid" ValidationGroup="EngagementsGroup"
                     ErrorMessage="Please select the engagements considered." CssClass="text-danger" Display="Dynamic" />
             </div>
-            <div class="col-md-3" id="divMidActualChargeability" runat="server">
+            <div class="col-md-3" id="divMidActualChargeability" runat="server" visible="false">
                 <asp:Label ID="lblMidActualChargeability" runat="server" Text="Actual chargeability" CssClass="form-label" AssociatedControlID="txtMidActualChargeability" />
                 <asp:TextBox ID="txtMidActualChargeability" runat="server" CssClass="form-control" />
             </div>
         </div>
 
         <div id="divYearEndMetaHeader" runat="server" class="mt-4"><h6 class="border-bottom pb-1">Year End</h6></div>
-        <div class="row g-3">
+        <div class="row g-3 mt-1">
             <div class="col-md-3" id="divYearHoursWorked" runat="server">
                 <asp:Label ID="lblHoursWorked" runat="server" Text="Hours worked" CssClass="form-label" AssociatedControlID="txtHoursWorked" />
                 <asp:TextBox ID="txtHoursWorked" runat="server" CssClass="form-control" />
@@ -217,6 +217,17 @@
 </div>
 <script src="/lib/select2/dist/js/select2.min.js"></script>
 <script type="text/javascript">
+    // Mono's validation script has no ValidatorEnable, which the code-behind's startup scripts call.
+    if (typeof window.ValidatorEnable !== 'function') {
+        window.ValidatorEnable = function (val, enable) {
+            if (!val) return;
+            val._enabled = !!enable;
+            val.enabled = enable ? "True" : "False";
+            if (typeof val.evaluationfunction === 'string') val.evaluationfunction = window[val.evaluationfunction];
+            if (window.Page_Validators && window.Page_Validators.indexOf(val) < 0) window.Page_Validators.push(val);
+            if (!enable && window.ValidatorUpdateDisplay) window.ValidatorUpdateDisplay(val, true);
+        };
+    }
     function validateReviewPeriod(sender, args) {
         args.IsValid = document.getElementById('<%= rbMidYear.ClientID %>').checked || document.getElementById('<%= rbYearEnd.ClientID %>').checked;
     }

@@ -148,6 +148,17 @@
     </div>
 </div>
 <script type="text/javascript">
+    // Mono's validation script has no ValidatorEnable, which the code-behind's startup scripts call.
+    if (typeof window.ValidatorEnable !== 'function') {
+        window.ValidatorEnable = function (val, enable) {
+            if (!val) return;
+            val._enabled = !!enable;
+            val.enabled = enable ? "True" : "False";
+            if (typeof val.evaluationfunction === 'string') val.evaluationfunction = window[val.evaluationfunction];
+            if (window.Page_Validators && window.Page_Validators.indexOf(val) < 0) window.Page_Validators.push(val);
+            if (!enable && window.ValidatorUpdateDisplay) window.ValidatorUpdateDisplay(val, true);
+        };
+    }
     function validateReviewPeriod(sender, args) {
         args.IsValid = document.getElementById('<%= rbMidYear.ClientID %>').checked || document.getElementById('<%= rbYearEnd.ClientID %>').checked;
     }

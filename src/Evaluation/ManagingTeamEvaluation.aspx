@@ -1,5 +1,6 @@
 <%@ Page Title="Team Evaluations" Language="C#" AutoEventWireup="true" CodeBehind="ManagingTeamEvaluation.aspx.cs" Inherits="ElreDor.ManagingTeamEvaluation" MasterPageFile="~/SiteMaster.Master" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
+<style>.badge.status{color:#212529;background:#e9ecef}.badge.stat-todo{background:#fff3cd}.badge.stat-progress{background:#cfe2ff}.badge.stat-completed{background:#d1e7dd}.badge.stat-pending{background:#f8d7da}</style>
 <div class="container-fluid py-3">
     <h4 class="mb-3">Team Evaluations</h4>
     <div class="row g-2 mb-3">
