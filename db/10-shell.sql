@@ -1234,7 +1234,7 @@ CREATE PROCEDURE dbo.GetCountryCode
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT Id, CountryCode AS Name, Name AS CountryName FROM dbo.ZALREVIA_Country WHERE @Id IS NULL OR Id = @Id ORDER BY Name;
+    SELECT Id, CountryCode AS Name, Name AS CountryName FROM dbo.ZALREVIA_Country WHERE @Id IS NULL OR REPLACE(CountryCode, '+', '') = CAST(@Id AS NVARCHAR(10)) ORDER BY Name;
 END
 GO
 CREATE PROCEDURE dbo.GetIRSSitelink

@@ -1,4 +1,5 @@
 <%@ Page Title="Individual Client" Language="C#" AutoEventWireup="true" CodeBehind="AddClientIndividual.aspx.cs" Inherits="ElreDor.AddClientIndividual" MasterPageFile="~/SiteMaster.Master" %>
+<%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <div class="container py-3">
@@ -19,7 +20,7 @@
                     <div class="card-header">Client documents</div>
                     <div class="card-body">
                         <div class="input-group mb-3">
-                            <asp:FileUpload ID="FileUpload1" runat="server" AllowMultiple="true" CssClass="form-control" />
+                            <stub:MultiFileUpload ID="FileUpload1" runat="server" AllowMultiple="true" CssClass="form-control" />
                             <asp:Button ID="btnFileUpload" runat="server" Text="Upload" CssClass="btn btn-outline-primary" OnClick="btnFileUpload_Click" CausesValidation="false" />
                         </div>
                         <ul class="list-group">

@@ -31,7 +31,7 @@ namespace ElreDor
         protected global::System.Web.UI.WebControls.HiddenField hdnMdlPortalPassword;
         protected global::System.Web.UI.WebControls.HiddenField hdnMdlPortalLink;
         protected global::System.Web.UI.WebControls.HiddenField hdnMdlPortalIsActive;
-        protected global::System.Web.UI.WebControls.FileUpload FileUpload1;
+        protected global::ElreDor.Stubs.MultiFileUpload FileUpload1;
         protected global::System.Web.UI.WebControls.Repeater Rpt_Files;
         protected global::System.Web.UI.WebControls.DropDownList ddlMailingCountry;
         protected global::System.Web.UI.WebControls.TextBox txtMailingAddress1;
