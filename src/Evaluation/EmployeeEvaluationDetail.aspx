@@ -60,6 +60,8 @@
 </div>
 <script type="text/javascript">
     function showAssignEvaluatorModal() { bootstrap.Modal.getOrCreateInstance(document.getElementById('assignEvaluatorModal')).show(); }
+    // The code-behind shows the page loader on every request but hides it only on the first load.
+    window.addEventListener('load', function () { if (window.hidePageLoader) hidePageLoader(); });
     function hideAssignEvaluatorModal() { var m = bootstrap.Modal.getInstance(document.getElementById('assignEvaluatorModal')); if (m) m.hide(); }
 </script>
 </asp:Content>
