@@ -44,7 +44,7 @@ namespace ElreDor.Document
                 pathParam = pathParam.Substring("OfficialDocument\\".Length);
 
             // Normalize to backslashes for Windows paths
-            pathParam = pathParam.Replace('/', '\\');
+            pathParam = pathParam.Replace('/', Path.DirectorySeparatorChar);
 
             // After the prefix strip, "OfficialDocument/a/b.pdf" becomes "a\b.pdf" under the store
             // folder. A rooted pathParam makes Path.Combine return it unchanged, and the check

@@ -44,7 +44,7 @@ namespace ElreDor.Marketing
                 relativePath = relativePath.Substring("MarketingDocument\\".Length);
             // Takes the stored FilePath as the listing pages send it, so
             // "MarketingDocument/a/b.pdf" becomes "a\\b.pdf" under the root.
-            relativePath = relativePath.Replace('/', '\\');
+            relativePath = relativePath.Replace('/', Path.DirectorySeparatorChar);
             fullPath = Path.Combine(rootFolder, relativePath);
 
             string normalizedRoot = Path.GetFullPath(rootFolder);
