@@ -211,6 +211,7 @@ namespace ElreDor
             {
                 var portalDetailList = ConvertDataTableToListPortal(clientDetails.Tables[3]);
                 Session["PortalDetailsSessionKey"] = portalDetailList;
+                SerializePortalDetailsToHidden(portalDetailList);
 
                 rptPortalDetails.DataSource = clientDetails.Tables[3];
                 rptPortalDetails.DataBind();
