@@ -98,7 +98,7 @@ namespace ElreDor.Document
                 context.Response.AddHeader("Content-Disposition", $"attachment; filename=\"{fileName.Replace("\"", "")}\"");
             }
 
-            context.Response.WriteFile(candidate);
+            context.Response.WriteFile(fullCandidate);
             // End stops the response here, so nothing else is appended after the file bytes.
             context.Response.End();
         }

@@ -102,7 +102,7 @@ namespace ElreDor.Marketing
                 );
             }
 
-            context.Response.WriteFile(fullPath);
+            context.Response.WriteFile(normalizedTarget);
             // End stops further output, and in .NET Framework it does so by raising
             // ThreadAbortException.
             context.Response.End();
