@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ElreDor.Tests
+{
+    /// <summary>
+    /// Firm directory, settings and document jobs (DSD-nn) through their pages on the running site, signed in as
+    /// the seeded admin with the admin console on; results are read from the page, the database and the mail folder.
+    /// </summary>
+    public class DirectorySettingsDocsTests
+    {
+        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
+
+        private static object Scalar(string sql, params object[] nameValues)
+        {
+            using (var connection = new SqlConnection(ConnectionString))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < nameValues.Length; i += 2)
+                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static SiteClient Admin()
+        {
+            var site = new SiteClient();
+            site.SignIn();
+            site.Get("/Dashboard/UserDashboard.aspx");
+            if (!site.Html.Contains("Exit Admin Console"))
+                site.PostBack(null, null, "ctl00$lnkAdminConsole");
+            return site;
+        }
+
+        /// <summary>The value of the first option of the select (by id suffix) other than the placeholder "0"/"".</summary>
+        private static string FirstOption(SiteClient site, string id)
+        {
+            var select = Regex.Match(site.Html, "<select[^>]*id=\"[^\"]*" + id + "\"[^>]*>(.*?)</select>", RegexOptions.Singleline);
+            Assert.True(select.Success, id + " not on the page");
+            foreach (Match option in Regex.Matches(select.Groups[1].Value, "value=\"([^\"]*)\""))
+                if (option.Groups[1].Value != "0" && option.Groups[1].Value != "")
+                    return option.Groups[1].Value;
+            throw new Exception("no option in " + id);
+        }
+
+        private static string NewEmail(string who) => who + "." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@contoso-staff.example";
+
+        private static int AddFirmUser(SiteClient site, string email)
+        {
+            site.Get("/FirmDirectory/FirmDirectory.aspx");
+            site.PostBack("btnSave", new Dictionary<string, string>
+            {
+                { "txtPrefered", "Test Person" }, { "txtFullName", "Tess" }, { "ddlEmploymentType", FirstOption(site, "ddlEmploymentType") },
+                { "txtWorkingHours", "8" }, { "ddlJobTitle", FirstOption(site, "ddlJobTitle") }, { "txtEmail", email },
+                { "txtBusinessContact", "212-555-0142" }, { "ddlLocation", FirstOption(site, "ddlLocation") }, { "txtFullTimeHireDate", "01/15/2025" },
+            });
+            return Convert.ToInt32(Scalar("SELECT ISNULL(MAX(user_id), 0) FROM dbo.ZALREVIA_User WHERE Email_id = @e", "@e", email));
+        }
+
+        [Fact]
+        public void FirmUserListShowsTheSeededUsers()
+        {
+            using (var site = Admin())
+            {
+                string html = site.Get("/FirmDirectory/FirmDirectoryDetail.aspx");
+                Assert.Contains("firmUserTable", html);
+                Assert.Contains("admin@elredor.example", html);
+                Assert.Contains("DeactivateAndReassign.aspx?User_Id=", html);
+            }
+        }
+
+        [Fact]
+        public void AddingAFirmUserSavesItAndARepeatedEmailIsRefused()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("tess");
+                int id = AddFirmUser(site, email);
+                Assert.True(id > 0);
+                Assert.Contains("User created successfully.", site.Html);
+                AddFirmUser(site, email);
+                Assert.Contains("Email already exists.", site.Html);
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM dbo.ZALREVIA_User WHERE Email_id = @e", "@e", email)));
+            }
+        }
+
+        [Fact]
+        public void AnAccountIsLockedAndUnlocked()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("lock");
+                int id = AddFirmUser(site, email);
+                site.Get("/FirmDirectory/FirmDirectoryDetail.aspx");
+                site.PostBack("btnToggleLock", new Dictionary<string, string> { { "hfSelectedUser", email }, { "hfLockStatus", "true" } });
+                Assert.Contains("Account locked successfully.", site.Html);
+                Assert.True(Convert.ToBoolean(Scalar("SELECT AccountLocked FROM dbo.ZALREVIA_User WHERE user_id = @id", "@id", id)));
+                site.PostBack("btnToggleLock", new Dictionary<string, string> { { "hfSelectedUser", email }, { "hfLockStatus", "false" } });
+                Assert.Contains("Account unlocked successfully.", site.Html);
+                Assert.False(Convert.ToBoolean(Scalar("SELECT AccountLocked FROM dbo.ZALREVIA_User WHERE user_id = @id", "@id", id)));
+            }
+        }
+
+        [Fact]
+        public void ResettingSecurityAccessMailsASecureLoginLink()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("reset");
+                int id = AddFirmUser(site, email);
+                DateTime asked = DateTime.UtcNow;
+                site.Get("/FirmDirectory/FirmDirectoryDetail.aspx");
+                site.PostBack("btnResetSecurityAccess", new Dictionary<string, string> { { "hfResetUserId", id.ToString() } });
+                Assert.Contains("User security access reset and login email sent successfully.", site.Html);
+                Assert.Contains("SecureLogin.aspx?token", SiteClient.WaitForMail(email, asked).Replace("=\r\n", "").Replace("=3D", "="));
+            }
+        }
+
+        [Fact]
+        public void AnEmployeeContactIsAddedAndListed()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("contact");
+                site.Get("/FirmDirectory/UserEntry.aspx");
+                site.PostBack("btnSave", new Dictionary<string, string>
+                {
+                    { "txtFullName", "Carla Contact" }, { "ddlJobTitle", FirstOption(site, "ddlJobTitle") }, { "txtEmail", email },
+                    { "txtBusinessContact", "777" }, { "ddlLocation", FirstOption(site, "ddlLocation") }, { "txtFullTimeHireDate", "03/01/2025" },
+                });
+                Assert.Contains("User saved successfully.", site.Html);
+                Assert.Contains(email, site.Get("/FirmDirectory/UserEntryDetail.aspx"));
+            }
+        }
+
+        [Fact]
+        public void CompanyWideLeaveIsAppliedOnceForADate()
+        {
+            using (var site = Admin())
+            {
+                string day = new DateTime(2031, 1, 2).AddDays(new Random().Next(0, 3000)).ToString("yyyy-MM-dd");
+                site.Get("/FirmDirectory/PanCompanyLeaveEntry.aspx");
+                site.PostBack("btnProceed", new Dictionary<string, string> { { "txtDisconnectDate", day }, { "txtDescription", "Office closed" } });
+                Assert.Contains("Pan company leave applied successfully.", site.Html);
+                site.PostBack("btnProceed", new Dictionary<string, string> { { "txtDisconnectDate", day }, { "txtDescription", "Office closed" } });
+                Assert.Contains("Leave already exists for this date.", site.Html);
+            }
+        }
+
+        [Fact]
+        public void ChangingARoleStoresItAndMailsTheUser()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("role");
+                int id = AddFirmUser(site, email);
+                DateTime asked = DateTime.UtcNow;
+                site.Get("/Settings/UserPermissions.aspx");
+                var select = Regex.Match(site.Html, "value=\"" + id + "\"[^>]*/>\\s*<input[^>]*/>\\s*<select name=\"([^\"]+)\"");
+                Assert.True(select.Success, "role list of the new user");
+                site.PostBack(null, new Dictionary<string, string> { { select.Groups[1].Value, "Accountant" } }, select.Groups[1].Value);
+                Assert.Equal("Accountant", Convert.ToString(Scalar("SELECT Role FROM dbo.ZALREVIA_User WHERE user_id = @id", "@id", id)));
+                SiteClient.WaitForMail(email, asked);
+            }
+        }
+
+        [Fact]
+        public void ATaskCategoryIsAddedAndDeleted()
+        {
+            using (var site = Admin())
+            {
+                int categoryId = 100 + new Random().Next(0, 800);
+                site.Get("/Settings/Settings.aspx");
+                site.PostBack("btnSave", new Dictionary<string, string> { { "txtCategoryID", categoryId.ToString() }, { "txtCategoryName", "Category " + categoryId } });
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", categoryId)));
+                var delete = Regex.Match(site.Html, "<td>" + categoryId + "</td>.*?__doPostBack\\(&#39;([^&]+lnkDeleteCategory)&#39;|<td>" + categoryId + "</td>.*?__doPostBack\\('([^']+lnkDeleteCategory)'", RegexOptions.Singleline);
+                Assert.True(delete.Success);
+                string target = delete.Groups[1].Success && delete.Groups[1].Value != "" ? delete.Groups[1].Value : delete.Groups[2].Value;
+                site.PostBack(null, null, target);
+                Assert.Equal(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", categoryId)));
+            }
+        }
+
+        [Fact]
+        public void ApprovalEmailPreferencesAreSaved()
+        {
+            using (var site = Admin())
+            {
+                site.Get("/Settings/Settings.aspx");
+                site.PostBack("btnSavePreferences", new Dictionary<string, string> { { "rblTimesheetMode", "Digest" }, { "rblExpensesMode", "Individual" } });
+                Assert.Contains("Approval email preferences saved successfully.", site.Html);
+                Assert.Equal("Digest", Convert.ToString(Scalar("SELECT DeliveryMode FROM dbo.ZALREVIA_ApprovalEmailPreference WHERE UserId = 1 AND ModuleName = 'Timesheet'")));
+            }
+        }
+
+        [Fact]
+        public void TheErrorAndAuditLogsOpenWithTheirFilters()
+        {
+            using (var site = Admin())
+            {
+                Assert.Contains("btnApplyFilters", site.Get("/Settings/ErrorLogViewer.aspx"));
+                Assert.Contains("lstActionTypes", site.Get("/Settings/AuditLogViewer.aspx"));
+            }
+        }
+
+        [Fact]
+        public void DocumentDownloadsNeedASessionAndStayInsideTheStore()
+        {
+            using (var anonymous = new HttpClient())
+            {
+                var response = anonymous.GetAsync(SiteClient.BaseUrl + "/Document/Download.ashx?path=OfficialDocument%2Fx.pdf").Result;
+                Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+            }
+            using (var site = Admin())
+            {
+                site.Get("/Document/Download.ashx?path=" + Uri.EscapeDataString("OfficialDocument/../../Web.config"));
+                Assert.DoesNotContain("<configuration", site.Html);
+            }
+        }
+
+        [Fact]
+        public void TheDocumentAdminPageCreatesItsTypeFolders()
+        {
+            using (var site = Admin())
+            {
+                string html = site.Get("/Document/OfficialDocuments.aspx");
+                foreach (string folder in new[] { "Compliance", "Employment", "Mailing_Labels", "Notice_Templates", "Office_Training" })
+                    Assert.Contains("value=\"" + folder + "\"", html);
+                Assert.Contains("btnUpload", html);
+            }
+        }
+    }
+}
