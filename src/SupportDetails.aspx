@@ -7,6 +7,9 @@
         <li class="nav-item"><a id="tabUnderreview" runat="server" href="#Underreview" data-tab="#Underreview">In progress</a></li>
         <li class="nav-item"><a id="tabResolved" runat="server" href="#Resolved" data-tab="#Resolved">Resolved</a></li>
     </ul>
+    <!-- One pane per tab: the code binds only the active tab's repeater, the others keep their earlier rows. -->
+    <div class="tab-content">
+    <div class="tab-pane" id="Requests">
     <table class="table table-sm table-striped">
         <thead><tr><th>#</th><th>Employee</th><th>Category</th><th>Sub-category</th><th>Description</th><th>Status</th><th>Screenshot</th><th>Updated</th><th></th></tr></thead>
         <tbody>
@@ -21,6 +24,13 @@
                     </tr>
                 </ItemTemplate>
             </asp:Repeater>
+        </tbody>
+    </table>
+    </div>
+    <div class="tab-pane" id="Underreview">
+    <table class="table table-sm table-striped">
+        <thead><tr><th>#</th><th>Employee</th><th>Category</th><th>Sub-category</th><th>Description</th><th>Status</th><th>Screenshot</th><th>Updated</th><th></th></tr></thead>
+        <tbody>
             <asp:Repeater ID="rptUnderreview" runat="server" OnItemCommand="rptUnderreview_ItemCommand">
                 <ItemTemplate>
                     <tr>
@@ -32,6 +42,13 @@
                     </tr>
                 </ItemTemplate>
             </asp:Repeater>
+        </tbody>
+    </table>
+    </div>
+    <div class="tab-pane" id="Resolved">
+    <table class="table table-sm table-striped">
+        <thead><tr><th>#</th><th>Employee</th><th>Category</th><th>Sub-category</th><th>Description</th><th>Status</th><th>Screenshot</th><th>Updated</th><th></th></tr></thead>
+        <tbody>
             <asp:Repeater ID="rptResolved" runat="server">
                 <ItemTemplate>
                     <tr>
@@ -44,8 +61,12 @@
             </asp:Repeater>
         </tbody>
     </table>
+    </div>
+    </div>
+    <style>.badge.stat-warning { background: #ffc107; color: #212529; } .badge.stat-info { background: #0dcaf0; color: #212529; } .badge.stat-success { background: #198754; } .badge.stat-default { background: #6c757d; }</style>
     <style>#supportTabs a { display: block; padding: .5rem 1rem; text-decoration: none; } #supportTabs a.active { border: 1px solid #dee2e6; border-bottom-color: #fff; border-radius: .25rem .25rem 0 0; }</style>
     <script>
+        $($('#<%= hfActiveTab.ClientID %>').val() || '#Requests').addClass('active show');
         $('#supportTabs a[data-tab]').on('click', function (e) {
             e.preventDefault();
             $('#<%= hfActiveTab.ClientID %>').val($(this).attr('data-tab'));
