@@ -101,7 +101,9 @@ CREATE TABLE dbo.Evaluation_Rating (
     Evaluator NVARCHAR(200) NULL,
     ReviewPeriod NVARCHAR(20) NULL,
     Note NVARCHAR(MAX) NULL,
-    CreatedOn DATETIME NOT NULL DEFAULT GETDATE()
+    CreatedOn DATETIME NOT NULL DEFAULT GETDATE(),
+    -- The employee's own answer: the form files it under the chosen evaluator's id too.
+    IsEmployee BIT NOT NULL DEFAULT 0
 );
 GO
 
@@ -719,10 +721,16 @@ CREATE PROCEDURE dbo.InsertEmployeeEvaluationRating
 AS
 BEGIN
     SET NOCOUNT ON;
+    -- The first answer to a question of an evaluation is the employee's (the employee's submit
+    -- creates the evaluation); later ones are the evaluator's.
+    DECLARE @IsEmployee BIT = 1;
+    IF EXISTS (SELECT 1 FROM dbo.Evaluation_Rating WHERE EvaluationID = @EvaluationID AND Question = @Question
+               AND ReviewPeriod = @ReviewPeriod AND IsEmployee = 1)
+        SET @IsEmployee = 0;
     INSERT INTO dbo.Evaluation_Rating (EvaluationID, Position, Category, Question, EmployeeRatingText, EmployeeRating,
-        EvaluatorID, Evaluator, ReviewPeriod, Note)
+        EvaluatorID, Evaluator, ReviewPeriod, Note, IsEmployee)
     VALUES (@EvaluationID, @Position, @Category, @Question, @EmployeeRatingText, @EmployeeRating,
-        @EvaluatorID, @Evaluator, @ReviewPeriod, @Note);
+        @EvaluatorID, @Evaluator, @ReviewPeriod, @Note, @IsEmployee);
     SELECT CAST(SCOPE_IDENTITY() AS INT) AS RatingID;
 END
 GO
@@ -733,7 +741,7 @@ CREATE PROCEDURE dbo.DeleteEmployeeEvaluationRating
 AS
 BEGIN
     SET NOCOUNT ON;
-    DELETE FROM dbo.Evaluation_Rating WHERE EvaluationID = @EvaluationID AND EvaluatorID = @EvaluatorID;
+    DELETE FROM dbo.Evaluation_Rating WHERE EvaluationID = @EvaluationID AND EvaluatorID = @EvaluatorID AND IsEmployee = 0;
 END
 GO
 
@@ -742,18 +750,22 @@ CREATE PROCEDURE dbo.GetEmployeeEvaluationRating_New
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT r.Category, r.Question,
-        MAX(CASE WHEN r.EvaluatorID = e.Employee_Id AND r.ReviewPeriod = 'Mid Year' THEN r.EmployeeRatingText END) AS EmployeeRatingText_MY,
-        MAX(CASE WHEN r.EvaluatorID = e.Employee_Id AND r.ReviewPeriod = 'Mid Year' THEN r.Note END) AS ENote_MY,
-        MAX(CASE WHEN r.EvaluatorID = e.Employee_Id AND r.ReviewPeriod = 'Year End' THEN r.EmployeeRatingText END) AS EmployeeRatingText_Y,
-        MAX(CASE WHEN r.EvaluatorID <> e.Employee_Id AND r.ReviewPeriod = 'Mid Year' THEN r.EmployeeRatingText END) AS EvaluatorRating_MY,
-        MAX(CASE WHEN r.EvaluatorID <> e.Employee_Id AND r.ReviewPeriod = 'Mid Year' THEN r.Note END) AS EvaluatorNote_MY,
-        MAX(CASE WHEN r.EvaluatorID <> e.Employee_Id AND r.ReviewPeriod = 'Year End' THEN r.EmployeeRatingText END) AS EvaluatorRating_Y
-    FROM dbo.Evaluation_Rating r
-    JOIN dbo.Employee_Evaluation e ON e.EvaluationID = r.EvaluationID
-    WHERE r.EvaluationID = @EvaluationID
-    GROUP BY r.Category, r.Question
-    ORDER BY r.Category, r.Question;
+    -- Every employee question of the evaluation's position (a new form has no evaluation yet),
+    -- with the ratings given so far.
+    DECLARE @EmployeeId BIGINT, @Position NVARCHAR(200);
+    SELECT @EmployeeId = Employee_Id, @Position = Position FROM dbo.Employee_Evaluation WHERE EvaluationID = @EvaluationID;
+    SELECT q.Category, q.Question,
+        MAX(CASE WHEN r.IsEmployee = 1 AND r.ReviewPeriod = 'Mid Year' THEN r.EmployeeRatingText END) AS EmployeeRatingText_MY,
+        MAX(CASE WHEN r.IsEmployee = 1 AND r.ReviewPeriod = 'Mid Year' THEN r.Note END) AS ENote_MY,
+        MAX(CASE WHEN r.IsEmployee = 1 AND r.ReviewPeriod = 'Year End' THEN r.EmployeeRatingText END) AS EmployeeRatingText_Y,
+        MAX(CASE WHEN r.IsEmployee = 0 AND r.ReviewPeriod = 'Mid Year' THEN r.EmployeeRatingText END) AS EvaluatorRating_MY,
+        MAX(CASE WHEN r.IsEmployee = 0 AND r.ReviewPeriod = 'Mid Year' THEN r.Note END) AS EvaluatorNote_MY,
+        MAX(CASE WHEN r.IsEmployee = 0 AND r.ReviewPeriod = 'Year End' THEN r.EmployeeRatingText END) AS EvaluatorRating_Y
+    FROM dbo.Evaluation_Question q
+    LEFT JOIN dbo.Evaluation_Rating r ON r.EvaluationID = @EvaluationID AND r.Category = q.Category AND r.Question = q.Question
+    WHERE q.Audience = 'EMPLOYEE' AND (q.Position IS NULL OR q.Position = @Position)
+    GROUP BY q.CategoryID, q.ID, q.Category, q.Question
+    ORDER BY q.CategoryID, q.ID;
 END
 GO
 
@@ -770,8 +782,8 @@ BEGIN
     FROM dbo.Employee_Evaluation WHERE EvaluationID = @EvaluationID;
     IF @EvaluatorName = @EmployeeName SET @EvaluatorName = @EvaluatorName + ' (Evaluator)';
     SET @sql = N'SELECT r.Question, '
-        + N'MAX(CASE WHEN r.EvaluatorID = @EmployeeId THEN r.EmployeeRatingText END) AS ' + QUOTENAME(@EmployeeName) + N', '
-        + N'MAX(CASE WHEN r.EvaluatorID <> @EmployeeId THEN r.EmployeeRatingText END) AS ' + QUOTENAME(@EvaluatorName)
+        + N'MAX(CASE WHEN r.IsEmployee = 1 THEN r.EmployeeRatingText END) AS ' + QUOTENAME(@EmployeeName) + N', '
+        + N'MAX(CASE WHEN r.IsEmployee = 0 THEN r.EmployeeRatingText END) AS ' + QUOTENAME(@EvaluatorName)
         + N' FROM dbo.Evaluation_Rating r WHERE r.EvaluationID = @EvaluationID GROUP BY r.Question';
     EXEC sp_executesql @sql, N'@EvaluationID INT, @EmployeeId BIGINT', @EvaluationID = @EvaluationID, @EmployeeId = @EmployeeId;
 END

@@ -23,7 +23,7 @@
                 <asp:RadioButton ID="rbMidYear" runat="server" GroupName="ReviewPeriod" Text="Mid Year" CssClass="me-3" />
                 <asp:RadioButton ID="rbYearEnd" runat="server" GroupName="ReviewPeriod" Text="Year End" />
                 <asp:CustomValidator ID="cvReviewPeriod" runat="server" ClientValidationFunction="validateReviewPeriod" ValidationGroup="View2Group"
-                    ErrorMessage="Please select a review period." CssClass="text-danger d-block" Display="Dynamic" />
+                    ErrorMessage="Please select a review period." CssClass="text-danger" Display="Dynamic" />
             </div>
             <div class="col-md-4">
                 <asp:Label ID="lblFullTimeHireDate" runat="server" Text="Full-time hire date" CssClass="form-label" AssociatedControlID="txtFullTimeHireDate" />
@@ -52,12 +52,12 @@
             <div class="col-md-4">
                 <asp:Label ID="lblChargeabilityGoal" runat="server" Text="Chargeability goal" CssClass="form-label" AssociatedControlID="txtChargeabilityGoal" />
                 <asp:TextBox ID="txtChargeabilityGoal" runat="server" CssClass="form-control" />
-                <asp:RequiredFieldValidator ID="rfvChargeabilityGoal" runat="server" ControlToValidate="txtChargeabilityGoal" ValidationGroup="ManagerGroup" ErrorMessage="Required." CssClass="text-danger" Display="Dynamic" />
+                <asp:RequiredFieldValidator ID="rfvChargeabilityGoal" runat="server" ControlToValidate="txtChargeabilityGoal" ErrorMessage="Required." CssClass="text-danger" Display="Dynamic" />
             </div>
             <div class="col-md-4">
                 <asp:Label ID="lblActualChargeability" runat="server" Text="Actual chargeability" CssClass="form-label" AssociatedControlID="txtActualChargeability" />
                 <asp:TextBox ID="txtActualChargeability" runat="server" CssClass="form-control" />
-                <asp:RequiredFieldValidator ID="rfvActualChargeability" runat="server" ControlToValidate="txtActualChargeability" ValidationGroup="ManagerGroup" ErrorMessage="Required." CssClass="text-danger" Display="Dynamic" />
+                <asp:RequiredFieldValidator ID="rfvActualChargeability" runat="server" ControlToValidate="txtActualChargeability" ErrorMessage="Required." CssClass="text-danger" Display="Dynamic" />
             </div>
         </div>
     </div></div>
@@ -135,10 +135,10 @@
     </asp:Repeater>
 
     <div class="d-flex gap-2 mb-4">
-        <div id="btnManagerdiv" runat="server">
+        <div id="btnManagerdiv" runat="server" visible="false">
             <asp:Button ID="btnManager" runat="server" Text="Submit" CssClass="btn btn-primary" ValidationGroup="ManagerGroup" OnClick="btnManager_Click" />
         </div>
-        <div id="btnHRdiv" runat="server">
+        <div id="btnHRdiv" runat="server" visible="false">
             <asp:Button ID="btnHr" runat="server" Text="Forward to line manager" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnHr_Click" />
         </div>
         <div id="btndiv" runat="server">
