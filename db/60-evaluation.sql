@@ -963,5 +963,5 @@ INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES
 (N'EVAL_MANAGING', N'Admin'), (N'EVAL_MANAGING', N'Manager'),
 (N'EVAL_HR', N'Admin'), (N'EVAL_HR', N'HR'),
 (N'EVAL_REPORT', N'Admin'), (N'EVAL_REPORT', N'HR'),
-(N'EVAL_OLD', N'Admin');
+(N'EVAL_OLD', N'Admin'), (N'EVAL_OLD', N'Manager'), (N'EVAL_OLD', N'HR');
 GO
