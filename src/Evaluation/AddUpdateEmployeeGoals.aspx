@@ -150,12 +150,12 @@
     </div>
     <div class="d-flex flex-wrap gap-2 mb-4">
         <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-secondary" CausesValidation="false" OnClick="btnSave_Click" OnClientClick="syncManagerIds();" />
-        <asp:Button ID="btnUpdate" runat="server" Text="Update and resubmit" CssClass="btn btn-warning" CausesValidation="false" OnClick="btnSave_Click" OnClientClick="syncManagerIds();" />
+        <asp:Button ID="btnUpdate" runat="server" Visible="false" Text="Update and resubmit" CssClass="btn btn-warning" CausesValidation="false" OnClick="btnSave_Click" OnClientClick="syncManagerIds();" />
         <asp:Button ID="btnSubmit" runat="server" Text="Submit" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnSave_Click" OnClientClick="syncManagerIds();" />
-        <asp:Button ID="btnSaveSelfMidYear" runat="server" Text="Save Mid Year rating" CssClass="btn btn-secondary" CausesValidation="false" OnClick="btnSaveSelfMidYear_Click" />
-        <asp:Button ID="btnSubmitSelfMidYear" runat="server" Text="Submit Mid Year rating" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnSubmitSelfMidYear_Click" />
-        <asp:Button ID="btnSaveSelfYearEnd" runat="server" Text="Save Year End rating" CssClass="btn btn-secondary" CausesValidation="false" OnClick="btnSaveSelfYearEnd_Click" />
-        <asp:Button ID="btnSubmitSelfYearEnd" runat="server" Text="Submit Year End rating" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnSubmitSelfYearEnd_Click" />
+        <asp:Button ID="btnSaveSelfMidYear" runat="server" Visible="false" Text="Save Mid Year rating" CssClass="btn btn-secondary" CausesValidation="false" OnClick="btnSaveSelfMidYear_Click" />
+        <asp:Button ID="btnSubmitSelfMidYear" runat="server" Visible="false" Text="Submit Mid Year rating" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnSubmitSelfMidYear_Click" />
+        <asp:Button ID="btnSaveSelfYearEnd" runat="server" Visible="false" Text="Save Year End rating" CssClass="btn btn-secondary" CausesValidation="false" OnClick="btnSaveSelfYearEnd_Click" />
+        <asp:Button ID="btnSubmitSelfYearEnd" runat="server" Visible="false" Text="Submit Year End rating" CssClass="btn btn-primary" CausesValidation="false" OnClick="btnSubmitSelfYearEnd_Click" />
     </div>
     <asp:HiddenField ID="hfAllowSelfMidYear" runat="server" />
     <asp:HiddenField ID="hfAllowSelfYearEnd" runat="server" />
