@@ -450,7 +450,8 @@ CREATE PROCEDURE dbo.UpdateLeaveBalanceByAdmin
 AS
 BEGIN
     SET NOCOUNT ON;
-    DECLARE @uid BIGINT, @cat INT, @diff DECIMAL(10,2) = @OldApplied - @NewApplied;
+    DECLARE @uid BIGINT, @cat INT;
+    DECLARE @diff DECIMAL(10,2) = @OldApplied - @NewApplied;
     SELECT @uid = UserId, @cat = CategoryId FROM dbo.ZALREVIA_EmployeeLeaves WHERE Id = @LeaveId;
     UPDATE dbo.ZALREVIA_EmployeeLeaves
     SET FromTime = @NewFrom, ToTime = @NewTo, EmpAppliedLeaves = @NewApplied,
