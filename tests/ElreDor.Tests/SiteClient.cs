@@ -55,7 +55,10 @@ namespace ElreDor.Tests
                     fields[FindName(pair.Key)] = pair.Value;
             var form = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"", RegexOptions.IgnoreCase);
             string action = form.Success ? HttpUtility.HtmlDecode(form.Groups[1].Value) : Url;
-            var response = http.PostAsync(new Uri(new Uri(Url), action), new FormUrlEncodedContent(fields)).Result;
+            // Encoded here: Mono's FormUrlEncodedContent refuses fields over about 32k characters (large view states).
+            string body = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
+            var content = new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+            var response = http.PostAsync(new Uri(new Uri(Url), action), content).Result;
             Url = response.RequestMessage.RequestUri.ToString();
             Html = response.Content.ReadAsStringAsync().Result;
             return Html;
