@@ -382,12 +382,10 @@
                         <div class="col-md-4">
                             <asp:Label ID="lblPermanentCountry" runat="server" AssociatedControlID="ddlPermanentCountry" CssClass="form-label">Country</asp:Label>
                             <asp:DropDownList ID="ddlPermanentCountry" runat="server" CssClass="form-select" ClientIDMode="Static" onchange="SetCountryCondition('Permanent');"></asp:DropDownList>
-                            <asp:RequiredFieldValidator ID="rfvPermanentCountry" runat="server" ControlToValidate="ddlPermanentCountry" InitialValue="0" ErrorMessage="Country is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="" />
                         </div>
                         <div class="col-md-8">
                             <asp:Label ID="lblPermanentAddress1" runat="server" AssociatedControlID="txtPermanentAddress1" CssClass="form-label">Address 1</asp:Label>
                             <asp:TextBox ID="txtPermanentAddress1" runat="server" CssClass="form-control"></asp:TextBox>
-                            <asp:RequiredFieldValidator ID="rfvPermanentAddress1" runat="server" ControlToValidate="txtPermanentAddress1" ErrorMessage="Address is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="" />
                         </div>
                         <div class="col-md-6">
                             <asp:Label ID="lblPermanentAddress2" runat="server" AssociatedControlID="txtPermanentAddress2" CssClass="form-label">Address 2</asp:Label>
@@ -396,7 +394,6 @@
                         <div class="col-md-6">
                             <asp:Label ID="lblPermanentCity" runat="server" AssociatedControlID="txtPermanentCity" CssClass="form-label">City</asp:Label>
                             <asp:TextBox ID="txtPermanentCity" runat="server" CssClass="form-control"></asp:TextBox>
-                            <asp:RequiredFieldValidator ID="rfvPermanentCity" runat="server" ControlToValidate="txtPermanentCity" ErrorMessage="City is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="" />
                         </div>
                         <div class="col-md-3 permanent-us">
                             <asp:Label ID="lblPermanentState" runat="server" AssociatedControlID="ddlPermanentState" CssClass="form-label">State</asp:Label>
