@@ -368,5 +368,5 @@ INSERT INTO dbo.SidebarMenuRoleAccess (MenuId, RoleName) VALUES
 (N'GOAL_MY_OLD', N'Admin'), (N'GOAL_MY_OLD', N'Manager'), (N'GOAL_MY_OLD', N'HR'), (N'GOAL_MY_OLD', N'User'), (N'GOAL_MY_OLD', N'Accountant'),
 (N'GOAL_REVIEW', N'Admin'), (N'GOAL_REVIEW', N'Manager'), (N'GOAL_REVIEW', N'HR'),
 (N'GOAL_MANAGE', N'Admin'), (N'GOAL_MANAGE', N'HR'),
-(N'GOAL_RATINGS', N'Admin');
+(N'GOAL_RATINGS', N'Admin'), (N'GOAL_RATINGS', N'Manager'), (N'GOAL_RATINGS', N'HR'), (N'GOAL_RATINGS', N'User'), (N'GOAL_RATINGS', N'Accountant');
 GO

@@ -19,7 +19,7 @@
                     <td><%# Eval("GoalNumbers") %></td>
                     <td><%# Eval("Evaluator") %></td>
                     <td><%# Eval("MyApprovalStatus") %></td>
-                    <td><a class="btn btn-sm btn-primary" href="EmployeeGoalsApproval.aspx?UserId=<%# Eval("user_id") %>&GoalYear=<%# Eval("GoalYear") %>&GoalNo=<%# Eval("GoalNo") %>&ManagerId=<%# Eval("ManagerId") %>&UserName=<%# HttpUtility.UrlEncode(Convert.ToString(Eval("Email_id"))) %>&From=Detail">Review</a></td>
+                    <td><a class="btn btn-sm btn-primary" href="EmployeeGoalsApproval.aspx?UserId=<%# Eval("user_id") %>&GoalYear=<%# Eval("GoalYear") %>&GoalNo=<%# Eval("GoalNo") %>&ManagerId=<%# Eval("ManagerId") %>&UserName=<%# HttpUtility.UrlEncode(Convert.ToString(Eval("user_name"))) %>&From=Detail">Review</a></td>
                 </tr>
             </ItemTemplate>
         </asp:Repeater>

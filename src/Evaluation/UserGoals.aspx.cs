@@ -24,7 +24,7 @@ namespace ElreDor.Evaluation
         {
             try
             {
-                int EmployeeID = 12; // Hardcoded for demo
+                int EmployeeID = Convert.ToInt32(SessionState._User.UserId);
                 DataSet ds = _EvaluationClass.GetEmployeeGoalRatingsForUser(EmployeeID);
 
                 if (ds == null || ds.Tables.Count == 0) return;
