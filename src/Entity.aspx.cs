@@ -77,7 +77,8 @@ namespace ElreDor
                DataTable  ResultView = _EntityClass.SoftDeleteEntityAndChildren(Convert.ToInt32(selectedId), SessionState._User.UserName);
 
                 int clientId = Convert.ToInt32(Request.QueryString["clientid"]);
-                BindRepeater(clientId, null);
+                List<BreadcrumbItem> breadcrumbTrail = (List<BreadcrumbItem>)ViewState["BreadcrumbTrail"];
+                BindRepeater(clientId, breadcrumbTrail.Count > 1 ? breadcrumbTrail[breadcrumbTrail.Count - 1].EntityID : (int?)null);
             }
         }
         private void BindBreadcrumb()
