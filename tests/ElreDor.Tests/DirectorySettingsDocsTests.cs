@@ -241,5 +241,91 @@ namespace ElreDor.Tests
                 Assert.Contains("btnUpload", html);
             }
         }
+
+        private const int AdminId = 1;
+
+        /// <summary>The first postback target on the page (a link button) whose name ends with the id.</summary>
+        private static string Target(SiteClient site, string id, string after = null)
+        {
+            var m = new Regex("__doPostBack\\((?:'|&#39;)([^'&]*\\$" + id + ")(?:'|&#39;)").Match(site.Html, after == null ? 0 : Math.Max(0, site.Html.IndexOf(after)));
+            Assert.True(m.Success, id + " not on the page");
+            return m.Groups[1].Value;
+        }
+
+        /// <summary>The notification type of the first grid row (found by its description, returned too).</summary>
+        private static int FirstType(SiteClient site, out string description)
+        {
+            var m = Regex.Match(site.Html, "chkSelectRow\"[^>]*/>(?:</span>)?</td><td>[^<]*</td><td>([^<]*)</td>");
+            Assert.True(m.Success, "no notification rows");
+            description = m.Groups[1].Value;
+            return Convert.ToInt32(Scalar("SELECT NotificationTypeId FROM dbo.ZALREVIA_EmailNotificationType WHERE Description = @d", "@d", WebUtility.HtmlDecode(description)));
+        }
+
+        private static object Setting(string column, int typeId) =>
+            Scalar("SELECT " + column + " FROM dbo.ZALREVIA_EmailNotificationSetting WHERE UserId = @u AND NotificationTypeId = @t", "@u", AdminId, "@t", typeId);
+
+        [Fact]
+        public void MyNotificationSettingsAreListedAndOneIsTurnedOffAndOn()
+        {
+            using (var site = Admin())
+            {
+                site.Get("/ManageEmailNotifications.aspx");
+                Assert.Contains("Your timesheet was approved", site.Html);
+                int type = FirstType(site, out string row);
+                site.PostBack(null, null, Target(site, "btnToggle", row));
+                bool first = Convert.ToBoolean(Setting("IsEnabled", type));
+                site.PostBack(null, null, Target(site, "btnToggle", row));
+                Assert.NotEqual(first, Convert.ToBoolean(Setting("IsEnabled", type)));
+            }
+        }
+
+        [Fact]
+        public void ANotificationGetsADailyDigestTime()
+        {
+            using (var site = Admin())
+            {
+                site.Get("/ManageEmailNotifications.aspx");
+                int type = FirstType(site, out string row);
+                site.PostBack(null, null, Target(site, "btnEditDelivery"));
+                site.PostBack("btnSaveDeliveryMode", new Dictionary<string, string> { { "ddlDeliveryMode", "DailyDigest" }, { "txtDeliveryTime", "09:30" } });
+                Assert.Equal("DailyDigest", Convert.ToString(Setting("DeliveryMode", type)));
+                Assert.Equal(new TimeSpan(9, 30, 0), (TimeSpan)Setting("ScheduledTime", type));
+            }
+        }
+
+        [Fact]
+        public void SelectedNotificationsAreDisabledAndEnabledTogether()
+        {
+            using (var site = Admin())
+            {
+                site.Get("/ManageEmailNotifications.aspx");
+                int type = FirstType(site, out string row);
+                site.PostBack(null, new Dictionary<string, string> { { "chkSelectRow", "on" } }, Target(site, "btnBulkDisable"));
+                Assert.Contains("Selected notifications disabled successfully.", site.Html);
+                Assert.False(Convert.ToBoolean(Setting("IsEnabled", type)));
+                type = FirstType(site, out row);
+                site.PostBack(null, new Dictionary<string, string> { { "chkSelectRow", "on" } }, Target(site, "btnBulkEnable"));
+                Assert.Contains("Selected notifications enabled successfully.", site.Html);
+                Assert.True(Convert.ToBoolean(Setting("IsEnabled", type)));
+            }
+        }
+
+        [Fact]
+        public void SelectedNotificationsGetAWeeklyDigestOnlyWithADay()
+        {
+            using (var site = Admin())
+            {
+                site.Get("/ManageEmailNotifications.aspx");
+                int type = FirstType(site, out string row);
+                var fields = new Dictionary<string, string> { { "chkSelectRow", "on" }, { "ddlBulkDeliveryMode", "WeeklyDigest" }, { "txtBulkTime", "08:00" } };
+                site.PostBack("btnApplyBulkUpdate", fields);
+                Assert.Contains("Day is required for WeeklyDigest.", site.Html);
+                fields["ddlBulkDay"] = "3";
+                site.PostBack("btnApplyBulkUpdate", fields);
+                Assert.Contains("Selected notification settings updated successfully.", site.Html);
+                Assert.Equal("WeeklyDigest", Convert.ToString(Setting("DeliveryMode", type)));
+                Assert.Equal(3, Convert.ToInt32(Setting("DigestDayOfWeek", type)));
+            }
+        }
     }
 }
