@@ -1,4 +1,5 @@
 <%@ Page Title="State Tax Form" Language="C#" AutoEventWireup="true" CodeBehind="TaxForm.aspx.cs" Inherits="ElreDor.TaxForm" MasterPageFile="~/SiteMaster.Master" %>
+<%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <div class="container py-3">
@@ -45,17 +46,17 @@
         <div id="EditStateDateDetail" runat="server" class="row g-3 mt-1">
             <div class="col-md-4">
                 <asp:Label ID="lblDueDate" runat="server" AssociatedControlID="txtDueDate" CssClass="form-label">Due Date</asp:Label>
-                <asp:TextBox ID="txtDueDate" runat="server" CssClass="form-control" TextMode="Date"></asp:TextBox>
+                <stub:Html5TextBox ID="txtDueDate" runat="server" CssClass="form-control" TextMode="Date"></stub:Html5TextBox>
                 <asp:RequiredFieldValidator ID="rfvDueDate1" runat="server" ControlToValidate="txtDueDate" ErrorMessage="Due date is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="EditGroup" />
             </div>
             <div class="col-md-4">
                 <asp:Label ID="lblExtendedDueDate" runat="server" AssociatedControlID="txtExtendedDueDate" CssClass="form-label">Extended Due Date</asp:Label>
-                <asp:TextBox ID="txtExtendedDueDate" runat="server" CssClass="form-control" TextMode="Date"></asp:TextBox>
+                <stub:Html5TextBox ID="txtExtendedDueDate" runat="server" CssClass="form-control" TextMode="Date"></stub:Html5TextBox>
                 <asp:RequiredFieldValidator ID="rfvExtendedDueDate1" runat="server" ControlToValidate="txtExtendedDueDate" ErrorMessage="Extended due date is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="EditGroup" />
             </div>
             <div class="col-md-4">
                 <asp:Label ID="lblExtendedMonth" runat="server" AssociatedControlID="txtExtendedMonth" CssClass="form-label">Extended Months</asp:Label>
-                <asp:TextBox ID="txtExtendedMonth" runat="server" CssClass="form-control" TextMode="Number"></asp:TextBox>
+                <stub:Html5TextBox ID="txtExtendedMonth" runat="server" CssClass="form-control" TextMode="Number"></stub:Html5TextBox>
                 <asp:RequiredFieldValidator ID="rfvExtendedMonth1" runat="server" ControlToValidate="txtExtendedMonth" ErrorMessage="Extended months are required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="EditGroup" />
             </div>
         </div>
@@ -72,17 +73,17 @@
                             <div class="row g-2 align-items-end border rounded p-2 mb-2 date-row">
                                 <div class="col-md-4">
                                     <label class="form-label">Due Date</label>
-                                    <asp:TextBox ID="txtDueDate" runat="server" CssClass="form-control" TextMode="Date"></asp:TextBox>
+                                    <stub:Html5TextBox ID="txtDueDate" runat="server" CssClass="form-control" TextMode="Date"></stub:Html5TextBox>
                                     <asp:RequiredFieldValidator ID="rfvDueDate" runat="server" ControlToValidate="txtDueDate" ErrorMessage="Due date is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="View2Group" />
                                 </div>
                                 <div class="col-md-4">
                                     <label class="form-label">Extended Due Date</label>
-                                    <asp:TextBox ID="txtExtendedDueDate" runat="server" CssClass="form-control" TextMode="Date"></asp:TextBox>
+                                    <stub:Html5TextBox ID="txtExtendedDueDate" runat="server" CssClass="form-control" TextMode="Date"></stub:Html5TextBox>
                                     <asp:RequiredFieldValidator ID="rfvExtendedDueDate" runat="server" ControlToValidate="txtExtendedDueDate" ErrorMessage="Extended due date is required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="View2Group" />
                                 </div>
                                 <div class="col-md-3">
                                     <label class="form-label">Extended Months</label>
-                                    <asp:TextBox ID="txtExtendedMonth" runat="server" CssClass="form-control" TextMode="Number"></asp:TextBox>
+                                    <stub:Html5TextBox ID="txtExtendedMonth" runat="server" CssClass="form-control" TextMode="Number"></stub:Html5TextBox>
                                     <asp:RequiredFieldValidator ID="rfvExtendedMonth" runat="server" ControlToValidate="txtExtendedMonth" ErrorMessage="Extended months are required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="View2Group" />
                                 </div>
                                 <div class="col-md-1">
