@@ -26,6 +26,7 @@
     <script>
         $(function () {
             var items = [], isAdmin = $('#<%= hdn_Admin.ClientID %>').val() === '1';
+            $('#<%= txtK1Deadline.ClientID %>').attr('type', 'date'); // Mono renders TextMode="Date" without its type
             function pm(name, data) { return $.ajax({ type: 'POST', url: '/Calendar/HolidayCalendar.aspx/' + name, contentType: 'application/json; charset=utf-8', dataType: 'json', data: JSON.stringify(data || {}) }); }
             var cal = MonthCalendar('holidayCalendar', function () { return items; }, function (id) {
                 if (!confirm('Delete this holiday?')) return;

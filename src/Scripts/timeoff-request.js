@@ -53,5 +53,5 @@
     $(document).on('change', '.tor-category', loadBalance);
     $(document).on('change keyup', '.tor-from, .tor-to, .tor-stime, .tor-etime', refresh);
     $(document).on('change', '.tor-fullday input, input.tor-fullday', function () { $('.tor-times').toggle(!this.checked); refresh(); });
-    $(function () { loadBalance(); if (typeof hidePageLoader === 'function') hidePageLoader(); });
+    $(function () { $('.tor-stime, .tor-etime').attr('type', 'time'); /* Mono renders TextMode="Time" without its type */ loadBalance(); if (typeof hidePageLoader === 'function') hidePageLoader(); });
 })(jQuery);
