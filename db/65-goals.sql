@@ -313,14 +313,21 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT ROW_NUMBER() OVER (ORDER BY s.GoalYear DESC, s.GoalNo DESC) AS SN,
-        s.UserId AS user_id, u.user_name, s.GoalYear, s.GoalNo, s.GoalNumbers, s.ApprovalStatus,
+        s.UserId AS user_id, u.user_name, s.GoalYear, s.GoalNo, s.GoalNumbers,
+        -- A set an evaluator sent back counts as rejected (the employee updates and resubmits it).
+        CASE WHEN EXISTS (SELECT 1 FROM dbo.EmployeeGoals r WHERE r.UserId = s.UserId AND r.GoalYear = s.GoalYear AND r.GoalNo = s.GoalNo
+                          AND r.ParentEmployeeGoalId IS NOT NULL AND r.ApprovalStatus = 'Rejected')
+             THEN 'Rejected' ELSE s.ApprovalStatus END AS ApprovalStatus,
         (SELECT STRING_AGG(m.user_name + ' (' + ISNULL(c.ApprovalStatus, '-') + ')', ', ')
          FROM (SELECT ManagerId, MAX(ApprovalStatus) AS ApprovalStatus FROM dbo.EmployeeGoals
                WHERE UserId = s.UserId AND GoalYear = s.GoalYear AND GoalNo = s.GoalNo AND ParentEmployeeGoalId IS NOT NULL
                GROUP BY ManagerId) c
          JOIN dbo.ZALREVIA_User m ON m.user_id = c.ManagerId) AS Evaluator,
-        (SELECT MIN(c.ManagerId) FROM dbo.EmployeeGoals c
-         WHERE c.UserId = s.UserId AND c.GoalYear = s.GoalYear AND c.GoalNo = s.GoalNo AND c.ParentEmployeeGoalId IS NOT NULL) AS ManagerId
+        ISNULL((SELECT MIN(c.ManagerId) FROM dbo.EmployeeGoals c
+                WHERE c.UserId = s.UserId AND c.GoalYear = s.GoalYear AND c.GoalNo = s.GoalNo AND c.ParentEmployeeGoalId IS NOT NULL
+                  AND c.ApprovalStatus = 'Rejected'),
+               (SELECT MIN(c.ManagerId) FROM dbo.EmployeeGoals c
+                WHERE c.UserId = s.UserId AND c.GoalYear = s.GoalYear AND c.GoalNo = s.GoalNo AND c.ParentEmployeeGoalId IS NOT NULL)) AS ManagerId
     FROM (SELECT UserId, GoalYear, GoalNo,
                  STRING_AGG(CAST(GoalNumber AS NVARCHAR(10)), ', ') AS GoalNumbers,
                  MAX(ApprovalStatus) AS ApprovalStatus

@@ -170,7 +170,8 @@
     $(function () {
         $(document).on('shown.bs.tab', '#settingsTabs a[data-bs-toggle="tab"]', function () { var f = activeGoalField(); if (f) f.value = $(this).data('goal'); });
         var f = activeGoalField(); if (f && f.value) showGoalTab(f.value);
-        if (document.getElementById('<%= hfIsViewMode.ClientID %>').value === '1') {
+        // A set its evaluator sent back stays editable for the update and resubmit.
+        if (document.getElementById('<%= hfIsViewMode.ClientID %>').value === '1' && document.getElementById('<%= hfRejectedForSelectedManager.ClientID %>').value !== '1') {
             $('.tab-content :input').not('[type=hidden]').prop('disabled', true);
         }
     });

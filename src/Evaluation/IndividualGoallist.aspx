@@ -20,7 +20,7 @@
                     <td><%# Eval("GoalNumbers") %></td>
                     <td><%# Eval("ApprovalStatus") %></td>
                     <td><%# Eval("Evaluator") %></td>
-                    <td><a class="btn btn-sm btn-primary" href="AddUpdateEmployeeGoals.aspx?GoalYear=<%# Eval("GoalYear") %>&GoalNo=<%# Eval("GoalNo") %>&Status=<%# HttpUtility.UrlEncode(Convert.ToString(Eval("ApprovalStatus"))) %>">Open</a></td>
+                    <td><a class="btn btn-sm btn-primary" href="AddUpdateEmployeeGoals.aspx?GoalYear=<%# Eval("GoalYear") %>&GoalNo=<%# Eval("GoalNo") %>&Status=<%# HttpUtility.UrlEncode(Convert.ToString(Eval("ApprovalStatus"))) %><%# Convert.ToString(Eval("ApprovalStatus")) == "Rejected" ? "&ManagerId=" + Eval("ManagerId") : "" %>">Open</a></td>
                 </tr>
             </ItemTemplate>
         </asp:Repeater>
