@@ -127,7 +127,7 @@
                         <asp:TextBox ID="txtYearReflection" runat="server" CssClass="form-control" TextMode="MultiLine" Rows="2" />
                     </div>
                     </div>
-                    <asp:Panel ID="pnlRatingsSection" runat="server" CssClass="mt-3 border-top pt-3" Visible="false">
+                    <asp:Panel ID="pnlRatingsSection" runat="server" CssClass="mt-3 border-top pt-3 self-ratings" Visible="false">
                         <h6>My ratings</h6>
                         <div class="row g-3">
                             <asp:Panel ID="pnlSelfMidYear" runat="server" CssClass="col-md-6">
@@ -172,7 +172,7 @@
         var f = activeGoalField(); if (f && f.value) showGoalTab(f.value);
         // A set its evaluator sent back stays editable for the update and resubmit.
         if (document.getElementById('<%= hfIsViewMode.ClientID %>').value === '1' && document.getElementById('<%= hfRejectedForSelectedManager.ClientID %>').value !== '1') {
-            $('.tab-content :input').not('[type=hidden]').prop('disabled', true);
+            $('.tab-content :input').not('[type=hidden]').not('.self-ratings :input').prop('disabled', true);
         }
     });
     function initManagerSelect2() { if ($.fn.select2) { var $d = $('#<%= ddlManager.ClientID %>'); if (!$d.hasClass('select2-hidden-accessible')) $d.select2({ width: '100%' }); } }
