@@ -213,7 +213,7 @@ namespace ElreDor.Tests
                 site.Get("/Timesheet/TimesheetReports.aspx");
                 Assert.Contains("timesheetReportCharts", site.Html);
                 site.PostBack("btnApplyFilters", new Dictionary<string, string> {
-                    { "ddlEmployeeFilterNew", "4" }, { "txtFromDate", period.Item1.ToString("yyyy-MM-dd") }, { "txtToDate", period.Item1.AddDays(14).ToString("yyyy-MM-dd") } });
+                    { "ddlEmployeeFilterNew", "4" }, { "ddlClientFilter", "" }, { "ddlTaskFilterNew", "" }, { "ddlLocationFilter", "" }, { "txtFromDate", period.Item1.ToString("yyyy-MM-dd") }, { "txtToDate", period.Item1.AddDays(14).ToString("yyyy-MM-dd") } });
                 int days = Enumerable.Range(0, 15).Select(d => period.Item1.AddDays(d)).Count(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday);
                 Assert.Contains(">" + (days * 8) + "<", site.Html.Replace(".00<", "<"));
             }
