@@ -41,7 +41,7 @@ namespace ElreDor.Tests
         {
             var site = new SiteClient();
             site.SignIn();
-            site.Get("/Project/Projects.aspx");
+            site.Get("/Task/TaskFeedback.aspx");
             if (!site.Html.Contains("Exit Admin Console"))
                 Post(site, null, null, "ctl00$lnkAdminConsole");
             return site;
@@ -68,7 +68,8 @@ namespace ElreDor.Tests
         /// <summary>
         /// SiteClient.PostBack as a browser posts: the form encoded by HttpUtility (FormUrlEncodedContent refuses a field
         /// longer than 65,519 characters, and the ViewState of the project and task lists grows past that), and a checked
-        /// box without a value attribute sent as "on" (an empty value reads as unchecked).
+        /// box without a value attribute sent as "on" (an empty value reads as unchecked), every chosen item of a
+        /// multiple list sent (a value with line breaks posts one item per line).
         /// </summary>
         private static string Post(SiteClient site, string button, IDictionary<string, string> values = null, string eventTarget = null)
         {
@@ -78,13 +79,16 @@ namespace ElreDor.Tests
                     fields[HttpUtility.HtmlDecode(Regex.Match(box.Value, "name=\"([^\"]+)\"").Groups[1].Value)] = "on";
             foreach (Match submit in Regex.Matches(site.Html, "<input[^>]*type=\"(?:submit|button|image)\"[^>]*>"))
                 fields.Remove(HttpUtility.HtmlDecode(Regex.Match(submit.Value, "name=\"([^\"]+)\"").Groups[1].Value));
+            foreach (Match list in Regex.Matches(site.Html, "<select[^>]*multiple=\"multiple\"[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>|<select[^>]*name=\"([^\"]+)\"[^>]*multiple=\"multiple\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+                fields[HttpUtility.HtmlDecode(list.Groups[1].Value + list.Groups[3].Value)] = string.Join("\n",
+                    Regex.Matches(list.Groups[2].Value + list.Groups[4].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"").Cast<Match>().Select(o => HttpUtility.HtmlDecode(o.Groups[1].Value)));
             if (button != null) fields[site.FindName(button)] = button;
             if (eventTarget != null) fields["__EVENTTARGET"] = site.FindName(eventTarget);
             if (values != null)
                 foreach (var pair in values) fields[site.FindName(pair.Key)] = pair.Value;
             var form = Regex.Match(site.Html, "<form[^>]*action=\"([^\"]*)\"", RegexOptions.IgnoreCase);
             var url = new Uri(new Uri(site.Url), form.Success ? HttpUtility.HtmlDecode(form.Groups[1].Value) : site.Url);
-            string body = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
+            string body = string.Join("&", fields.SelectMany(f => f.Value.Split('\n').Select(v => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(v))));
             var response = Http(site).PostAsync(url, new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
             typeof(SiteClient).GetProperty("Url").SetValue(site, response.RequestMessage.RequestUri.ToString());
             typeof(SiteClient).GetProperty("Html").SetValue(site, response.Content.ReadAsStringAsync().Result);
@@ -100,9 +104,6 @@ namespace ElreDor.Tests
             string url = site.Url.Split('?')[0].Replace(".aspx", "") + ".aspx/" + method;
             return Http(site).PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
         }
-
-        private static string Toasts(SiteClient site) =>
-            string.Join(" | ", Regex.Matches(site.Html, "toastr\\.(?:success|error|warning|info)\\('([^']*)'").Cast<Match>().Select(m => m.Groups[1].Value));
 
         /// <summary>PT-02's path: fills CreateProject for client 2 (Bluebird) and saves; returns the new Project_id.</summary>
         private static int NewProject(SiteClient site, string entity = "Self", string lead = "2", string coLead = "3", params string[] services)
@@ -537,10 +538,10 @@ namespace ElreDor.Tests
                 int id = NewProject(site);
                 long task = NewTask(site, id);
                 site.Get("/TaskDetail.aspx");
-                Post(site, "btn_submit", new Dictionary<string, string> { { "ddProjectName", "2" }, { "ddlClient", "2" } });
+                Post(site, null, new Dictionary<string, string> { { "ddProjectName", "2" }, { "ddlClient", "2" } }, "ctl00$MainContent$btn_submit");
                 Assert.Contains("Prepare federal income tax return", site.Html);
                 Assert.DoesNotContain(">Test Client<", site.Html);
-                Post(site, "btn_submit", new Dictionary<string, string> { { "ddProjectName", "2" }, { "ddlClient", "6" } });
+                Post(site, null, new Dictionary<string, string> { { "ddProjectName", "2" }, { "ddlClient", "1" } }, "ctl00$MainContent$btn_submit");
                 Assert.DoesNotContain("Bluebird Holdings LLC</td>", site.Html);
                 Assert.True(task > 0);
             }
@@ -705,11 +706,13 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 int id = NewProject(site);
-                long task = NewTask(site, id, deadline: DateTime.Today.AddDays(3).ToString("MM/dd/yyyy"));
+                long task = NewTask(site, id, deadline: DateTime.Today.ToString("MM/dd/yyyy"));
                 site.Get("/Task/TaskReports.aspx");
                 Assert.Contains("window.taskReportCharts", site.Html);
                 Assert.Contains(">" + task + "</td>", site.Html);
-                Post(site, "btnApplyFilters", new Dictionary<string, string> { { "ddlClientFilter", "6" } });
+                Post(site, "btnApplyFilters", new Dictionary<string, string> { { "ddlClientFilter", "2" }, { "ddlStatusFilter", "Open\nPending" } });
+                Assert.Contains(">" + task + "</td>", site.Html);
+                Post(site, "btnApplyFilters", new Dictionary<string, string> { { "ddlStatusFilter", "Completed" } });
                 Assert.DoesNotContain(">" + task + "</td>", site.Html);
 
                 site.Get("/Task/TaskReports.aspx");
