@@ -574,10 +574,10 @@ namespace ElreDor.Tests
                 Assert.Contains("data-id='" + task + "'", site.Html);
 
                 DateTime before = DbNow();
-                Post(site, "btnBulkUpdate", new Dictionary<string, string> { { "hfSelectedIds", task.ToString() }, { "ddlAsignFromUser", "7" }, { "txtassigneeDeadline", "03/03/2027" } });
+                Post(site, "btnBulkUpdate", new Dictionary<string, string> { { "hfSelectedIds", task.ToString() }, { "ddlAsignFromUser", "4" }, { "txtassigneeDeadline", "03/03/2027" } });
                 Assert.Contains("Assignee updated successfully.", site.Html);
-                Assert.Equal(1, Count("SELECT COUNT(*) FROM Zalrevia_TaskAssignment WHERE ID = @t AND UserID = 7 AND Deadline = '2027-03-03'", "@t", task));
-                Assert.True(Mails("nora.newhire@contoso-staff.example", before) > 0);
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM Zalrevia_TaskAssignment WHERE ID = @t AND UserID = 4 AND Deadline = '2027-03-03'", "@t", task));
+                Assert.True(Mails("hana.hr@contoso-staff.example", before) > 0);
 
                 before = DbNow();
                 Post(site, null, new Dictionary<string, string> { { "hfSelectedIds", task.ToString() } }, "BulkRevertTask");
