@@ -58,7 +58,8 @@ CREATE TABLE dbo.Employee_LeaveBalance (
     [Jury Duty] DECIMAL(10,2) NULL,
     [Sick Time Off] DECIMAL(10,2) NULL,
     [Unpaid Time Off] DECIMAL(10,2) NULL,
-    [Paid Timeoff by Management] DECIMAL(10,2) NULL
+    [Paid Timeoff by Management] DECIMAL(10,2) NULL,
+    [NY Unpaid Sick Leave] DECIMAL(10,2) NULL
 );
 GO
 

@@ -15,15 +15,6 @@ CREATE TABLE dbo.ZALREVIA_TaskDependency (
 );
 GO
 
-CREATE TABLE dbo.ZALREVIA_MasterTask (
-    TaskID INT PRIMARY KEY,
-    CategoryCode NVARCHAR(10) NOT NULL,
-    TaskDescription NVARCHAR(500) NOT NULL,
-    DependencyID INT NULL,
-    Is_Active BIT NOT NULL DEFAULT 1
-);
-GO
-
 CREATE TABLE dbo.ZALREVIA_ApprovalEmailPreference (
     UserId INT NOT NULL,
     ModuleName NVARCHAR(20) NOT NULL,
@@ -171,7 +162,7 @@ BEGIN
 END
 GO
 
--- Master tasks ---------------------------------------------------------------------------------------
+-- Master tasks: the task list Zalrevia_Task of 35-tasks (timesheet and project pages read it too) -----
 
 CREATE PROCEDURE dbo.sp_Common_GetMasterTasks
 AS
@@ -179,7 +170,7 @@ BEGIN
     SET NOCOUNT ON;
     SELECT t.TaskID, t.CategoryCode, c.category_name AS CategoryName, t.TaskDescription,
            t.DependencyID, d.CompanyBucket, t.Is_Active
-    FROM dbo.ZALREVIA_MasterTask t
+    FROM dbo.Zalrevia_Task t
     LEFT JOIN dbo.ZALREVIA_TaskCategoryCode c ON CAST(c.category_id AS NVARCHAR(10)) = t.CategoryCode
     LEFT JOIN dbo.ZALREVIA_TaskDependency d ON d.DependencyID = t.DependencyID
     ORDER BY t.TaskID;
@@ -192,7 +183,7 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT TaskID, CategoryCode, TaskDescription, DependencyID, Is_Active
-    FROM dbo.ZALREVIA_MasterTask WHERE TaskID = @TaskID;
+    FROM dbo.Zalrevia_Task WHERE TaskID = @TaskID;
 END
 GO
 
@@ -202,7 +193,7 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT MAX(TaskID) AS MaxTaskID
-    FROM dbo.ZALREVIA_MasterTask
+    FROM dbo.Zalrevia_Task
     WHERE LEFT(CAST(TaskID AS NVARCHAR(20)), 1) = @CategoryPrefix;
 END
 GO
@@ -217,18 +208,20 @@ CREATE PROCEDURE dbo.sp_Common_SaveMasterTask
 AS
 BEGIN
     SET NOCOUNT ON;
+    DECLARE @TaskCategory NVARCHAR(100) = (SELECT category_name FROM dbo.ZALREVIA_TaskCategoryCode
+                                           WHERE CAST(category_id AS NVARCHAR(10)) = @CategoryCode);
     IF @OriginalTaskID IS NULL
-        INSERT INTO dbo.ZALREVIA_MasterTask (TaskID, CategoryCode, TaskDescription, DependencyID, Is_Active)
-        VALUES (@TaskID, @CategoryCode, @TaskDescription, @DependencyID, @Is_Active);
+        INSERT INTO dbo.Zalrevia_Task (TaskID, TaskCategory, CategoryCode, TaskDescription, DependencyID, Is_Active)
+        VALUES (@TaskID, @TaskCategory, @CategoryCode, @TaskDescription, @DependencyID, @Is_Active);
     ELSE
-        UPDATE dbo.ZALREVIA_MasterTask
-        SET TaskID = @TaskID, CategoryCode = @CategoryCode, TaskDescription = @TaskDescription,
+        UPDATE dbo.Zalrevia_Task
+        SET TaskID = @TaskID, TaskCategory = @TaskCategory, CategoryCode = @CategoryCode, TaskDescription = @TaskDescription,
             DependencyID = @DependencyID, Is_Active = @Is_Active
         WHERE TaskID = @OriginalTaskID;
 END
 GO
 
--- Leave balances (Employee_LeaveBalance of 45-leave, which keeps no NY unpaid sick leave column: shown as 0) ----
+-- Leave balances (Employee_LeaveBalance of 45-leave) ------------------------------------------------
 
 CREATE PROCEDURE dbo.GetEmployeeLeaveBalances
 AS
@@ -237,7 +230,7 @@ BEGIN
     SELECT lb.UserEmail AS Email, u.user_name AS EmployeeName,
            lb.Vacation, lb.Bereavement, lb.[Jury Duty] AS JuryDuty, lb.[Sick Time Off] AS SickTimeOff,
            lb.[Unpaid Time Off] AS UnpaidTimeOff, lb.[Paid Timeoff by Management] AS PaidTimeoffManagement,
-           CAST(0 AS DECIMAL(10,2)) AS NYUnpaidSickLeave
+           ISNULL(lb.[NY Unpaid Sick Leave], 0) AS NYUnpaidSickLeave
     FROM dbo.Employee_LeaveBalance lb
     LEFT JOIN dbo.ZALREVIA_User u ON u.Email_id = lb.UserEmail
     ORDER BY u.user_name, lb.UserEmail;
@@ -258,7 +251,8 @@ BEGIN
     SET NOCOUNT ON;
     UPDATE dbo.Employee_LeaveBalance
     SET Vacation = @Vacation, Bereavement = @Bereavement, [Jury Duty] = @JuryDuty, [Sick Time Off] = @SickTimeOff,
-        [Unpaid Time Off] = @UnpaidTimeOff, [Paid Timeoff by Management] = @PaidTimeoffManagement
+        [Unpaid Time Off] = @UnpaidTimeOff, [Paid Timeoff by Management] = @PaidTimeoffManagement,
+        [NY Unpaid Sick Leave] = @NYUnpaidSickLeave
     WHERE UserEmail = @EmailId;
 END
 GO
@@ -333,11 +327,6 @@ GO
 INSERT INTO dbo.ZALREVIA_TaskDependency (CompanyBucket) VALUES (N'Client documents');
 INSERT INTO dbo.ZALREVIA_TaskDependency (CompanyBucket) VALUES (N'Internal review');
 INSERT INTO dbo.ZALREVIA_TaskDependency (CompanyBucket) VALUES (N'Third party');
-GO
-
-INSERT INTO dbo.ZALREVIA_MasterTask (TaskID, CategoryCode, TaskDescription, DependencyID, Is_Active) VALUES (1001, N'1', N'Prepare federal return', 1, 1);
-INSERT INTO dbo.ZALREVIA_MasterTask (TaskID, CategoryCode, TaskDescription, DependencyID, Is_Active) VALUES (1002, N'1', N'Review federal return', 2, 1);
-INSERT INTO dbo.ZALREVIA_MasterTask (TaskID, CategoryCode, TaskDescription, DependencyID, Is_Active) VALUES (3001, N'3', N'Monthly reconciliation', 1, 1);
 GO
 
 -- Notification types: the keys SendMail's queued methods pass.
