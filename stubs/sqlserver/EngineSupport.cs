@@ -70,10 +70,10 @@ DO $d$ BEGIN
   END IF;
 END $d$;
 CREATE OR REPLACE FUNCTION tsql_int_ts(integer) RETURNS timestamp LANGUAGE sql IMMUTABLE STRICT AS 'SELECT TIMESTAMP ''1900-01-01'' + $1 * interval ''1 day''';
-CREATE OR REPLACE FUNCTION tsql_i_eq_c(integer, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = trim($2::text)::integer';
-CREATE OR REPLACE FUNCTION tsql_c_eq_i(citext, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT trim($1::text)::integer = $2';
-CREATE OR REPLACE FUNCTION tsql_l_eq_c(bigint, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = trim($2::text)::bigint';
-CREATE OR REPLACE FUNCTION tsql_c_eq_l(citext, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT trim($1::text)::bigint = $2';
+CREATE OR REPLACE FUNCTION tsql_i_eq_c(integer, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = coalesce(nullif(trim($2::text), ''''), ''0'')::integer';
+CREATE OR REPLACE FUNCTION tsql_c_eq_i(citext, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT coalesce(nullif(trim($1::text), ''''), ''0'')::integer = $2';
+CREATE OR REPLACE FUNCTION tsql_l_eq_c(bigint, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = coalesce(nullif(trim($2::text), ''''), ''0'')::bigint';
+CREATE OR REPLACE FUNCTION tsql_c_eq_l(citext, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT coalesce(nullif(trim($1::text), ''''), ''0'')::bigint = $2';
 DO $d$ BEGIN
   IF NOT EXISTS (SELECT 1 FROM pg_cast WHERE castsource = 'integer'::regtype AND casttarget = 'timestamp'::regtype) THEN
     CREATE CAST (integer AS timestamp) WITH FUNCTION tsql_int_ts(integer) AS ASSIGNMENT;
@@ -197,11 +197,11 @@ SELECT digest(b, CASE upper(alg) WHEN 'SHA2_512' THEN 'sha512' WHEN 'SHA2_256' T
 
 CREATE OR REPLACE FUNCTION tsql_toint(numeric) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS 'SELECT trunc($1)::integer';
 CREATE OR REPLACE FUNCTION tsql_toint(double precision) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS 'SELECT trunc($1)::integer';
-CREATE OR REPLACE FUNCTION tsql_toint(text) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS 'SELECT trim($1)::integer';
+CREATE OR REPLACE FUNCTION tsql_toint(text) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS 'SELECT coalesce(nullif(trim($1), ''''), ''0'')::integer';
 CREATE OR REPLACE FUNCTION tsql_toint(boolean) RETURNS integer LANGUAGE sql IMMUTABLE STRICT AS 'SELECT $1::integer';
 CREATE OR REPLACE FUNCTION tsql_tobigint(numeric) RETURNS bigint LANGUAGE sql IMMUTABLE STRICT AS 'SELECT trunc($1)::bigint';
 CREATE OR REPLACE FUNCTION tsql_tobigint(double precision) RETURNS bigint LANGUAGE sql IMMUTABLE STRICT AS 'SELECT trunc($1)::bigint';
-CREATE OR REPLACE FUNCTION tsql_tobigint(text) RETURNS bigint LANGUAGE sql IMMUTABLE STRICT AS 'SELECT trim($1)::bigint';
+CREATE OR REPLACE FUNCTION tsql_tobigint(text) RETURNS bigint LANGUAGE sql IMMUTABLE STRICT AS 'SELECT coalesce(nullif(trim($1), ''''), ''0'')::bigint';
 CREATE OR REPLACE FUNCTION tsql_tobigint(boolean) RETURNS bigint LANGUAGE sql IMMUTABLE STRICT AS 'SELECT $1::integer::bigint';
 CREATE OR REPLACE FUNCTION tsql_tobit(text) RETURNS boolean LANGUAGE sql IMMUTABLE STRICT AS $f$SELECT CASE WHEN lower(trim($1)) IN ('1','true') THEN true WHEN lower(trim($1)) IN ('0','false') THEN false ELSE trim($1)::numeric <> 0 END$f$;
 CREATE OR REPLACE FUNCTION tsql_tobit(numeric) RETURNS boolean LANGUAGE sql IMMUTABLE STRICT AS 'SELECT $1 <> 0';
