@@ -68,7 +68,8 @@ namespace ElreDor.Tests
         public string FindName(string id)
         {
             if (id.Contains("$") || id.StartsWith("__")) return id;
-            var names = Regex.Matches(Html, "name=\"([^\"]+)\"").Cast<Match>().Select(m => HttpUtility.HtmlDecode(m.Groups[1].Value));
+            var names = Regex.Matches(Html, "name=\"([^\"]+)\"|__doPostBack\\(&#39;([^&]+)&#39;|__doPostBack\\('([^']+)'").Cast<Match>()
+                .Select(m => HttpUtility.HtmlDecode(m.Groups[1].Value + m.Groups[2].Value + m.Groups[3].Value));
             return names.FirstOrDefault(n => n == id || n.EndsWith("$" + id)) ?? id;
         }
 
@@ -92,7 +93,7 @@ namespace ElreDor.Tests
                 string type = Regex.Match(input.Value, "type=\"([^\"]+)\"").Groups[1].Value.ToLowerInvariant();
                 if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
                 var value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
-                fields[HttpUtility.HtmlDecode(name.Groups[1].Value)] = value.Success ? HttpUtility.HtmlDecode(value.Groups[1].Value) : "";
+                fields[HttpUtility.HtmlDecode(name.Groups[1].Value)] = value.Success ? HttpUtility.HtmlDecode(value.Groups[1].Value) : (type == "checkbox" || type == "radio" ? "on" : "");
             }
             foreach (Match select in Regex.Matches(html, "<select[^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
             {
@@ -120,6 +121,8 @@ namespace ElreDor.Tests
             return Get(new Uri(link.Value).PathAndQuery);
         }
 
+        private static readonly HashSet<string> ReadMails = new HashSet<string>();
+
         /// <summary>Waits for a new mail to the address in the mail stand-in's folder and returns its text.</summary>
         public static string WaitForMail(string to, DateTime after)
         {
@@ -127,11 +130,19 @@ namespace ElreDor.Tests
             {
                 if (Directory.Exists(MailFolder))
                 {
-                    var file = new DirectoryInfo(MailFolder).GetFiles("*.eml")
-                        .Where(f => f.LastWriteTimeUtc >= after.AddSeconds(-1))
-                        .OrderByDescending(f => f.LastWriteTimeUtc)
-                        .FirstOrDefault(f => File.ReadAllText(f.FullName).IndexOf(to, StringComparison.OrdinalIgnoreCase) >= 0);
-                    if (file != null) return File.ReadAllText(file.FullName);
+                    lock (ReadMails)
+                    {
+                        // Each mail is read once, so tests signing in at the same time each get their own link.
+                        var file = new DirectoryInfo(MailFolder).GetFiles("*.eml")
+                            .Where(f => f.LastWriteTimeUtc >= after.AddSeconds(-1) && !ReadMails.Contains(f.FullName))
+                            .OrderBy(f => f.LastWriteTimeUtc)
+                            .FirstOrDefault(f => File.ReadAllText(f.FullName).IndexOf(to, StringComparison.OrdinalIgnoreCase) >= 0);
+                        if (file != null)
+                        {
+                            ReadMails.Add(file.FullName);
+                            return File.ReadAllText(file.FullName);
+                        }
+                    }
                 }
                 Thread.Sleep(1000);
             }
