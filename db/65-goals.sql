@@ -257,6 +257,25 @@ CREATE PROCEDURE dbo.sp_GetEmployeeGoals
 AS
 BEGIN
     SET NOCOUNT ON;
+    -- A goal set not saved yet opens with one blank goal (the older goals page adds goals after it).
+    IF @GoalNo IS NOT NULL AND @ManagerId IS NULL
+       AND NOT EXISTS (SELECT 1 FROM dbo.EmployeeGoals WHERE UserId = @UserId AND GoalYear = @GoalYear AND GoalNo = @GoalNo
+                       AND ManagerId IS NULL AND ParentEmployeeGoalId IS NULL)
+    BEGIN
+        SELECT CAST(NULL AS INT) AS EmployeeGoalId, @UserId AS UserId, @GoalYear AS GoalYear, @GoalNo AS GoalNo, 1 AS GoalNumber,
+            CAST(NULL AS NVARCHAR(30)) AS ApprovalStatus, CAST(NULL AS INT) AS SuccessFactorId,
+            CAST(NULL AS INT) AS MidYearRatingId, CAST(NULL AS INT) AS YearEndRatingId, CAST(NULL AS NVARCHAR(MAX)) AS SmartGoalDescription,
+            CAST(NULL AS NVARCHAR(MAX)) AS Importance, CAST(NULL AS NVARCHAR(MAX)) AS Actions, CAST(NULL AS NVARCHAR(MAX)) AS Timeline,
+            CAST(NULL AS NVARCHAR(MAX)) AS Measurement, CAST(NULL AS NVARCHAR(MAX)) AS Resources,
+            CAST(NULL AS NVARCHAR(MAX)) AS MidYearReflection, CAST(NULL AS NVARCHAR(MAX)) AS YearEndReflection,
+            CAST(NULL AS INT) AS ManagerId, CAST(NULL AS INT) AS ParentEmployeeGoalId,
+            CAST(NULL AS INT) AS SelfMidYearRatingId, CAST(NULL AS NVARCHAR(MAX)) AS SelfMidYearComment,
+            CAST(NULL AS INT) AS SelfYearEndRatingId, CAST(NULL AS NVARCHAR(MAX)) AS SelfYearEndComment,
+            CAST(NULL AS INT) AS EvaluatorMidYearRatingId, CAST(NULL AS NVARCHAR(MAX)) AS EvaluatorMidYearComment,
+            CAST(NULL AS INT) AS EvaluatorYearEndRatingId, CAST(NULL AS NVARCHAR(MAX)) AS EvaluatorYearEndComment,
+            CAST(NULL AS NVARCHAR(MAX)) AS RejectionComment;
+        RETURN;
+    END
     SELECT g.EmployeeGoalId, g.UserId, g.GoalYear, g.GoalNo, g.GoalNumber, g.ApprovalStatus, g.SuccessFactorId,
         g.MidYearRatingId, g.YearEndRatingId, g.SmartGoalDescription, g.Importance, g.Actions, g.Timeline,
         g.Measurement, g.Resources, g.MidYearReflection, g.YearEndReflection, g.ManagerId, g.ParentEmployeeGoalId,
