@@ -8,7 +8,7 @@
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/run"
-mkdir -p "$RUN/mail" "$RUN/logs" "$ROOT/src/App_Data/Documents" "$ROOT/src/App_Data/Marketing"
+mkdir -p "$RUN/mail" "$RUN/logs" "$ROOT/src/App_Data/Documents/Official Documents" "$ROOT/src/App_Data/Marketing"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
 need=()
