@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -325,6 +326,47 @@ namespace ElreDor.Tests
                 Assert.Contains("Selected notification settings updated successfully.", site.Html);
                 Assert.Equal("WeeklyDigest", Convert.ToString(Setting("DeliveryMode", type)));
                 Assert.Equal(3, Convert.ToInt32(Setting("DigestDayOfWeek", type)));
+            }
+        }
+
+        private static int NewProject(long leadId, long? coLeadId, params string[] services)
+        {
+            int id = Convert.ToInt32(Scalar("INSERT INTO dbo.Zalrevia_ProjectMaster (ProjectName, ProjectLeadID, ProjectLead, ProjectCoLeadID, ProjectCoLead) VALUES (N'Reassign test', @l, N'Lead', @c, N'Co-lead'); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@l", leadId, "@c", coLeadId));
+            foreach (string service in services)
+                Scalar("INSERT INTO dbo.Zalrevia_ProjectService (ProjectID, TaskCategory) VALUES (@p, @s)", "@p", id, "@s", service);
+            return id;
+        }
+
+        private static string Ids(string html, string cssClass) =>
+            string.Join(",", Regex.Matches(html, "class=\"" + cssClass + "\" value=['\"](\\d+)['\"]").Cast<Match>().Select(m => m.Groups[1].Value));
+
+        [Fact]
+        public void AssignAllMovesALeaversLeadAndCoLeadProjects()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("leaver");
+                int led = 0, coLed = 0;
+                try
+                {
+                    int id = AddFirmUser(site, email);
+                    led = NewProject(id, 3, "Tax Compliance", "Bookkeeping");
+                    coLed = NewProject(1, id, "Tax Compliance");
+                    site.Get("/FirmDirectory/DeactivateAndReassign.aspx?User_Id=" + id);
+                    site.PostBack("btnAssignAll", new Dictionary<string, string>
+                    {
+                        { "ddlAssignAllUser", "5" }, { "hfAssignAllTaskIds", Ids(site.Html, "dar-task-chk") },
+                        { "hfAssignAllLeadIds", Ids(site.Html, "dar-lead-chk") }, { "hfAssignAllCoLeadIds", Ids(site.Html, "dar-colead-chk") },
+                    });
+                    Assert.Contains("All work assigned successfully.", site.Html);
+                    Assert.Equal(5, Convert.ToInt32(Scalar("SELECT ProjectLeadID FROM dbo.Zalrevia_ProjectMaster WHERE Project_id = @p", "@p", led)));
+                    Assert.Equal(5, Convert.ToInt32(Scalar("SELECT ProjectCoLeadID FROM dbo.Zalrevia_ProjectMaster WHERE Project_id = @p", "@p", coLed)));
+                }
+                finally
+                {
+                    Scalar("DELETE FROM dbo.Zalrevia_ProjectService WHERE ProjectID IN (@a, @b); DELETE FROM dbo.Zalrevia_ProjectMaster WHERE Project_id IN (@a, @b)", "@a", led, "@b", coLed);
+                    RemoveUser(email);
+                }
             }
         }
     }
