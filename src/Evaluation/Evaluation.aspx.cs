@@ -2521,7 +2521,7 @@ rptQuestions.DataBind();
                                         evId,
                                         empRatingValue,
                                         ratingText,
-                                        txtEmpNote?.Text);
+                                        engagementsText);
                                 }
 
                             countQuestion = 1;
