@@ -252,24 +252,24 @@ sealed partial class Gen
                 }
             case SearchedCaseExpression sc:
                 {
-                    bool bit = CaseIsBit(sc.WhenClauses.Select(w => w.ThenExpression).Append(sc.ElseExpression));
+                    var ct = Guess(sc);
                     var sb = new StringBuilder("CASE");
-                    foreach (var w in sc.WhenClauses) sb.Append(" WHEN ").Append(Bool(w.WhenExpression)).Append(" THEN ").Append(bit ? BitLiteral(w.ThenExpression) : Expr(w.ThenExpression));
-                    if (sc.ElseExpression != null) sb.Append(" ELSE ").Append(bit ? BitLiteral(sc.ElseExpression) : Expr(sc.ElseExpression));
+                    foreach (var w in sc.WhenClauses) sb.Append(" WHEN ").Append(Bool(w.WhenExpression)).Append(" THEN ").Append(Branch(w.ThenExpression, ct));
+                    if (sc.ElseExpression != null) sb.Append(" ELSE ").Append(Branch(sc.ElseExpression, ct));
                     return sb.Append(" END").ToString();
                 }
             case SimpleCaseExpression sc:
                 {
-                    bool bit = CaseIsBit(sc.WhenClauses.Select(w => w.ThenExpression).Append(sc.ElseExpression));
+                    var ct = Guess(sc);
                     var sb = new StringBuilder("CASE ").Append(Expr(sc.InputExpression));
-                    foreach (var w in sc.WhenClauses) sb.Append(" WHEN ").Append(Expr(w.WhenExpression)).Append(" THEN ").Append(bit ? BitLiteral(w.ThenExpression) : Expr(w.ThenExpression));
-                    if (sc.ElseExpression != null) sb.Append(" ELSE ").Append(bit ? BitLiteral(sc.ElseExpression) : Expr(sc.ElseExpression));
+                    foreach (var w in sc.WhenClauses) sb.Append(" WHEN ").Append(Expr(w.WhenExpression)).Append(" THEN ").Append(Branch(w.ThenExpression, ct));
+                    if (sc.ElseExpression != null) sb.Append(" ELSE ").Append(Branch(sc.ElseExpression, ct));
                     return sb.Append(" END").ToString();
                 }
             case IIfCall iif:
                 {
-                    bool bit = CaseIsBit(new[] { iif.ThenExpression, iif.ElseExpression });
-                    return "CASE WHEN " + Bool(iif.Predicate) + " THEN " + (bit ? BitLiteral(iif.ThenExpression) : Expr(iif.ThenExpression)) + " ELSE " + (bit ? BitLiteral(iif.ElseExpression) : Expr(iif.ElseExpression)) + " END";
+                    var ct = Guess(iif);
+                    return "CASE WHEN " + Bool(iif.Predicate) + " THEN " + Branch(iif.ThenExpression, ct) + " ELSE " + Branch(iif.ElseExpression, ct) + " END";
                 }
             case CoalesceExpression co:
                 return Coalesce(co.Expressions);
@@ -324,6 +324,18 @@ sealed partial class Gen
     }
 
     static bool IsNumeric(SqlKind k) => k is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int or SqlKind.BigInt or SqlKind.Decimal or SqlKind.Money or SqlKind.Float or SqlKind.Real;
+
+    /// <summary>A branch of a CASE of type t: an integer literal of a BIT CASE is a boolean, '' of a date or number CASE converts (1900-01-01, 0).</summary>
+    string Branch(ScalarExpression e, ColumnType? t)
+    {
+        if (t?.Kind == SqlKind.Bit) return BitLiteral(e);
+        if (t != null && e is StringLiteral sl && sl.Value.Trim().Length == 0)
+        {
+            if (t.Kind is SqlKind.DateTime or SqlKind.DateTime2 or SqlKind.SmallDateTime or SqlKind.Date) return "'1900-01-01'";
+            if (IsNumeric(t.Kind)) return "0";
+        }
+        return Expr(e);
+    }
 
     bool CaseIsBit(IEnumerable<ScalarExpression?> branches)
     {
