@@ -47,6 +47,7 @@ namespace ElreDor.Tests
     /// admin (signed in as a manager) his evaluator, Hana HR the HR user; Alan's evaluations are removed
     /// before each test.
     /// </summary>
+    [Collection("Evaluation area")]
     public class EvaluationTests : IClassFixture<EvaluationPeople>
     {
         private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";

@@ -14,6 +14,7 @@ namespace ElreDor.Tests
     /// admin (signed in as a manager) his evaluator, Hana HR the HR user; Iqbal's goals are removed before
     /// each test.
     /// </summary>
+    [Collection("Evaluation area")]
     public class GoalsTests : IClassFixture<EvaluationPeople>
     {
         private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
