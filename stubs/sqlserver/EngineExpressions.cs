@@ -131,6 +131,7 @@ sealed partial class Gen
                     return t0 != null && EngineTypes.IsString(t0.Kind) ? t0 : Branches(c.Expressions);
                 }
             case NullIfExpression n: return Guess(n.FirstExpression);
+            case ColumnReferenceExpression hc when ColumnSql != null && ColumnSql.TryGetValue(hc, out var hv): return varType(hv);
             case ColumnReferenceExpression cr when cr.ColumnType == Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular:
                 {
                     var ids = cr.MultiPartIdentifier.Identifiers;
@@ -418,7 +419,7 @@ sealed partial class Gen
     {
         if (c.ColumnType == Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Wildcard) return "*";
         if (c.MultiPartIdentifier == null) throw new TranslateError("column not supported: " + c.ColumnType);
-        if (ColumnSql != null && ColumnSql.TryGetValue(c, out var hooked)) return hooked;
+        if (ColumnSql != null && ColumnSql.TryGetValue(c, out var hooked)) return Var(hooked);
         var ids = c.MultiPartIdentifier.Identifiers;
         var col = ids[^1].Value;
         if (ids.Count == 1)

@@ -1019,7 +1019,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
                 try
                 {
                     var g = new Gen(cat, n => VarType(f, n)) { ColumnSql = new() };
-                    for (int i = 0; i < refs.Count; i++) g.ColumnSql[refs[i]] = g.Var(names[i]);
+                    for (int i = 0; i < refs.Count; i++) g.ColumnSql[refs[i]] = names[i];
                     return new PgStatement { Sql = "SELECT " + g.Expr(sv.Expression), Vars = g.Vars, HasTableVars = g.HasTableVars };
                 }
                 catch (TranslateError te) { throw new TSqlError(50000, "stand-in: cannot translate: " + te.Message + " in: " + Text(sv)); }

@@ -41,7 +41,7 @@ sealed partial class Gen
     public Dictionary<string, string>? StarNames;
     /// <summary>Renders a variable differently (function bodies: PL/pgSQL names; inlined functions: arguments).</summary>
     public Func<string, string?>? VarSql;
-    /// <summary>Renders given column references differently (SELECT @s = @s + col row by row: the row's values).</summary>
+    /// <summary>Given column references read variables instead (SELECT @s = @s + col row by row: the row's values).</summary>
     public Dictionary<ColumnReferenceExpression, string>? ColumnSql;
     int depth; // 0 = the statement's outermost select list
     readonly Dictionary<string, string> aliasTables = new(); // alias or table name (lower) → table name
@@ -566,9 +566,14 @@ sealed partial class Gen
                 sb.Append(" DEFAULT VALUES");
                 break;
             case ValuesInsertSource v:
-                sb.Append(" VALUES ").Append(string.Join(", ", v.RowValues.Select(rv => "(" + string.Join(", ", rv.ColumnValues.Select((cv, i) =>
-                    i < s.Columns.Count ? Assigned(tn, s.Columns[i].MultiPartIdentifier.Identifiers[^1].Value, cv) : InsertValue(cv))) + ")")));
-                break;
+                {
+                    // without a column list the values go to the columns in order, the identity column left out
+                    var names = s.Columns.Count > 0 ? s.Columns.Select(c => c.MultiPartIdentifier.Identifiers[^1].Value).ToList()
+                        : tn != null && cat.Tables.TryGetValue(tn.ToLowerInvariant(), out var vti) ? vti.Columns.Where(c => !c.Identity).Select(c => c.Name).ToList() : new List<string>();
+                    sb.Append(" VALUES ").Append(string.Join(", ", v.RowValues.Select(rv => "(" + string.Join(", ", rv.ColumnValues.Select((cv, i) =>
+                        i < names.Count ? Assigned(tn, names[i], cv) : InsertValue(cv))) + ")")));
+                    break;
+                }
             case SelectInsertSource sel:
                 if (s.Columns.Count > 0 && tn != null) insertTargets = s.Columns.Select(c => ((string?)tn, c.MultiPartIdentifier.Identifiers[^1].Value)).ToList();
                 sb.Append(' ').Append(Query(sel.Select));
@@ -600,8 +605,11 @@ sealed partial class Gen
         var src = Guess(e);
         if (src != null && src.Kind == t.Kind) return x;
         if (t.Kind == SqlKind.Bit && src != null && IsNumeric(src.Kind)) return "CAST(" + x + " AS boolean)";
+        // a string converts as SQL Server converts it: '' is 0 or 1900-01-01
         if (t.Kind is SqlKind.Int or SqlKind.BigInt or SqlKind.SmallInt or SqlKind.TinyInt && (src == null || EngineTypes.IsString(src.Kind)))
-            return "CAST(CAST(" + x + " AS text) AS " + EngineTypes.PgType(t) + ")";
+            return "CAST(" + (t.Kind == SqlKind.BigInt ? "tsql_tobigint" : "tsql_toint") + "(CAST(" + x + " AS text)) AS " + EngineTypes.PgType(t) + ")";
+        if (t.Kind is SqlKind.DateTime or SqlKind.DateTime2 or SqlKind.SmallDateTime or SqlKind.Date && src != null && EngineTypes.IsString(src.Kind))
+            return "CAST(tsql_parsedate(CAST(" + x + " AS text), 0) AS " + EngineTypes.PgType(t) + ")";
         if (src != null && EngineTypes.IsString(src.Kind) || src == null && (e is CaseExpression || e is CoalesceExpression || e is FunctionCall || e is VariableReference || e is IIfCall))
             return "CAST(CAST(" + x + " AS text) AS " + EngineTypes.PgType(t) + ")";
         return x;

@@ -253,6 +253,7 @@ static class EngineTypes
             case bool b: return b ? 1 : 0;
             case string s:
                 s = s.Trim();
+                if (s.Length == 0) return 0; // as SQL Server converts ''
                 if (long.TryParse(s, NumberStyles.Integer, inv, out var l)) return l;
                 throw new TSqlError(245, $"Conversion failed when converting the nvarchar value '{s}' to data type {TSqlName(t)}.");
             case decimal d: return (long)Math.Truncate(d);
