@@ -13,6 +13,7 @@ sealed class Var
     public ColumnType Type = new();
     public object? Value;
     public string? PgTable; // a table variable's temporary table
+    public List<(string Name, ColumnType Type)>? Columns; // a table variable's columns
     /// <summary>A client's parameter of a text command: its declared type may not fit its use.</summary>
     public bool Loose;
 }
@@ -307,13 +308,14 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
     {
         string ddl;
         var pgName = "tv_" + Interlocked.Increment(ref tableVarSeq) + "_" + name.TrimStart('@').ToLowerInvariant();
-        if (typeName != null && cat.TableTypes.TryGetValue(Catalog.Key(Catalog.BaseName(typeName)), out var tcols))
+        List<(string Name, ColumnType Type)>? tcols = null;
+        if (typeName != null && cat.TableTypes.TryGetValue(Catalog.Key(Catalog.BaseName(typeName)), out tcols))
             ddl = string.Join(", ", tcols.Select(c => Gen.Q(c.Name) + " " + EngineTypes.PgType(c.Type)));
         else if (cols != null)
             ddl = string.Join(", ", cols.Select(c => Gen.Q(c.Name) + " " + EngineTypes.PgType(c.Type)));
         else throw new TSqlError(2715, $"Column, parameter, or variable {name}: Cannot find data type {typeName}.");
         Pg("CREATE TEMP TABLE " + Gen.Q(pgName) + " (" + ddl + ")");
-        var v = new Var { Type = EngineTypes.Make(SqlKind.Table), PgTable = pgName };
+        var v = new Var { Type = EngineTypes.Make(SqlKind.Table), PgTable = pgName, Columns = tcols ?? cols?.Select(c => (c.Name, c.Type)).ToList() };
         f.Vars[name] = v;
         return v;
     }
@@ -395,7 +397,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
     {
         return db.Translations.GetOrAdd(st, s =>
         {
-            try { return new Gen(cat, n => VarType(f, n)).Statement((TSqlStatement)s); }
+            try { return new Gen(cat, n => VarType(f, n)) { TableVarColumns = n => f.Vars.TryGetValue(n, out var v) ? v.Columns : null }.Statement((TSqlStatement)s); }
             catch (TranslateError e) { throw new TSqlError(50000, "stand-in: cannot translate: " + e.Message + " in: " + Text(s)); }
         });
     }
@@ -698,7 +700,8 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
                     var pgName = "tv_" + Interlocked.Increment(ref tableVarSeq) + "_" + name.TrimStart('@');
                     var ddl = TableDdl(pgName, dt.Body.Definition, true, out _);
                     Pg(ddl);
-                    f.Vars[name] = new Var { Type = EngineTypes.Make(SqlKind.Table), PgTable = pgName };
+                    f.Vars[name] = new Var { Type = EngineTypes.Make(SqlKind.Table), PgTable = pgName,
+                        Columns = dt.Body.Definition.ColumnDefinitions.Select(c => (c.ColumnIdentifier.Value, EngineTypes.FromDataType(c.DataType))).ToList() };
                     return Flow.Normal;
                 }
             case SetVariableStatement sv:
@@ -1247,7 +1250,7 @@ FROM pg_constraint c WHERE c.conname = $1 LIMIT 1", conn);
                 {
                     if (p.TableType != null)
                     {
-                        if (g.Value is Var tv) { f.Vars[p.Name] = new Var { Type = tv.Type, PgTable = tv.PgTable }; f.Borrowed.Add(p.Name); }
+                        if (g.Value is Var tv) { f.Vars[p.Name] = new Var { Type = tv.Type, PgTable = tv.PgTable, Columns = tv.Columns }; f.Borrowed.Add(p.Name); }
                         else
                         {
                             var v = CreateTableVar(f, p.Name, p.TableType, null);

@@ -43,6 +43,8 @@ sealed partial class Gen
     public Func<string, string?>? VarSql;
     /// <summary>Given column references read variables instead (SELECT @s = @s + col row by row: the row's values).</summary>
     public Dictionary<ColumnReferenceExpression, string>? ColumnSql;
+    /// <summary>A table variable's columns (name lower-case, with '@'), for type guesses.</summary>
+    public Func<string, List<(string Name, ColumnType Type)>?>? TableVarColumns;
     int depth; // 0 = the statement's outermost select list
     readonly Dictionary<string, string> aliasTables = new(); // alias or table name (lower) → table name
     readonly Dictionary<string, Dictionary<string, ColumnType?>> derivedCols = new(); // CTE or derived table (lower) → its columns' types
@@ -411,6 +413,14 @@ sealed partial class Gen
                 {
                     HasTableVars = true;
                     var tok = TableVarToken(v.Variable.Name);
+                    var tva = v.Alias?.Value ?? v.Variable.Name;
+                    aliasTables[tva.ToLowerInvariant()] = tva;
+                    if (TableVarColumns?.Invoke(v.Variable.Name.ToLowerInvariant()) is { } tvc)
+                    {
+                        var dcs = new Dictionary<string, ColumnType?>();
+                        foreach (var c in tvc) dcs.TryAdd(c.Name.ToLowerInvariant(), c.Type);
+                        derivedCols[tva.ToLowerInvariant()] = dcs;
+                    }
                     return tok + (v.Alias != null ? " AS " + Q(v.Alias.Value) : " AS " + Q(v.Variable.Name));
                 }
             case QualifiedJoin j:
