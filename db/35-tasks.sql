@@ -540,7 +540,7 @@ AS
 BEGIN
     SET NOCOUNT ON;
     SELECT COALESCE(ps.DeadlineDate, pm.DueDate, pm.CreatedDate) AS deadline, pm.Client, ISNULL(pm.Entity, '') AS Entity,
-           ps.TaskCategory AS Service, pm.ProjectName, ps.Status
+           ps.TaskCategory AS Service, pm.ProjectName, ps.Status, pm.ProjectLeadID, pm.ProjectCoLeadID
     FROM dbo.Zalrevia_ProjectService ps
     INNER JOIN dbo.Zalrevia_ProjectMaster pm ON pm.Project_id = ps.ProjectID
     WHERE ps.Id = @Id AND ps.ProjectID = @ProjectId;

@@ -623,7 +623,7 @@ namespace ElreDor.Tests
             Assert.Equal(1, QueuedMails("Project Invoice Delivered Notification", client));
         }
 
-        [Fact(Skip = "GetTaskDeadlinedeatils (db/35-tasks.sql, tasks area) returns no ProjectLeadID/ProjectCoLeadID, which the e-file mail reads")]
+        [Fact]
         public void ReadyToEfileIsMarkedAndLeadsMailed()
         {
             string client = "Efile Client " + Unique();
