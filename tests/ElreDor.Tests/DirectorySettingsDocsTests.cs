@@ -4,6 +4,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -200,7 +202,7 @@ namespace ElreDor.Tests
             {
                 string html = site.Get("/Settings/Settings.aspx");
                 Assert.Contains("Tax Compliance", html);
-                Assert.Contains("Monthly reconciliation", html);
+                Assert.Contains("Monthly bank reconciliation", html);
                 Assert.Contains("rblTimesheetMode", html);
                 Assert.Contains("gvLeaveBalance", html);
             }
@@ -367,6 +369,180 @@ namespace ElreDor.Tests
                     Scalar("DELETE FROM dbo.Zalrevia_ProjectService WHERE ProjectID IN (@a, @b); DELETE FROM dbo.Zalrevia_ProjectMaster WHERE Project_id IN (@a, @b)", "@a", led, "@b", coLed);
                     RemoveUser(email);
                 }
+            }
+        }
+
+        private const string SettingsPage = "/Settings/Settings.aspx";
+        private const string Controls = "ctl00$MainContent$";
+
+        private static string PageMethod(SiteClient site, string page, string method, string json = "{}")
+        {
+            var http = (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
+            return http.PostAsync(page + "/" + method, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        private static int Count(string sql, params object[] nameValues) => Convert.ToInt32(Scalar(sql, nameValues));
+
+        private static void SaveCategory(SiteClient site, int id, string name) =>
+            site.PostBack(Controls + "TaskCategories1$btnSave", new Dictionary<string, string> { { "txtCategoryID", id.ToString() }, { "txtCategoryName", name } });
+
+        [Fact]
+        public void ATaskCategoryIsAddedOnlyWithAName()
+        {
+            using (var site = Admin())
+            {
+                int id = 900 + new Random().Next(0, 99);
+                Scalar("DELETE FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id);
+                site.Get(SettingsPage);
+                SaveCategory(site, id, "");
+                Assert.Contains("Task category is required.", site.Html);
+                SaveCategory(site, id, "Payroll Services");
+                Assert.Contains("Payroll Services", site.Html);
+                Assert.Equal("Payroll Services", Convert.ToString(Scalar("SELECT category_name FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id)));
+                Scalar("DELETE FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id);
+            }
+        }
+
+        [Fact]
+        public void ATaskCategoryIsRenamedAndDeleted()
+        {
+            using (var site = Admin())
+            {
+                int id = 900 + new Random().Next(0, 99);
+                Scalar("DELETE FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id; INSERT INTO dbo.ZALREVIA_TaskCategoryCode (category_id, category_name) VALUES (@id, @n)", "@id", id, "@n", "Estate Planning " + id);
+                site.Get(SettingsPage);
+                site.PostBack(null, null, Target(site, "lnkEditCategory", "Estate Planning " + id));
+                SaveCategory(site, id, "Estate and Trust Planning " + id);
+                Assert.Equal("Estate and Trust Planning " + id, Convert.ToString(Scalar("SELECT category_name FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id)));
+                site.PostBack(null, null, Target(site, "lnkDeleteCategory", "Estate and Trust Planning " + id));
+                Assert.Equal(0, Count("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id));
+                Assert.DoesNotContain("Estate and Trust Planning " + id, site.Html);
+            }
+        }
+
+        [Fact]
+        public void AMasterTaskGetsTheNextIdOfItsCategoryAndReachesTheTimesheet()
+        {
+            using (var site = Admin())
+            {
+                string name = "Sales tax filing " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                int next = Count("SELECT MAX(TaskID) + 1 FROM dbo.Zalrevia_Task WHERE TaskID BETWEEN 3000 AND 3999");
+                try
+                {
+                    site.Get(SettingsPage);
+                    site.PostBack(Controls + "MasterTasks1$btnSave", new Dictionary<string, string>
+                        { { "ddlTaskCategory", "3" }, { "ddlClient", FirstOption(site, "ddlClient") }, { "txtTaskDescription", name } });
+                    Assert.Contains(name, site.Html);
+                    Assert.Equal("Bookkeeping", Convert.ToString(Scalar("SELECT TaskCategory FROM dbo.Zalrevia_Task WHERE TaskID = @id AND TaskDescription = @n", "@id", next, "@n", name)));
+                    site.Get("/Timesheet/Timesheet.aspx");
+                    Assert.Contains(name, PageMethod(site, "/Timesheet/Timesheet.aspx", "GetTasksForDropdown"));
+                }
+                finally { Scalar("DELETE FROM dbo.Zalrevia_Task WHERE TaskDescription = @n", "@n", name); }
+            }
+        }
+
+        [Fact]
+        public void AMasterTaskIsMovedToAnotherCategoryAndRenamed()
+        {
+            using (var site = Admin())
+            {
+                string name = "Nexus review " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                int id = Count("SELECT MAX(TaskID) + 1 FROM dbo.Zalrevia_Task WHERE TaskID BETWEEN 2000 AND 2999");
+                Scalar("INSERT INTO dbo.Zalrevia_Task (TaskID, TaskCategory, TaskDescription, CategoryCode, DependencyID, Is_Active) VALUES (@id, N'Advisory Services', @n, N'2', 1, 0)", "@id", id, "@n", name);
+                try
+                {
+                    site.Get(SettingsPage);
+                    site.PostBack(null, null, Target(site, "lnkEditTask", name));
+                    Assert.Contains("value=\"" + id + "\"", site.Html);
+                    site.PostBack(Controls + "MasterTasks1$btnSave", new Dictionary<string, string>
+                        { { "ddlTaskCategory", "1" }, { "txtTaskDescription", name + " (state)" } });
+                    Assert.Equal(1, Count("SELECT COUNT(*) FROM dbo.Zalrevia_Task WHERE TaskID = @id AND TaskCategory = N'Tax Compliance' AND Is_Active = 0 AND TaskDescription = @n", "@id", id, "@n", name + " (state)"));
+                }
+                finally { Scalar("DELETE FROM dbo.Zalrevia_Task WHERE TaskID = @id", "@id", id); }
+            }
+        }
+
+        private static void SaveBucket(SiteClient site, string name) =>
+            site.PostBack(Controls + "DependencyClients1$btnSave", new Dictionary<string, string> { { "txtCompanyBucket", name } });
+
+        [Fact]
+        public void ADependencyClientIsAddedOnlyWithAName()
+        {
+            using (var site = Admin())
+            {
+                string name = "Payroll provider " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                site.Get(SettingsPage);
+                SaveBucket(site, "");
+                Assert.Contains("Client bucket is required.", site.Html);
+                SaveBucket(site, name);
+                Assert.Contains(name, site.Html);
+                Assert.Equal(1, Count("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskDependency WHERE CompanyBucket = @n", "@n", name));
+                Scalar("DELETE FROM dbo.ZALREVIA_TaskDependency WHERE CompanyBucket = @n", "@n", name);
+            }
+        }
+
+        [Fact]
+        public void ADependencyClientIsRenamedAndDeleted()
+        {
+            using (var site = Admin())
+            {
+                string name = "Bank statements " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                int id = Count("INSERT INTO dbo.ZALREVIA_TaskDependency (CompanyBucket) VALUES (@n); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@n", name);
+                site.Get(SettingsPage);
+                site.PostBack(null, null, Target(site, "lnkEditDependency", name));
+                SaveBucket(site, name + " (monthly)");
+                Assert.Equal(name + " (monthly)", Convert.ToString(Scalar("SELECT CompanyBucket FROM dbo.ZALREVIA_TaskDependency WHERE DependencyID = @id", "@id", id)));
+                site.PostBack(null, null, Target(site, "lnkDeleteDependency", name + " (monthly)"));
+                Assert.Equal(0, Count("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskDependency WHERE DependencyID = @id", "@id", id));
+            }
+        }
+
+        /// <summary>Opens the leave-balance row of the e-mail for editing and saves it with the NY unpaid sick leave given.</summary>
+        private static void SaveNyUnpaidSickLeave(SiteClient site, string email, string value)
+        {
+            const string Grid = Controls + "LeaveBalances1$gvLeaveBalance";
+            site.Get(SettingsPage);
+            var edit = new Regex("gvLeaveBalance(?:'|&#39;),(?:'|&#39;)Edit\\$(\\d+)").Match(site.Html, site.Html.IndexOf(email, site.Html.IndexOf("gvLeaveBalance")));
+            site.PostBack(null, new Dictionary<string, string> { { "__EVENTARGUMENT", "Edit$" + edit.Groups[1].Value } }, Grid);
+            var boxes = Regex.Matches(site.Html, "<input type=\"text\"[^>]*name=\"([^\"]*gvLeaveBalance[^\"]*)\"").Cast<Match>().ToList();
+            Assert.Equal(7, boxes.Count);
+            site.PostBack(null, new Dictionary<string, string> { { boxes[6].Groups[1].Value, value } }, Target(site, "gvLeaveBalance\\$ctl\\d+\\$ctl\\d+"));
+        }
+
+        [Fact]
+        public void LeaveBalancesAreListedAndNyUnpaidSickLeaveIsSavedOnlyAsANumber()
+        {
+            using (var site = Admin())
+            {
+                const string Hana = "hana.hr@contoso-staff.example";
+                const string Read = "SELECT [NY Unpaid Sick Leave] FROM dbo.Employee_LeaveBalance WHERE UserEmail = @e";
+                try
+                {
+                    SaveNyUnpaidSickLeave(site, Hana, "7.5");
+                    Assert.Equal(7.5m, Convert.ToDecimal(Scalar(Read, "@e", Hana)));
+                    Assert.Contains("<td>7.50</td>", site.Html);
+                    SaveNyUnpaidSickLeave(site, Hana, "seven");
+                    Assert.Contains("Please enter a valid number for all leave balance fields.", site.Html);
+                    Assert.Equal(7.5m, Convert.ToDecimal(Scalar(Read, "@e", Hana)));
+                }
+                finally { Scalar("UPDATE dbo.Employee_LeaveBalance SET [NY Unpaid Sick Leave] = NULL WHERE UserEmail = @e", "@e", Hana); }
+            }
+        }
+
+        [Fact]
+        public void ApprovalEmailPreferencesAreSavedAndShown()
+        {
+            using (var site = Admin())
+            {
+                try
+                {
+                    site.Get(SettingsPage);
+                    site.PostBack(Controls + "ApprovalEmailPreferences1$btnSavePreferences", new Dictionary<string, string> { { "rblTimesheetMode", "Digest" }, { "rblExpensesMode", "Individual" } });
+                    Assert.Contains("Approval email preferences saved successfully.", site.Html);
+                    Assert.Equal("Digest", Convert.ToString(Scalar("SELECT DeliveryMode FROM dbo.ZALREVIA_ApprovalEmailPreference WHERE UserId = @u AND ModuleName = N'Timesheet'", "@u", AdminId)));
+                    Assert.Matches("<input id=\"[^\"]*rblTimesheetMode_1\" type=\"radio\" name=\"[^\"]*\" value=\"Digest\" checked=\"checked\"", site.Get(SettingsPage));
+                }
+                finally { Scalar("DELETE FROM dbo.ZALREVIA_ApprovalEmailPreference WHERE UserId = @u", "@u", AdminId); }
             }
         }
     }
