@@ -53,9 +53,6 @@
 
     <script src="/lib/chart.js/dist/chart.umd.js"></script>
     <script>
-        // The code-behind shows the page loader on every load but hides it only on the first; a postback of the
-        // master (availability, security questions) would leave the page covered.
-        $(function () { hidePageLoader(); });
         (function () {
             function call(method, data, done) {
                 return $.ajax({ type: 'POST', url: '/Dashboard/Dashboard.aspx/' + method, data: JSON.stringify(data || {}), contentType: 'application/json; charset=utf-8', dataType: 'json' })
