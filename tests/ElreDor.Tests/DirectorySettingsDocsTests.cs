@@ -247,10 +247,13 @@ namespace ElreDor.Tests
 
         private const int AdminId = 1;
 
-        /// <summary>The first postback target on the page (a link button) whose name ends with the id.</summary>
-        private static string Target(SiteClient site, string id, string after = null)
+        /// <summary>The first postback target (a link button) whose name ends with the id, after the text given (searched from the region's start).</summary>
+        private static string Target(SiteClient site, string id, string after = null, string region = null)
         {
-            var m = new Regex("__doPostBack\\((?:'|&#39;)([^'&]*\\$" + id + ")(?:'|&#39;)").Match(site.Html, after == null ? 0 : Math.Max(0, site.Html.IndexOf(after)));
+            int start = region == null ? 0 : site.Html.IndexOf(region);
+            if (after != null) start = site.Html.IndexOf(after, Math.Max(0, start));
+            Assert.True(start >= 0, after + " not on the page");
+            var m = new Regex("__doPostBack\\((?:'|&#39;)([^'&]*\\$" + id + ")(?:'|&#39;)").Match(site.Html, start);
             Assert.True(m.Success, id + " not on the page");
             return m.Groups[1].Value;
         }
@@ -275,9 +278,9 @@ namespace ElreDor.Tests
                 site.Get("/ManageEmailNotifications.aspx");
                 Assert.Contains("Your timesheet was approved", site.Html);
                 int type = FirstType(site, out string row);
-                site.PostBack(null, null, Target(site, "btnToggle", row));
+                site.PostBack(null, null, Target(site, "btnToggle", row, "gvEmailNotifications"));
                 bool first = Convert.ToBoolean(Setting("IsEnabled", type));
-                site.PostBack(null, null, Target(site, "btnToggle", row));
+                site.PostBack(null, null, Target(site, "btnToggle", row, "gvEmailNotifications"));
                 Assert.NotEqual(first, Convert.ToBoolean(Setting("IsEnabled", type)));
             }
         }
@@ -411,10 +414,10 @@ namespace ElreDor.Tests
                 int id = 900 + new Random().Next(0, 99);
                 Scalar("DELETE FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id; INSERT INTO dbo.ZALREVIA_TaskCategoryCode (category_id, category_name) VALUES (@id, @n)", "@id", id, "@n", "Estate Planning " + id);
                 site.Get(SettingsPage);
-                site.PostBack(null, null, Target(site, "lnkEditCategory", "Estate Planning " + id));
+                site.PostBack(null, null, Target(site, "lnkEditCategory", "Estate Planning " + id, "gvTaskCategories"));
                 SaveCategory(site, id, "Estate and Trust Planning " + id);
                 Assert.Equal("Estate and Trust Planning " + id, Convert.ToString(Scalar("SELECT category_name FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id)));
-                site.PostBack(null, null, Target(site, "lnkDeleteCategory", "Estate and Trust Planning " + id));
+                site.PostBack(null, null, Target(site, "lnkDeleteCategory", "Estate and Trust Planning " + id, "gvTaskCategories"));
                 Assert.Equal(0, Count("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskCategoryCode WHERE category_id = @id", "@id", id));
                 Assert.DoesNotContain("Estate and Trust Planning " + id, site.Html);
             }
@@ -452,7 +455,7 @@ namespace ElreDor.Tests
                 try
                 {
                     site.Get(SettingsPage);
-                    site.PostBack(null, null, Target(site, "lnkEditTask", name));
+                    site.PostBack(null, null, Target(site, "lnkEditTask", name, "gvTasks"));
                     Assert.Contains("value=\"" + id + "\"", site.Html);
                     site.PostBack(Controls + "MasterTasks1$btnSave", new Dictionary<string, string>
                         { { "ddlTaskCategory", "1" }, { "txtTaskDescription", name + " (state)" } });
@@ -489,10 +492,10 @@ namespace ElreDor.Tests
                 string name = "Bank statements " + Guid.NewGuid().ToString("N").Substring(0, 6);
                 int id = Count("INSERT INTO dbo.ZALREVIA_TaskDependency (CompanyBucket) VALUES (@n); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@n", name);
                 site.Get(SettingsPage);
-                site.PostBack(null, null, Target(site, "lnkEditDependency", name));
+                site.PostBack(null, null, Target(site, "lnkEditDependency", name, "gvDependencyClients"));
                 SaveBucket(site, name + " (monthly)");
                 Assert.Equal(name + " (monthly)", Convert.ToString(Scalar("SELECT CompanyBucket FROM dbo.ZALREVIA_TaskDependency WHERE DependencyID = @id", "@id", id)));
-                site.PostBack(null, null, Target(site, "lnkDeleteDependency", name + " (monthly)"));
+                site.PostBack(null, null, Target(site, "lnkDeleteDependency", name + " (monthly)", "gvDependencyClients"));
                 Assert.Equal(0, Count("SELECT COUNT(*) FROM dbo.ZALREVIA_TaskDependency WHERE DependencyID = @id", "@id", id));
             }
         }
@@ -543,6 +546,146 @@ namespace ElreDor.Tests
                     Assert.Matches("<input id=\"[^\"]*rblTimesheetMode_1\" type=\"radio\" name=\"[^\"]*\" value=\"Digest\" checked=\"checked\"", site.Get(SettingsPage));
                 }
                 finally { Scalar("DELETE FROM dbo.ZALREVIA_ApprovalEmailPreference WHERE UserId = @u", "@u", AdminId); }
+            }
+        }
+
+        private static void SetRole(SiteClient site, int userId, string role)
+        {
+            site.Get("/Settings/UserPermissions.aspx");
+            var select = Regex.Match(site.Html, "value=\"" + userId + "\"[^>]*/>\\s*<input[^>]*/>\\s*<select name=\"([^\"]+)\"");
+            Assert.True(select.Success, "role list of user " + userId);
+            site.PostBack(null, new Dictionary<string, string> { { select.Groups[1].Value, role } }, select.Groups[1].Value);
+        }
+
+        [Fact]
+        public void ARemovedUserIsMailedListedAsRemovedAndReactivated()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("leaver");
+                try
+                {
+                    int id = AddFirmUser(site, email);
+                    DateTime asked = DateTime.UtcNow;
+                    SetRole(site, id, "Removed");
+                    Assert.Equal("Removed", Convert.ToString(Scalar("SELECT Role FROM dbo.ZALREVIA_User WHERE user_id = @id", "@id", id)));
+                    SiteClient.WaitForMail(email, asked);
+                    string removed = site.Get(SettingsPage);
+                    Assert.Contains("data-id='" + id + "'", removed.Substring(removed.IndexOf("removedUsersTable")));
+                    Assert.Contains("Please enter a reason.", PageMethod(site, SettingsPage, "ReactivateUser", "{\"userId\":" + id + ",\"reason\":\" \"}"));
+                    Assert.Contains("User marked as active successfully.", PageMethod(site, SettingsPage, "ReactivateUser", "{\"userId\":" + id + ",\"reason\":\"Rehired\"}"));
+                    Assert.Equal("User", Convert.ToString(Scalar("SELECT Role FROM dbo.ZALREVIA_User WHERE user_id = @id", "@id", id)));
+                }
+                finally { RemoveUser(email); }
+            }
+        }
+
+        [Fact]
+        public void ToolkitUsersAreListedAndARoleChangeIsAuditedAndMailed()
+        {
+            using (var site = Admin())
+            {
+                site.Get(SettingsPage);
+                string data = PageMethod(site, SettingsPage, "GetToolkitTabData");
+                Assert.Contains("dokafor", data);
+                var luis = Regex.Match(data, "\"UserId\":(\\d+)[^}]*\"UserName\":\"lferreira\"");
+                Assert.True(luis.Success, data);
+                string body = "{\"userId\":" + luis.Groups[1].Value + ",\"userName\":\"lferreira\",\"newRole\":\"{0}\"}";
+                Assert.Contains("That role is not valid.", PageMethod(site, SettingsPage, "UpdateToolkitUserRole", body.Replace("{0}", "Owner")));
+                DateTime asked = DateTime.UtcNow;
+                Assert.Contains("Role updated successfully.", PageMethod(site, SettingsPage, "UpdateToolkitUserRole", body.Replace("{0}", "Viewer")));
+                SiteClient.WaitForMail("luis.ferreira@elredor.example", asked);
+                Assert.True(Count("SELECT COUNT(*) FROM dbo.AuditLog WHERE TableName = N'ToolkitUser' AND RecordId = @id AND NewValue = N'Viewer'", "@id", Convert.ToInt32(luis.Groups[1].Value)) > 0);
+                PageMethod(site, SettingsPage, "UpdateToolkitUserRole", body.Replace("{0}", "Editor"));
+            }
+        }
+
+        [Fact]
+        public void AMenuItemIsAddedOnlyWithATitleAndListed()
+        {
+            using (var site = Admin())
+            {
+                string id = "mnuTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                try
+                {
+                    site.Get("/Settings/MenuRoleManager.aspx");
+                    var fields = new Dictionary<string, string> { { "txtMenuId", id }, { "ddlParentMenu", "grpSettings" }, { "txtMenuUrl", "/Settings/AuditLogViewer.aspx?menu=" + id }, { "txtSortOrder", "99" } };
+                    site.PostBack("btnSaveMenu", fields);
+                    Assert.Contains("Menu Id and Menu Title are required.", site.Html);
+                    fields["txtMenuTitle"] = "Audit " + id;
+                    site.PostBack("btnSaveMenu", fields);
+                    Assert.Contains("Menu item saved successfully.", site.Html);
+                    Assert.Contains("Audit " + id, site.Get("/Settings/MenuRoleManager.aspx"));
+                    Assert.Equal("grpSettings", Convert.ToString(Scalar("SELECT ParentMenuId FROM dbo.SidebarMenu WHERE MenuId = @m", "@m", id)));
+                }
+                finally { Scalar("DELETE FROM dbo.SidebarMenuRoleAccess WHERE MenuId = @m; DELETE FROM dbo.SidebarMenu WHERE MenuId = @m", "@m", id); }
+            }
+        }
+
+        [Fact]
+        public void AMenuItemIsRenamedAndItsRolesDecideWhoSeesIt()
+        {
+            using (var site = Admin())
+            {
+                string id = "mnuTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                Scalar("INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, SortOrder, IsActive, OpenInNewTab, RequiresPermission) VALUES (@m, N'grpSettings', @t, @u, N'fa fa-history', 99, 1, 0, 1)",
+                    "@m", id, "@t", "Old " + id, "@u", "/Settings/AuditLogViewer.aspx?menu=" + id);
+                try
+                {
+                    site.Get("/Settings/MenuRoleManager.aspx");
+                    site.PostBack(null, null, Target(site, "lnkEditMenu", "<td>" + id + "</td>"));
+                    site.PostBack("btnSaveMenu", new Dictionary<string, string> { { "txtMenuTitle", "Ledger " + id } });
+                    Assert.Equal("Ledger " + id, Convert.ToString(Scalar("SELECT MenuTitle FROM dbo.SidebarMenu WHERE MenuId = @m", "@m", id)));
+                    site.PostBack(null, new Dictionary<string, string> { { "ddlAssignMenu", id } }, "ddlAssignMenu");
+                    var accountant = Regex.Match(site.Html, "name=\"([^\"]*cblRoles\\$\\d+)\" value=\"Accountant\"");
+                    Assert.True(accountant.Success, "Accountant role box");
+                    site.PostBack("btnSaveRoleAccess", new Dictionary<string, string> { { accountant.Groups[1].Value, "Accountant" } });
+                    Assert.Contains("Role access updated successfully.", site.Html);
+                    using (var alan = new SiteClient())
+                    {
+                        alan.SignIn("alan.accountant@contoso-staff.example");
+                        Assert.Contains("Ledger " + id, alan.Get("/Dashboard/UserDashboard.aspx"));
+                    }
+                }
+                finally { Scalar("DELETE FROM dbo.SidebarMenuRoleAccess WHERE MenuId = @m; DELETE FROM dbo.SidebarMenu WHERE MenuId = @m", "@m", id); }
+            }
+        }
+
+        [Fact]
+        public void TheErrorLogIsFilteredByUserAndText()
+        {
+            using (var site = Admin())
+            {
+                string user = "filter." + Guid.NewGuid().ToString("N").Substring(0, 6), text = "Timeout " + user;
+                Scalar("INSERT INTO dbo.ZALREVIA_ErrorLog (ErrorDate, ErrorMessage, StackTrace, UserName) VALUES (GETDATE(), @m, N'at Test', @u); INSERT INTO dbo.ZALREVIA_ErrorLog (ErrorDate, ErrorMessage, StackTrace, UserName) VALUES (GETDATE(), @m2, N'at Test', @u)",
+                    "@m", text, "@m2", "Deadlock " + user, "@u", user);
+                try
+                {
+                    site.Get("/Settings/ErrorLogViewer.aspx");
+                    site.PostBack("btnApplyFilters", new Dictionary<string, string> { { "lstUsers", user }, { "txtSearch", "Timeout" } });
+                    Assert.Contains(text, site.Html);
+                    Assert.DoesNotContain("Deadlock " + user, site.Html);
+                }
+                finally { Scalar("DELETE FROM dbo.ZALREVIA_ErrorLog WHERE UserName = @u", "@u", user); }
+            }
+        }
+
+        [Fact]
+        public void TheAuditLogIsFilteredByTableFieldActionAndText()
+        {
+            using (var site = Admin())
+            {
+                string table = "Test" + Guid.NewGuid().ToString("N").Substring(0, 6);
+                Scalar("INSERT INTO dbo.AuditLog (TableName, RecordId, FieldName, OldValue, NewValue, ActionType, ActionBy, ActionTime) VALUES (@t, 7, N'Role', N'User', N'Manager', N'Edit', N'1', GETDATE()); INSERT INTO dbo.AuditLog (TableName, RecordId, FieldName, OldValue, NewValue, ActionType, ActionBy, ActionTime) VALUES (@t, 8, N'Role', N'User', N'Accountant', N'Edit', N'1', GETDATE())", "@t", table);
+                try
+                {
+                    site.Get("/Settings/AuditLogViewer.aspx");
+                    site.PostBack("btnApplyFilters", new Dictionary<string, string> { { "lstTableNames", table }, { "lstFieldNames", "Role" }, { "lstActionTypes", "Edit" }, { "lstActionBy", "1" }, { "txtSearch", "Accountant" } });
+                    Assert.Contains(table, site.Html);
+                    Assert.Contains("Accountant", site.Html);
+                    Assert.DoesNotContain(">Manager<", site.Html);
+                }
+                finally { Scalar("DELETE FROM dbo.AuditLog WHERE TableName = @t", "@t", table); }
             }
         }
     }
