@@ -688,5 +688,36 @@ namespace ElreDor.Tests
                 finally { Scalar("DELETE FROM dbo.AuditLog WHERE TableName = @t", "@t", table); }
             }
         }
+
+        [Fact]
+        public void AQueuedMailFollowsTheRecipientsDeliverySetting()
+        {
+            using (var site = Admin())
+            {
+                int type = Count("SELECT NotificationTypeId FROM dbo.ZALREVIA_EmailNotificationType WHERE NotificationKey = N'WaitingForPaymentProjectNotification'");
+                string client = "Digest Client " + Guid.NewGuid().ToString("N").Substring(0, 8);
+                int project = 0;
+                try
+                {
+                    site.Get("/ManageEmailNotifications.aspx");
+                    site.PostBack(null, null, Target(site, "btnEditDelivery", "A project waits for payment", "gvEmailNotifications"));
+                    site.PostBack("btnSaveDeliveryMode", new Dictionary<string, string> { { "ddlDeliveryMode", "DailyDigest" }, { "txtDeliveryTime", "16:45" } });
+                    Assert.Equal("DailyDigest", Convert.ToString(Setting("DeliveryMode", type)));
+                    project = Count("INSERT INTO dbo.Zalrevia_ProjectMaster (ProjectName, Client, Entity, ProjectLeadID, ProjectLead) VALUES (N'2025 Tax', @c, N'Self', 2, N'Mary Manager'); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@c", client);
+                    int service = Count("INSERT INTO dbo.Zalrevia_ProjectService (ProjectID, TaskCategory, DeadlineDate, Status) VALUES (@p, N'Tax Compliance', '2027-04-15', N'Active'); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@p", project);
+                    site.Get("/Project/ReadyforEfile.aspx");
+                    site.PostBack("btn_approved", new Dictionary<string, string> { { "hiddenCommandArgument", "Tax Compliance" }, { "hdnId", service.ToString() }, { "hdnProjectId", project.ToString() } });
+                    Assert.Contains("Status marked successfully.", site.Html);
+                    const string Queued = "SELECT {0} FROM dbo.ZALREVIA_EmailNotificationQueue WHERE ToEmail = @t AND EmailBody LIKE @c";
+                    Assert.Equal("DailyDigest", Convert.ToString(Scalar(string.Format(Queued, "DeliveryMode"), "@t", SiteClient.AdminEmail, "@c", "%" + client + "%")));
+                    Assert.Equal(new TimeSpan(16, 45, 0), (TimeSpan)Scalar(string.Format(Queued, "ScheduledSendOn"), "@t", SiteClient.AdminEmail, "@c", "%" + client + "%"));
+                }
+                finally
+                {
+                    Scalar("DELETE FROM dbo.ZALREVIA_EmailNotificationSetting WHERE UserId = @u AND NotificationTypeId = @t", "@u", AdminId, "@t", type);
+                    Scalar("DELETE FROM dbo.Zalrevia_ProjectService WHERE ProjectID = @p; DELETE FROM dbo.Zalrevia_ProjectMaster WHERE Project_id = @p", "@p", project);
+                }
+            }
+        }
     }
 }
