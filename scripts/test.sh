@@ -9,7 +9,7 @@ if command -v pg_ctlcluster >/dev/null; then
   su postgres -c "dropdb --if-exists --force elredor; dropdb --if-exists --force toolkit" 2>/dev/null
 fi
 "$ROOT/scripts/start.sh" --background || { cat "$ROOT"/run/logs/*.log 2>/dev/null | tail -50; exit 1; }
-dotnet test "$ROOT/tests/ElreDor.Tests/ElreDor.Tests.csproj" -nologo -v q "$@"
+dotnet test "$ROOT/tests/ElreDor.Tests/ElreDor.Tests.csproj" -nologo -v q --logger "console;verbosity=normal" "$@"
 rc=$?
 "$ROOT/scripts/stop.sh"
 exit $rc
