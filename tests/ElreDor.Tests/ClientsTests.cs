@@ -631,7 +631,7 @@ namespace ElreDor.Tests
             Assert.Contains("Status marked successfully.", MarkService("btnEfile", service, new Dictionary<string, string> { { "txtInvoiceno2", "INV-8" },
                 { "txtInvoiceDeliverDate", "12/01/2026" }, { "hdnInvoiceDeliverDate", "12/01/2026" }, { "txtReceivingDate2", "12/05/2026" } }));
             Assert.Equal("Ready to e-file", Scalar("SELECT Status FROM Zalrevia_ProjectService WHERE Id = @i", "@i", service.Item2));
-            Assert.Equal(1, QueuedMails("Project Ready for e-file", client));
+            Assert.Equal(2, QueuedMails("Project Ready for e-file", client)); // the lead and the co-lead
         }
 
         [Fact]

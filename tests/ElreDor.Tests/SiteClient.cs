@@ -118,8 +118,8 @@ namespace ElreDor.Tests
             DateTime asked = DateTime.UtcNow;
             Get("/Login.aspx");
             PostBack("btnLogin", new Dictionary<string, string> { { "txtUsername", email } });
-            string mail = WaitForMail(email, asked);
-            var link = Regex.Match(mail.Replace("=\r\n", "").Replace("=3D", "="), "https?://[^\"'<> ]*SecureLogin\\.aspx\\?token=[0-9a-fA-F]+");
+            string mail = WaitForMail(email, asked, "SecureLogin.aspx?token=");
+            var link = Regex.Match(Decoded(mail), "https?://[^\"'<> ]*SecureLogin\\.aspx\\?token=[0-9a-fA-F]+");
             if (!link.Success) throw new InvalidOperationException("No sign-in link in the mail");
             return Get(new Uri(link.Value).PathAndQuery);
         }
@@ -127,7 +127,7 @@ namespace ElreDor.Tests
         private static readonly HashSet<string> ReadMails = new HashSet<string>();
 
         /// <summary>Waits for a new mail to the address in the mail stand-in's folder and returns its text.</summary>
-        public static string WaitForMail(string to, DateTime after)
+        public static string WaitForMail(string to, DateTime after, string containing = null)
         {
             for (int i = 0; i < 60; i++)
             {
@@ -139,7 +139,8 @@ namespace ElreDor.Tests
                         var file = new DirectoryInfo(MailFolder).GetFiles("*.eml")
                             .Where(f => f.LastWriteTimeUtc >= after.AddSeconds(-1) && !ReadMails.Contains(f.FullName))
                             .OrderBy(f => f.LastWriteTimeUtc)
-                            .FirstOrDefault(f => File.ReadAllText(f.FullName).IndexOf(to, StringComparison.OrdinalIgnoreCase) >= 0);
+                            .FirstOrDefault(f => File.ReadAllText(f.FullName).IndexOf(to, StringComparison.OrdinalIgnoreCase) >= 0
+                                && (containing == null || Decoded(File.ReadAllText(f.FullName)).Contains(containing)));
                         if (file != null)
                         {
                             ReadMails.Add(file.FullName);
@@ -151,6 +152,9 @@ namespace ElreDor.Tests
             }
             throw new TimeoutException("No mail to " + to);
         }
+
+        /// <summary>A mail's text with its quoted-printable soft breaks and '=' escapes undone.</summary>
+        private static string Decoded(string mail) => mail.Replace("=\r\n", "").Replace("=3D", "=");
 
         public static string RepoRoot()
         {
