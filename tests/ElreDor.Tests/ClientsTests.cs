@@ -10,6 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -20,7 +21,6 @@ namespace ElreDor.Tests
     /// </summary>
     public class ClientsTests
     {
-        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
 
         private static DataSet Run(string procedure, params object[] nameValues)
         {
@@ -35,24 +35,8 @@ namespace ElreDor.Tests
             }
         }
 
-
-        private static object Scalar(string sql, params object[] nameValues)
-        {
-            using (var connection = new SqlConnection(ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
         /// <summary>A number no earlier run has used (tax numbers, names).</summary>
         private static string Unique() => (DateTime.UtcNow.Ticks / 10000 % 1000000000).ToString("D9");
-
-        private static HttpClient Http(SiteClient site) =>
-            (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
 
         /// <summary>Calls a page method as the page script does and returns the JSON answer.</summary>
         private static string PageMethod(SiteClient site, string page, string method, string json = "{}")
@@ -150,7 +134,6 @@ namespace ElreDor.Tests
                 Assert.Contains("TaxForm.aspx?StateFormID=", html);
             }
         }
-
 
         private static readonly string[] ImportHeader =
         {
@@ -260,7 +243,6 @@ namespace ElreDor.Tests
                 Assert.Contains("xl/worksheets/sheet1.xml", file);
             }
         }
-
 
         /// <summary>A project with one service of the given status; returns (project id, service id).</summary>
         private static Tuple<int, int> Service(string client, string status, string federalReturn = null)

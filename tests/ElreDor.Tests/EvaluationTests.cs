@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -50,7 +51,6 @@ namespace ElreDor.Tests
     [Collection("Evaluation area")]
     public class EvaluationTests : IClassFixture<EvaluationPeople>
     {
-        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
         private const string NewSelfEvaluation = "/Evaluation/Evaluation.aspx?IsEvaluation=1";
         private readonly EvaluationPeople people;
 
@@ -63,18 +63,6 @@ namespace ElreDor.Tests
                      DELETE FROM dbo.Evaluation_Rating WHERE EvaluationID IN (SELECT EvaluationID FROM dbo.Employee_Evaluation WHERE Employee_Id = @e);
                      DELETE FROM dbo.ZALREVIA_EvaluationEvaluators WHERE EvaluationID IN (SELECT EvaluationID FROM dbo.Employee_Evaluation WHERE Employee_Id = @e);
                      DELETE FROM dbo.Employee_Evaluation WHERE Employee_Id = @e;", "@e", EvaluationPeople.EmployeeId);
-        }
-
-        private static object Scalar(string sql, params object[] nameValues)
-        {
-            using (var connection = new SqlConnection(ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
         }
 
         private static int Count(string sql, params object[] nameValues) => Convert.ToInt32(Scalar(sql, nameValues));

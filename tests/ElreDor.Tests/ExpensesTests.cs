@@ -10,6 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -21,7 +22,6 @@ namespace ElreDor.Tests
     /// </summary>
     public class ExpensesTests
     {
-        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
         private static readonly string ReceiptFolder = Path.Combine(SiteClient.RepoRoot(), "src", "Expense Upload Files");
         private const long Uma = 3, Hana = 4, Alan = 5, Mary = 2;
         private static readonly Random Rng = new Random();
@@ -159,9 +159,6 @@ namespace ElreDor.Tests
             { "ddlEmployeeFilterNew", AllOptions(html, "ddlEmployeeFilterNew") }, { "ddlClientFilter", AllOptions(html, "ddlClientFilter") },
             { "ddlTaskFilterNew", AllOptions(html, "ddlTaskFilterNew") }, { "ddlLocationFilter", AllOptions(html, "ddlLocationFilter") }
         };
-
-        private static HttpClient Http(SiteClient site) =>
-            (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
 
         /// <summary>
         /// Posts the page's form as the browser does (multipart when files are sent): every field of the form

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -17,7 +18,6 @@ namespace ElreDor.Tests
     [Collection("Evaluation area")]
     public class GoalsTests : IClassFixture<EvaluationPeople>
     {
-        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
         private const string EmployeeEmail = "iqbal.isb@contoso-staff.example";
         private const int EmployeeId = 6;
         private static readonly int Year = DateTime.Now.Year;
@@ -30,18 +30,6 @@ namespace ElreDor.Tests
             Scalar(@"DELETE FROM dbo.EmployeeGoalEvaluation WHERE EmployeeGoalId IN (SELECT EmployeeGoalId FROM dbo.EmployeeGoals WHERE UserId = @u);
                      DELETE FROM dbo.EmployeeGoals WHERE UserId = @u;
                      DELETE FROM dbo.EmployeeGoalEvaluator WHERE UserId = @u;", "@u", EmployeeId);
-        }
-
-        private static object Scalar(string sql, params object[] nameValues)
-        {
-            using (var connection = new SqlConnection(ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
         }
 
         /// <summary>Iqbal's goal rows: masters (no evaluator) or the evaluator's copies, with the given status.</summary>

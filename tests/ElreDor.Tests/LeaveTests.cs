@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -14,8 +15,6 @@ namespace ElreDor.Tests
     {
         private const string Uma = "uma.user@contoso-staff.example";
         private const string Iqbal = "iqbal.isb@contoso-staff.example";
-
-        private static object Scalar(string sql, params object[] nameValues) => TimesheetTests.Scalar(sql, nameValues);
 
         private static string Us(DateTime d) => d.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 

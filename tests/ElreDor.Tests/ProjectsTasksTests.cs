@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -17,22 +18,9 @@ namespace ElreDor.Tests
     /// </summary>
     public class ProjectsTasksTests
     {
-        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
         private static readonly Random Rng = new Random();
 
         // ---------------------------------------------------------------- helpers
-
-        private static object Scalar(string sql, params object[] nameValues)
-        {
-            using (var connection = new SqlConnection(ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
 
         private static int Count(string sql, params object[] nameValues) => Convert.ToInt32(Scalar(sql, nameValues));
 
@@ -94,9 +82,6 @@ namespace ElreDor.Tests
             typeof(SiteClient).GetProperty("Html").SetValue(site, response.Content.ReadAsStringAsync().Result);
             return site.Html;
         }
-
-        private static HttpClient Http(SiteClient site) =>
-            (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
 
         /// <summary>Calls a [WebMethod] of the current page as its script does (JSON in, JSON out).</summary>
         private static string PageMethod(SiteClient site, string method, string json)

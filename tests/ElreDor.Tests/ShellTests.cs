@@ -10,6 +10,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -20,7 +21,6 @@ namespace ElreDor.Tests
     /// </summary>
     public class ShellTests
     {
-        private const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
         private const string Mary = "mary.manager@contoso-staff.example";
         private const string MaryPassword = "Welcome#2024";
         private const string Uma = "uma.user@contoso-staff.example";
@@ -28,24 +28,9 @@ namespace ElreDor.Tests
         private const string Alan = "alan.accountant@contoso-staff.example";
         private const string Iqbal = "iqbal.isb@contoso-staff.example";
 
-        private static object Scalar(string sql, params object[] nameValues)
-        {
-            using (var connection = new SqlConnection(ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
         private static int Count(string sql, params object[] nameValues) => Convert.ToInt32(Scalar(sql, nameValues));
 
         private static string Unique() => (DateTime.UtcNow.Ticks / 10000 % 1000000000).ToString("D9");
-
-        private static HttpClient Http(SiteClient site) =>
-            (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
 
         /// <summary>Calls a page method as the page script does and returns the JSON answer.</summary>
         private static string PageMethod(SiteClient site, string page, string method, string json = "{}")

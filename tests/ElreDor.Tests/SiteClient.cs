@@ -111,6 +111,23 @@ namespace ElreDor.Tests
         }
 
         public const string AdminEmail = "admin@elredor.example";
+        public const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
+
+        /// <summary>The HTTP client of a signed-in site, for page methods and file posts.</summary>
+        public static HttpClient Http(SiteClient site) => site.http;
+
+        /// <summary>One value read from the database the running site uses.</summary>
+        public static object Scalar(string sql, params object[] nameValues)
+        {
+            using (var connection = new System.Data.SqlClient.SqlConnection(ConnectionString))
+            using (var command = new System.Data.SqlClient.SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < nameValues.Length; i += 2)
+                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
 
         /// <summary>Signs in as a person does: the login form, then the link of the e-mailed secure login.</summary>
         public string SignIn(string email = AdminEmail)

@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static ElreDor.Tests.SiteClient;
 
 namespace ElreDor.Tests
 {
@@ -18,20 +19,7 @@ namespace ElreDor.Tests
     /// </summary>
     public class TimesheetTests
     {
-        internal const string ConnectionString = "Data Source=127.0.0.1,1433;Initial Catalog=ElreDor;User ID=elredor;Password=elredor;Encrypt=False";
         private const string Hana = "hana.hr@contoso-staff.example";
-
-        internal static object Scalar(string sql, params object[] nameValues)
-        {
-            using (var connection = new SqlConnection(ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < nameValues.Length; i += 2)
-                    command.Parameters.AddWithValue((string)nameValues[i], nameValues[i + 1] ?? DBNull.Value);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
 
         /// <summary>Signs in as the admin and turns the admin console on (the admin signs in as Manager).</summary>
         internal static SiteClient Admin()
@@ -55,7 +43,7 @@ namespace ElreDor.Tests
         /// <summary>Calls a [WebMethod] of a page as its script does (JSON in, JSON out) with the client's cookies.</summary>
         internal static string PageMethod(SiteClient site, string path, string json)
         {
-            var http = (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
+            var http = Http(site);
             var response = http.PostAsync(path, new StringContent(json, Encoding.UTF8, "application/json")).Result;
             return response.Content.ReadAsStringAsync().Result;
         }
