@@ -245,6 +245,23 @@ namespace ElreDor.Tests
             }
         }
 
+        [Fact]
+        public void ACategoryTreeShowsTheFoldersAndFilesOfItsDocuments()
+        {
+            string folder = "Tree" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            int id = Count("INSERT INTO dbo.Zalrevia_AdminDocuments (FileName, FilePath, UploadedBy_Id, UploadedDate, IsOffice_Training) VALUES (N'guide.pdf', @p, 1, GETDATE(), 1); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@p", "OfficialDocument/Office_Training/" + folder + "/guide.pdf");
+            try
+            {
+                using (var site = Admin())
+                {
+                    Assert.Contains("\\\"id\\\":\\\"Office_Training/" + folder + "\\\"", PageMethod(site, "/Document/OfficeTraining.aspx", "GetFolderTreeJson"));
+                    Assert.Contains("\"FileName\":\"guide.pdf\"", PageMethod(site, "/Document/OfficeTraining.aspx", "GetFilesInFolder", "{\"folderPath\":\"Office_Training/" + folder + "\"}"));
+                    Assert.DoesNotContain(folder, PageMethod(site, "/Document/Compliance.aspx", "GetFolderTreeJson"));
+                }
+            }
+            finally { Scalar("DELETE FROM dbo.Zalrevia_AdminDocuments WHERE DocumentID = @id", "@id", id); }
+        }
+
         private const int AdminId = 1;
 
         /// <summary>The first postback target (a link button) whose name ends with the id, after the text given (searched from the region's start).</summary>
