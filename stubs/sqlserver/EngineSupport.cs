@@ -160,6 +160,7 @@ CREATE OR REPLACE FUNCTION tsql_parsedate(s text, style integer) RETURNS timesta
 SELECT CASE
   WHEN s IS NULL THEN NULL
   WHEN btrim(s) = '' THEN TIMESTAMP '1900-01-01'
+  WHEN s ~ '^\s*\d{4}-\d' THEN s::timestamp
   WHEN style IN (101, 1, 110, 10) THEN to_timestamp(s, 'MM/DD/YYYY HH24:MI:SS')::timestamp
   WHEN style IN (103, 3, 105, 5, 104, 4) THEN to_timestamp(translate(s, '.-', '//'), 'DD/MM/YYYY HH24:MI:SS')::timestamp
   WHEN style IN (112, 12) THEN to_timestamp(s, 'YYYYMMDD')::timestamp
