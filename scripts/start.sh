@@ -52,8 +52,11 @@ if [ ! -f "$RUN/smtp.crt" ]; then
   printf "subjectAltName=DNS:localhost,IP:127.0.0.1\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n" >"$RUN/smtp.ext"
   openssl x509 -req -in "$RUN/smtp.csr" -CA "$RUN/smtp-ca.crt" -CAkey "$RUN/smtp-ca.key" -CAcreateserial -days 3650 \
     -extfile "$RUN/smtp.ext" -out "$RUN/smtp.crt" 2>/dev/null
-  # One CA file per checkout, so that another checkout's start does not replace this one's.
-  cp "$RUN/smtp-ca.crt" "/usr/local/share/ca-certificates/elredor-mail-ca-$(echo "$ROOT" | md5sum | cut -c1-8).crt"
+fi
+# One CA file per checkout, so that another checkout's start does not replace this one's.
+CA_FILE="/usr/local/share/ca-certificates/elredor-mail-ca-$(echo "$ROOT" | md5sum | cut -c1-8).crt"
+if ! cmp -s "$RUN/smtp-ca.crt" "$CA_FILE"; then
+  cp "$RUN/smtp-ca.crt" "$CA_FILE"
   update-ca-certificates >/dev/null 2>&1
   cert-sync /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1
 fi
