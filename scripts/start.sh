@@ -45,16 +45,17 @@ if [ -f "$ROOT/stubs/sqlserver/SqlServerStandIn.csproj" ] && ! (exec 3<>/dev/tcp
 fi
 
 # The mail stand-in, with a certificate for localhost signed by a local CA that Mono trusts (Mono checks the
-# host name only against DNS names, so Web.config names the host "localhost").
-if [ ! -f "$RUN/smtp.crt" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ElreDor local mail CA" -keyout "$RUN/smtp-ca.key" -out "$RUN/smtp-ca.crt" 2>/dev/null
+# host name only against DNS names, so Web.config names the host "localhost"). Each checkout has a CA of its own
+# name, since Mono's store keeps one certificate per subject.
+CA_ID="$(echo "$ROOT" | md5sum | cut -c1-8)"
+if [ ! -f "$RUN/smtp.crt" ] || ! openssl x509 -in "$RUN/smtp-ca.crt" -noout -subject 2>/dev/null | grep -q "$CA_ID"; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ElreDor local mail CA $CA_ID" -keyout "$RUN/smtp-ca.key" -out "$RUN/smtp-ca.crt" 2>/dev/null
   openssl req -newkey rsa:2048 -nodes -subj "/CN=localhost" -keyout "$RUN/smtp.key" -out "$RUN/smtp.csr" 2>/dev/null
   printf "subjectAltName=DNS:localhost,IP:127.0.0.1\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n" >"$RUN/smtp.ext"
   openssl x509 -req -in "$RUN/smtp.csr" -CA "$RUN/smtp-ca.crt" -CAkey "$RUN/smtp-ca.key" -CAcreateserial -days 3650 \
     -extfile "$RUN/smtp.ext" -out "$RUN/smtp.crt" 2>/dev/null
 fi
-# One CA file per checkout, so that another checkout's start does not replace this one's.
-CA_FILE="/usr/local/share/ca-certificates/elredor-mail-ca-$(echo "$ROOT" | md5sum | cut -c1-8).crt"
+CA_FILE="/usr/local/share/ca-certificates/elredor-mail-ca-$CA_ID.crt"
 if ! cmp -s "$RUN/smtp-ca.crt" "$CA_FILE"; then
   cp "$RUN/smtp-ca.crt" "$CA_FILE"
   update-ca-certificates >/dev/null 2>&1
