@@ -132,13 +132,18 @@ namespace ElreDor.Tests
         /// <summary>Signs in as a person does: the login form, then the link of the e-mailed secure login.</summary>
         public string SignIn(string email = AdminEmail)
         {
-            DateTime asked = DateTime.UtcNow;
-            Get("/Login.aspx");
-            PostBack("btnLogin", new Dictionary<string, string> { { "txtUsername", email } });
-            string mail = WaitForMail(email, asked, "SecureLogin.aspx?token=");
-            var link = Regex.Match(Decoded(mail), "https?://[^\"'<> ]*SecureLogin\\.aspx\\?token=[0-9a-fA-F]+");
-            if (!link.Success) throw new InvalidOperationException("No sign-in link in the mail");
-            return Get(new Uri(link.Value).PathAndQuery);
+            for (int attempt = 1; ; attempt++)
+            {
+                DateTime asked = DateTime.UtcNow;
+                Get("/Login.aspx");
+                PostBack("btnLogin", new Dictionary<string, string> { { "txtUsername", email } });
+                string mail = WaitForMail(email, asked, "SecureLogin.aspx?token=");
+                var link = Regex.Match(Decoded(mail), "https?://[^\"'<> ]*SecureLogin\\.aspx\\?token=[0-9a-fA-F]+");
+                if (!link.Success) throw new InvalidOperationException("No sign-in link in the mail");
+                string html = Get(new Uri(link.Value).PathAndQuery);
+                // A link that another sign-in of the same user in the same second already used is refused: ask again.
+                if (!Url.Contains("/Login") || attempt == 3) return html;
+            }
         }
 
         private static readonly HashSet<string> ReadMails = new HashSet<string>();
