@@ -142,7 +142,7 @@ namespace ElreDor.Tests
                 if (!link.Success) throw new InvalidOperationException("No sign-in link in the mail");
                 string html = Get(new Uri(link.Value).PathAndQuery);
                 // A link that another sign-in of the same user in the same second already used is refused: ask again.
-                if (!Url.Contains("/Login") || attempt == 3) return html;
+                if (!Url.Contains("Login") || attempt == 3) return html;
             }
         }
 
