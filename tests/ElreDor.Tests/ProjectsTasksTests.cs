@@ -25,7 +25,7 @@ namespace ElreDor.Tests
         private static int Count(string sql, params object[] nameValues) => Convert.ToInt32(Scalar(sql, nameValues));
 
         /// <summary>Signs in as the admin and turns the admin console on (the admin signs in as Manager).</summary>
-        private static SiteClient Admin()
+        internal static SiteClient Admin()
         {
             var site = new SiteClient();
             site.SignIn();
@@ -91,7 +91,7 @@ namespace ElreDor.Tests
         }
 
         /// <summary>PT-02's path: fills CreateProject for client 2 (Bluebird) and saves; returns the new Project_id.</summary>
-        private static int NewProject(SiteClient site, string entity = "Self", string lead = "2", string coLead = "3", params string[] services)
+        internal static int NewProject(SiteClient site, string entity = "Self", string lead = "2", string coLead = "3", params string[] services)
         {
             if (services.Length == 0) services = new[] { "Tax Compliance" };
             site.Get("/Project/CreateProject.aspx");
@@ -125,7 +125,7 @@ namespace ElreDor.Tests
             "/Project/ManageTier.aspx?projectid=" + projectId + "&service=" + HttpUtility.UrlEncode(service) + "&ServiceId=" + ServiceId(projectId, service);
 
         /// <summary>PT-19's path: adds a task row on ManageTier; returns the new assignment ID.</summary>
-        private static long NewTask(SiteClient site, int projectId, string userId = "3", string deadline = "02/01/2027", string taskId = "1001")
+        internal static long NewTask(SiteClient site, int projectId, string userId = "3", string deadline = "02/01/2027", string taskId = "1001")
         {
             site.Get(ManageTierUrl(projectId));
             Post(site, "btnAddNewRow");

@@ -660,6 +660,7 @@ namespace ElreDor.Tests
         [Fact]
         public void TheAdminDashboardShowsCountsProjectsAndAnnouncements()
         {
+            EnsureAProjectWithATaskForUma();
             using (var site = AdminInConsole())
             {
                 string html = site.Html;
@@ -674,6 +675,7 @@ namespace ElreDor.Tests
         [Fact]
         public void TheAdminDashboardChartsComeFromPageMethods()
         {
+            EnsureAProjectWithATaskForUma();
             using (var site = AdminInConsole())
             {
                 Assert.Contains("\"TimeSheetTopClients\"", PageMethod(site, "/Dashboard/Dashboard.aspx", "GetDashboardReportCharts"));
@@ -711,6 +713,7 @@ namespace ElreDor.Tests
         [Fact]
         public void TheUserDashboardShowsTasksAndCharts()
         {
+            EnsureAProjectWithATaskForUma();
             using (var site = new SiteClient())
             {
                 string html = site.SignIn(Uma);
@@ -719,6 +722,15 @@ namespace ElreDor.Tests
                 Assert.Contains("\"Category\"", PageMethod(site, "/Dashboard/UserDashboard.aspx", "GetUserDashboardDount"));
                 Assert.Contains("\"TaskCount\"", PageMethod(site, "/Dashboard/UserDashboard.aspx", "GetDashboardBarData"));
             }
+        }
+
+        /// <summary>The dashboards count projects and tasks: one is made through the project pages when there is none.</summary>
+        private static void EnsureAProjectWithATaskForUma()
+        {
+            if (Count("SELECT COUNT(*) FROM dbo.Zalrevia_TaskAssignment WHERE UserID = 3") > 0)
+                return;
+            using (var site = ProjectsTasksTests.Admin())
+                ProjectsTasksTests.NewTask(site, ProjectsTasksTests.NewProject(site));
         }
 
         private static string PostTicket(SiteClient site, string category, string sub, string text, string fileName, byte[] file)
