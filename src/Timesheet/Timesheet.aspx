@@ -61,7 +61,7 @@
             </div>
 
             <asp:ScriptManagerProxy ID="ScriptManagerProxy2" runat="server"></asp:ScriptManagerProxy>
-            <asp:UpdatePanel ID="upTimeSheet" runat="server">
+            <asp:UpdatePanel ID="upTimeSheet" runat="server" UpdateMode="Conditional">
                 <ContentTemplate>
                     <div class="d-flex flex-wrap align-items-center gap-2 mb-2">
                         <asp:CheckBox ID="WorkingDays" runat="server" CssClass="d-none" />
