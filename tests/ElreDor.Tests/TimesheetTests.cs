@@ -113,6 +113,21 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void StopwatchSaveAddsItsHoursForTodayAndStaysOnTheTimesheet()
+        {
+            Scalar("DELETE FROM ZALREVIA_TimeSheet WHERE User_Id = 1 AND TimeSheetDate = @d", "@d", DateTime.Today);
+            using (var site = new SiteClient())
+            {
+                site.SignIn();
+                site.Get("/Timesheet/Timesheet.aspx");
+                site.PostBack(null, new Dictionary<string, string> { { "ddlClient1", "3" } }, "ddlClient1");
+                site.PostBack("SaveRecord", new Dictionary<string, string> { { "ddlTask1", "3001" }, { "hfStopwatchValue", "01:30:00.0" } });
+                Assert.Contains("id=\"TimesheetTable\"", site.Html);
+                Assert.Equal(1.5m, Convert.ToDecimal(Scalar("SELECT No_Of_Hours FROM ZALREVIA_TimeSheet WHERE User_Id = 1 AND Client = 3 AND Task = 3001 AND TimeSheetDate = @d", "@d", DateTime.Today)));
+            }
+        }
+
+        [Fact]
         public void SubmitRefusesAWorkingDayBelowTheMinimumHours()
         {
             using (var site = new SiteClient())
