@@ -34,6 +34,7 @@ namespace ElreDor.Timesheet
         protected HiddenField EmailEmployee;
         protected HiddenField Reasonreject;
         protected HiddenField UserName;
+        protected HiddenField hdnDateRange;
         protected Button btnHiddenPostback;
 
         FillControls _FillControls = new FillControls();
@@ -428,7 +429,7 @@ namespace ElreDor.Timesheet
                 LinkButton rejectBtn = (LinkButton)e.Item.FindControl("lnkReject");
                 if (rejectBtn != null)
                 {
-                    rejectBtn.OnClientClick = $"openRejectModal('{HttpUtility.JavaScriptStringEncode(UserName)}','{HttpUtility.JavaScriptStringEncode(emailid)}','{HttpUtility.JavaScriptStringEncode(EmployeeID)}'); return false;";
+                    rejectBtn.OnClientClick = $"openRejectModal('{HttpUtility.JavaScriptStringEncode(UserName)}','{HttpUtility.JavaScriptStringEncode(emailid)}','{HttpUtility.JavaScriptStringEncode(EmployeeID)}','{HttpUtility.JavaScriptStringEncode(row["Timings"].ToString())}'); return false;";
                 }
             }
         }
@@ -619,7 +620,7 @@ namespace ElreDor.Timesheet
             string name = UserName.Value;
             string rejectionReason = Reasonreject.Value;
             string email_id = EmailEmployee.Value;
-            string timeSheetDate = (!string.IsNullOrEmpty(txtStartDate.Text) && !string.IsNullOrEmpty(txtEndDate.Text))
+            string timeSheetDate = !string.IsNullOrEmpty(hdnDateRange.Value) ? hdnDateRange.Value : (!string.IsNullOrEmpty(txtStartDate.Text) && !string.IsNullOrEmpty(txtEndDate.Text))
         ? txtStartDate.Text + "-" + txtEndDate.Text
         : (ddlDateRange.SelectedItem != null && ddlDateRange.SelectedValue != "0")
             ? ddlDateRange.SelectedItem.Text

@@ -89,6 +89,7 @@
         <asp:HiddenField ID="EmailEmployee" runat="server" />
         <asp:HiddenField ID="Reasonreject" runat="server" />
         <asp:HiddenField ID="UserName" runat="server" />
+        <asp:HiddenField ID="hdnDateRange" runat="server" />
         <asp:Button ID="btnHiddenPostback" runat="server" CssClass="d-none" OnClick="btnHiddenPostback_Click" />
     </div>
 
@@ -104,8 +105,8 @@
             var v = $(ddl).val() || ''; var p = v.split('-');
             if (p.length === 2) { $('#txtStartDate').val($.trim(p[0])); $('#txtEndDate').val($.trim(p[1])); }
         }
-        function openRejectModal(userId, email, employeeName) {
-            $('#IdEmployee').val(userId); $('#EmailEmployee').val(email); $('#UserName').val(employeeName);
+        function openRejectModal(userId, email, employeeName, dateRange) {
+            $('#IdEmployee').val(userId); $('#EmailEmployee').val(email); $('#UserName').val(employeeName); $('#hdnDateRange').val(dateRange);
             $('#rejectName').text(employeeName); $('#rejectReason').val('');
             bootstrap.Modal.getOrCreateInstance(document.getElementById('rejectModal')).show();
         }

@@ -167,6 +167,22 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void RejectFromAListedRowRejectsThatRowsPeriod()
+        {
+            var period = SeedPendingTimesheetOfHana();
+            using (var site = Admin())
+            {
+                site.Get("/Timesheet/TimeSheetApprovals.aspx");
+                var link = Regex.Match(System.Net.WebUtility.HtmlDecode(site.Html), "openRejectModal\\('4','([^']*)','([^']*)','" + Regex.Escape(period.Item2) + "'\\)");
+                Assert.True(link.Success, "no Reject link carrying the listed period");
+                site.PostBack("btnHiddenPostback", new Dictionary<string, string> { { "IdEmployee", "4" }, { "EmailEmployee", link.Groups[1].Value }, { "UserName", link.Groups[2].Value }, { "hdnDateRange", period.Item2 }, { "Reasonreject", "Wrong client" } });
+                Assert.Equal("In Progress|In Progress", StatusOfHana(period.Item1));
+                Assert.Equal("Wrong client", Convert.ToString(Scalar("SELECT MAX(RejectionReason) FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate BETWEEN @f AND @t", "@f", period.Item1, "@t", period.Item1.AddDays(14))));
+                Assert.Contains(period.Item2, Convert.ToString(Scalar("SELECT TOP 1 EmailBody FROM ZALREVIA_EmailNotificationQueue WHERE ToEmail = @e AND EmailSubject = 'Timesheet Rejected' ORDER BY Id DESC", "@e", Hana)));
+            }
+        }
+
+        [Fact]
         public void BulkApprovalNeedsATickedTimesheet()
         {
             SeedPendingTimesheetOfHana();
