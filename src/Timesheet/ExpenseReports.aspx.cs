@@ -434,7 +434,7 @@ namespace ElreDor.Timesheet
         /// <summary>
         /// On postback this reads the raw form values by UniqueID, not the items' Selected flags. A
         /// multi-select with nothing chosen posts no key at all, so that case and the first load
-        /// fall back to the Selected flags.
+        /// fall back to the Selected flags, as does a list whose items are all selected (Reset).
         /// </summary>
         private static IEnumerable<string> GetPostedValues(ListControl control)
         {
@@ -444,7 +444,7 @@ namespace ElreDor.Timesheet
             }
 
             var page = control.Page;
-            if (page != null && page.IsPostBack)
+            if (page != null && page.IsPostBack && !control.Items.Cast<ListItem>().All(item => item.Selected))
             {
                 var values = page.Request.Form.GetValues(control.UniqueID);
                 if (values != null && values.Length > 0)

@@ -458,7 +458,7 @@ namespace ElreDor.Timesheet
         /// <summary>
         /// On postback the raw form values for the control win over its Items' Selected flags. A
         /// list box with nothing selected posts no field, so that case falls through to the
-        /// Selected flags.
+        /// Selected flags, as does a list whose items are all selected (Reset selects them all).
         /// </summary>
         private static IEnumerable<string> GetPostedValues(ListControl control)
         {
@@ -468,7 +468,7 @@ namespace ElreDor.Timesheet
             }
 
             var page = control.Page;
-            if (page != null && page.IsPostBack)
+            if (page != null && page.IsPostBack && !control.Items.Cast<ListItem>().All(item => item.Selected))
             {
                 var posted = page.Request.Form.GetValues(control.UniqueID);
                 if (posted != null && posted.Length > 0)

@@ -654,6 +654,22 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void ExpenseReportResetCoversEveryoneAgain()
+        {
+            NewClaim(Mary, DateTime.Today, "55.50", "Pending", NewFileName());
+            NewClaim(Hana, DateTime.Today, "1.10", "Pending", NewFileName());
+            using (var site = Admin())
+            {
+                var filters = AllReportFilters(site.Get("/Timesheet/ExpenseReports.aspx"));
+                filters["ddlEmployeeFilterNew"] = Hana.ToString();
+                Post(site, filters, "btnApplyFilters");
+                Assert.DoesNotContain("55.50", site.Html);
+                Post(site, filters, "btnResetFilters");
+                Assert.Contains("55.50", site.Html);
+            }
+        }
+
+        [Fact]
         public void ExpenseReportExportsExcelCsvAndWord()
         {
             NewClaim(Mary, DateTime.Today, "66.60", "Pending", NewFileName());

@@ -239,6 +239,22 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void ReportsResetCoversEveryoneAgain()
+        {
+            Scalar("DELETE FROM ZALREVIA_TimeSheet WHERE User_Id = 2 AND TimeSheetDate = @d", "@d", DateTime.Today);
+            Scalar("INSERT INTO ZALREVIA_TimeSheet (User_Id, EmployeeID, Client, Project, Task, TimeSheetDate, No_Of_Hours, [Status], Chargeable, [Description], SubmittedBy) " +
+                   "VALUES (2, 'Mary Manager', 2, 'Project 2025', 1001, @d, 7.35, 'Pending', 1, '', 2)", "@d", DateTime.Today);
+            using (var site = Admin())
+            {
+                site.Get("/Timesheet/TimesheetReports.aspx");
+                site.PostBack("btnApplyFilters", new Dictionary<string, string> { { "ddlEmployeeFilterNew", "4" }, { "ddlClientFilter", "" }, { "ddlTaskFilterNew", "" }, { "ddlLocationFilter", "" } });
+                Assert.DoesNotContain("7.35", site.Html);
+                site.PostBack("btnResetFilters");
+                Assert.Contains("7.35", site.Html);
+            }
+        }
+
+        [Fact]
         public void QueuedTimesheetRemindersAreMailedAndMarkedSent()
         {
             Scalar("UPDATE ZalreVia_EmailQueue SET Status = 'Pending', SentOn = NULL WHERE Subject LIKE '%Timesheet Submission Reminder%'");
