@@ -9,7 +9,11 @@ import sys
 import time
 
 from aiosmtpd.controller import Controller
-from aiosmtpd.smtp import AuthResult, LoginPassword
+from aiosmtpd.smtp import SMTP, AuthResult, LoginPassword
+
+# The site sends some lists (the not-submitted timesheet summary) as one line longer than RFC 5321's 1000
+# characters, which a real relay takes; so does this stand-in.
+SMTP.line_length_limit = 1 << 20
 
 
 class SaveToFolder:

@@ -255,6 +255,32 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void NotSubmittedSummaryReachesTheMailWithEveryListedUser()
+        {
+            // About thirty users without time make the summary's list one line of over 1,000 characters.
+            var names = Enumerable.Range(1, 30).Select(i => "Summary Tester " + i.ToString("00")).ToList();
+            foreach (string name in names)
+                Scalar("INSERT INTO ZALREVIA_User (user_name, Email_id, Role) VALUES (@n, @e, 'User')", "@n", name, "@e", name.Replace(' ', '.').ToLowerInvariant() + "@contoso-staff.example");
+            try
+            {
+                using (var site = Admin())
+                {
+                    site.Get("/Timesheet/TimeSheetEmailReminder.aspx");
+                    DateTime asked = DateTime.UtcNow;
+                    site.PostBack("btnSendNotSubmittedSummary", new Dictionary<string, string> { { "txtTimesheetSummaryRecipients", "summary.reader@elredor.example" } });
+                    Assert.Contains("email sent successfully", site.Html);
+                    string mail = SiteClient.WaitForMail("summary.reader@elredor.example", asked);
+                    foreach (string name in names)
+                        Assert.Contains("<strong>" + name + "</strong>", mail);
+                }
+            }
+            finally
+            {
+                Scalar("DELETE FROM ZALREVIA_User WHERE user_name LIKE 'Summary Tester %'");
+            }
+        }
+
+        [Fact]
         public void QueuedTimesheetRemindersAreMailedAndMarkedSent()
         {
             Scalar("UPDATE ZalreVia_EmailQueue SET Status = 'Pending', SentOn = NULL WHERE Subject LIKE '%Timesheet Submission Reminder%'");
