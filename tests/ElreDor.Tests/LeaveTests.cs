@@ -116,6 +116,22 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void LeaveStatusBadgesAreColouredOnTheLeavePages()
+        {
+            SeedPendingLeaveOfIqbal(FreeWeekday(8), "Test badge");
+            using (var site = TimesheetTests.Admin())
+            {
+                foreach (string page in new[] { "/Timesheet/TimeOff.aspx", "/Timesheet/TimeOutRequest.aspx", "/Timesheet/ManageTimeOutRequest.aspx" })
+                {
+                    site.Get(page);
+                    foreach (string status in new[] { "stat-warning", "stat-danger", "stat-success", "stat-withdrawn" })
+                        Assert.Matches("\\.badge\\." + status + " \\{ background: #", site.Html);
+                }
+                Assert.Contains("badge status stat-warning'>Pending", site.Html);
+            }
+        }
+
+        [Fact]
         public void HolidayIsAddedOfferedToThePickerAndDeleted()
         {
             var day = FreeWeekday(6);
