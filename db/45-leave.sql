@@ -350,7 +350,7 @@ CREATE PROCEDURE dbo.GetAllUserLeaves
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT l.Id AS ID, u.Email_id AS email_id,
+    SELECT l.Id AS ID, l.UserId, u.Email_id AS email_id,
            CONVERT(VARCHAR(10), l.FromTime, 101) + CASE WHEN l.IsFullDay = 1 THEN '' ELSE ' ' + CONVERT(VARCHAR(5), l.FromTime, 108) END AS UserFromTime,
            CONVERT(VARCHAR(10), l.ToTime, 101) + CASE WHEN l.IsFullDay = 1 THEN '' ELSE ' ' + CONVERT(VARCHAR(5), l.ToTime, 108) END AS UserToTime,
            u.user_name AS UserName,

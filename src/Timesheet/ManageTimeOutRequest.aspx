@@ -30,7 +30,7 @@
                             <asp:LinkButton ID="lnkReject2" runat="server" CssClass="btn btn-outline-danger btn-sm" Visible='<%# Eval("ApprovalStatus").ToString() == "Approved" %>'>Reject</asp:LinkButton>
                             <button type="button" class="btn btn-outline-primary btn-sm" onclick="openEditModal(this)"
                                 data-id='<%# Eval("ID") %>' data-from='<%# Eval("FromTime") %>' data-to='<%# Eval("ToTime") %>' data-fromclock='<%# Eval("FromClock") %>'
-                                data-toclock='<%# Eval("ToClock") %>' data-hours='<%# Eval("EmpAppliedLeaves") %>' data-desc='<%# Eval("Description") %>' data-user='<%# Eval("UserName") %>'>Edit</button>
+                                data-toclock='<%# Eval("ToClock") %>' data-hours='<%# Eval("EmpAppliedLeaves") %>' data-desc='<%# Eval("Description") %>' data-user='<%# Eval("UserName") %>' data-userid='<%# Eval("UserId") %>'>Edit</button>
                         </td>
                     </tr>
                 </ItemTemplate>
@@ -85,8 +85,15 @@
             $('#editFromDate').val(b.data('from')); $('#editToDate').val(b.data('to'));
             $('#editFromTime').val(b.data('fromclock')); $('#editToTime').val(b.data('toclock'));
             $('#editAppliedHours').val(b.data('hours')); $('#editDescription').val(b.data('desc')); $('#editName').text(b.data('user'));
+            editHolidays = []; loadHolidayDates(b.data('userid'), function (d) { editHolidays = d || []; });
             bootstrap.Modal.getOrCreateInstance(document.getElementById('editLeaveModal')).show();
         }
+        // A holiday of the request's user can't be chosen as From or To (holidays come as yyyy-MM-dd).
+        var editHolidays = [];
+        $(document).on('change', '#editFromDate, #editToDate', function () {
+            var m = /^(\d{2})\/(\d{2})\/(\d{4})$/.exec(this.value);
+            if (m && editHolidays.indexOf(m[3] + '-' + m[1] + '-' + m[2]) >= 0) { toastr.error(this.value + ' is a holiday.'); this.value = ''; }
+        });
         function validateEdit() {
             var d = /^\d{2}\/\d{2}\/\d{4}$/, t = /^\d{2}:\d{2}$/;
             if (!d.test($('#editFromDate').val()) || !d.test($('#editToDate').val())) { toastr.error('Dates must be MM/dd/yyyy.'); return false; }

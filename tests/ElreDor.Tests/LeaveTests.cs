@@ -132,6 +132,18 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void EditingARequestLoadsTheHolidaysOfItsUser()
+        {
+            object id = SeedPendingLeaveOfIqbal(FreeWeekday(10), "Test edit holidays");
+            using (var site = TimesheetTests.Admin())
+            {
+                site.Get("/Timesheet/ManageTimeOutRequest.aspx");
+                Assert.Matches("data-id='" + id + "'[^>]*data-userid='6'", site.Html);
+                Assert.Contains("loadHolidayDates(b.data('userid')", site.Html);
+            }
+        }
+
+        [Fact]
         public void HolidayIsAddedOfferedToThePickerAndDeleted()
         {
             var day = FreeWeekday(6);
