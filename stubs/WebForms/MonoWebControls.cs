@@ -5,6 +5,8 @@
 // fails under Mono with MissingMethodException. A page whose code uses them declares this control instead
 // (designer field of this type; markup <stub:MultiFileUpload> after
 // <%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>).
+//
+// Html5TextBox and DisabledDropDownList: TextBox and DropDownList rendering that Mono gets wrong (below).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -88,6 +90,27 @@ namespace ElreDor.Stubs
                 case "Week": return "week";
                 default: return null;
             }
+        }
+    }
+
+    /// <summary>
+    /// DisabledDropDownList: Mono renders a DropDownList whose Enabled is false with the class aspNetDisabled
+    /// but without the disabled attribute, so the browser lets the user change it and posts the change. This
+    /// DropDownList renders the disabled attribute too and, as ASP.NET does, ignores posted data while it is
+    /// disabled, so it keeps its server-side value. Web.config's tagMapping maps every asp:DropDownList to it.
+    /// </summary>
+    public class DisabledDropDownList : System.Web.UI.WebControls.DropDownList
+    {
+        protected override void AddAttributesToRender(HtmlTextWriter writer)
+        {
+            if (!IsEnabled)
+                writer.AddAttribute(HtmlTextWriterAttribute.Disabled, "disabled");
+            base.AddAttributesToRender(writer);
+        }
+
+        protected override bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
+        {
+            return IsEnabled && base.LoadPostData(postDataKey, postCollection);
         }
     }
 }
