@@ -103,8 +103,8 @@ namespace ElreDor.Tests
         private string ManagerView(int evaluationId) =>
             "/Evaluation/Evaluation.aspx?EvaluationID=" + evaluationId + "&IsManagerView=1&EvaluatorID=" + EvaluationPeople.EvaluatorId + "&EmployeeName=Alan+Accountant";
 
-        /// <summary>The evaluator rates every question with a note and clicks Save or Submit.</summary>
-        private SiteClient Review(int evaluationId, string button, string rating = "Fully Satisfactory")
+        /// <summary>The evaluator rates every question with a note (the first as given) and clicks Save or Submit.</summary>
+        private SiteClient Review(int evaluationId, string button, string rating = "Fully Satisfactory", string firstRating = null, string firstNote = "Evaluator note")
         {
             var site = people.Open(EvaluationPeople.EvaluatorEmail, ManagerView(evaluationId));
             var values = new Dictionary<string, string>();
@@ -112,6 +112,9 @@ namespace ElreDor.Tests
                 values[name] = OptionValue(site.Html, "ddlEvaluatorRatingMidYear", rating);
             foreach (var name in Names(site.Html, "txtManagerNote"))
                 values[name] = "Evaluator note";
+            if (firstRating != null)
+                values[Names(site.Html, "ddlEvaluatorRatingMidYear")[0]] = OptionValue(site.Html, "ddlEvaluatorRatingMidYear", firstRating);
+            values[Names(site.Html, "txtManagerNote")[0]] = firstNote;
             site.PostBack(button, values);
             return site;
         }
@@ -193,6 +196,21 @@ namespace ElreDor.Tests
             int id = EvaluationId();
             Review(id, "btnManager", rating: "Please select");
             Assert.NotEqual("Completed", Scalar("SELECT [Status] FROM dbo.ZALREVIA_EvaluationEvaluators WHERE EvaluationID = @i AND EvaluatorID = @v", "@i", id, "@v", EvaluationPeople.EvaluatorId));
+        }
+
+        [Fact]
+        public void EvaluatorSubmitRatingUnsatisfactoryNeedsANote()
+        {
+            SelfEvaluate("btnSubmit");
+            int id = EvaluationId();
+            var site = Review(id, "btnManager", firstRating: "Unsatisfactory", firstNote: "");
+            Assert.Matches("<span[^>]*rfvManagerNote\"(?![^>]*display:none)[^>]*>Note is required.", site.Html);
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM dbo.Evaluation_EvaluatorResponse WHERE EvaluationID = @i", "@i", id));
+            Assert.NotEqual("Completed", Scalar("SELECT [Status] FROM dbo.ZALREVIA_EvaluationEvaluators WHERE EvaluationID = @i AND EvaluatorID = @v", "@i", id, "@v", EvaluationPeople.EvaluatorId));
+
+            Review(id, "btnManager", firstRating: "Unsatisfactory", firstNote: "Needs coaching");
+            Assert.Equal("Completed", Scalar("SELECT [Status] FROM dbo.ZALREVIA_EvaluationEvaluators WHERE EvaluationID = @i AND EvaluatorID = @v", "@i", id, "@v", EvaluationPeople.EvaluatorId));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM dbo.Evaluation_EvaluatorResponse WHERE EvaluationID = @i AND RatingText = 'Unsatisfactory' AND Note = 'Needs coaching'", "@i", id));
         }
 
         [Fact]
