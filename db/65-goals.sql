@@ -185,6 +185,11 @@ CREATE PROCEDURE dbo.sp_AddEmployeeGoal
 AS
 BEGIN
     SET NOCOUNT ON;
+    -- A goal added after the blank goal that an unsaved set opens with (sp_GetEmployeeGoals) keeps that goal.
+    IF @GoalNumber > 1 AND NOT EXISTS (SELECT 1 FROM dbo.EmployeeGoals WHERE UserId = @UserId AND GoalYear = @GoalYear AND GoalNo = @GoalNo
+                                       AND ManagerId IS NULL AND ParentEmployeeGoalId IS NULL)
+        INSERT INTO dbo.EmployeeGoals (UserId, GoalYear, GoalNo, GoalNumber, CreatedBy, CreatedOn, ApprovalStatus)
+        VALUES (@UserId, @GoalYear, @GoalNo, 1, @CreatedBy, GETDATE(), 'Save');
     IF NOT EXISTS (SELECT 1 FROM dbo.EmployeeGoals
                    WHERE UserId = @UserId AND GoalYear = @GoalYear AND GoalNo = @GoalNo AND GoalNumber = @GoalNumber
                      AND ManagerId IS NULL AND ParentEmployeeGoalId IS NULL)

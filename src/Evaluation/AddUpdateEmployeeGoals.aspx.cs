@@ -2653,15 +2653,16 @@ $(function () {
                 SelectedYear,
                 EditingGoalNo);
 
+            // At least 3 goal tabs are shown, saved or not: the next goal follows them.
             if (dt == null || dt.Rows.Count == 0)
-                return 1;
+                return 3 + 1;
 
             int maxGoal = dt.AsEnumerable()
                 .Select(r => r.Field<int?>("GoalNumber") ?? 0)
                 .DefaultIfEmpty(0)
                 .Max();
 
-            return maxGoal + 1;
+            return Math.Max(3, maxGoal) + 1;
         }
 
         private static DataTable EnsureGoalRows(

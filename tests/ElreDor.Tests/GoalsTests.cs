@@ -129,6 +129,22 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void AddGoalAddsOneTabPerClickOnANewSet()
+        {
+            var site = people.Open(EmployeeEmail, "/Evaluation/AddUpdateEmployeeGoals.aspx?New=1");
+            site.PostBack(null, null, PostBackTarget(site.Html, "btnAddGoal"));
+            Assert.Equal(4, Names(site.Html, "txtSmartGoal").Count);
+            site.PostBack(null, null, PostBackTarget(site.Html, "btnAddGoal"));
+            Assert.Equal(5, Names(site.Html, "txtSmartGoal").Count);
+
+            // The older goals page keeps the new set's empty first goal.
+            site = people.Open(EmployeeEmail, "/Evaluation/EmployeeGoals.aspx");
+            site.PostBack(null, new Dictionary<string, string> { { "ddlReviewYear", Year.ToString() } }, "ddlReviewYear");
+            site.PostBack(null, null, PostBackTarget(site.Html, "btnAddGoal"));
+            Assert.Equal(2, Names(site.Html, "txtSmartGoal").Count);
+        }
+
+        [Fact]
         public void ListsShowTheSubmittedSet()
         {
             NewGoalSet(3, "btnSubmit");
