@@ -122,6 +122,14 @@ namespace ElreDor.Tests
             return site;
         }
 
+        // The site root opens the login form.
+        [Fact]
+        public void TheSiteRootOpensTheLoginForm()
+        {
+            using (var site = new SiteClient())
+                Assert.Contains("txtUsername", site.Get("/"));
+        }
+
         // SA-01: a user name reaches the mail too; an unknown name is refused.
         [Fact]
         public void SigningInByUserNameMailsTheLinkToTheUsersAddress()
