@@ -135,4 +135,8 @@
             <asp:Button ID="Button1" runat="server" Text="Cancel" CssClass="btn btn-outline-secondary" OnClick="btnCancel_Click" CausesValidation="false" />
         </div>
     </div>
+    <script type="text/javascript">
+        // A service's deadline box, rendered disabled while its service is unticked, follows its checkbox.
+        $('#servicesTable').on('change', 'input[type=checkbox]', function () { $(this).closest('tr').find('input[type=text]').prop('disabled', !this.checked); });
+    </script>
 </asp:Content>

@@ -202,6 +202,19 @@ namespace ElreDor.Tests
             }
         }
 
+        // PT-04: on edit, the page's script enables a service's disabled deadline box when its checkbox is ticked.
+        [Fact]
+        public void PT04_TickingAServiceOnEditEnablesItsDeadlineBox()
+        {
+            using (var site = Admin())
+            {
+                int id = NewProject(site);
+                string html = site.Get("/Project/CreateProject.aspx?projectid=" + id);
+                Assert.Contains("disabled=\"disabled\"", html.Substring(html.IndexOf(ItemWithText(site, "chkService", "Advisory Services") + "$txtServiceDate")));
+                Assert.Matches("\\$\\('#servicesTable'\\)\\.on\\('change', 'input\\[type=checkbox\\]'[^<]*\\.prop\\('disabled', !this\\.checked\\)", html);
+            }
+        }
+
         [Fact]
         public void PT05_CopiesGoToAllEntitiesOrToTheChildrenOfOne()
         {
