@@ -1333,7 +1333,7 @@ VALUES (N'Mary Manager', N'mary.manager@contoso-staff.example', N'Manager', NULL
 INSERT INTO dbo.ZALREVIA_User (user_name, Email_id, Role, Password, Salt, Preferred_name, JobTitle, BusinessContact, MobileContact, BusinessAddress, StateZip, Country, Manager, ManagerId, MinHrs, UserType, HiringDate, Exception_Granted, IsEvaluator, Status)
 VALUES (N'Uma User', N'uma.user@contoso-staff.example', N'User', NULL, NULL, N'Uma', N'Tax Associate', N'312-555-0102', N'773-555-0102', N'Chicago', N'IL 60601', N'USA', N'Mary Manager', 2, 8, 1, '2021-06-01', 0, 0, 1);
 INSERT INTO dbo.ZALREVIA_User (user_name, Email_id, Role, Password, Salt, Preferred_name, JobTitle, BusinessContact, MobileContact, BusinessAddress, StateZip, Country, Manager, ManagerId, MinHrs, UserType, HiringDate, Exception_Granted, IsEvaluator, Status)
-VALUES (N'Hana HR', N'hana.hr@contoso-staff.example', N'HR', NULL, NULL, N'Hana', N'HR Specialist', N'212-555-0103', N'917-555-0103', N'New York', N'NY 10001', N'USA', N'Mary Manager', 2, 8, 1, '2019-09-16', 0, 0, 1);
+VALUES (N'Hana HR', N'hana.hr@contoso-staff.example', N'Hr', NULL, NULL, N'Hana', N'HR Specialist', N'212-555-0103', N'917-555-0103', N'New York', N'NY 10001', N'USA', N'Mary Manager', 2, 8, 1, '2019-09-16', 0, 0, 1);
 INSERT INTO dbo.ZALREVIA_User (user_name, Email_id, Role, Password, Salt, Preferred_name, JobTitle, BusinessContact, MobileContact, BusinessAddress, StateZip, Country, Manager, ManagerId, MinHrs, UserType, HiringDate, Exception_Granted, IsEvaluator, Status)
 VALUES (N'Alan Accountant', N'alan.accountant@contoso-staff.example', N'Accountant', NULL, NULL, N'Alan', N'Accountant', N'212-555-0104', N'917-555-0104', N'New York', N'NY 10001', N'USA', N'Mary Manager', 2, 8, 1, '2020-02-03', 0, 0, 1);
 GO

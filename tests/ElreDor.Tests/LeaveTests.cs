@@ -132,6 +132,24 @@ namespace ElreDor.Tests
             }
         }
 
+        // TIMESHEET-LEAVE-43, -44 and DSD-15: the seeded HR user has the role the pages set and compare.
+        [Fact]
+        public void TheSeededHrUserAddsAndDeletesAHolidayAndIsListedWithHerRole()
+        {
+            string name = "HR holiday " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (var site = new SiteClient())
+            {
+                site.SignIn("hana.hr@contoso-staff.example");
+                site.Get("/Calendar/HolidayCalendar.aspx");
+                site.PostBack("btnSave", new Dictionary<string, string> { { "txtK1Deadline", FreeWeekday(8).ToString("yyyy-MM-dd") }, { "DropDownListCountry", "USA" }, { "txtNotes", name } });
+                object id = Scalar("SELECT MAX(ID) FROM ZALREVIA_Holidays WHERE Description = @n", "@n", name);
+                Assert.NotEqual(DBNull.Value, id);
+                Assert.Contains("true", TimesheetTests.PageMethod(site, "/Calendar/HolidayCalendar.aspx/DeleteHolidayEvent", "{\"id\":" + id + "}"));
+            }
+            using (var admin = TimesheetTests.Admin())
+                Assert.Matches("value=\"4\"[^>]*/>\\s*<input[^>]*/>\\s*<select[^>]*>(?:(?!</select>)[\\s\\S])*selected=\"selected\" value=\"Hr\"", admin.Get("/Settings/UserPermissions.aspx"));
+        }
+
         [Fact]
         public void LeaveBalanceTableListsEveryEmployeeByCategory()
         {
