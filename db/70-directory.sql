@@ -167,7 +167,8 @@ BEGIN
     SET NOCOUNT ON;
     UPDATE dbo.ZALREVIA_User SET Role = 'User', Status = 1, LastWorkingDay = NULL WHERE user_id = @UserId AND Role = 'Removed';
     INSERT INTO dbo.AuditLog (TableName, RecordId, FieldName, OldValue, NewValue, ActionType, ActionBy, ActionTime)
-    VALUES ('ZALREVIA_User', @UserId, 'Role', 'Removed', 'User', 'Reactivate: ' + ISNULL(@Reason, ''), CAST(@ActivatedByUserId AS NVARCHAR(50)), GETDATE());
+    VALUES ('ZALREVIA_User', @UserId, 'Role', 'Removed', 'User', 'Reactivate', CAST(@ActivatedByUserId AS NVARCHAR(50)), GETDATE()),
+           ('ZALREVIA_User', @UserId, 'Reason', NULL, @Reason, 'Reactivate', CAST(@ActivatedByUserId AS NVARCHAR(50)), GETDATE());
 END
 GO
 

@@ -597,6 +597,28 @@ namespace ElreDor.Tests
             }
         }
 
+        // DSD-19: a long reason reactivates the user and is audited under the one action.
+        [Fact]
+        public void ALongReactivationReasonIsAuditedUnderOneAction()
+        {
+            using (var site = Admin())
+            {
+                string email = NewEmail("rehire");
+                string reason = "Rehired " + new string('r', 100) + Guid.NewGuid().ToString("N").Substring(0, 12);
+                try
+                {
+                    int id = AddFirmUser(site, email);
+                    SetRole(site, id, "Removed");
+                    site.Get(SettingsPage);
+                    Assert.Contains("User marked as active successfully.", PageMethod(site, SettingsPage, "ReactivateUser", "{\"userId\":" + id + ",\"reason\":\"" + reason + "\"}"));
+                    string log = site.Get("/Settings/AuditLogViewer.aspx");
+                    Assert.Contains(reason, log);
+                    Assert.Contains("<option value=\"Reactivate\">", log);
+                }
+                finally { RemoveUser(email); }
+            }
+        }
+
         [Fact]
         public void ToolkitUsersAreListedAndARoleChangeIsAuditedAndMailed()
         {
