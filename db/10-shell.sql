@@ -997,7 +997,7 @@ CREATE PROCEDURE dbo.GetAllUsersAvailability
 AS
 BEGIN
     SET NOCOUNT ON;
-    SELECT a.UserId, a.AvailabilityStatus, CONVERT(VARCHAR(5), a.FromTime, 108) AS FromTime, CONVERT(VARCHAR(5), a.ToTime, 108) AS ToTime
+    SELECT a.UserId, u.user_name AS UserName, a.AvailabilityStatus, CONVERT(VARCHAR(5), a.FromTime, 108) AS FromTime, CONVERT(VARCHAR(5), a.ToTime, 108) AS ToTime
     FROM dbo.ZALREVIA_EmployeeAvailability a
     INNER JOIN dbo.ZALREVIA_User u ON u.user_id = a.UserId AND u.Status = 1
     WHERE a.Id = (SELECT MAX(b.Id) FROM dbo.ZALREVIA_EmployeeAvailability b WHERE b.UserId = a.UserId AND b.CreatedAt >= CAST(GETDATE() AS DATE))

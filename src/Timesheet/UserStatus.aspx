@@ -8,7 +8,7 @@
             <tbody>
             <asp:Repeater ID="Repeater1" runat="server">
                 <ItemTemplate>
-                    <tr><td><a href='/Calendar/UserCalendar.aspx?Userid=<%# Eval("UserId") %>'><%# NameOf(Container.DataItem) %></a></td>
+                    <tr><td><a href='/Calendar/UserCalendar.aspx?Userid=<%# Eval("UserId") %>'><%# System.Web.HttpUtility.HtmlEncode(Convert.ToString(Eval("UserName"))) %></a></td>
                         <td><%# FormatAvailabilityStatus(Eval("AvailabilityStatus"), Eval("FromTime") as string, Eval("ToTime") as string) %></td></tr>
                 </ItemTemplate>
             </asp:Repeater>
@@ -17,12 +17,3 @@
     </div>
     <script>$(function () { if (typeof hidePageLoader === 'function') hidePageLoader(); });</script>
 </asp:Content>
-<script runat="server">
-    protected string NameOf(object item)
-    {
-        var r = (System.Data.DataRowView)item;
-        foreach (var c in new[] { "UserName", "user_name", "EmployeeName", "Name" })
-            if (r.Row.Table.Columns.Contains(c)) return HttpUtility.HtmlEncode(r[c].ToString());
-        return r["UserId"].ToString();
-    }
-</script>

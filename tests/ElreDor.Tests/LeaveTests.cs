@@ -179,6 +179,18 @@ namespace ElreDor.Tests
             }
         }
 
+        // TIMESHEET-LEAVE-46: the availability list names each user.
+        [Fact]
+        public void AvailabilityListShowsEachUsersName()
+        {
+            using (var site = new SiteClient())
+            {
+                site.SignIn(Iqbal);
+                site.PostBack("btnSubmit", new Dictionary<string, string> { { "ctl00$Availability", "rbNotAvailable" } });
+                Assert.Contains("Userid=6'>Iqbal", site.Get("/Timesheet/UserStatus.aspx"));
+            }
+        }
+
         [Fact]
         public void TeamAndHolidayCalendarsReadTheirEvents()
         {
