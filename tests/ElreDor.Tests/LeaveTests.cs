@@ -160,6 +160,24 @@ namespace ElreDor.Tests
             }
         }
 
+        // TIMESHEET-LEAVE-43, -44 and DSD-15: the seeded HR user has the role the pages set and compare.
+        [Fact]
+        public void TheSeededHrUserAddsAndDeletesAHolidayAndIsListedWithHerRole()
+        {
+            string name = "HR holiday " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (var site = new SiteClient())
+            {
+                site.SignIn("hana.hr@contoso-staff.example");
+                site.Get("/Calendar/HolidayCalendar.aspx");
+                site.PostBack("btnSave", new Dictionary<string, string> { { "txtK1Deadline", FreeWeekday(8).ToString("yyyy-MM-dd") }, { "DropDownListCountry", "USA" }, { "txtNotes", name } });
+                object id = Scalar("SELECT MAX(ID) FROM ZALREVIA_Holidays WHERE Description = @n", "@n", name);
+                Assert.NotEqual(DBNull.Value, id);
+                Assert.Contains("true", TimesheetTests.PageMethod(site, "/Calendar/HolidayCalendar.aspx/DeleteHolidayEvent", "{\"id\":" + id + "}"));
+            }
+            using (var admin = TimesheetTests.Admin())
+                Assert.Matches("value=\"4\"[^>]*/>\\s*<input[^>]*/>\\s*<select[^>]*>(?:(?!</select>)[\\s\\S])*selected=\"selected\" value=\"Hr\"", admin.Get("/Settings/UserPermissions.aspx"));
+        }
+
         [Fact]
         public void LeaveBalanceTableListsEveryEmployeeByCategory()
         {
@@ -186,6 +204,18 @@ namespace ElreDor.Tests
                 Assert.Contains("UserCalendar.aspx?Userid=3", site.Html);
                 site.Get("/Calendar/UserCalendar.aspx?Userid=3");
                 Assert.Contains("Uma User", site.Html);
+            }
+        }
+
+        // TIMESHEET-LEAVE-46: the availability list names each user.
+        [Fact]
+        public void AvailabilityListShowsEachUsersName()
+        {
+            using (var site = new SiteClient())
+            {
+                site.SignIn(Iqbal);
+                site.PostBack("btnSubmit", new Dictionary<string, string> { { "ctl00$Availability", "rbNotAvailable" } });
+                Assert.Contains("Userid=6'>Iqbal", site.Get("/Timesheet/UserStatus.aspx"));
             }
         }
 
