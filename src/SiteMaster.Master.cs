@@ -98,7 +98,7 @@ namespace ElreDor
                         // expense-claim pages themselves. Paths are matched by suffix and
                         // case-sensitively. The prompt also needs the setting to be exactly "true"
                         // (any casing) and the user's Exception flag to be false.
-                        if (!absolutePath.EndsWith("/Timesheet/Timesheet.aspx") && !absolutePath.EndsWith("/Timesheet/ExpenseClaimDetail.aspx") && !absolutePath.EndsWith("/Timesheet/ExpenseClaim.aspx") && EnableMissingTimesheetCheck)
+                        if (!absolutePath.EndsWith("/Timesheet/Timesheet") && !absolutePath.EndsWith("/Timesheet/ExpenseClaimDetail") && !absolutePath.EndsWith("/Timesheet/ExpenseClaim") && EnableMissingTimesheetCheck)
                         {
                             int UserId = Convert.ToInt32(ElreDor.Classes.SessionState._User.UserId);
                             bool Exception = ElreDor.Classes.SessionState._User.Exception;

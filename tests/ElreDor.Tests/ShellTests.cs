@@ -516,6 +516,18 @@ namespace ElreDor.Tests
             }
         }
 
+        // SA-19: the prompt opens on the dashboard but not on the timesheet and expense-claim pages themselves.
+        [Fact]
+        public void TheMissingTimesheetPromptStaysOffTheTimesheetPages()
+        {
+            using (var site = new SiteClient())
+            {
+                Assert.Contains("getElementById('TimeSheetModal')", site.SignIn(Iqbal));
+                foreach (string page in new[] { "/Timesheet/Timesheet.aspx", "/Timesheet/ExpenseClaim.aspx", "/Timesheet/ExpenseClaimDetail.aspx" })
+                    Assert.DoesNotContain("getElementById('TimeSheetModal')", site.Get(page));
+            }
+        }
+
         // SA-20: a first sign-in asks for three different security questions.
         [Fact]
         public void FirstSignInSetsUpThreeDifferentSecurityQuestions()
