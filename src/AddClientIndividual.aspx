@@ -23,6 +23,7 @@
                             <stub:MultiFileUpload ID="FileUpload1" runat="server" AllowMultiple="true" CssClass="form-control" />
                             <asp:Button ID="btnFileUpload" runat="server" Text="Upload" CssClass="btn btn-outline-primary" OnClick="btnFileUpload_Click" CausesValidation="false" />
                         </div>
+                        <asp:UpdatePanel ID="upFiles" runat="server"><ContentTemplate>
                         <ul class="list-group">
                             <asp:Repeater ID="Rpt_Files" runat="server" OnItemDataBound="Rpt_Files_ItemDataBound">
                                 <ItemTemplate>
@@ -33,6 +34,7 @@
                                 </ItemTemplate>
                             </asp:Repeater>
                         </ul>
+                        </ContentTemplate></asp:UpdatePanel>
                     </div>
                 </div>
                 <div class="text-end">
