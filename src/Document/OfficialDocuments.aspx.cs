@@ -665,6 +665,7 @@ namespace ElreDor.Document
                 {
                     ddlSubFolders.SelectedValue = newRelativePath;
                 }
+                BindRepeater(GetCurrentFolderFilter());
 
                 GenericHelper.ShowToastrMessage(this, $"Folder renamed successfully. Updated {updatedCount} document link(s).", "success");
             }

@@ -845,6 +845,7 @@ namespace ElreDor.Marketing
                 {
                     ddlSubFolders.SelectedValue = renamedRelativePath;
                 }
+                BindRepeater(GetCurrentFolderFilter());
 
                 GenericHelper.ShowToastrMessage(
                     this,

@@ -245,6 +245,37 @@ namespace ElreDor.Tests
             }
         }
 
+        // DSD-58 and DSD-69: right after a rename the grid links to the renamed paths, and they download.
+        [Theory]
+        [InlineData("/Document/OfficialDocuments.aspx", "Documents", "OfficialDocument", "Compliance", "Zalrevia_AdminDocuments")]
+        [InlineData("/Marketing/Marketingstuff.aspx", "Marketing", "MarketingDocument", "Content", "Zalrevia_MarketingDocuments")]
+        public void ARenamedFolderIsListedAndDownloadedUnderItsNewName(string page, string root, string prefix, string type, string table)
+        {
+            string folder = "Old" + Guid.NewGuid().ToString("N").Substring(0, 8), renamed = "New" + folder.Substring(3);
+            string disk = System.IO.Path.Combine(SiteClient.RepoRoot(), "src", "App_Data", root, type);
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(disk, folder));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(disk, folder, "memo.txt"), "memo " + folder);
+            int id = Count("INSERT INTO dbo." + table + " (FileName, FilePath, UploadedBy_Id, UploadedDate) VALUES (N'memo.txt', @p, 1, GETDATE()); SELECT CAST(SCOPE_IDENTITY() AS INT)", "@p", prefix + "/" + type + "/" + folder + "/memo.txt");
+            try
+            {
+                using (var site = Admin())
+                {
+                    site.Get(page + "?doctype=" + type);
+                    string html = site.PostBack("btnRenameFolder", new Dictionary<string, string> { { "hfFolderToRename", type + "/" + folder }, { "txtRenameFolderName", renamed } });
+                    Assert.Contains("Folder renamed successfully. Updated 1 document link(s).", html);
+                    var link = Regex.Match(html, "href='(/[^']*Download.ashx\\?path=[^']*" + renamed + "%2fmemo.txt)'");
+                    Assert.True(link.Success, "no link to the renamed path");
+                    Assert.Equal("memo " + folder, site.Get(link.Groups[1].Value));
+                }
+            }
+            finally
+            {
+                Scalar("DELETE FROM dbo." + table + " WHERE DocumentID = @id", "@id", id);
+                foreach (string left in new[] { folder, renamed })
+                    if (System.IO.Directory.Exists(System.IO.Path.Combine(disk, left))) System.IO.Directory.Delete(System.IO.Path.Combine(disk, left), true);
+            }
+        }
+
         [Fact]
         public void ACategoryTreeShowsTheFoldersAndFilesOfItsDocuments()
         {
