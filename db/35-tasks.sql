@@ -829,11 +829,11 @@ BEGIN
            COUNT(DISTINCT CASE WHEN CreatedDate >= @today THEN EntityID END) AS EntitiesToday
     FROM dbo.Zalrevia_ProjectMaster WHERE EntityID > 1;
 
-    SELECT SUM(CASE WHEN InternalStatus = 'Open' THEN 1 ELSE 0 END) AS [Open],
-           SUM(CASE WHEN InternalStatus = 'Pending' THEN 1 ELSE 0 END) AS [Pending],
-           SUM(CASE WHEN InternalStatus = 'In Progress' THEN 1 ELSE 0 END) AS [In Progress],
-           SUM(CASE WHEN InternalStatus = 'On Hold' THEN 1 ELSE 0 END) AS [On Hold],
-           SUM(CASE WHEN InternalStatus = 'Completed' THEN 1 ELSE 0 END) AS [Closed]
+    SELECT ISNULL(SUM(CASE WHEN InternalStatus = 'Open' THEN 1 ELSE 0 END), 0) AS [Open],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'Pending' THEN 1 ELSE 0 END), 0) AS [Pending],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'In Progress' THEN 1 ELSE 0 END), 0) AS [In Progress],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'On Hold' THEN 1 ELSE 0 END), 0) AS [On Hold],
+           ISNULL(SUM(CASE WHEN InternalStatus = 'Completed' THEN 1 ELSE 0 END), 0) AS [Closed]
     FROM dbo.Zalrevia_TaskAssignment
     WHERE IsRecurring = 0 AND ISNULL(Deadline, CreatedDate) >= @monthStart AND ISNULL(Deadline, CreatedDate) < DATEADD(MONTH, 1, @monthStart);
 END

@@ -683,6 +683,25 @@ namespace ElreDor.Tests
             }
         }
 
+        // SA-27: in a month with no task due, the monthly task counts read 0 (this month's tasks are set aside meanwhile).
+        [Fact]
+        public void TheAdminDashboardCountsAMonthWithoutTasksAsZero()
+        {
+            const string ThisMonth = "IsRecurring = 0 AND DATEDIFF(MONTH, ISNULL(Deadline, CreatedDate), GETDATE()) = 0";
+            string ids = Scalar("SELECT STRING_AGG(CAST(ID AS NVARCHAR(20)), ',') FROM dbo.Zalrevia_TaskAssignment WHERE " + ThisMonth) as string;
+            Scalar("UPDATE dbo.Zalrevia_TaskAssignment SET IsRecurring = 1 WHERE " + ThisMonth);
+            try
+            {
+                using (var site = AdminInConsole())
+                    foreach (string label in new[] { "lblMonthlyOpen", "lblMonthlyPending", "lblMonthlyInProgress", "lblMonthlyOnHold", "lblMonthlyClosed" })
+                        Assert.Matches("id=\"[^\"]*" + label + "\"[^>]*>0<", site.Html);
+            }
+            finally
+            {
+                Scalar("UPDATE dbo.Zalrevia_TaskAssignment SET IsRecurring = 0 WHERE ID IN (SELECT CAST(value AS BIGINT) FROM STRING_SPLIT(@ids, ','))", "@ids", ids);
+            }
+        }
+
         // SA-28: the admin dashboard's charts come from its page methods.
         [Fact]
         public void TheAdminDashboardChartsComeFromPageMethods()
