@@ -52,6 +52,11 @@ BEGIN
 END
 GO
 
+-- Seed: one hand-kept folder of "Official Documents" with its document (the file: db/documents/, copied by scripts/start.sh).
+INSERT INTO dbo.Zalrevia_AdminDocuments (FileName, FilePath, UploadedBy_Id, UploadedDate, IsOfficialDocument)
+VALUES (N'Office Policies.pdf', N'OfficialDocument/Official Documents/Policies/Office Policies.pdf', 1, '2026-01-05', 1);
+GO
+
 CREATE PROCEDURE dbo.GetAdminDocuments
 AS
 BEGIN

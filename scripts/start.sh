@@ -9,6 +9,9 @@ set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 RUN="$ROOT/run"
 mkdir -p "$RUN/mail" "$RUN/logs" "$ROOT/src/App_Data/Documents/Official Documents" "$ROOT/src/App_Data/Marketing"
+# The folders of "Official Documents" (Documents.aspx) are kept by hand (the admin page files uploads under its type
+# folders); one folder with a document ships as seed data, its row in db/80-documents.sql.
+cp -rn "$ROOT/db/documents/Official Documents/." "$ROOT/src/App_Data/Documents/Official Documents/"
 export MONO_IOMAP=all DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
 need=()

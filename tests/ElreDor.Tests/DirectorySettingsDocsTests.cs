@@ -233,6 +233,27 @@ namespace ElreDor.Tests
             }
         }
 
+        // DSD-48: Documents.aspx shows the folders of "Official Documents" as buttons, and a folder lists just its documents.
+        [Fact]
+        public void OfficialDocumentsAreBrowsedByFolder()
+        {
+            int id = Count("INSERT INTO dbo.Zalrevia_AdminDocuments (FileName, FilePath, UploadedBy_Id, UploadedDate, IsCompliance) VALUES (N'elsewhere.pdf', N'OfficialDocument/Compliance/elsewhere.pdf', 1, GETDATE(), 1); SELECT CAST(SCOPE_IDENTITY() AS INT)");
+            try
+            {
+                using (var site = Admin())
+                {
+                    Assert.Contains("elsewhere.pdf", site.Get("/Document/Documents.aspx"));
+                    string html = site.PostBack(null, null, Target(site, "lnkFolder"));
+                    Assert.Contains("fa-folder me-1\"></i>Policies", html);
+                    Assert.DoesNotContain("elsewhere.pdf", html);
+                    var link = Regex.Match(html, "href='(/Document/Download.ashx\\?path=[^'&]*Office\\+Policies.pdf)'");
+                    Assert.True(link.Success, "no download of the folder's document");
+                    Assert.EndsWith("%%EOF", site.Get(link.Groups[1].Value).TrimEnd());
+                }
+            }
+            finally { Scalar("DELETE FROM dbo.Zalrevia_AdminDocuments WHERE DocumentID = @id", "@id", id); }
+        }
+
         [Fact]
         public void TheDocumentAdminPageCreatesItsTypeFolders()
         {
