@@ -524,6 +524,18 @@ namespace ElreDor.Tests
             }
         }
 
+        // SA-19: the prompt opens on the dashboard but not on the timesheet and expense-claim pages themselves.
+        [Fact]
+        public void TheMissingTimesheetPromptStaysOffTheTimesheetPages()
+        {
+            using (var site = new SiteClient())
+            {
+                Assert.Contains("getElementById('TimeSheetModal')", site.SignIn(Iqbal));
+                foreach (string page in new[] { "/Timesheet/Timesheet.aspx", "/Timesheet/ExpenseClaim.aspx", "/Timesheet/ExpenseClaimDetail.aspx" })
+                    Assert.DoesNotContain("getElementById('TimeSheetModal')", site.Get(page));
+            }
+        }
+
         // SA-20: a first sign-in asks for three different security questions.
         [Fact]
         public void FirstSignInSetsUpThreeDifferentSecurityQuestions()
@@ -676,6 +688,25 @@ namespace ElreDor.Tests
                 Assert.Contains("var projectsByService", html);
                 Assert.True(Regex.Matches(Regex.Match(html, "Top 5 assigned projects.*?</tbody>", RegexOptions.Singleline).Value, "<tr>").Count >= 2);
                 Assert.Contains("Tax season deadline", html);
+            }
+        }
+
+        // SA-27: in a month with no task due, the monthly task counts read 0 (this month's tasks are set aside meanwhile).
+        [Fact]
+        public void TheAdminDashboardCountsAMonthWithoutTasksAsZero()
+        {
+            const string ThisMonth = "IsRecurring = 0 AND DATEDIFF(MONTH, ISNULL(Deadline, CreatedDate), GETDATE()) = 0";
+            string ids = Scalar("SELECT STRING_AGG(CAST(ID AS NVARCHAR(20)), ',') FROM dbo.Zalrevia_TaskAssignment WHERE " + ThisMonth) as string;
+            Scalar("UPDATE dbo.Zalrevia_TaskAssignment SET IsRecurring = 1 WHERE " + ThisMonth);
+            try
+            {
+                using (var site = AdminInConsole())
+                    foreach (string label in new[] { "lblMonthlyOpen", "lblMonthlyPending", "lblMonthlyInProgress", "lblMonthlyOnHold", "lblMonthlyClosed" })
+                        Assert.Matches("id=\"[^\"]*" + label + "\"[^>]*>0<", site.Html);
+            }
+            finally
+            {
+                Scalar("UPDATE dbo.Zalrevia_TaskAssignment SET IsRecurring = 0 WHERE ID IN (SELECT CAST(value AS BIGINT) FROM STRING_SPLIT(@ids, ','))", "@ids", ids);
             }
         }
 
