@@ -1,13 +1,6 @@
 <%@ Page Title="Expense Approvals" Language="C#" AutoEventWireup="true" CodeBehind="ExpenseDetails.aspx.cs" Inherits="ElreDor.Timesheet.ExpenseDetails" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
 
 <script runat="server">
-    // Under Mono, Response.End after a file download does not stop the page, whose HTML would then be
-    // appended to the file: nothing is rendered once a download has replaced the response.
-    protected override void Render(HtmlTextWriter writer)
-    {
-        if (Response.ContentType == "text/html")
-            base.Render(writer);
-    }
     // Link of a summary row to the claims of that employee and period.
     protected string DetailUrl(object dataItem)
     {

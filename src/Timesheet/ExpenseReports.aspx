@@ -1,16 +1,6 @@
 <%@ Page Title="Expense Reports" Language="C#" AutoEventWireup="true" CodeBehind="ExpenseReports.aspx.cs" Inherits="ElreDor.Timesheet.ExpenseReports" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
 <%@ Register TagPrefix="stub" Namespace="ElreDor.Stubs" Assembly="ElreDor" %>
 
-<script runat="server">
-    // Under Mono, Response.End after a file download does not stop the page, whose HTML would then be
-    // appended to the file: nothing is rendered once a download has replaced the response.
-    protected override void Render(HtmlTextWriter writer)
-    {
-        if (Response.ContentType == "text/html")
-            base.Render(writer);
-    }
-</script>
-
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <div class="container-fluid py-3">
         <div class="d-flex justify-content-between align-items-center mb-3 flex-wrap gap-2">

@@ -34,10 +34,3 @@
     </div>
     <script>$(function () { if (typeof hidePageLoader === 'function') hidePageLoader(); });</script>
 </asp:Content>
-<script runat="server">
-    // Mono goes on rendering the page after the export's Response.End inside the code's catch-all: keep the download to the grid.
-    protected override void Render(HtmlTextWriter writer)
-    {
-        if (Response.ContentType != "application/vnd.ms-excel") base.Render(writer);
-    }
-</script>

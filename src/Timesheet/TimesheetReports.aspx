@@ -70,10 +70,3 @@
         });
     </script>
 </asp:Content>
-<script runat="server">
-    // Mono goes on rendering the page after an export's Response.End: keep the download to the file itself.
-    protected override void Render(HtmlTextWriter writer)
-    {
-        if (Response.ContentType == "text/html") base.Render(writer);
-    }
-</script>

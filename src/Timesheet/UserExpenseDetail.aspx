@@ -1,15 +1,5 @@
 <%@ Page Title="Employee Expenses" Language="C#" AutoEventWireup="true" CodeBehind="UserExpenseDetail.aspx.cs" Inherits="ElreDor.Timesheet.UserExpenseDetail" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
 
-<script runat="server">
-    // Under Mono, Response.End after a file download does not stop the page, whose HTML would then be
-    // appended to the file: nothing is rendered once a download has replaced the response.
-    protected override void Render(HtmlTextWriter writer)
-    {
-        if (Response.ContentType == "text/html")
-            base.Render(writer);
-    }
-</script>
-
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <style>
         .status { padding: 2px 8px; border-radius: 10px; font-size: 12px; }

@@ -237,11 +237,12 @@ namespace ElreDor.Tests
         public void ExportGivesAnExcelFileOfTheClients()
         {
             using (var site = SignedIn("/Client.aspx"))
-            {
-                string file = site.PostBack(null, null, "ctl00$MainContent$lnkExportExcel");
-                Assert.StartsWith("PK", file);
-                Assert.Contains("xl/worksheets/sheet1.xml", file);
-            }
+                for (int i = 0; i < 10; i++)
+                {
+                    site.Get("/Client.aspx");
+                    site.PostBack(null, null, "ctl00$MainContent$lnkExportExcel");
+                    AssertWholeFile(site.Bytes, "xl/worksheets/sheet1.xml");
+                }
         }
 
         /// <summary>A project with one service of the given status; returns (project id, service id).</summary>

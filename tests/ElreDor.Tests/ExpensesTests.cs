@@ -524,8 +524,7 @@ namespace ElreDor.Tests
             {
                 string html = site.Get("/Timesheet/ExpenseDetails.aspx");
                 byte[] file = Export(site, "btnExportExcel", RowCheckbox(html, Hana, period.Item2));
-                Assert.Equal("PK", Encoding.ASCII.GetString(file, 0, 2));
-                Assert.Contains("xl/worksheets/sheet1.xml", Encoding.ASCII.GetString(file));
+                AssertWholeFile(file, "xl/worksheets/sheet1.xml");
             }
         }
 
@@ -541,7 +540,7 @@ namespace ElreDor.Tests
                 byte[] file = Export(site, "btnExportPdf", RowCheckbox(html, Mary, period.Item2));
                 string text = Encoding.ASCII.GetString(file);
                 Assert.StartsWith("%PDF", text);
-                Assert.DoesNotContain("<html", text);
+                AssertWholeFile(file);
                 Assert.Equal(3, Regex.Matches(text, "/Type\\s*/Page[^s]").Count);
             }
         }
@@ -556,9 +555,9 @@ namespace ElreDor.Tests
             {
                 string html = site.Get("/Timesheet/ExpenseDetails.aspx");
                 byte[] file = Export(site, "btnExportZip", RowCheckbox(html, Alan, period.Item2));
+                AssertWholeFile(file, "AllFiles/" + receipt);
                 // The entry names stand in the archive's headers as plain text.
                 string names = Encoding.ASCII.GetString(file);
-                Assert.Equal("PK", names.Substring(0, 2));
                 Assert.Matches("[^/]*\\.xlsx", names);
                 Assert.Matches("Alan Accountant/Alan Accountant [^/]*\\.pdf", names);
                 Assert.Contains("AllFiles/" + receipt, names);
@@ -623,15 +622,16 @@ namespace ElreDor.Tests
                 string url = UserPeriodUrl(Alan, "Alan Accountant", "Pending", period.Item2, "alan.accountant@contoso-staff.example");
                 site.Get(url);
                 byte[] excel = Post(site, new Dictionary<string, string> { { "hfSelectedExpenseIds", a.ToString() } }, null, "ctl00$MainContent$btnExportExcel").Item2;
-                Assert.Equal("PK", Encoding.ASCII.GetString(excel, 0, 2));
+                AssertWholeFile(excel, "xl/worksheets/sheet1.xml");
                 site.Get(url);
-                string pdf = Encoding.ASCII.GetString(Post(site, null, null, "ctl00$MainContent$btnExportPdf").Item2);
-                Assert.StartsWith("%PDF", pdf);
-                Assert.Equal(2, Regex.Matches(pdf, "/Type\\s*/Page[^s]").Count);
+                byte[] pdf = Post(site, null, null, "ctl00$MainContent$btnExportPdf").Item2;
+                Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pdf));
+                AssertWholeFile(pdf);
+                Assert.Equal(2, Regex.Matches(Encoding.ASCII.GetString(pdf), "/Type\\s*/Page[^s]").Count);
                 site.Get(url);
-                string zip = Encoding.ASCII.GetString(Post(site, null, null, "ctl00$MainContent$btnExportZip").Item2);
-                Assert.Equal("PK", zip.Substring(0, 2));
-                Assert.Contains(".xlsx", zip);
+                byte[] zip = Post(site, null, null, "ctl00$MainContent$btnExportZip").Item2;
+                AssertWholeFile(zip);
+                Assert.Contains(".xlsx", Encoding.ASCII.GetString(zip));
             }
         }
 
@@ -665,7 +665,7 @@ namespace ElreDor.Tests
                     filters["hfExportFormat"] = format;
                     return Post(site, filters, "btnExportServer").Item2;
                 };
-                Assert.Equal("PK", Encoding.ASCII.GetString(export("excel"), 0, 2));
+                AssertWholeFile(export("excel"), "xl/worksheets/sheet1.xml");
                 string csv = Encoding.UTF8.GetString(export("csv"));
                 Assert.StartsWith("ID,Expense By,EmployeeName", csv);
                 Assert.Contains("66.60", csv);

@@ -80,6 +80,7 @@ namespace ElreDor.Tests
             var response = Http(site).PostAsync(url, new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
             typeof(SiteClient).GetProperty("Url").SetValue(site, response.RequestMessage.RequestUri.ToString());
             typeof(SiteClient).GetProperty("Html").SetValue(site, response.Content.ReadAsStringAsync().Result);
+            typeof(SiteClient).GetProperty("Bytes").SetValue(site, response.Content.ReadAsByteArrayAsync().Result);
             return site.Html;
         }
 
@@ -702,7 +703,7 @@ namespace ElreDor.Tests
 
                 site.Get("/Task/TaskReports.aspx");
                 Post(site, "btnExportServer", new Dictionary<string, string> { { "hfExportFormat", "excel" } });
-                Assert.StartsWith("PK", site.Html);
+                AssertWholeFile(site.Bytes, "xl/worksheets/sheet1.xml");
             }
         }
 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
@@ -25,17 +27,22 @@ namespace ElreDor.Tests
         private readonly HttpClient http;
         public string Url { get; private set; }
         public string Html { get; private set; }
+        /// <summary>The last answer as it came (a downloaded file's bytes).</summary>
+        public byte[] Bytes { get; private set; }
 
         public SiteClient()
         {
             var handler = new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true };
             http = new HttpClient(handler) { BaseAddress = new Uri(BaseUrl), Timeout = TimeSpan.FromMinutes(5) };
+            // A browser's own: the site runs a page's stages under Mono differently for a client it does not know.
+            http.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0.0.0 Safari/537.36");
         }
 
         public string Get(string path)
         {
             var response = http.GetAsync(path).Result;
             Url = response.RequestMessage.RequestUri.ToString();
+            Bytes = response.Content.ReadAsByteArrayAsync().Result;
             Html = response.Content.ReadAsStringAsync().Result;
             return Html;
         }
@@ -63,6 +70,7 @@ namespace ElreDor.Tests
             var content = new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
             var response = http.PostAsync(new Uri(new Uri(Url), action), content).Result;
             Url = response.RequestMessage.RequestUri.ToString();
+            Bytes = response.Content.ReadAsByteArrayAsync().Result;
             Html = response.Content.ReadAsStringAsync().Result;
             return Html;
         }
@@ -177,6 +185,26 @@ namespace ElreDor.Tests
 
         /// <summary>A mail's text with its quoted-printable soft breaks and '=' escapes undone.</summary>
         private static string Decoded(string mail) => mail.Replace("=\r\n", "").Replace("=3D", "=");
+
+        /// <summary>
+        /// Reads a downloaded file whole, as the program that opens it does: a workbook or zip through a zip reader
+        /// (every part read, the parts named there), a PDF to its closing %%EOF; no file carries a page after it.
+        /// </summary>
+        public static void AssertWholeFile(byte[] file, params string[] zipParts)
+        {
+            string text = Encoding.UTF8.GetString(file);
+            Xunit.Assert.DoesNotContain("<!DOCTYPE html", text, StringComparison.OrdinalIgnoreCase);
+            if (zipParts.Length > 0)
+                using (var zip = new ZipArchive(new MemoryStream(file), ZipArchiveMode.Read))
+                {
+                    foreach (var entry in zip.Entries)
+                        using (var part = entry.Open()) part.CopyTo(Stream.Null);
+                    foreach (string name in zipParts)
+                        Xunit.Assert.NotNull(zip.GetEntry(name));
+                }
+            if (text.StartsWith("%PDF"))
+                Xunit.Assert.EndsWith("%%EOF", text.TrimEnd());
+        }
 
         public static string RepoRoot()
         {

@@ -208,6 +208,28 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void ReportExportsAreWholeFilesEveryTime()
+        {
+            var period = SeedPendingTimesheetOfHana();
+            using (var site = Admin())
+                for (int i = 0; i < 3; i++)
+                    foreach (string format in new[] { "excel", "csv", "word" })
+                    {
+                        site.Get("/Timesheet/TimesheetReports.aspx");
+                        site.PostBack("btnExportServer", new Dictionary<string, string> {
+                            { "hfExportFormat", format }, { "ddlEmployeeFilterNew", "4" }, { "ddlClientFilter", "" }, { "ddlTaskFilterNew", "" }, { "ddlLocationFilter", "" },
+                            { "txtFromDate", period.Item1.ToString("yyyy-MM-dd") }, { "txtToDate", period.Item1.AddDays(14).ToString("yyyy-MM-dd") } });
+                        if (format == "excel")
+                            AssertWholeFile(site.Bytes, "xl/worksheets/sheet1.xml");
+                        else
+                        {
+                            AssertWholeFile(site.Bytes);
+                            Assert.Contains("Hana HR", site.Html);
+                        }
+                    }
+        }
+
+        [Fact]
         public void QueuedTimesheetRemindersAreMailedAndMarkedSent()
         {
             Scalar("UPDATE ZalreVia_EmailQueue SET Status = 'Pending', SentOn = NULL WHERE Subject LIKE '%Timesheet Submission Reminder%'");
