@@ -194,7 +194,7 @@ namespace ElreDor.Tests
         {
             string text = Encoding.UTF8.GetString(file);
             Xunit.Assert.DoesNotContain("<!DOCTYPE html", text, StringComparison.OrdinalIgnoreCase);
-            if (zipParts.Length > 0)
+            if (zipParts.Length > 0 || text.StartsWith("PK"))
                 using (var zip = new ZipArchive(new MemoryStream(file), ZipArchiveMode.Read))
                 {
                     foreach (var entry in zip.Entries)
