@@ -176,7 +176,7 @@
                                     <td id="tdEvaluator" runat="server">
                                         <asp:UpdatePanel ID="upEvaluatorRating" runat="server" UpdateMode="Conditional">
                                             <ContentTemplate>
-                                                <asp:DropDownList ID="ddlEvaluatorRatingMidYear" runat="server" CssClass="form-select" AutoPostBack="true" OnSelectedIndexChanged="ddlRatingEvaluator_SelectedIndexChanged1" />
+                                                <asp:DropDownList ID="ddlEvaluatorRatingMidYear" runat="server" CssClass="form-select" AutoPostBack="true" OnSelectedIndexChanged="ddlRatingEvaluator_SelectedIndexChanged" />
                                                 <asp:RequiredFieldValidator ID="rfvEvaluatorRatingMidYear" runat="server" ControlToValidate="ddlEvaluatorRatingMidYear"
                                                     ErrorMessage="Rating is required." CssClass="text-danger" Display="Dynamic" />
                                             </ContentTemplate>

@@ -3906,8 +3906,8 @@ rptQuestions.DataBind();
                     if (item != null)
                     {
                         DropDownList ddlEmp = item.FindControl("ddlEmployeeRatingMidYear") as DropDownList;
-                        TextBox txtEmpNote = item.FindControl("txtManagerNote") as TextBox;
-                        RequiredFieldValidator rfvNote = item.FindControl("rfvManagerNote") as RequiredFieldValidator;
+                        TextBox txtEmpNote = item.FindControl("txtNote") as TextBox;
+                        RequiredFieldValidator rfvNote = item.FindControl("rfvNote") as RequiredFieldValidator;
                         UpdatePanel updateN = item.FindControl("upEvaluatorRating") as UpdatePanel;
 
                         if (ddlEmp != null && txtEmpNote != null && rfvNote != null)
