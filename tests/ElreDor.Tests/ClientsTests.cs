@@ -365,23 +365,6 @@ namespace ElreDor.Tests
             }
         }
 
-        /// <summary>Posts the form back as the page script's partial postback of a click on the button does; returns the delta.</summary>
-        private static string AsyncPostBack(SiteClient site, string button)
-        {
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { site.Html });
-            var isSubmit = typeof(SiteClient).GetMethod("IsSubmit", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (var name in fields.Keys.Where(k => (bool)isSubmit.Invoke(site, new object[] { k })).ToList())
-                fields.Remove(name);
-            string buttonName = site.FindName(button);
-            fields[buttonName] = button;
-            fields["ctl00$ScriptManager1"] = "ctl00$ScriptManager1|" + buttonName;
-            fields["__ASYNCPOST"] = "true";
-            string body = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
-            var request = new HttpRequestMessage(HttpMethod.Post, site.Url) { Content = new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded") };
-            request.Headers.Add("X-MicrosoftAjax", "Delta=true");
-            return Http(site).SendAsync(request).Result.Content.ReadAsStringAsync().Result;
-        }
-
         // CLIENTS-11: Delete is a partial postback; its answer redraws the list without the deleted file.
         [Fact]
         public void DeletingAClientDocumentRedrawsTheListOnScreen()
@@ -391,7 +374,7 @@ namespace ElreDor.Tests
             {
                 site.PostBack("btnPrevious1");
                 PostFiles(site, "btnFileUpload", "FileUpload1", Tuple.Create(first, Encoding.ASCII.GetBytes("%PDF-1.4 a")), Tuple.Create(second, Encoding.ASCII.GetBytes("%PDF-1.4 b")));
-                string delta = AsyncPostBack(site, "btnDelete");
+                string delta = site.PostBack("btnDelete", partial: true);
                 Assert.DoesNotContain(first, delta);
                 Assert.Contains(second, delta);
                 File.Delete(Path.Combine(SiteClient.RepoRoot(), "src", "ClientDocs", second));

@@ -47,8 +47,11 @@ namespace ElreDor.Tests
             return Html;
         }
 
-        /// <summary>Posts the page's form back, as a click on the submit control named (by its id suffix) would.</summary>
-        public string PostBack(string button, IDictionary<string, string> values = null, string eventTarget = null)
+        /// <summary>
+        /// Posts the page's form back, as a click on the submit control named (by its id suffix) would; partial, as the
+        /// page script's partial postback of an update panel sends it (the answer is then the delta).
+        /// </summary>
+        public string PostBack(string button, IDictionary<string, string> values = null, string eventTarget = null, bool partial = false)
         {
             var fields = FormFields(Html);
             foreach (var name in fields.Keys.Where(k => IsSubmit(k)).ToList())
@@ -63,12 +66,20 @@ namespace ElreDor.Tests
             if (values != null)
                 foreach (var pair in values)
                     fields[FindName(pair.Key)] = pair.Value;
+            if (partial)
+            {
+                fields["ctl00$ScriptManager1"] = "ctl00$ScriptManager1|" + FindName(button);
+                fields["__ASYNCPOST"] = "true";
+            }
             var form = Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"", RegexOptions.IgnoreCase);
             string action = form.Success ? HttpUtility.HtmlDecode(form.Groups[1].Value) : Url;
             // Encoded here: Mono's FormUrlEncodedContent refuses fields over about 32k characters (large view states).
             string body = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
             var content = new StringContent(body, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
-            var response = http.PostAsync(new Uri(new Uri(Url), action), content).Result;
+            var request = new HttpRequestMessage(HttpMethod.Post, new Uri(new Uri(Url), action)) { Content = content };
+            if (partial)
+                request.Headers.Add("X-MicrosoftAjax", "Delta=true");
+            var response = http.SendAsync(request).Result;
             Url = response.RequestMessage.RequestUri.ToString();
             Bytes = response.Content.ReadAsByteArrayAsync().Result;
             Html = response.Content.ReadAsStringAsync().Result;
