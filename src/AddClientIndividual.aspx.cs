@@ -142,7 +142,7 @@ namespace ElreDor
                 txtMailingAddress1.Text = client["MailingAddress1"].ToString();
                 txtMailingAddress2.Text = client["MailingAddress2"].ToString();
                 txtMailingCity.Text = client["MailingCity"].ToString();
-                ddlMailingState.SelectedValue = client["MailingState"].ToString();
+                if (ddlMailingState.Items.FindByValue(client["MailingState"].ToString()) != null) ddlMailingState.SelectedValue = client["MailingState"].ToString();
                 txtMailingZip.Text = client["MailingZip"].ToString();
                 txtMailingPostalCode.Text = client["MailingPostalcode"].ToString();
                 txtMailingProvince.Text = client["MailingProvince"].ToString();
@@ -150,7 +150,7 @@ namespace ElreDor
                 txtPermanentAddress1.Text = client["PermanentAddress1"].ToString();
                 txtPermanentAddress2.Text = client["PermanentAddress2"].ToString();
                 txtPermanentCity.Text = client["PermanentCity"].ToString();
-                ddlPermanentState.SelectedValue = client["PermanentState"].ToString();
+                if (ddlPermanentState.Items.FindByValue(client["PermanentState"].ToString()) != null) ddlPermanentState.SelectedValue = client["PermanentState"].ToString();
                 txtPermanentZip.Text = client["PermanentZip"].ToString();
                 txtPermanentPostalCode.Text = client["PermanentPostalcode"].ToString();
                 txtPermanentProvince.Text = client["PermanentProvince"].ToString();
@@ -324,6 +324,7 @@ namespace ElreDor
                         return;
                     }
                     string fileName = Path.GetFileName(file.FileName); // Get file name
+                    if (File.Exists(Path.Combine(Server.MapPath("~/ClientDocs/"), fileName))) fileName = Guid.NewGuid().ToString("N") + "_" + fileName;
                     string filePath = Path.Combine(Server.MapPath("~/ClientDocs/"), fileName); // Define upload path
 
                     file.SaveAs(filePath); // Save the file in the ClientDocs folder
