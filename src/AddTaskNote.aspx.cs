@@ -438,6 +438,7 @@ namespace ElreDor
 
                 // Clear form and refresh bindings
                 txtSubTaskDescription.Text = "";
+                hiddenSubTaskId.Value = "";
                 pnlAddSubTask.Visible = false;
                 BindSubTasks();
             }
