@@ -96,12 +96,19 @@ namespace ElreDor.Calendar
 
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public static string DeleteHolidayEvent(int id)
         {
             try
             {
+                var user = SessionState._User;
+                if (user == null || (user.role != "Admin" && user.role != "Hr"))
+                {
+                    return new JavaScriptSerializer().Serialize(
+                        new { success = false, message = "Not authorized." });
+                }
+
                 var dal = new ElreDor.Classes.HolidayClass();
                 bool deleted = dal.DeleteHolidayById(id);
 
