@@ -559,7 +559,7 @@ namespace ElreDor.Classes
                     cmd.Parameters.AddWithValue("@FormType", FormType);
                     cmd.Parameters.AddWithValue("@FormName", FormName);
                     cmd.Parameters.AddWithValue("@StateName", StateName);
-                    cmd.Parameters.AddWithValue("@TaxYearMonth", Convert.ToInt32(TaxYearMonth));
+                    cmd.Parameters.AddWithValue("@TaxYearMonth", string.IsNullOrEmpty(TaxYearMonth) ? (object)DBNull.Value : Convert.ToInt32(TaxYearMonth));
                     conn.GetDataSet(cmd);
                     return conn.DSet;
                 }
