@@ -58,7 +58,7 @@ namespace ElreDor.Classes
                 bool hasScheduledDayColumn = HasColumn("ScheduledDay");
                 bool hasDigestDayOfWeekColumn = HasColumn("DigestDayOfWeek");
                 // The query text depends on which setting columns exist. ScheduledDay is read from
-                // ScheduledDay when that column exists, otherwise from DigestDayOfWeek. With no
+                // DigestDayOfWeek when that column exists, otherwise from ScheduledDay. With no
                 // setting row, the defaults are enabled and Immediate. Style 23 gives the date as
                 // yyyy-mm-dd.
                 string sql = hasDeliveryModeColumn ? @"
@@ -77,7 +77,7 @@ SELECT
                     (hasScheduledDateColumn ? @",
     ScheduledDate = ISNULL(CONVERT(NVARCHAR(10), s.ScheduledDate, 23), '')" : @",
     ScheduledDate = ''") + @"
-" + (hasScheduledDayColumn ? @",    ScheduledDay = s.ScheduledDay" : hasDigestDayOfWeekColumn ? @",    ScheduledDay = s.DigestDayOfWeek" : @",    ScheduledDay = NULL") + @"
+" + (hasDigestDayOfWeekColumn ? @",    ScheduledDay = s.DigestDayOfWeek" : hasScheduledDayColumn ? @",    ScheduledDay = s.ScheduledDay" : @",    ScheduledDay = NULL") + @"
 FROM dbo.ZALREVIA_EmailNotificationType t
 INNER JOIN dbo.ZALREVIA_EmailNotificationRoleMapping rm
     ON rm.NotificationTypeId = t.NotificationTypeId
@@ -203,7 +203,7 @@ WHEN NOT MATCHED THEN
                 // setting.
                 SyncPendingQueueRows(userId, notificationTypeId);
             }
-            catch (SqlException ex) when (ex.Message != null && ex.Message.IndexOf("DeliveryMode", StringComparison.OrdinalIgnoreCase) >= 0)
+            catch (SqlException ex) when (_hasDeliveryModeColumn != false && ex.Message != null && ex.Message.IndexOf("DeliveryMode", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 _hasDeliveryModeColumn = false;
                 SetUserEnabled(userId, notificationTypeId, isEnabled);
@@ -293,7 +293,7 @@ WHEN NOT MATCHED THEN
                     return;
 
                 bool hasDigestDayOfWeekColumn = HasColumn("DigestDayOfWeek");
-                // Here DigestDayOfWeek takes precedence over ScheduledDay, the reverse of the read
+                // Here DigestDayOfWeek takes precedence over ScheduledDay, the same as the read
                 // order in GetForUser.
                 string scheduledDayColumn = hasDigestDayOfWeekColumn ? "DigestDayOfWeek" : "ScheduledDay";
 
