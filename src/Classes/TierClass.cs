@@ -301,13 +301,16 @@ namespace ElreDor.Classes
         {
             try
             {
-                using (SqlCommand cmd = new SqlCommand("SaveTaskState"))
+                using (SqlConnection conn = new SqlConnection(DbConfig.GetConnectionString()))
+                using (SqlCommand cmd = new SqlCommand("SaveTaskState", conn))
                 {
-
+                    cmd.CommandType = CommandType.StoredProcedure;
+                    cmd.Parameters.AddWithValue("@TaskID", taskId);
                     cmd.Parameters.AddWithValue("@State", state);
                     cmd.Parameters.AddWithValue("@FormType", formType);
                     cmd.Parameters.AddWithValue("@FormName", formName);
                     cmd.Parameters.AddWithValue("@Status", status);
+                    conn.Open();
                     cmd.ExecuteNonQuery();
                 }
             }
