@@ -87,6 +87,9 @@ namespace ElreDor
 
             int? userId = null;
 
+            if (SessionState._User == null)
+                return new JavaScriptSerializer().Serialize(nodes);
+
             if (showAssignedOnly && SessionState._User != null)
                 userId = Convert.ToInt32(SessionState._User.UserId);
 
@@ -145,9 +148,12 @@ namespace ElreDor
             public string ProjectHtml { get; set; }
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static ProjectResponse GetProjectAccordionHtml(int id)
         {
+            if (SessionState._User == null)
+                return new ProjectResponse { ContactsHtml = "", ProjectHtml = "" };
+
             ClientClass cls = new ClientClass();
 
             StringBuilder sbContacts = new StringBuilder();
