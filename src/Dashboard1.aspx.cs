@@ -44,7 +44,7 @@ namespace ElreDor
         {
             try
             {
-                if (Classes.SessionState._User.role != "Admin")
+                if (Classes.SessionState._User == null || Classes.SessionState._User.role != "Admin")
                 {
                     Response.Redirect("~/Login.aspx");
                 }
@@ -145,16 +145,26 @@ namespace ElreDor
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
             }
         }
-        [WebMethod]
+        private static void RequireAdmin()
+        {
+            if (SessionState._User == null || SessionState._User.role != "Admin")
+            {
+                throw new UnauthorizedAccessException();
+            }
+        }
+
+        [WebMethod(EnableSession = true)]
         public static List<ClientData> GetClientChartData()
         {
+            RequireAdmin();
             AdminDashboardClass _AdminDashboardClass = new AdminDashboardClass();
             return _AdminDashboardClass.GetClientDataByYear();
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static DashboardReportCharts GetDashboardReportCharts()
         {
+            RequireAdmin();
             DateTime today = DateTime.Today;
             DateTime fromDate = new DateTime(today.Year, 1, 1);
             DateTime toDate = new DateTime(today.Year, 12, 31);
@@ -233,9 +243,10 @@ namespace ElreDor
             };
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static DashboardTaskDeadlineOverview GetTaskDeadlineOverview()
         {
+            RequireAdmin();
             DateTime asOfDate = DateTime.Today;
             var taskClass = new TaskClass();
             DataTable dt = taskClass.GetInProgressTaskDeadlines();
@@ -419,8 +430,8 @@ namespace ElreDor
             <div><p>{created}</p></div>
             <div class='alerticon {alertMessageOne}'><i class='fa {alertHeading}'></i></div>
             <div>
-                <h6 class='alert-heading'>{item1.Title}</h6>
-                <span class='font-300'>{item1.Message}</span>
+                <h6 class='alert-heading'>{HttpUtility.HtmlEncode(item1.Title)}</h6>
+                <span class='font-300'>{HttpUtility.HtmlEncode(item1.Message)}</span>
             </div>
         </div>";
 
@@ -471,7 +482,7 @@ namespace ElreDor
            
             <div>
                 <h6 class='alert-heading font-weight-normal'>
-                    <a href='{fullUrl}' target='_blank' class='text-dark d-block mx-15'>{item1.Notification}</a>
+                    <a href='{HttpUtility.HtmlAttributeEncode(fullUrl)}' target='_blank' class='text-dark d-block mx-15'>{HttpUtility.HtmlEncode(item1.Notification)}</a>
                 </h6>
             </div>
         </div>";
