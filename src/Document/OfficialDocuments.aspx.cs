@@ -148,7 +148,7 @@ namespace ElreDor.Document
                         originalFileName = System.Text.RegularExpressions.Regex.Replace(originalFileName, @"[^\w\-\. ]", "");
 
                         // Build final file name with correct extension
-                        string uniqueFileName = originalFileName + extension;
+                        string uniqueFileName = GetUniqueFileName(uploadFolderPath, originalFileName + extension);
 
                         string uploadedFilePath = Path.GetFullPath(Path.Combine(uploadFolderPath, uniqueFileName));
                         string dbUploadedFilePath = dbFilePath.TrimEnd('/') + "/" + uniqueFileName;
