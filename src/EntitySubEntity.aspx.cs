@@ -526,6 +526,19 @@ namespace ElreDor
             int index = int.Parse(btn.CommandArgument);
 
             var contacts = Session[ContactsSessionKey] as List<AssociateContact>;
+            foreach (RepeaterItem item in rptContacts.Items)
+            {
+                int i = item.ItemIndex;
+                if (contacts != null && i < contacts.Count)
+                {
+                    contacts[i].Name = ((TextBox)item.FindControl("txtContactName")).Text;
+                    contacts[i].PhoneNumber = ((TextBox)item.FindControl("txtContactPhone")).Text;
+                    contacts[i].Email = ((TextBox)item.FindControl("txtContactEmail")).Text;
+                    contacts[i].Notes = ((TextBox)item.FindControl("txtContactNotes")).Text;
+                    contacts[i].IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
+                    contacts[i].CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
+                }
+            }
             if (index >= 0 && index < contacts.Count)
             {
                 contacts.RemoveAt(index);
@@ -993,6 +1006,14 @@ namespace ElreDor
             int index = int.Parse(btn.CommandArgument);
 
             var stateList = Session["StateFormData"] as List<StateForm>;
+            foreach (RepeaterItem item in rptState.Items)
+            {
+                DropDownList ddlState = (DropDownList)item.FindControl("ddlStateForm");
+                if (ddlState != null && ddlState.SelectedItem != null && item.ItemIndex < stateList.Count)
+                {
+                    stateList[item.ItemIndex].State = ddlState.SelectedValue == "" ? "" : ddlState.SelectedItem.Text;
+                }
+            }
             if (index >= 0 && index < stateList.Count)
             {
                 stateList.RemoveAt(index);
@@ -1082,6 +1103,7 @@ namespace ElreDor
                             _ErrorLog.InsertErrorlog(ex);
                             // Handle any error from the procedure
                             ScriptManager.RegisterStartupScript(this, this.GetType(), "errorAlert", $"alert('Error occurred: {HttpUtility.JavaScriptStringEncode(ex.Message)}');", true);
+                            throw;
                         }
 
                     }
@@ -1134,7 +1156,7 @@ namespace ElreDor
                 string SignedDate = txtSignedDate.Text;
 
 
-                string TaxYearEnd = string.IsNullOrEmpty(txtYearEnd.Text) ? "31/12" : txtYearEnd.Text;
+                string TaxYearEnd = string.IsNullOrEmpty(txtYearEnd.Text) ? "12/31" : txtYearEnd.Text;
 
 
                 string CountryCode = ddlCode.SelectedItem.Value;
@@ -1371,6 +1393,7 @@ namespace ElreDor
                 string expirationDate = row["ExpirationDate"].ToString();
                 ElreDor.Classes.BankDetail bankDetail = new ElreDor.Classes.BankDetail
                 {
+                    ID = row["ID"] != DBNull.Value ? Convert.ToInt32(row["ID"]) : 0,
                     BankName = row["BankName"].ToString(),
                     AccountHolderName = row["AccountHolderName"].ToString(),
                     AccountNumber = row["AccountNumber"].ToString(),
