@@ -1215,6 +1215,7 @@ WHERE UserId = @UserId
                 string script = "toastr.error('" + msg + ": " + safeMsg + "');";
 
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
+                throw;
             }
         }
 
@@ -2739,7 +2740,7 @@ $(function () {
                         .OrderByDescending(r => hasActionOn ? (r.Field<DateTime?>("ActionOn") ?? DateTime.MinValue) : DateTime.MinValue);
 
                     if (hasEmployeeGoalId)
-                        ordered = ordered.ThenByDescending(r => r.Field<int?>("EmployeeGoalId") ?? 0);
+                        ordered = ordered.ThenByDescending(r => r["EmployeeGoalId"] == DBNull.Value ? 0L : Convert.ToInt64(r["EmployeeGoalId"]));
 
                     return ordered.First();
                 })
