@@ -390,6 +390,8 @@ namespace ElreDor.Evaluation
                             continue;
                         }
                         SaveGoal(item, goalNumber, EditingGoalNo);
+                        if (employeeGoalId == 0)
+                            return;
                         // Relies on employeeGoalId having just been set by SaveGoal for this item.
                         // Submit creates the row as "Pending", Save creates it as "Save".
                         _evaluatorClass.CreateEmployeeGoalEvaluations(employeeGoalId, isSubmit ? "Pending" : "Save");
@@ -434,10 +436,11 @@ namespace ElreDor.Evaluation
 
         /// <summary>
         /// goalNumber is the goal's position inside the set, and goalNo identifies the set. Errors
-        /// are logged and shown here, not rethrown, so the caller's loop keeps going.
+        /// are logged and shown here, not rethrown; a failed save leaves employeeGoalId at 0.
         /// </summary>
         void SaveGoal(RepeaterItem item, int goalNumber, int? goalNo)
         {
+            employeeGoalId = 0;
             try
             {
                 using (SqlConnection con = new SqlConnection(CS))
@@ -839,9 +842,8 @@ namespace ElreDor.Evaluation
                 SelectedYear,
                 EditingGoalNo);
 
-            // Max over an empty sequence throws, so the set must already have at least one goal
-            // row.
-            return dt.AsEnumerable().Max(r => r.Field<int>("GoalNumber")) + 1;
+            // A set with no goal rows yet starts at 1.
+            return dt.AsEnumerable().Select(r => r.Field<int>("GoalNumber")).DefaultIfEmpty(0).Max() + 1;
         }
         // Helpers
         object GetDDLValue(RepeaterItem item, string id)
