@@ -78,9 +78,10 @@ namespace ElreDor.Evaluation
             {
                 _ErrorLog.InsertErrorlog(ex);
 
-                // Surface real error in the browser console.
+                // Surface real error in the browser console when debugging is enabled.
                 try
                 {
+                    if (Context.IsDebuggingEnabled)
                     System.Web.UI.ScriptManager.RegisterStartupScript(
                         this,
                         this.GetType(),
@@ -117,7 +118,7 @@ namespace ElreDor.Evaluation
 
             int managerId = 0;
             int tmpMgr;
-            if (int.TryParse(Request.QueryString["ManagerId"], out tmpMgr))
+            if (int.TryParse(Request.QueryString["ManagerId"], out tmpMgr) && (IsAdminOrHr || tmpMgr == CurrentUserId))
             {
                 managerId = tmpMgr;
             }
@@ -1283,11 +1284,19 @@ UPDATE dbo.EmployeeGoals
 SET ApprovalStatus = @Status,
     ActionBy = @ActionBy,
     ActionOn = GETDATE()
-WHERE EmployeeGoalId = @EmployeeGoalId;", con))
+WHERE EmployeeGoalId = @EmployeeGoalId
+  AND UserId = @UserId
+  AND GoalYear = @GoalYear
+  AND GoalNo = @GoalNo
+  AND COALESCE(ManagerId, EvaluatorId) = @EvaluatorId;", con))
             {
                 cmd.Parameters.AddWithValue("@Status", newStatus);
                 cmd.Parameters.AddWithValue("@ActionBy", CurrentUserId);
                 cmd.Parameters.AddWithValue("@EmployeeGoalId", employeeGoalId);
+                cmd.Parameters.AddWithValue("@UserId", QUserId);
+                cmd.Parameters.AddWithValue("@GoalYear", QGoalYear);
+                cmd.Parameters.AddWithValue("@GoalNo", QGoalNo);
+                cmd.Parameters.AddWithValue("@EvaluatorId", QManagerId > 0 ? QManagerId : CurrentUserId);
                 con.Open();
                 cmd.ExecuteNonQuery();
             }
@@ -1305,7 +1314,11 @@ SET {ratingSql},
     ApprovalStatus = @Status,
     ActionBy = @ActionBy,
     ActionOn = GETDATE()
-WHERE EmployeeGoalId = @EmployeeGoalId;";
+WHERE EmployeeGoalId = @EmployeeGoalId
+  AND UserId = @UserId
+  AND GoalYear = @GoalYear
+  AND GoalNo = @GoalNo
+  AND COALESCE(ManagerId, EvaluatorId) = @EvaluatorId;";
 
             using (SqlConnection con = new SqlConnection(CS))
             using (SqlCommand cmd = new SqlCommand(sql, con))
@@ -1315,6 +1328,10 @@ WHERE EmployeeGoalId = @EmployeeGoalId;";
                 cmd.Parameters.AddWithValue("@Status", newStatus);
                 cmd.Parameters.AddWithValue("@ActionBy", CurrentUserId);
                 cmd.Parameters.AddWithValue("@EmployeeGoalId", employeeGoalId);
+                cmd.Parameters.AddWithValue("@UserId", QUserId);
+                cmd.Parameters.AddWithValue("@GoalYear", QGoalYear);
+                cmd.Parameters.AddWithValue("@GoalNo", QGoalNo);
+                cmd.Parameters.AddWithValue("@EvaluatorId", QManagerId > 0 ? QManagerId : CurrentUserId);
                 con.Open();
                 return cmd.ExecuteNonQuery();
             }
