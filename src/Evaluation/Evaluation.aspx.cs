@@ -1305,7 +1305,10 @@ namespace ElreDor.Evaluation
                         }
                     }
 
-                    txtActualChargeability.Text = ev.ActualChargeability;
+                    if (string.IsNullOrWhiteSpace(txtActualChargeability.Text))
+                    {
+                        txtActualChargeability.Text = ev.ActualChargeability;
+                    }
 
                     int evaluationIdForEvaluators;
                     if (int.TryParse(EvaluationID, out evaluationIdForEvaluators))
@@ -2260,7 +2263,7 @@ rptQuestions.DataBind();
                 }
 
                 int employeeIdForSave = Convert.ToInt32(Classes.SessionState._User.UserId);
-                if (Request.QueryString["IsEvaluation"] == "1" && int.TryParse(Request.QueryString["UserId"], out int uidForSave) && uidForSave > 0)
+                if (Request.QueryString["IsEvaluation"] == "1" && int.TryParse(Request.QueryString["UserId"], out int uidForSave) && uidForSave > 0 && uidForSave == employeeIdForSave)
                 {
                     employeeIdForSave = uidForSave;
                 }
@@ -2503,7 +2506,7 @@ rptQuestions.DataBind();
                                 int savingEmployeeId = Convert.ToInt32(Classes.SessionState._User.UserId);
                                 if (Request.QueryString["IsEvaluation"] == "1"
                                     && int.TryParse(Request.QueryString["UserId"], out int uidFromQsSave)
-                                    && uidFromQsSave > 0)
+                                    && uidFromQsSave > 0 && uidFromQsSave == savingEmployeeId)
                                 {
                                     savingEmployeeId = uidFromQsSave;
                                 }
