@@ -642,7 +642,7 @@ namespace ElreDor.Evaluation
                 objEvaluaiton.Position = ddlPositions.SelectedItem.Text;
                 objEvaluaiton.ReviewPeriod = ReviewPeriod;
                 objEvaluaiton.FullTimeHireDate = DateTime.Parse(txtFullTimeHireDate.Text);
-                objEvaluaiton.LastPromotionDate = DateTime.Parse(txtLastPromotionDate.Text);
+                objEvaluaiton.LastPromotionDate = string.IsNullOrWhiteSpace(txtLastPromotionDate.Text) ? objEvaluaiton.FullTimeHireDate : DateTime.Parse(txtLastPromotionDate.Text);
                 objEvaluaiton.DateOfReview = DateTime.Parse(txtDateOfReview.Text);
                 objEvaluaiton.Engagements = "";
                 objEvaluaiton.ChargeabilityGoal = txtChargeabilityGoal.Text;
@@ -670,8 +670,8 @@ namespace ElreDor.Evaluation
                                 Evaluator = ddlEvaluator.SelectedItem.Text,
                                 EvaluatorID = Convert.ToInt32(ddlEvaluator.SelectedValue.ToString()),
                                 ReviewPeriod = ReviewPeriod,
-                                EmployeeRatingText = ((DropDownList)question.FindControl("ddlEmployeeRatingMidYear")).SelectedItem.Text,
-                                EmployeeRating = ((DropDownList)question.FindControl("ddlEmployeeRatingMidYear")).SelectedValue,
+                                EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedItem.Text,
+                                EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedValue,
                                 Note = ((TextBox)question.FindControl("txtNote")).Text
                             };
 
@@ -788,8 +788,8 @@ namespace ElreDor.Evaluation
                                     Evaluator = SessionState._User.UserName,
                                     EvaluatorID = SessionState._User.UserId,
                                     ReviewPeriod = ReviewPeriod,
-                                    EmployeeRatingText = ((DropDownList)question.FindControl("ddlEvaluatorRatingMidYear")).SelectedItem.Text,
-                                    EmployeeRating = ((DropDownList)question.FindControl("ddlEvaluatorRatingMidYear")).SelectedValue,
+                                    EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear")).SelectedItem.Text,
+                                    EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear")).SelectedValue,
                                     Note = ((TextBox)question.FindControl("txtNote")).Text
                                 };
 
