@@ -505,9 +505,11 @@ namespace ElreDor
             string employeeName = SafeGetString(rowView, "EmployeeName");
             string encodedEmployeeName = HttpUtility.UrlEncode(employeeName ?? string.Empty);
 
-            // EvaluatorID here is always the logged-in user. GetEvaluationLinkUrl, by contrast,
-            // prefers the row's EvaluatorID.
-            return $"Evaluation.aspx?EvaluationID={evalIdFromRow}&IsManagerView=1&EvaluatorID={ElreDor.Classes.SessionState._User.UserId}&EmployeeName={encodedEmployeeName}";
+            // Use the row's evaluator, else the logged-in user, as GetEvaluationLinkUrl does.
+            long viewEvaluatorId = SafeGetLong(rowView, "EvaluatorID");
+            if (viewEvaluatorId <= 0)
+                viewEvaluatorId = ElreDor.Classes.SessionState._User.UserId;
+            return $"Evaluation.aspx?EvaluationID={evalIdFromRow}&IsManagerView=1&EvaluatorID={viewEvaluatorId}&EmployeeName={encodedEmployeeName}";
         }
 
 
