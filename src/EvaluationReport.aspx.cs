@@ -31,11 +31,15 @@ namespace ElreDor
         protected void Page_Load(object sender, EventArgs e)
         {
             PageLoaderHelper.ShowPageLoader(this);
-            // Binding happens only on the first request; postbacks keep the repeater's view state.
+            // Binding happens on every request, so postbacks pick up the current filters.
             if (!IsPostBack)
             {
                 // The dropdown must be filled before BindRepeater reads ddlEmployee.SelectedValue.
                 FirstPos();
+                BindRepeater();
+            }
+            else
+            {
                 BindRepeater();
             }
         }
