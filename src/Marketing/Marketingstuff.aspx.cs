@@ -214,7 +214,7 @@ namespace ElreDor.Marketing
                         // Keeps word characters, hyphens, dots and spaces. Example: "Q3 report#1"
                         // becomes "Q3 report1".
                         newFileName = Regex.Replace(newFileName, @"[^\w\-\. ]", "");
-                        string fileName = newFileName + extension;
+                        string fileName = GetUniqueFileName(destinationPath, newFileName + extension);
 
                         // Define the full path where the file will be saved
                         string fullFilePath = Path.GetFullPath(Path.Combine(destinationPath, fileName));
