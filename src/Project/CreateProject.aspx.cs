@@ -23,10 +23,22 @@ namespace ElreDor.Project
         private readonly UserClass _userClass = new UserClass();
         SendMail _SendMail = new SendMail();
         /// <summary>
-        /// Session is shared by every tab of one browser session, so two open copies of this page
-        /// edit one tier list.
+        /// Session is shared by every tab of one browser session, so each page instance keys its
+        /// tier list with an id kept in its own ViewState.
         /// </summary>
         private const string TierSessionKey = "tiers";
+
+        private string TierKey
+        {
+            get
+            {
+                if (ViewState["TierKey"] == null)
+                {
+                    ViewState["TierKey"] = TierSessionKey + "_" + Guid.NewGuid().ToString("N");
+                }
+                return (string)ViewState["TierKey"];
+            }
+        }
 
         protected void Page_Load(object sender, EventArgs e)
         {
@@ -41,7 +53,7 @@ namespace ElreDor.Project
                     // Reset on every first load so tiers from another project in the same browser
                     // session do not carry over. LoadProjectsById replaces the list when the
                     // project has tiers.
-                    Session[TierSessionKey] = new List<TierData>();
+                    Session[TierKey] = new List<TierData>();
                     BindTierRepeater();
                     if (Request.QueryString["projectid"] != null && int.TryParse(Request.QueryString["projectid"], out int projectId))
                     {
@@ -64,7 +76,7 @@ namespace ElreDor.Project
         private void BindTierRepeater()
         {
             // A null or missing list binds as zero rows.
-            List<TierData> tiers = Session[TierSessionKey] as List<TierData> ?? new List<TierData>();
+            List<TierData> tiers = Session[TierKey] as List<TierData> ?? new List<TierData>();
             TierRepeater.DataSource = tiers;
             TierRepeater.DataBind();
         }
@@ -98,9 +110,9 @@ namespace ElreDor.Project
                             UserId = row.Field<object>("UserId")?.ToString(),
                             TierLevel = row.Field<object>("TierLevel")?.ToString()
                         }).ToList();
-                        Session[TierSessionKey] = tiers;
+                        Session[TierKey] = tiers;
 
-                        TierRepeater.DataSource = Session[TierSessionKey];
+                        TierRepeater.DataSource = Session[TierKey];
                         TierRepeater.DataBind();
                     }
                 }
@@ -274,7 +286,7 @@ namespace ElreDor.Project
 
                 // Tiers belong to the client being edited, so a client change drops them; null
                 // binds as an empty list.
-                Session[TierSessionKey] = null;
+                Session[TierKey] = null;
                 BindTierRepeater();
                 BindServiceRepeater();
             }
@@ -515,7 +527,7 @@ namespace ElreDor.Project
                 }
                 // Read before the save because InsertTaskTier clears the session list; this
                 // reference is what the count check below sees.
-                var tiers = Session[TierSessionKey] as List<TierData>;
+                var tiers = Session[TierKey] as List<TierData>;
 
                 string ProjectID = Request.QueryString["projectid"];
                 if (string.IsNullOrEmpty(ProjectID))
@@ -666,7 +678,7 @@ namespace ElreDor.Project
                 }
 
                 // Clear session for tiers and bind again to reset
-                Session[TierSessionKey] = null; // Clear session data for tiers
+                Session[TierKey] = null; // Clear session data for tiers
                 BindTierRepeater(); // Rebind the tier repeater after clearing session data
                 BindServiceRepeater();
                 string script = "toastr.success('Fields have been cleared successfully!');";
@@ -741,7 +753,7 @@ namespace ElreDor.Project
 
         private void AssignTasksToUser(int ProjectID)
         {
-            List<TierData> tiers = Session[TierSessionKey] as List<TierData>;
+            List<TierData> tiers = Session[TierKey] as List<TierData>;
             if (tiers == null || tiers.Count == 0)
             {
                 throw new Exception("No tier data found in session.");
@@ -754,12 +766,12 @@ namespace ElreDor.Project
                 DataTable dt = _ProjectClass.AssignTasksToUser(ProjectID, Convert.ToInt32(tier.UserId), tier.TierLevel, Username);
             }
 
-            Session[TierSessionKey] = null;
+            Session[TierKey] = null;
         }
 
         private void InsertTaskTier(int ProjectID)
         {
-            List<TierData> tiers = Session[TierSessionKey] as List<TierData>;
+            List<TierData> tiers = Session[TierKey] as List<TierData>;
             if (tiers == null || tiers.Count == 0)
             {
                 throw new Exception("No tier data found in session.");
@@ -776,7 +788,7 @@ namespace ElreDor.Project
 
             // Cleared after inserting so later postbacks in this session do not insert the same
             // tiers again.
-            Session[TierSessionKey] = null;
+            Session[TierKey] = null;
         }
 
         /// <summary>
@@ -806,7 +818,7 @@ namespace ElreDor.Project
                     // Value "0" is the placeholder; a tier left on it saves as user 0.
                     ddlUser.Items.Insert(0, new ListItem("Please Select User ", "0"));
 
-                    List<TierData> tiers = Session[TierSessionKey] as List<TierData>;
+                    List<TierData> tiers = Session[TierKey] as List<TierData>;
 
                     if (tiers != null && e.Item.ItemIndex < tiers.Count)
                     {
@@ -821,7 +833,7 @@ namespace ElreDor.Project
 
         protected void ddlUserTier_SelectedIndexChanged(object sender, EventArgs e)
         {
-            List<TierData> tiers = Session[TierSessionKey] as List<TierData> ?? new List<TierData>();
+            List<TierData> tiers = Session[TierKey] as List<TierData> ?? new List<TierData>();
 
             DropDownList ddlUserTier = sender as DropDownList;
             RepeaterItem item = ddlUserTier.NamingContainer as RepeaterItem;
@@ -830,21 +842,23 @@ namespace ElreDor.Project
             if (index < tiers.Count)
             {
                 tiers[index].UserId = ddlUserTier.SelectedValue;
-                // Relabels by position. After removing the first of three tiers, the rows read
-                // "Tier 2" and "Tier 3". Changing the user in the first row relabels it "Tier 1",
-                // while the second keeps "Tier 3".
-                tiers[index].TierLevel = string.Format("Tier {0}", index + 1);
+                // A row keeps its label, so a user change can't give it a label that another row
+                // holds; only a row without one is labelled by its position.
+                if (string.IsNullOrEmpty(tiers[index].TierLevel)) tiers[index].TierLevel = string.Format("Tier {0}", index + 1);
             }
-            Session[TierSessionKey] = tiers;
+            Session[TierKey] = tiers;
         }
 
         protected void AddTier_Click(object sender, EventArgs e)
         {
-            List<TierData> tiers = Session[TierSessionKey] as List<TierData> ?? new List<TierData>();
-            // The label follows the count at the time of adding: with two tiers the new one is
-            // "Tier 3". UserId stays null until a user is chosen.
-            tiers.Add(new TierData { TierLevel = string.Format("Tier {0}", tiers.Count + 1) });
-            Session[TierSessionKey] = tiers;
+            List<TierData> tiers = Session[TierKey] as List<TierData> ?? new List<TierData>();
+            // The new tier takes the lowest label not in use: with "Tier 1" and "Tier 2" it is
+            // "Tier 3", and after "Tier 1" is removed it is "Tier 1" again. UserId stays null until
+            // a user is chosen.
+            int next = 1;
+            while (tiers.Any(t => t.TierLevel == string.Format("Tier {0}", next))) next++;
+            tiers.Add(new TierData { TierLevel = string.Format("Tier {0}", next) });
+            Session[TierKey] = tiers;
 
             BindTierRepeater();
         }
@@ -855,7 +869,7 @@ namespace ElreDor.Project
             // CommandArgument must carry the row's index in the session list.
             int index = int.Parse(button.CommandArgument);
 
-            List<TierData> tiers = Session[TierSessionKey] as List<TierData>;
+            List<TierData> tiers = Session[TierKey] as List<TierData>;
 
             if (tiers != null && index >= 0 && index < tiers.Count)
             {
@@ -877,7 +891,7 @@ namespace ElreDor.Project
                 {
                     // Remove tier if deletion is successful
                     tiers.RemoveAt(index);
-                    Session[TierSessionKey] = tiers;
+                    Session[TierKey] = tiers;
                     BindTierRepeater();
                     return;
                 }
