@@ -288,6 +288,7 @@ namespace ElreDor.Project
                                 string message1 = $"Please enter a valid Deadline.";
                                 string script1 = $"toastr.error('{message1}');";
                                 ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script1, true);
+                                ScriptManager.RegisterStartupScript(this, this.GetType(), "hideLoader", "hidePageLoader();", true);
                                 return;
                             }
 
@@ -303,6 +304,7 @@ namespace ElreDor.Project
                         catch (Exception ex)
                         {
                             _ErrorLog.InsertErrorlog(ex);
+                            ScriptManager.RegisterStartupScript(this, this.GetType(), "hideLoader", "hidePageLoader();", true);
                             string errorMessage = "Something went wrong. Please try again.";
                             string script = $"toastr.error('{errorMessage}');";
                             ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
