@@ -125,7 +125,10 @@ namespace ElreDor
             if (mode == "verify")
             {
                 bool retryWithNewQuestions = true;
-                bool isMatch = _userClass.VerifyUserSecurityAnswersTwo(
+                string issuedPair = Convert.ToString(Session["ResetPasswordLastQuestionPair"]);
+                bool isMatch = !string.IsNullOrEmpty(issuedPair) &&
+                    string.Equals(issuedPair, BuildPairKey(hfQuestionId1.Value, hfQuestionId2.Value), StringComparison.OrdinalIgnoreCase) &&
+                    _userClass.VerifyUserSecurityAnswersTwo(
                     email,
                     Convert.ToInt32(hfQuestionId1.Value),
                     txtAnswer1.Text.Trim(),
