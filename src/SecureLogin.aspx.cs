@@ -100,6 +100,11 @@ namespace ElreDor
                     email = Convert.ToString(dt.Rows[0]["Email"]);
                     username = Convert.ToString(dt.Rows[0]["UserName"]);
                 }
+                else
+                {
+                    ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", " toastr.error('Invalid or expired token.');", true);
+                    return;
+                }
 
 
                 Session["email"] = email;
@@ -175,6 +180,11 @@ namespace ElreDor
                             HasSecurityAnswer = dt.Columns.Contains("HasSecurityAnswer") && dt.Rows[0]["HasSecurityAnswer"] != DBNull.Value ? Convert.ToBoolean(dt.Rows[0]["HasSecurityAnswer"]) : false,
                             HasSalt = dt.Columns.Contains("HasHasPassword") && dt.Rows[0]["HasHasPassword"] != DBNull.Value ? Convert.ToBoolean(dt.Rows[0]["HasHasPassword"]) : false
                         };
+                    }
+                    else
+                    {
+                        ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", " toastr.error('Invalid or expired token.');", true);
+                        return;
                     }
                     // Check if user has availability set for today
                     EmployeeAvailabilityClass availabilityClass = new EmployeeAvailabilityClass();
