@@ -265,7 +265,14 @@ namespace ElreDor.Settings
 
                 _menuClass.SaveSidebarMenuRoleAccess(menuId, selectedRoles);
 
+                // The parent list follows the menu in the edit form, not the one in the assign list.
+                string parentMenuId = ddlParentMenu.SelectedValue;
                 BindPageData(menuId);
+                BindParentMenuDropdown(_menuClass.GetSidebarMenus(), hfEditingMenuId.Value);
+                if (ddlParentMenu.Items.FindByValue(parentMenuId) != null)
+                {
+                    ddlParentMenu.SelectedValue = parentMenuId;
+                }
 
                 ShowToast("success", "Role access updated successfully.");
             }
