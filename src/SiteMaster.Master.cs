@@ -164,7 +164,7 @@ namespace ElreDor
                 this,
                 GetType(),
                 "SetCurrentPage",
-                $"var currentPage = '{pageName}';",
+                $"var currentPage = '{HttpUtility.JavaScriptStringEncode(pageName)}';",
                 true
             );
         }
