@@ -170,6 +170,7 @@ namespace ElreDor
                 }
 
                 string fileName = Path.GetFileName(fuScreenshot.PostedFile.FileName);
+                if (File.Exists(Server.MapPath("~/Uploads/") + fileName)) fileName = Guid.NewGuid().ToString("N") + "_" + fileName;
                 string path = Server.MapPath("~/Uploads/") + fileName;
                 fuScreenshot.SaveAs(path);
                 return "~/Uploads/" + fileName;
