@@ -248,7 +248,7 @@ namespace ElreDor.Task
                     TopClientsOverdue = dashboard.TopClientsOverdue,
                     TopClientsOnTime = dashboard.TopClientsOnTime,
                     WorkloadByAssignee = dashboard.WorkloadByAssignee
-                }) + ";</script>";
+                }, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml }) + ";</script>";
                 ScriptManager.RegisterStartupScript(
                     this,
                     this.GetType(),
