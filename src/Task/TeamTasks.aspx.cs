@@ -178,11 +178,11 @@ namespace ElreDor.Task
 
             if (chk.Checked)
             {
-                Response.Write("Checked SN: " + sn);
+                System.Diagnostics.Debug.WriteLine("Checked SN: " + sn);
             }
             else
             {
-                Response.Write("Unchecked SN: " + sn);
+                System.Diagnostics.Debug.WriteLine("Unchecked SN: " + sn);
             }
         }
 
