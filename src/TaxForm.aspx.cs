@@ -217,6 +217,24 @@ namespace ElreDor
             // Retrieve the current list of contacts from the session
             var contacts = Session[ContactsSessionKey] as List<DateDetails>;
 
+            // Keep the entered data of every row in the list before removing one
+            foreach (RepeaterItem item in rptDateDetail.Items)
+            {
+                if (item.ItemType == ListItemType.Item || item.ItemType == ListItemType.AlternatingItem)
+                {
+                    TextBox txtDueDate = item.FindControl("txtDueDate") as TextBox;
+                    TextBox txtExtendedDueDate = item.FindControl("txtExtendedDueDate") as TextBox;
+                    TextBox txtExtendedMonth = item.FindControl("txtExtendedMonth") as TextBox;
+                    int itemIndex = item.ItemIndex;
+                    if (itemIndex < contacts.Count)
+                    {
+                        contacts[itemIndex].DueDate = txtDueDate.Text;
+                        contacts[itemIndex].ExtendedDueDate = txtExtendedDueDate.Text;
+                        contacts[itemIndex].ExtendedMonth = !string.IsNullOrEmpty(txtExtendedMonth.Text) ? Convert.ToInt32(txtExtendedMonth.Text) : (int?)null;
+                    }
+                }
+            }
+
             // Remove the contact at the specified index
             if (index >= 0 && index < contacts.Count)
             {
