@@ -49,13 +49,13 @@ namespace ElreDor.Timesheet
                 string userName = Request.QueryString["UserName"];
 
                 //Set label Name
-                lblEmployeeID.Text = userName;
-                lblTotalWorkingHours.Text = totalWorkingHours;
-                lblTotalNonWorkingHours.Text = totalNonWorkingHours;
-                lblTotalExpenseClaim.Text = totalExpenseClaim;
-                lblStatus.Text = status;
+                lblEmployeeID.Text = Server.HtmlEncode(userName);
+                lblTotalWorkingHours.Text = Server.HtmlEncode(totalWorkingHours);
+                lblTotalNonWorkingHours.Text = Server.HtmlEncode(totalNonWorkingHours);
+                lblTotalExpenseClaim.Text = Server.HtmlEncode(totalExpenseClaim);
+                lblStatus.Text = Server.HtmlEncode(status);
                 SetStatusLabel(lblStatus, status);
-                lblDateRange.Text = dateRange;
+                lblDateRange.Text = Server.HtmlEncode(dateRange);
 
                 if (status == "Completed" || status == "In Progress")
                 {
@@ -172,7 +172,7 @@ namespace ElreDor.Timesheet
                     decimal.TryParse(txthours.Text, out hours);
                 }
                 string desc = txtdesc.Text;
-                var res = timeSheetClass.UpdateInvoiceData(expenseID, hours, desc,ddlstatus.SelectedItem.Text);
+                var res = timeSheetClass.UpdateInvoiceData(expenseID, hours, desc, string.IsNullOrEmpty(ddlstatus.SelectedValue) ? null : ddlstatus.SelectedItem.Text);
                 BindRepeater();
             }
             if (e.CommandName == "Cancel")
@@ -304,7 +304,7 @@ namespace ElreDor.Timesheet
 
         private void SetStatusLabel(Label lbl, string status)
         {
-            lbl.Text = status;
+            lbl.Text = Server.HtmlEncode(status);
             switch (status)
             {
                 case "Pending": lbl.CssClass = "status stat-warning"; break; // Orange
