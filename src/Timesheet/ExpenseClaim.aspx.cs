@@ -275,6 +275,7 @@ namespace ElreDor.Timesheet
                     && string.Equals(SessionState._User.role.Trim(), "Admin", StringComparison.OrdinalIgnoreCase);
                 string status = isAdmin ? "Pending" : "In Progress";
                 long claimId = _ExpenseClaimClass.InsertOrUpdateExpenseClaim(expenseClaimId, empName, expenseName, projectName, expensedate, remarks, totalexpenseamount, empId, projectId, status, currency, mile, isexpensebyoffice);
+                bool hasErrors = false;
                 if (fileUpload.HasFiles)
                 {
                     string folderPath = Server.MapPath("~/Expense Upload Files/");
@@ -290,13 +291,16 @@ namespace ElreDor.Timesheet
                             if (extension != ".pdf")
                             {
                                 string pdfErrorMessage = "Error uploading file: " + file.FileName + ". Only PDF files are allowed.";
-                                ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + pdfErrorMessage + "');", true);
+                                ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + HttpUtility.JavaScriptStringEncode(pdfErrorMessage) + "');", true);
+                                hasErrors = true;
                                 break;
                             }
 
-                            string expenseReceiptPath = "~/Expense Upload Files/" + file.FileName;
+                            string storedReceiptName = Path.GetFileName(file.FileName);
+                            if (File.Exists(Server.MapPath("~/Expense Upload Files/" + storedReceiptName))) storedReceiptName = Guid.NewGuid().ToString("N") + "_" + storedReceiptName;
+                            string expenseReceiptPath = "~/Expense Upload Files/" + storedReceiptName;
                             file.SaveAs(Server.MapPath(expenseReceiptPath));
-                            long fileInsertResult = _ExpenseClaimClass.InsertOrUpdateExpenseFile(0, claimId, file.FileName);
+                            long fileInsertResult = _ExpenseClaimClass.InsertOrUpdateExpenseFile(0, claimId, storedReceiptName);
                             if (fileInsertResult <= 0)
                             {
                                 throw new Exception("Failed to retrieve new expense file ID.");
@@ -305,13 +309,14 @@ namespace ElreDor.Timesheet
                         catch (Exception ex)
                         {
                             _ErrorLog.InsertErrorlog(ex);
+                            hasErrors = true;
                             string errorMessage = "Error uploading file: " + file.FileName + ". " + ex.Message;
-                            ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + errorMessage + "');", true);
+                            ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + HttpUtility.JavaScriptStringEncode(errorMessage) + "');", true);
                         }
                     }
                 }
 
-                if (claimId > 0)
+                if (claimId > 0 && !hasErrors)
                 {
                     Response.Redirect("ExpenseClaimDetail.aspx");
                 }
@@ -353,7 +358,7 @@ namespace ElreDor.Timesheet
                 string fileUrl = basePath + fileName;
                 HyperLink hyperLink = new HyperLink
                 {
-                    Text = fileName.TrimEnd(),
+                    Text = HttpUtility.HtmlEncode(fileName.TrimEnd()),
                     NavigateUrl = fileUrl,
                     Target = "_blank"
                 };
@@ -426,14 +431,16 @@ namespace ElreDor.Timesheet
                             if (extension != ".pdf")
                             {
                                 string pdfErrorMessage = "Error uploading file: " + file.FileName + ". Only PDF files are allowed.";
-                                ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + pdfErrorMessage + "');", true);
+                                ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + HttpUtility.JavaScriptStringEncode(pdfErrorMessage) + "');", true);
                                 hasErrors = true;
                                 break;
                             }
 
-                            string filePath = "~/Expense Upload Files/" + file.FileName;
+                            string storedFileName = Path.GetFileName(file.FileName);
+                            if (File.Exists(Server.MapPath("~/Expense Upload Files/" + storedFileName))) storedFileName = Guid.NewGuid().ToString("N") + "_" + storedFileName;
+                            string filePath = "~/Expense Upload Files/" + storedFileName;
                             file.SaveAs(Server.MapPath(filePath));
-                            long result = _ExpenseClaimClass.InsertOrUpdateExpenseFile(null, claimId, file.FileName);
+                            long result = _ExpenseClaimClass.InsertOrUpdateExpenseFile(null, claimId, storedFileName);
                             if (result <= 0)
                             {
                                 throw new Exception("Failed to retrieve new expense file ID.");
@@ -442,8 +449,9 @@ namespace ElreDor.Timesheet
                         catch (Exception ex)
                         {
                             _ErrorLog.InsertErrorlog(ex);
+                            hasErrors = true;
                             string errorMessage = "Error uploading file: " + file.FileName + ". " + ex.Message;
-                            ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + errorMessage + "');", true);
+                            ScriptManager.RegisterStartupScript(this, GetType(), "showFileErrorMessage", "toastr.error('" + HttpUtility.JavaScriptStringEncode(errorMessage) + "');", true);
                         }
                     }
 
