@@ -84,7 +84,7 @@ namespace ElreDor.Timesheet
                 {
                     string[] fileNames = receipt.Split(',');
                     string links = string.Join(" ", fileNames.Select(fileName =>
-                        $"<a href='{basePath}{fileName.Trim()}' target='_blank' class='text-success'>{fileName.Trim()}</a><br/>"
+                        $"<a href='{HttpUtility.HtmlEncode(basePath + fileName.Trim())}' target='_blank' class='text-success'>{HttpUtility.HtmlEncode(fileName.Trim())}</a><br/>"
                     ));
 
                     litReceipts.Text = links;
