@@ -473,11 +473,19 @@ setTimeout(function() {{
             string rejectionReason = Reasonreject.Value;
             string emailID = EmailEmployee.Value;
             string startDate = ddlDateRange.SelectedValue;
+            if (IsManagerRole(SessionState._User?.role)
+                && _ExpenseClaimClass.GetExpenseClaimDetailsByFilters(employeeID, "Approved", startDate, null).Rows.Count > 0)
+            {
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage",
+                    "toastr.error('You are not allowed to reject expense claims.');", true);
+                return;
+            }
             try
             {
                 SendMail sendMail = new SendMail();
-                UpdateTimeSheetStatus(employeeID, startDate, "In Progress", RejectionReason: rejectionReason, approverId: SessionState._User?.UserId);
-                sendMail.ExpenseNotApprovedMail(userName, "", startDate, rejectionReason, "Expense claim not approved", emailID, Server.MapPath("~/Template/"), "Expense claim");
+                bool updated = UpdateTimeSheetStatus(employeeID, startDate, "In Progress", RejectionReason: rejectionReason, approverId: SessionState._User?.UserId);
+                if (updated)
+                    sendMail.ExpenseNotApprovedMail(userName, "", startDate, rejectionReason, "Expense claim not approved", emailID, Server.MapPath("~/Template/"), "Expense claim");
 
             }
             catch
