@@ -74,9 +74,9 @@ namespace ElreDor.Timesheet
                 {
                     string colName = col.ColumnName;
 
-                    if (colName == "EmployeeName")
+                    if (colName == "Employee Name")
                     {
-                        sb.Append(string.Format("<td>{0}</td>", row[col]));
+                        sb.Append(string.Format("<td>{0}</td>", Server.HtmlEncode(Convert.ToString(row[col]))));
                         continue;
                     }
 
