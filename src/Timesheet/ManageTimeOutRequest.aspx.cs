@@ -348,7 +348,7 @@ namespace ElreDor.Timesheet
                 // Convert hours input properly
                 if (!string.IsNullOrWhiteSpace(appliedHoursText))
                 {
-                    decimal.TryParse(appliedHoursText, out appliedHours);
+                    if (decimal.TryParse(appliedHoursText, out decimal parsedHours)) appliedHours = parsedHours;
                 }
 
                 // --- Call DAL method ---
