@@ -25,11 +25,20 @@ namespace ElreDor.Timesheet
 
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
 
         public static object GetLeaveBalance(long userId, long leaveCategoryId)
 
         {
+
+            if (SessionState._User == null || string.IsNullOrEmpty(SessionState._User.role)
+                || (userId != SessionState._User.UserId && SessionState._User.role != "Admin" && SessionState._User.role != "Hr" && SessionState._User.role != "HR"))
+
+            {
+
+                return new { Default = "0", Employee = "0" };
+
+            }
 
             TimeOffClass timeOffClass = new TimeOffClass();
 
