@@ -61,16 +61,16 @@ namespace ElreDor.Timesheet
                 string userName = Request.QueryString["UserName"];
 
                 // Set the page header information
-                lblEmployeeID.Text = userName;
-                lblTotalWorkingHours.Text = totalWorkingHours;
-                lblTotalNonWorkingHours.Text = totalNonWorkingHours;
-                lblTotalExpenseClaim.Text = totalExpenseClaim;
+                lblEmployeeID.Text = Server.HtmlEncode(userName);
+                lblTotalWorkingHours.Text = Server.HtmlEncode(totalWorkingHours);
+                lblTotalNonWorkingHours.Text = Server.HtmlEncode(totalNonWorkingHours);
+                lblTotalExpenseClaim.Text = Server.HtmlEncode(totalExpenseClaim);
 
                 // Set status with proper styling
-                lblStatus.Text = status;
+                lblStatus.Text = Server.HtmlEncode(status);
                 SetStatusLabel(lblStatus, status);
 
-                lblDateRange.Text = dateRange;
+                lblDateRange.Text = Server.HtmlEncode(dateRange);
 
                 if (status == "Completed" || status == "In Progress")
                 {
@@ -158,6 +158,10 @@ namespace ElreDor.Timesheet
 
         protected void btnApproveTimesheet_Click(object sender, EventArgs e)
         {
+            if (SessionState._User == null || IsManagerRole(SessionState._User.role))
+            {
+                return;
+            }
             try
             {
                 string employeeID = Request.QueryString["EmployeeID"];
@@ -212,6 +216,10 @@ namespace ElreDor.Timesheet
 
         protected void btnHiddenPostback_Click(object sender, EventArgs e)
         {
+            if (SessionState._User == null || IsManagerRole(SessionState._User.role))
+            {
+                return;
+            }
             try
             {
                 string employeeID = Request.QueryString["EmployeeID"];
@@ -264,7 +272,7 @@ namespace ElreDor.Timesheet
 
         private void SetStatusLabel(Label lbl, string status)
         {
-            lbl.Text = status;
+            lbl.Text = Server.HtmlEncode(status);
             switch (status)
             {
                 case "Pending":
