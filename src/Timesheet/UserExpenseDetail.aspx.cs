@@ -55,11 +55,11 @@ namespace ElreDor.Timesheet
                 string dateRange = Request.QueryString["DateRange"];
                 string UserName = Request.QueryString["UserName"];
 
-                lblEmployeeID.Text = UserName;
-                lblTotalExpenseClaim.Text = totalExpenseClaim;
-                lblStatus.Text = status;
+                lblEmployeeID.Text = HttpUtility.HtmlEncode(UserName);
+                lblTotalExpenseClaim.Text = HttpUtility.HtmlEncode(totalExpenseClaim);
+                lblStatus.Text = HttpUtility.HtmlEncode(status);
                 SetStatusLabel(lblStatus, status);
-                lblDateRange.Text = dateRange;
+                lblDateRange.Text = HttpUtility.HtmlEncode(dateRange);
                 if (status == "Approved" || status == "In Progress")
                 {
                     btnApproveTimesheet.Visible = false;
@@ -451,7 +451,7 @@ namespace ElreDor.Timesheet
                 var links = fileList.Split(',')
                     .Select(fileName => fileName.Trim())
                     .Where(fileName => !string.IsNullOrWhiteSpace(fileName))
-                    .Select(fileName => $"<a href='{basePath}{fileName}' target='_blank' class='Link-success d-block'>{fileName}</a>");
+                    .Select(fileName => $"<a href='{HttpUtility.HtmlEncode(basePath + fileName)}' target='_blank' class='Link-success d-block'>{HttpUtility.HtmlEncode(fileName)}</a>");
 
                 string result = string.Join(" ", links);
                 return !string.IsNullOrEmpty(result) ? result : "No files";
@@ -461,7 +461,7 @@ namespace ElreDor.Timesheet
         }
         private void SetStatusLabel(Label lbl, string status)
         {
-            lbl.Text = status;
+            lbl.Text = HttpUtility.HtmlEncode(status);
 
             switch (status)
             {
