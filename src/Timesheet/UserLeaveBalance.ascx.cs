@@ -59,6 +59,12 @@ namespace ElreDor.Timesheet
             }
             else
             {
+                if (SessionState._User == null)
+                {
+                    litTableHtml1.Text = "<div class='text-muted'>No Time Off balance found.</div>";
+                    return;
+                }
+
                 dt = _service.sp_GetLeaveBalancePivot(
                         year,
                         Convert.ToInt32(SessionState._User.UserId)
