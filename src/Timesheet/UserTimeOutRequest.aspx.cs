@@ -377,12 +377,12 @@ setTimeout(function () {{
 
                 TableCell tdFromDate = (TableCell)e.Item.FindControl("tdFromDate");
                 DateTime FromDate = Convert.ToDateTime(drv["FromDate"]);
-                tdFromDate.Text = FromDate.ToString("MM/dd/yyyy hh:mm");
+                tdFromDate.Text = FromDate.ToString("MM/dd/yyyy hh:mm tt");
 
 
                 TableCell tdToDate = (TableCell)e.Item.FindControl("tdToDate");
                 DateTime ToDate = Convert.ToDateTime(drv["ToDate"]);
-                tdToDate.Text = ToDate.ToString("MM/dd/yyyy hh:mm");
+                tdToDate.Text = ToDate.ToString("MM/dd/yyyy hh:mm tt");
             }
         }
 
