@@ -41,6 +41,12 @@ namespace ElreDor.UserProfile
                             true);
                     }
 
+                    if (Convert.ToInt64(Request.QueryString["User_Id"]) != SessionState._User.UserId)
+                    {
+                        GenericHelper.ShowToastrMessage(this, "Something went wrong. Please try again.", "error");
+                        return;
+                    }
+
                     hfHasSecurityAnswer.Value = SessionState._User.HasSecurityAnswer ? "1" : "0";
 
                     FirstPos();
@@ -189,6 +195,11 @@ namespace ElreDor.UserProfile
             try
             {
                 int userId = Convert.ToInt32(Request.QueryString["User_Id"]);
+                if (userId != SessionState._User.UserId)
+                {
+                    ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", "toastr.error('Something went wrong. Please try again.');", true);
+                    return;
+                }
                 string securityAnswer1 = txtSecurityAnswer1.Text.Trim();
                 string securityAnswer2 = txtSecurityAnswer2.Text.Trim();
                 string securityAnswer3 = txtSecurityAnswer3.Text.Trim();
