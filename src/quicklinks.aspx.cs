@@ -42,6 +42,7 @@ namespace ElreDor
             {
                 anchor.Attributes["rel"] = "noopener noreferrer";
             }
+            nameLiteral.Mode = LiteralMode.Encode;
             nameLiteral.Text = Convert.ToString(item["LinkName"]);
 
             string iconPath = Convert.ToString(item["IconPath"]);
