@@ -469,11 +469,14 @@ namespace ElreDor
             if (openEvaluationId <= 0) return string.Empty;
 
             string employeeNameEncoded = HttpUtility.UrlEncode(SafeGetString(drv, "EmployeeName") ?? string.Empty);
+            long evaluatorIdForLink = SafeGetLong(drv, "EvaluatorID");
+            if (evaluatorIdForLink <= 0)
+                evaluatorIdForLink = SessionState._User.UserId;
 
             return string.Format(
                 "Evaluation.aspx?EvaluationID={0}&IsManagerView=1&EvaluatorID={1}&EmployeeName={2}",
                 openEvaluationId,
-                SessionState._User.UserId,
+                evaluatorIdForLink,
                 employeeNameEncoded);
         }
 
