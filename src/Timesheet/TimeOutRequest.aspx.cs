@@ -414,11 +414,11 @@ namespace ElreDor.Timesheet
                 System.Data.DataRowView dr = (System.Data.DataRowView)e.Item.DataItem;
                 System.Web.UI.WebControls.TableCell tdFromDate = (System.Web.UI.WebControls.TableCell)e.Item.FindControl("tdFromDate");
                 DateTime fromDate = Convert.ToDateTime(dr["FromDate"]);
-                tdFromDate.Text = fromDate.ToString("MM/dd/yyyy hh:mm");
+                tdFromDate.Text = fromDate.ToString("MM/dd/yyyy hh:mm tt");
 
                 System.Web.UI.WebControls.TableCell tdToDate = (System.Web.UI.WebControls.TableCell)e.Item.FindControl("tdToDate");
                 DateTime toDate = Convert.ToDateTime(dr["ToDate"]);
-                tdToDate.Text = toDate.ToString("MM/dd/yyyy hh:mm");
+                tdToDate.Text = toDate.ToString("MM/dd/yyyy hh:mm tt");
             }
         }
         protected void Repeater1_ItemCommand(object source, RepeaterCommandEventArgs e)
