@@ -226,7 +226,7 @@ namespace ElreDor.Timesheet
                     ClientBreakdown = dashboardData.ClientBreakdown,
                     TaskBreakdown = dashboardData.TaskBreakdown,
                     DailyTrend = dashboardData.DailyTrend
-                }) + ";</script>";
+                }, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeHtml }) + ";</script>";
             }
             catch (Exception ex)
             {
