@@ -511,6 +511,19 @@ namespace ElreDor
             int index = int.Parse(btn.CommandArgument);
 
             List<AssociateContact> contactList = Session[ContactsSessionKey] as List<AssociateContact>;
+            foreach (RepeaterItem item in rptContacts.Items)
+            {
+                int i = item.ItemIndex;
+                if (contactList != null && i < contactList.Count)
+                {
+                    contactList[i].Name = ((TextBox)item.FindControl("txtContactName")).Text;
+                    contactList[i].PhoneNumber = ((TextBox)item.FindControl("txtContactPhone")).Text;
+                    contactList[i].Email = ((TextBox)item.FindControl("txtContactEmail")).Text;
+                    contactList[i].Notes = ((TextBox)item.FindControl("txtContactNotes")).Text;
+                    contactList[i].IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
+                    contactList[i].CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
+                }
+            }
 
             if (index >= 0 && index < contactList.Count)
             {
