@@ -64,7 +64,7 @@ namespace ElreDor.Project
                     lblClient.Text = project.Rows[0]["Client"].ToString();
                     lblEntity.Text = string.IsNullOrWhiteSpace(project.Rows[0]["Entity"]?.ToString()) ? "N/A" : project.Rows[0]["Entity"].ToString();
                     lblDeadline.Text = string.IsNullOrWhiteSpace(project.Rows[0]["DeadlineDate"]?.ToString()) ? "N/A" : Convert.ToDateTime(project.Rows[0]["DeadlineDate"]).ToString("MM/dd/yyyy");
-                    lblService.Text = Request.QueryString["service"].ToString();
+                    lblService.Text = Server.HtmlEncode(Request.QueryString["service"]);
                     hfStatus.Value = project.Rows[0]["ServiceStatus"]?.ToString() ?? "";
                 }
 
