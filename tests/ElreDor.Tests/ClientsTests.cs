@@ -287,6 +287,11 @@ namespace ElreDor.Tests
                 string children = Regex.Unescape(PageMethod(site, "/ClientDetail.aspx", "GetClientEntityTreeJson", "{\"parentNodeKey\":\"" + bluebird.Groups[1].Value + "\",\"showAssignedOnly\":false}"));
                 Assert.Contains("Bluebird Properties LP", children);
             }
+            using (var visitor = new SiteClient())
+            {
+                Assert.DoesNotContain("Bluebird", PageMethod(visitor, "/ClientDetail.aspx", "GetClientEntityTreeJson", "{\"parentNodeKey\":null,\"showAssignedOnly\":false}"));
+                Assert.DoesNotContain("Mia Lopez", PageMethod(visitor, "/ClientDetail.aspx", "GetProjectAccordionHtml", "{\"id\":2}"));
+            }
         }
 
         [Fact]

@@ -313,6 +313,20 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void OlderFormStoresTheYearEndRatingsOfAYearEndReview()
+        {
+            var site = people.Open(EvaluationPeople.EmployeeEmail, "/Evaluation/EvaluationSelf.aspx?IsEvaluation=1");
+            var values = new Dictionary<string, string> { { "ddlEvaluator", EvaluationPeople.EvaluatorId.ToString() }, { "txtDateOfReview", DateTime.Now.ToString("MM/dd/yyyy") } };
+            values[Names(site.Html, "ReviewPeriod").Single()] = "rbYearEnd";
+            foreach (var name in Names(site.Html, "ddlEmployeeRatingMidYear"))
+                values[name] = OptionValue(site.Html, "ddlEmployeeRatingMidYear", "Fully Satisfactory");
+            foreach (var name in Names(site.Html, "ddlEmployeeRatingYear"))
+                values[name] = OptionValue(site.Html, "ddlEmployeeRatingYear", "Highly Successful");
+            site.PostBack("btnSubmit", values);
+            Assert.Equal(9, Count("SELECT COUNT(*) FROM dbo.Evaluation_Rating WHERE EvaluationID = @i AND IsEmployee = 1 AND EmployeeRatingText = 'Highly Successful'", "@i", EvaluationId("Year End")));
+        }
+
+        [Fact]
         public void OlderFormNeedsANoteWhereTheEvaluatorRatesFarBelowTheEmployee()
         {
             int id = OlderFormSubmitted();

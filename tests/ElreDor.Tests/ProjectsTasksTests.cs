@@ -261,6 +261,12 @@ namespace ElreDor.Tests
                 Post(site, "ctl00$MainContent$TierRepeater$ctl01$btnRemoveTier");
                 Assert.Contains("Tier 1:", site.Html);
                 Assert.DoesNotContain("Tier 2:", site.Html);
+                // With Tier 1 removed, the next tier added takes its free label, not Tier 2 again.
+                Post(site, "btnAddTier");
+                Post(site, "ctl00$MainContent$TierRepeater$ctl00$btnRemoveTier");
+                Post(site, "btnAddTier");
+                Assert.Contains("Tier 1:", site.Html);
+                Assert.Contains("Tier 2:", site.Html);
             }
         }
 
@@ -663,6 +669,11 @@ namespace ElreDor.Tests
 
                 Post(site, "btnEditSubTask");
                 Post(site, "btnAddSubTask", new Dictionary<string, string> { { "txtSubTaskDescription", "Collect all K-1s" } });
+                Assert.Contains("Collect all K-1s", site.Html);
+                // A subtask added after an edit is a new one, not the edited one again.
+                Post(site, "btnShowAddSubTaskPanel");
+                Post(site, "btnAddSubTask", new Dictionary<string, string> { { "txtSubTaskDescription", "Send the organizer" } });
+                Assert.Equal(2, Count("SELECT COUNT(*) FROM Zalrevia_SubTask WHERE TaskID = @t", "@t", task));
                 Assert.Contains("Collect all K-1s", site.Html);
 
                 // PT-36, PT-37: the subtask's own page
