@@ -1,4 +1,4 @@
-<%@ Page Title="Out of Scope Time" Language="C#" AutoEventWireup="true" CodeBehind="TimeSheetApprovals.aspx.cs" Inherits="ElreDor.Timesheet.OutofScopeTime" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
+<%@ Page Title="Out of Scope Time" Language="C#" AutoEventWireup="true" CodeBehind="OutofScopeTime.aspx.cs" Inherits="ElreDor.Timesheet.OutofScopeTime" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <style>

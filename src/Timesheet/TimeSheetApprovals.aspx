@@ -1,4 +1,4 @@
-<%@ Page Title="Timesheet Approvals" Language="C#" AutoEventWireup="true" CodeBehind="TimeSheetApprovals.2.aspx.cs" Inherits="ElreDor.Timesheet.TimeSheetApprovals" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
+<%@ Page Title="Timesheet Approvals" Language="C#" AutoEventWireup="true" CodeBehind="TimeSheetApprovals.aspx.cs" Inherits="ElreDor.Timesheet.TimeSheetApprovals" MasterPageFile="~/SiteMaster.Master" ClientIDMode="Static" %>
 
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <style>

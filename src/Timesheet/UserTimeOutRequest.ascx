@@ -1,4 +1,4 @@
-<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="UserTimeOutRequest.aspx.cs" Inherits="ElreDor.Timesheet.UserTimeOutRequest" %>
+<%@ Control Language="C#" AutoEventWireup="true" CodeBehind="UserTimeOutRequest.ascx.cs" Inherits="ElreDor.Timesheet.UserTimeOutRequest" %>
 <div class="row g-3">
     <div class="col-lg-5">
         <div class="card"><div class="card-body">
