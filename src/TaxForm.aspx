@@ -87,7 +87,7 @@
                                     <asp:RequiredFieldValidator ID="rfvExtendedMonth" runat="server" ControlToValidate="txtExtendedMonth" ErrorMessage="Extended months are required." Display="Dynamic" CssClass="text-danger small" ValidationGroup="View2Group" />
                                 </div>
                                 <div class="col-md-1">
-                                    <asp:Button ID="btnRemove" runat="server" Text="Remove" CssClass="btn btn-outline-danger btn-sm" OnClick="RemoveContact_Click" CommandArgument='<%# Container.ItemIndex %>' CausesValidation="false" />
+                                    <asp:Button ID="btnRemove" runat="server" Text="Remove" CssClass="btn btn-outline-danger btn-sm" OnClick="RemoveDateDetail_Click" CommandArgument='<%# Container.ItemIndex %>' CausesValidation="false" />
                                 </div>
                             </div>
                         </ItemTemplate>

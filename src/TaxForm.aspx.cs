@@ -35,7 +35,7 @@ namespace ElreDor
         /// Holds the List&lt;DateDetails&gt; behind the date rows between postbacks. A list index
         /// always matches the ItemIndex of the repeater row built from it.
         /// </summary>
-        private const string ContactsSessionKey = "DateDetailsSessionKey";
+        private const string DateDetailsSessionKey = "DateDetailsSessionKey";
         /// <summary>
         /// This function is used to handle all the Page funtionality.
         /// </summary>
@@ -69,8 +69,8 @@ namespace ElreDor
 
                 // Starts each fresh visit with no date rows, so rows left from an earlier visit in
                 // the same session are not shown.
-                Session[ContactsSessionKey] = new List<DateDetails>();
-                BindContactsRepeater();
+                Session[DateDetailsSessionKey] = new List<DateDetails>();
+                BindDateDetailsRepeater();
                 // Also runs in add mode. The missing id converts to 0, and the fields are filled
                 // only if that lookup returns a row.
                 GetTaxFormDetails();
@@ -97,15 +97,15 @@ namespace ElreDor
             DataTable dataTable = _CommonClass.GetEntityType().Tables[0];
             _FillControls.FillDropDownList(ddlEntityType, dataTable, "Name", "Id", "Select", "0", "0");
         }
-        protected void BindContactsRepeater()
+        protected void BindDateDetailsRepeater()
         {
-            var contacts = Session[ContactsSessionKey] as List<DateDetails>;
-            if (contacts == null)
+            var dateDetails = Session[DateDetailsSessionKey] as List<DateDetails>;
+            if (dateDetails == null)
             {
-                contacts = new List<DateDetails>();
+                dateDetails = new List<DateDetails>();
             }
 
-            rptDateDetail.DataSource = contacts;
+            rptDateDetail.DataSource = dateDetails;
             rptDateDetail.DataBind();
         }
         /// <summary>
@@ -118,22 +118,22 @@ namespace ElreDor
             {
                 if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
                 {
-                    DateDetails contact = (DateDetails)e.Item.DataItem;
+                    DateDetails dateDetail = (DateDetails)e.Item.DataItem;
                     TextBox txtDueDate = (TextBox)e.Item.FindControl("txtDueDate");
                     TextBox txtExtendedDueDate = (TextBox)e.Item.FindControl("txtExtendedDueDate");
                     TextBox txtExtendedMonth = (TextBox)e.Item.FindControl("txtExtendedMonth");              
                     if (txtDueDate != null)
                     {
-                        txtDueDate.Text = !string.IsNullOrEmpty(contact.DueDate) ? contact.DueDate : string.Empty;
+                        txtDueDate.Text = !string.IsNullOrEmpty(dateDetail.DueDate) ? dateDetail.DueDate : string.Empty;
                     }
                     if (txtExtendedDueDate != null)
                     {
-                        txtExtendedDueDate.Text = !string.IsNullOrEmpty(contact.ExtendedDueDate) ? contact.ExtendedDueDate : string.Empty;
+                        txtExtendedDueDate.Text = !string.IsNullOrEmpty(dateDetail.ExtendedDueDate) ? dateDetail.ExtendedDueDate : string.Empty;
                     }
                     if (txtExtendedMonth != null)
                     {
                         // A row with no month shows an empty box rather than a zero.
-                        txtExtendedMonth.Text = contact.ExtendedMonth.HasValue ? contact.ExtendedMonth.ToString() : string.Empty;
+                        txtExtendedMonth.Text = dateDetail.ExtendedMonth.HasValue ? dateDetail.ExtendedMonth.ToString() : string.Empty;
                     }
                     DropDownList ddlPhoneType = (DropDownList)e.Item.FindControl("ddlCode");
                     if (ddlPhoneType != null)
@@ -163,11 +163,11 @@ namespace ElreDor
         /// </summary>
         protected void AddNewDateDetail_Click(object sender, EventArgs e)
         {
-            // Retrieve the current list of contacts from the session
-            var contacts = Session[ContactsSessionKey] as List<DateDetails>;
-            if (contacts == null)
+            // Retrieve the current list of date details from the session
+            var dateDetails = Session[DateDetailsSessionKey] as List<DateDetails>;
+            if (dateDetails == null)
             {
-                contacts = new List<DateDetails>();
+                dateDetails = new List<DateDetails>();
             }
 
             // Loop through the repeater items to keep the entered data in the list
@@ -181,25 +181,25 @@ namespace ElreDor
                     TextBox txtExtendedMonth = item.FindControl("txtExtendedMonth") as TextBox;
                     int itemIndex = item.ItemIndex;
 
-                    // Update the contacts list with the entered data from the controls
-                    if (itemIndex < contacts.Count)
+                    // Update the date details list with the entered data from the controls
+                    if (itemIndex < dateDetails.Count)
                     {
-                        contacts[itemIndex].DueDate = txtDueDate.Text;
-                        contacts[itemIndex].ExtendedDueDate = txtExtendedDueDate.Text;                    
+                        dateDetails[itemIndex].DueDate = txtDueDate.Text;
+                        dateDetails[itemIndex].ExtendedDueDate = txtExtendedDueDate.Text;                    
                         // A non-numeric month throws FormatException. An empty box stores null.
-                        contacts[itemIndex].ExtendedMonth = !string.IsNullOrEmpty(txtExtendedMonth.Text) ? Convert.ToInt32(txtExtendedMonth.Text) : (int?)null;
+                        dateDetails[itemIndex].ExtendedMonth = !string.IsNullOrEmpty(txtExtendedMonth.Text) ? Convert.ToInt32(txtExtendedMonth.Text) : (int?)null;
                     }
                 }
             }
 
             // Add a new empty object to the repeater
-            contacts.Add(new DateDetails());
+            dateDetails.Add(new DateDetails());
 
-            // Update the session with the modified list of contacts
-            Session[ContactsSessionKey] = contacts;
+            // Update the session with the modified list of date details
+            Session[DateDetailsSessionKey] = dateDetails;
 
             // Rebind the repeater to show the new empty item
-            BindContactsRepeater();
+            BindDateDetailsRepeater();
             // Rebinding creates new row controls, so their validators must be enabled again.
             ToggleRepeaterValidation();  // Apply validation logic
             // Runs statetaxfunction() again so the newly rendered row fields get its client-side
@@ -207,15 +207,15 @@ namespace ElreDor
             ScriptManager.RegisterStartupScript(this, this.GetType(), "statetaxmask", "statetaxfunction();", true);
 
         }
-        protected void RemoveContact_Click(object sender, EventArgs e)
+        protected void RemoveDateDetail_Click(object sender, EventArgs e)
         {
             Button btn = (Button)sender;
             // CommandArgument carries the row's list index. An index outside the list leaves the
             // list unchanged.
             int index = int.Parse(btn.CommandArgument);
 
-            // Retrieve the current list of contacts from the session
-            var contacts = Session[ContactsSessionKey] as List<DateDetails>;
+            // Retrieve the current list of date details from the session
+            var dateDetails = Session[DateDetailsSessionKey] as List<DateDetails>;
 
             // Keep the entered data of every row in the list before removing one
             foreach (RepeaterItem item in rptDateDetail.Items)
@@ -226,26 +226,26 @@ namespace ElreDor
                     TextBox txtExtendedDueDate = item.FindControl("txtExtendedDueDate") as TextBox;
                     TextBox txtExtendedMonth = item.FindControl("txtExtendedMonth") as TextBox;
                     int itemIndex = item.ItemIndex;
-                    if (itemIndex < contacts.Count)
+                    if (itemIndex < dateDetails.Count)
                     {
-                        contacts[itemIndex].DueDate = txtDueDate.Text;
-                        contacts[itemIndex].ExtendedDueDate = txtExtendedDueDate.Text;
-                        contacts[itemIndex].ExtendedMonth = !string.IsNullOrEmpty(txtExtendedMonth.Text) ? Convert.ToInt32(txtExtendedMonth.Text) : (int?)null;
+                        dateDetails[itemIndex].DueDate = txtDueDate.Text;
+                        dateDetails[itemIndex].ExtendedDueDate = txtExtendedDueDate.Text;
+                        dateDetails[itemIndex].ExtendedMonth = !string.IsNullOrEmpty(txtExtendedMonth.Text) ? Convert.ToInt32(txtExtendedMonth.Text) : (int?)null;
                     }
                 }
             }
 
-            // Remove the contact at the specified index
-            if (index >= 0 && index < contacts.Count)
+            // Remove the date detail at the specified index
+            if (index >= 0 && index < dateDetails.Count)
             {
-                contacts.RemoveAt(index);
+                dateDetails.RemoveAt(index);
             }
 
-            // Update the session with the modified list of contacts
-            Session[ContactsSessionKey] = contacts;
+            // Update the session with the modified list of date details
+            Session[DateDetailsSessionKey] = dateDetails;
 
             // Rebind the repeater
-            BindContactsRepeater();
+            BindDateDetailsRepeater();
         }
         private void GetTaxFormDetails()
         {
