@@ -62,9 +62,9 @@ namespace ElreDor
                 _ErrorLog.InsertErrorlog(ex);
                 string message = "Something went wrong. Please try again. - " + ex.Message;
                 string jsSafeMessage = HttpUtility.JavaScriptStringEncode(message);
-                string scriptt = "toastr.error('" + jsSafeMessage + "');";
+                string script = "toastr.error('" + jsSafeMessage + "');";
 
-                ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showErrorMessage", scriptt, true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
                 return;
             }
         }
@@ -114,7 +114,7 @@ namespace ElreDor
                         string script = $@"
                             toastr.success('{message}');";
 
-                        ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showSuccessMessage", script, true);
+                        ScriptManager.RegisterStartupScript(this, this.GetType(), "showSuccessMessage", script, true);
                     }
                 }
                 catch (Exception ex)
@@ -124,7 +124,7 @@ namespace ElreDor
                     string jsSafeMessage = HttpUtility.JavaScriptStringEncode(message);
                     string script = "toastr.error('" + jsSafeMessage + "');";
 
-                    ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showErrorMessage", script, true);
+                    ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
                     return;
                 }
             }
@@ -132,7 +132,7 @@ namespace ElreDor
             {
                 string message = "No file selected.";
                 string script = "toastr.error('" + message + "');";
-                ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showErrorMessage", script, true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
                 return;
             }
         }

@@ -114,9 +114,9 @@ namespace ElreDor
                     else
                     {
                         // Display success message
-                        string errormsg = "The client has been added successfully.";
+                        string successMessage = "The client has been added successfully.";
                         string script = @"
-                            toastr.success('" + errormsg + @"');";
+                            toastr.success('" + successMessage + @"');";
 
                         // Register the script to show the message
                         ScriptManager.RegisterStartupScript(this, GetType(), "showSuccessMessage", script, true);

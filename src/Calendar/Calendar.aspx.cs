@@ -25,8 +25,8 @@ namespace ElreDor.Calendar
 
             try
             {
-                HolidayClass availabilityClass = new HolidayClass();
-                List<Holidays> data = availabilityClass.GetHolidaysLeave();
+                HolidayClass holidayClass = new HolidayClass();
+                List<Holidays> data = holidayClass.GetHolidaysLeave();
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 return serializer.Serialize(data);
             }

@@ -46,8 +46,8 @@ namespace ElreDor.Calendar
 
                 if (result > 0)
                 {
-                    var errorMessage = "Added successfully.";
-                    string script = "toastr.success('" + errorMessage + "');";
+                    var successMessage = "Added successfully.";
+                    string script = "toastr.success('" + successMessage + "');";
                     ScriptManager.RegisterStartupScript(this, this.GetType(), "showSuccessMessage", script, true);
                     
                 }
@@ -81,8 +81,8 @@ namespace ElreDor.Calendar
 
             try
             {
-                HolidayClass availabilityClass = new HolidayClass();
-                List<Holidays> data = availabilityClass.GetHolidaysLeave();
+                HolidayClass holidayClass = new HolidayClass();
+                List<Holidays> data = holidayClass.GetHolidaysLeave();
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 return serializer.Serialize(data);
             }

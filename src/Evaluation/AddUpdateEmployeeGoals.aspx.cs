@@ -1029,15 +1029,15 @@ WHERE UserId = @UserId
 
                     string hostUrl = Request.Url.Scheme + "://" + Request.Url.Authority;
                     string link = hostUrl + "/Evaluation/EmployeeGoalsDetail.aspx";
-                    string trainee = SessionState._User.UserName;
-                    string subject = "Goal submitted by " + trainee;
+                    string submitterName = SessionState._User.UserName;
+                    string subject = "Goal submitted by " + submitterName;
 
                     var emailList = _userClass.GetAllEvaluatorMangerRecipientEmails(SelectedYear);
 
                     if (emailList.Count > 0)
                     {
                         _SendMail.GoalSubmit(
-                            trainee,
+                            submitterName,
                             SelectedYear.ToString(),
                             subject,
                             emailList,

@@ -263,8 +263,8 @@ namespace ElreDor.Evaluation
         {
             try
             {
-                DataTable dtCategory = _CommonClass.GetPosition().Tables[0];
-                _FillControls.FillDropDownList(ddlPositions, dtCategory, "Name", "Id", "Select", "0", "0");
+                DataTable dtPositions = _CommonClass.GetPosition().Tables[0];
+                _FillControls.FillDropDownList(ddlPositions, dtPositions, "Name", "Id", "Select", "0", "0");
                 if (Request.QueryString["IsManagerView"] == "1")
                 {
 
@@ -331,8 +331,8 @@ namespace ElreDor.Evaluation
         }
         private void FillEvaluator()
         {
-            DataTable dtCategory = _CommonClass.GetUsersDDL().Tables[0];
-            _FillControls.FillDropDownList(ddlEvaluator, dtCategory, "Name", "Id", "Select", "0", "0");
+            DataTable dtUsers = _CommonClass.GetUsersDDL().Tables[0];
+            _FillControls.FillDropDownList(ddlEvaluator, dtUsers, "Name", "Id", "Select", "0", "0");
         }
 
         protected void rptCategories_ItemDataBound(object sender, RepeaterItemEventArgs e)
@@ -625,15 +625,15 @@ namespace ElreDor.Evaluation
                 {
                     ReviewPeriod = rbYearEnd.Text;
                 }
-                string workflowsta = "";
+                string workflowState = "";
                 Button clickedButton = (Button)sender;
                 if (clickedButton.CommandArgument == "Submit")
                 {
-                    workflowsta = "Submitted";
+                    workflowState = "Submitted";
                 }
                 else if (clickedButton.CommandArgument == "Draft")
                 {
-                    workflowsta = "In Progress";
+                    workflowState = "In Progress";
                 }
 
                 EmployeeEvaluation objEvaluaiton = new EmployeeEvaluation();
@@ -647,7 +647,7 @@ namespace ElreDor.Evaluation
                 objEvaluaiton.Engagements = "";
                 objEvaluaiton.ChargeabilityGoal = txtChargeabilityGoal.Text;
                 objEvaluaiton.ActualChargeability = txtActualChargeability.Text;
-                objEvaluaiton.WorkflowState = workflowsta;
+                objEvaluaiton.WorkflowState = workflowState;
                 objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue.ToString());
                 objEvaluaiton.EvaluatorName = ddlEvaluator.SelectedItem.Text;
                 int eResult = _EvaluationClass.InsertEvaluation(objEvaluaiton);
@@ -721,9 +721,9 @@ namespace ElreDor.Evaluation
                 objEvaluaiton.EvaluatorName = ddlEvaluator.SelectedItem.Text;
                 objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue);
                 objEvaluaiton.EvaluationID = EvaluationID;
-                bool iResul1t = _EvaluationClass.UpdateEvaluatorName(objEvaluaiton);
+                bool evaluatorNameUpdated = _EvaluationClass.UpdateEvaluatorName(objEvaluaiton);
 
-                if (iResult && iResul1t)
+                if (iResult && evaluatorNameUpdated)
                 {
                     ScriptManager.RegisterStartupScript(this, this.GetType(),
             "showSuccessMessage",

@@ -100,8 +100,8 @@ namespace ElreDor.FirmDirectory
 
         private void FillEmploymentType()
         {
-            DataTable dtPosition = _CommonClass.GetEmploymentType().Tables[0];
-            _FillControls.FillDropDownList(ddlEmploymentType, dtPosition, "Name", "Id", "Select", "0", "0");
+            DataTable dtEmploymentTypes = _CommonClass.GetEmploymentType().Tables[0];
+            _FillControls.FillDropDownList(ddlEmploymentType, dtEmploymentTypes, "Name", "Id", "Select", "0", "0");
         }
 
         private void GetFirmUsers()

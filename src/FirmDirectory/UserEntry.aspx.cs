@@ -34,7 +34,7 @@ namespace ElreDor.FirmDirectory
 
                 string errorScript = "toastr.error('" + "Something went wrong. Please try again." + "');";
                 ScriptManager.RegisterStartupScript(
-                       (Page)this,
+                       this,
                        this.GetType(),
                        "showErrorMessage",
                        errorScript,
@@ -133,7 +133,7 @@ namespace ElreDor.FirmDirectory
             }, 2000);";
 
                 ScriptManager.RegisterStartupScript(
-           (Page)this,
+           this,
            this.GetType(),
            "showSuccessMessage",
            successmse,
@@ -147,7 +147,7 @@ namespace ElreDor.FirmDirectory
 
                 string errorScript = "toastr.error('" + "Something went wrong. Please try again." + "');";
                 ScriptManager.RegisterStartupScript(
-                       (Page)this,
+                       this,
                        this.GetType(),
                        "showErrorMessage",
                        errorScript,

@@ -38,12 +38,12 @@ namespace ElreDor.FirmDirectory
             catch (Exception)
             {
                 string errorMessage = "Something went wrong. Please try again.";
-                string successScript = "toastr.error('" + errorMessage + "');";
+                string errorScript = "toastr.error('" + errorMessage + "');";
                 ScriptManager.RegisterStartupScript(
-                                (Page)this,
+                                this,
                                 this.GetType(),
                                 "showErrorMessage",
-                                successScript,
+                                errorScript,
                                 true
                             );
             }

@@ -97,9 +97,9 @@ namespace ElreDor.Marketing
         {
             try
             {
-                DataTable allowedCategoriesForAction = _AdminDocumentClass.GetMarketingDocuments();
-                DataTable filteredCategories = FilterDocumentsByFolder(allowedCategoriesForAction, folderFilter);
-                _FillControls.FillRepeater(Repeater1, filteredCategories);
+                DataTable documents = _AdminDocumentClass.GetMarketingDocuments();
+                DataTable filteredDocuments = FilterDocumentsByFolder(documents, folderFilter);
+                _FillControls.FillRepeater(Repeater1, filteredDocuments);
                 // The loader is hidden here after a successful bind.
                 PageLoaderHelper.HidePageLoader(this);
             }

@@ -35,8 +35,8 @@ namespace ElreDor.Task
         {
             try
             {
-                var DSSP = _AdminClass.GetTaskViewForAdmin();
-                _FillControls.FillRepeater(Repeater1, DSSP.Tables[0]);
+                var taskView = _AdminClass.GetTaskViewForAdmin();
+                _FillControls.FillRepeater(Repeater1, taskView.Tables[0]);
                 PageLoaderHelper.HidePageLoader(this);
             }
             catch (Exception ex)
