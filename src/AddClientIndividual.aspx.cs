@@ -540,7 +540,7 @@ namespace ElreDor
             string ClientIDR = Request.QueryString["clientid"];
             if (!string.IsNullOrEmpty(ClientIDR))
             {
-                DataTable PortalDetail = _ClientClass.DeleteClientContact(Convert.ToInt32(ClientIDR));
+                _ClientClass.DeleteClientContact(Convert.ToInt32(ClientIDR));
             }
 
             foreach (RepeaterItem item in rptContacts.Items)
@@ -554,7 +554,7 @@ namespace ElreDor
                 contact.IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
                 contact.CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
                 updatedContactList.Add(contact);
-                DataTable PortalDetail = _ClientClass.InsertClientContact(ClientID, contact.Name, contact.CountryCode, contact.PhoneNumber, contact.Email, contact.Notes, contact.IsPrimary);
+                _ClientClass.InsertClientContact(ClientID, contact.Name, contact.CountryCode, contact.PhoneNumber, contact.Email, contact.Notes, contact.IsPrimary);
             }
 
             Session[ContactsSessionKey] = updatedContactList;

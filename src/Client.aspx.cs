@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using layout = OfficeOpenXml;
 using System.Linq;
 using System.Collections.Generic;
 using ElreDor.Classes;
@@ -90,7 +89,7 @@ namespace ElreDor
                     // ✅ If errors were found, stop here
                     if (ErrorMessages.Any())
                     {
-                        DataTable dtf = _ClientClass.Truncate_ClientInformation();
+                        _ClientClass.Truncate_ClientInformation();
                         string finalMessage = "<strong>Duplicate Records Found:</strong><ul>" +
                                       string.Join("", ErrorMessages.Select(msg => "<li>" + HttpUtility.HtmlEncode(msg) + "</li>")) + "</ul>";
 
@@ -1057,7 +1056,7 @@ namespace ElreDor
                 if (String.Equals(isChecked, "Yes", StringComparison.OrdinalIgnoreCase) || String.Equals(isChecked, "True", StringComparison.OrdinalIgnoreCase))
                 {
                     DateTime? dtdline = TryParseDate(client.LeadDeadline);// the lead deadline is reused as the service deadline
-                    DataTable dtprojectservice = _ProjectClass.InsertProjectServices(Project_id, serviceName, dtdline);
+                    _ProjectClass.InsertProjectServices(Project_id, serviceName, dtdline);
                 }
             }
         }

@@ -74,7 +74,7 @@ namespace ElreDor
             if (!string.IsNullOrEmpty(selectedId))
             {
 
-               DataTable  ResultView = _EntityClass.SoftDeleteEntityAndChildren(Convert.ToInt32(selectedId), SessionState._User.UserName);
+               _EntityClass.SoftDeleteEntityAndChildren(Convert.ToInt32(selectedId), SessionState._User.UserName);
 
                 int clientId = Convert.ToInt32(Request.QueryString["clientid"]);
                 List<BreadcrumbItem> breadcrumbTrail = (List<BreadcrumbItem>)ViewState["BreadcrumbTrail"];

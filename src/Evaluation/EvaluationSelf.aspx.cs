@@ -648,10 +648,10 @@ namespace ElreDor.Evaluation
                 objEvaluaiton.ChargeabilityGoal = txtChargeabilityGoal.Text;
                 objEvaluaiton.ActualChargeability = txtActualChargeability.Text;
                 objEvaluaiton.WorkflowState = workflowState;
-                objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue.ToString());
+                objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue);
                 objEvaluaiton.EvaluatorName = ddlEvaluator.SelectedItem.Text;
                 int eResult = _EvaluationClass.InsertEvaluation(objEvaluaiton);
-                _EvaluationClass.InsertEvaluationEvaluators(eResult, Convert.ToInt32(ddlEvaluator.SelectedValue.ToString()),ddlEvaluator.SelectedItem.Text, "", "");
+                _EvaluationClass.InsertEvaluationEvaluators(eResult, Convert.ToInt32(ddlEvaluator.SelectedValue),ddlEvaluator.SelectedItem.Text, "", "");
                 if (eResult > 0)
                 {
                     foreach (RepeaterItem cat in rptCategories.Items)
@@ -668,7 +668,7 @@ namespace ElreDor.Evaluation
                                 Category = category,
                                 Question = ((Literal)question.FindControl("LiteralQuestion")).Text,
                                 Evaluator = ddlEvaluator.SelectedItem.Text,
-                                EvaluatorID = Convert.ToInt32(ddlEvaluator.SelectedValue.ToString()),
+                                EvaluatorID = Convert.ToInt32(ddlEvaluator.SelectedValue),
                                 ReviewPeriod = ReviewPeriod,
                                 EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedItem.Text,
                                 EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedValue,

@@ -462,7 +462,7 @@ namespace ElreDor.Project
                 {
                     if (dtservices != null && dtservices.Rows.Count > 0)
                     {
-                        DataTable otherdt = _ProjectClass.DeleteProjectService(projectid, taskCategory);
+                        _ProjectClass.DeleteProjectService(projectid, taskCategory);
                     }
                 }
             }
@@ -473,7 +473,7 @@ namespace ElreDor.Project
             // reaches neither branch.
             if (ddlEntity.SelectedItem.Text == "All")
             {
-                DataTable insertprojectfotall = _ProjectClass.InsertProjectForAll(projectid, null);
+                _ProjectClass.InsertProjectForAll(projectid, null);
                 return;
             }
             else if (ddlEntity.SelectedItem.Text.Contains("All for"))
@@ -483,7 +483,7 @@ namespace ElreDor.Project
                 if (dtentity.Rows.Count > 0)
                 {
                     string entityids = dtentity.Rows[0]["entityids"].ToString();
-                    DataTable insertprojectfotall = _ProjectClass.InsertProjectForAll(projectid, entityids);
+                    _ProjectClass.InsertProjectForAll(projectid, entityids);
                 }
             }
 

@@ -260,7 +260,7 @@ namespace ElreDor.Timesheet
                 }
                 string empName = SessionState._User.OtherUserName;
                 int empId = Convert.ToInt32(SessionState._User.OtherUser);
-                string projectId = ddlProject.SelectedValue.ToString();
+                string projectId = ddlProject.SelectedValue;
                 string expenseName = ddlExpenseType.SelectedItem?.Text;
                 string projectName = ddlProject.SelectedItem?.Text;
                 DateTime? expensedate = string.IsNullOrEmpty(TxtDate.Text) ? (DateTime?)null : Convert.ToDateTime(TxtDate.Text);
@@ -396,7 +396,7 @@ namespace ElreDor.Timesheet
                 }
 
                 int empId = Convert.ToInt32(SessionState._User.OtherUser);
-                string projectId = ddlProject.SelectedValue.ToString();
+                string projectId = ddlProject.SelectedValue;
                 string empName = SessionState._User.OtherUserName;
                 string expenseName = ddlExpenseType.SelectedItem?.Text;
                 string projectName = ddlProject.SelectedItem?.Text;
@@ -471,7 +471,7 @@ namespace ElreDor.Timesheet
         protected void ddlEmployee_SelectedIndexChanged(object sender, EventArgs e)
         {
             SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
         }
         private void SetSelectedUser()
         {

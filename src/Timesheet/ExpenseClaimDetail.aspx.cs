@@ -237,7 +237,7 @@ namespace ElreDor.Timesheet
         protected void ddlEmployee_SelectedIndexChanged(object sender, EventArgs e)
         {
             SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             BindRepeater();          
         }
         private void SetSelectedUser()

@@ -548,7 +548,7 @@ namespace ElreDor.Timesheet
         protected void ddlEmployee_SelectedIndexChanged(object sender, EventArgs e)
         {
             SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             string emailid = GetUserEmail(Convert.ToInt32(ddlEmployee.SelectedValue));
             LeaveEntitlementBalance();
             FirstPos();

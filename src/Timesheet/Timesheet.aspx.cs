@@ -108,7 +108,7 @@ namespace ElreDor.Timesheet
             {
                 ddlEmployee.SelectedValue = targetUserId;
                 SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-                SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+                SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             }
             else
             {
@@ -2030,7 +2030,7 @@ namespace ElreDor.Timesheet
         protected void ddlEmployee_SelectedIndexChanged(object sender, EventArgs e)
         {
             SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             LoadStopwatchTrackingData();
             LoadTimesheet();
         }

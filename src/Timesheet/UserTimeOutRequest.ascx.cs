@@ -534,7 +534,7 @@ setTimeout(function () {{
             if (ddlEmployee.SelectedValue != "")
                 hdnUserId.Value = ddlEmployee.SelectedValue;
             ElreDor.Classes.SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            ElreDor.Classes.SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            ElreDor.Classes.SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             // Optional: Perform actions based on the selected user
             GetUserEmail(Convert.ToInt32(ddlEmployee.SelectedValue));
             LeaveEntitlementBalance();
