@@ -1,6 +1,6 @@
 -- Shell: users, roles, sidebar menus, page access, secure tokens, security questions, error and audit
 -- logs, availability, announcements, notifications, support tickets, quick links, common lookups and the
--- seeded logins (issue 4, issue 6).
+-- seeded logins.
 --
 -- For the other areas' db files:
 --   * Menus: INSERT INTO dbo.SidebarMenu (MenuId, ParentMenuId, MenuTitle, MenuUrl, IconClass, CssClass,

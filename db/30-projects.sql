@@ -1,4 +1,4 @@
--- Projects, project services and tiers (issue 5). Uses ZALREVIA_User (10-shell) and
+-- Projects, project services and tiers. Uses ZALREVIA_User (10-shell) and
 -- Zalrevia_Entity (20-clients); task assignments live in 35-tasks.sql.
 
 CREATE TABLE dbo.Zalrevia_ProjectMaster (

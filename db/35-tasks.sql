@@ -1,5 +1,5 @@
 -- Tasks: task assignments, reassignment history, state forms, comments, subtasks, feedback,
--- task reports and the admin task views (issues 5 and 8). Uses ZALREVIA_User (10-shell) and
+-- task reports and the admin task views. Uses ZALREVIA_User (10-shell) and
 -- the project tables of 30-projects.sql.
 
 -- Master task list; its name and TaskID/TaskCategory/TaskDescription are fixed by given SQL

@@ -370,7 +370,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // CLIENTS-11: Delete is a partial postback; its answer redraws the list without the deleted file.
+        // Delete is a partial postback; its answer redraws the list without the deleted file.
         [Fact]
         public void DeletingAClientDocumentRedrawsTheListOnScreen()
         {

@@ -233,7 +233,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // DSD-48: Documents.aspx shows the folders of "Official Documents" as buttons, and a folder lists just its documents.
+        // Documents.aspx shows the folders of "Official Documents" as buttons, and a folder lists just its documents.
         [Fact]
         public void OfficialDocumentsAreBrowsedByFolder()
         {
@@ -266,7 +266,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // DSD-58 and DSD-69: right after a rename the grid links to the renamed paths, and they download.
+        // Right after a rename the grid links to the renamed paths, and they download.
         [Theory]
         [InlineData("/Document/OfficialDocuments.aspx", "Documents", "OfficialDocument", "Compliance", "Zalrevia_AdminDocuments")]
         [InlineData("/Marketing/Marketingstuff.aspx", "Marketing", "MarketingDocument", "Content", "Zalrevia_MarketingDocuments")]
@@ -649,7 +649,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // DSD-19: a long reason reactivates the user and is audited under the one action.
+        // A long reason reactivates the user and is audited under the one action.
         [Fact]
         public void ALongReactivationReasonIsAuditedUnderOneAction()
         {

@@ -271,7 +271,7 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-01 " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim " + Guid.NewGuid().ToString("N");
                 string first = NewFileName(), second = NewFileName();
                 string html = SaveClaimForm(site, "Bluebird Holdings LLC", "Travel", "2026-01-05", "45.50", remarks,
                     new Dictionary<string, byte[]> { { first, Pdf("one") }, { second, Pdf("two") } });
@@ -291,7 +291,7 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-01 bad " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim bad " + Guid.NewGuid().ToString("N");
                 string html = SaveClaimForm(site, "Bluebird Holdings LLC", "Travel", "2026-01-06", "10", remarks,
                     new Dictionary<string, byte[]> { { "notes.txt", Encoding.ASCII.GetBytes("not a pdf") } });
                 Assert.Contains("Only PDF files are allowed.", html);
@@ -327,7 +327,7 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-03 " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim " + Guid.NewGuid().ToString("N");
                 SaveClaimForm(site, "John Carter", "Meals", "2026-01-07", "20", remarks, new Dictionary<string, byte[]> { { NewFileName(), Pdf("a") } });
                 long id = Convert.ToInt64(ClaimsWithRemarks(remarks).Rows[0]["Id"]);
                 Query("UPDATE dbo.ZALREVIA_Expense_Claim SET Currency = 'EUR' WHERE Id = @Id", "@Id", id);
@@ -369,7 +369,7 @@ namespace ElreDor.Tests
                 site.Get("/Timesheet/ExpenseClaimDetail.aspx");
                 Post(site, new Dictionary<string, string> { { "ddlEmployee", Uma.ToString() } }, null, "ddlEmployee");
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-05 " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim " + Guid.NewGuid().ToString("N");
                 string html = SaveClaimForm(site, "John Carter", "Meals", "2026-01-09", "12", remarks, new Dictionary<string, byte[]> { { NewFileName(), Pdf("u") } });
                 Assert.Equal(Uma, Convert.ToInt64(ClaimsWithRemarks(remarks).Rows[0]["User_Id"]));
             }

@@ -8,7 +8,7 @@ using static ElreDor.Tests.SiteClient;
 namespace ElreDor.Tests
 {
     /// <summary>
-    /// The leave and availability jobs (TIMESHEET-LEAVE-31..48) through their pages on the running site, signed in
+    /// The leave and availability jobs through their pages on the running site, signed in
     /// through the mailed link; results are read from the page and the database.
     /// </summary>
     public class LeaveTests
@@ -160,7 +160,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // TIMESHEET-LEAVE-43, -44 and DSD-15: the seeded HR user has the role the pages set and compare.
+        // The seeded HR user has the role the pages set and compare.
         [Fact]
         public void TheSeededHrUserAddsAndDeletesAHolidayAndIsListedWithHerRole()
         {
@@ -207,7 +207,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // TIMESHEET-LEAVE-46: the availability list names each user.
+        // The availability list names each user.
         [Fact]
         public void AvailabilityListShowsEachUsersName()
         {

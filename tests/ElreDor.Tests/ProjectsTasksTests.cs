@@ -13,7 +13,7 @@ using static ElreDor.Tests.SiteClient;
 namespace ElreDor.Tests
 {
     /// <summary>
-    /// The project and task jobs (PT-01..44) done through their pages on the running site, signed in as the seeded
+    /// The project and task jobs done through their pages on the running site, signed in as the seeded
     /// admin with the admin console on; results are read from the page and the database.
     /// </summary>
     public class ProjectsTasksTests
@@ -91,7 +91,7 @@ namespace ElreDor.Tests
             return Http(site).PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
         }
 
-        /// <summary>PT-02's path: fills CreateProject for client 2 (Bluebird) and saves; returns the new Project_id.</summary>
+        /// <summary>Fills CreateProject for client 2 (Bluebird) and saves; returns the new Project_id.</summary>
         internal static int NewProject(SiteClient site, string entity = "Self", string lead = "2", string coLead = "3", params string[] services)
         {
             if (services.Length == 0) services = new[] { "Tax Compliance" };
@@ -125,7 +125,7 @@ namespace ElreDor.Tests
         private static string ManageTierUrl(int projectId, string service = "Tax Compliance") =>
             "/Project/ManageTier.aspx?projectid=" + projectId + "&service=" + HttpUtility.UrlEncode(service) + "&ServiceId=" + ServiceId(projectId, service);
 
-        /// <summary>PT-19's path: adds a task row on ManageTier; returns the new assignment ID.</summary>
+        /// <summary>Adds a task row on ManageTier; returns the new assignment ID.</summary>
         internal static long NewTask(SiteClient site, int projectId, string userId = "3", string deadline = "02/01/2027", string taskId = "1001")
         {
             site.Get(ManageTierUrl(projectId));
@@ -140,10 +140,10 @@ namespace ElreDor.Tests
 
         private static DateTime DbNow() => Convert.ToDateTime(Scalar("SELECT GETDATE()"));
 
-        // ---------------------------------------------------------------- projects (PT-01..16)
+        // ---------------------------------------------------------------- projects
 
         [Fact]
-        public void PT01_AllProjectsListsTheSavedProject()
+        public void AllProjectsListsTheSavedProject()
         {
             using (var site = Admin())
             {
@@ -153,7 +153,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT02_CreatingAProjectSavesItsServicesAndMailsLeadAndCoLead()
+        public void CreatingAProjectSavesItsServicesAndMailsLeadAndCoLead()
         {
             using (var site = Admin())
             {
@@ -170,7 +170,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT03_EditingAProjectLoadsItsFieldsServicesAndTiers()
+        public void EditingAProjectLoadsItsFieldsServicesAndTiers()
         {
             using (var site = Admin())
             {
@@ -189,7 +189,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT04_SavingServicesKeepsTheirDeadlinesAndAddsNewOnes()
+        public void SavingServicesKeepsTheirDeadlinesAndAddsNewOnes()
         {
             using (var site = Admin())
             {
@@ -203,9 +203,9 @@ namespace ElreDor.Tests
             }
         }
 
-        // PT-04: on edit, the page's script enables a service's disabled deadline box when its checkbox is ticked.
+        // On edit, the page's script enables a service's disabled deadline box when its checkbox is ticked.
         [Fact]
-        public void PT04_TickingAServiceOnEditEnablesItsDeadlineBox()
+        public void TickingAServiceOnEditEnablesItsDeadlineBox()
         {
             using (var site = Admin())
             {
@@ -217,7 +217,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT05_CopiesGoToAllEntitiesOrToTheChildrenOfOne()
+        public void CopiesGoToAllEntitiesOrToTheChildrenOfOne()
         {
             using (var site = Admin())
             {
@@ -235,7 +235,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT06_ClientAndEntityChoicesFillTheEntityList()
+        public void ClientAndEntityChoicesFillTheEntityList()
         {
             using (var site = Admin())
             {
@@ -250,7 +250,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT07_TiersAreAddedPickedAndRemoved()
+        public void TiersAreAddedPickedAndRemoved()
         {
             using (var site = Admin())
             {
@@ -271,7 +271,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT08_CancelClearsTheForm()
+        public void CancelClearsTheForm()
         {
             using (var site = Admin())
             {
@@ -285,7 +285,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT09_MyProjectsShowsOneRowPerService()
+        public void MyProjectsShowsOneRowPerService()
         {
             using (var site = Admin())
             {
@@ -296,7 +296,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT10_ColumnLayoutIsKeptPerUser()
+        public void ColumnLayoutIsKeptPerUser()
         {
             using (var site = Admin())
             {
@@ -321,7 +321,7 @@ namespace ElreDor.Tests
             (string)Scalar("SELECT Status FROM Zalrevia_ProjectService WHERE ProjectID = @p AND TaskCategory = @c", "@p", projectId, "@c", service);
 
         [Fact]
-        public void PT11_SubstantiallyCompletedMailsTheAccountants()
+        public void SubstantiallyCompletedMailsTheAccountants()
         {
             using (var site = Admin())
             {
@@ -335,7 +335,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT12_CompletedMailsTheAdminsAndOpensProjectFeedback()
+        public void CompletedMailsTheAdminsAndOpensProjectFeedback()
         {
             using (var site = Admin())
             {
@@ -349,7 +349,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT13_PauseSuspendAndReactivateAService()
+        public void PauseSuspendAndReactivateAService()
         {
             using (var site = Admin())
             {
@@ -364,7 +364,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT14_BulkChangeOfLeadAndCoLead()
+        public void BulkChangeOfLeadAndCoLead()
         {
             using (var site = Admin())
             {
@@ -379,7 +379,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT15_BulkTierUsersAndDeadlines()
+        public void BulkTierUsersAndDeadlines()
         {
             using (var site = Admin())
             {
@@ -393,7 +393,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT16_BulkAssignOneTaskMailsTheAssignee()
+        public void BulkAssignOneTaskMailsTheAssignee()
         {
             using (var site = Admin())
             {
@@ -412,10 +412,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- tiers and task rows (PT-17..24)
+        // ---------------------------------------------------------------- tiers and task rows
 
         [Fact]
-        public void PT17_TierPageSavesTasksUsersAndDeadlines()
+        public void TierPageSavesTasksUsersAndDeadlines()
         {
             using (var site = Admin())
             {
@@ -430,7 +430,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT18_PT19_ManageTierAddsATaskRowAndMailsTheAssignee()
+        public void ManageTierAddsATaskRowAndMailsTheAssignee()
         {
             using (var site = Admin())
             {
@@ -446,7 +446,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT20_ManageTierChangesAssigneeAndDeadlineInline()
+        public void ManageTierChangesAssigneeAndDeadlineInline()
         {
             using (var site = Admin())
             {
@@ -469,7 +469,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT21_PT22_DeletingAPlainRowWorksButAStartedRecurrenceIsRefused()
+        public void DeletingAPlainRowWorksButAStartedRecurrenceIsRefused()
         {
             using (var site = Admin())
             {
@@ -479,7 +479,7 @@ namespace ElreDor.Tests
                 Assert.Contains("Task deleted successfully.", site.Html);
                 Assert.Equal(0, Count("SELECT COUNT(*) FROM Zalrevia_TaskAssignment WHERE ID = @t", "@t", plain));
 
-                // PT-22: a new recurring row, started two months ago
+                // A new recurring row, started two months ago
                 site.Get(ManageTierUrl(id));
                 Post(site, "btnAddNewRow");
                 Recurring(site, "", "btnRecurringSubmit", new Dictionary<string, string>
@@ -496,7 +496,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT22_PT23_PT24_AnExistingRowMadeRecurringChangedThenDeleted()
+        public void AnExistingRowMadeRecurringChangedThenDeleted()
         {
             using (var site = Admin())
             {
@@ -519,7 +519,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT24_AStartedRecurrenceIsStoppedNotDeleted()
+        public void AStartedRecurrenceIsStoppedNotDeleted()
         {
             using (var site = Admin())
             {
@@ -533,10 +533,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- task lists (PT-25..30)
+        // ---------------------------------------------------------------- task lists
 
         [Fact]
-        public void PT25_TaskDetailFiltersByProjectAndClient()
+        public void TaskDetailFiltersByProjectAndClient()
         {
             using (var site = Admin())
             {
@@ -553,7 +553,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT26_MyTasksListsTheSignedInUsersTasks()
+        public void MyTasksListsTheSignedInUsersTasks()
         {
             using (var site = Admin())
             {
@@ -569,7 +569,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT27_PT28_PT29_TeamTasksReassignThenRevertWithMails()
+        public void TeamTasksReassignThenRevertWithMails()
         {
             using (var site = Admin())
             {
@@ -593,7 +593,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT30_TaskMonitorShowsAllTasks()
+        public void TaskMonitorShowsAllTasks()
         {
             using (var site = Admin())
             {
@@ -603,10 +603,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- one task (PT-31..38)
+        // ---------------------------------------------------------------- one task
 
         [Fact]
-        public void PT31_PT32_TaskDetailsClientPopupAndStatusUpdateMailsLead()
+        public void TaskDetailsClientPopupAndStatusUpdateMailsLead()
         {
             using (var site = Admin())
             {
@@ -627,7 +627,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT33_PT34_CommentsAreAddedEditedAndDeletedOnlyByTheirAuthor()
+        public void CommentsAreAddedEditedAndDeletedOnlyByTheirAuthor()
         {
             using (var site = Admin())
             {
@@ -654,7 +654,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT35_PT36_PT37_SubtasksAreAddedEditedUpdatedCommentedAndDeleted()
+        public void SubtasksAreAddedEditedUpdatedCommentedAndDeleted()
         {
             using (var site = Admin())
             {
@@ -676,7 +676,7 @@ namespace ElreDor.Tests
                 Assert.Equal(2, Count("SELECT COUNT(*) FROM Zalrevia_SubTask WHERE TaskID = @t", "@t", task));
                 Assert.Contains("Collect all K-1s", site.Html);
 
-                // PT-36, PT-37: the subtask's own page
+                // The subtask's own page
                 site.Get("/Task/AddSubTaskNote.aspx?TaskID=" + task + "&SubTaskID=" + sub);
                 Post(site, "btnSaveAction", new Dictionary<string, string> { { "ddlInternalstatus", "5" }, { "txtInternalNote", "All received" } });
                 Assert.Equal("Completed", Scalar("SELECT InternalStatus FROM Zalrevia_SubTask WHERE SubTaskID = @s AND InternalStatusNote = 'All received'", "@s", sub));
@@ -691,7 +691,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT38_ATaskIsRatedOnce()
+        public void ATaskIsRatedOnce()
         {
             using (var site = Admin())
             {
@@ -708,10 +708,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- reports and feedback (PT-39..44)
+        // ---------------------------------------------------------------- reports and feedback
 
         [Fact]
-        public void PT39_PT40_TaskReportFiltersAndExportsToExcel()
+        public void TaskReportFiltersAndExportsToExcel()
         {
             using (var site = Admin())
             {
@@ -732,7 +732,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT41_PT42_ProjectFeedbackIsSavedAndShown()
+        public void ProjectFeedbackIsSavedAndShown()
         {
             using (var site = Admin())
             {
@@ -754,7 +754,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT43_PT44_RoleFeedbackFormsAndChecklistsOpen()
+        public void RoleFeedbackFormsAndChecklistsOpen()
         {
             using (var site = Admin())
             {

@@ -15,9 +15,9 @@ using static ElreDor.Tests.SiteClient;
 namespace ElreDor.Tests
 {
     /// <summary>
-    /// The shell (issues 4 and 6): sign-in, reset, registration, the master page's menus, favourites, availability
+    /// The shell: sign-in, reset, registration, the master page's menus, favourites, availability
     /// and bell, profile, announcements, notifications, dashboards, support tickets and quick links, one test per
-    /// job (SA-NN of the shell-auth notes), through the running site and checked in the database.
+    /// job, through the running site and checked in the database.
     /// </summary>
     public class ShellTests
     {
@@ -130,7 +130,7 @@ namespace ElreDor.Tests
                 Assert.Contains("txtUsername", site.Get("/"));
         }
 
-        // SA-01: a user name reaches the mail too; an unknown name is refused.
+        // A user name reaches the mail too; an unknown name is refused.
         [Fact]
         public void SigningInByUserNameMailsTheLinkToTheUsersAddress()
         {
@@ -148,7 +148,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-02: three wrong passwords lock the account and the admins are mailed.
+        // Three wrong passwords lock the account and the admins are mailed.
         [Fact]
         public void ThreeWrongPasswordsLockTheAccountAndMailTheAdmins()
         {
@@ -181,7 +181,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-03: the mailed link opens a session, sets the availability and starts the admin as Manager.
+        // The mailed link opens a session, sets the availability and starts the admin as Manager.
         [Fact]
         public void SigningInThroughTheMailedLinkReachesTheDashboard()
         {
@@ -197,7 +197,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-03 (error path): a used link is refused.
+        // A used link is refused.
         [Fact]
         public void AUsedSignInLinkIsRefused()
         {
@@ -234,7 +234,7 @@ namespace ElreDor.Tests
             return new HttpClient(new HttpClientHandler { CookieContainer = cookies }) { BaseAddress = new Uri(SiteClient.BaseUrl) };
         }
 
-        // SA-04: the remember-me cookie alone signs the user in on the login page.
+        // The remember-me cookie alone signs the user in on the login page.
         [Fact]
         public void TheRememberMeCookieSignsTheUserInAgain()
         {
@@ -251,7 +251,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-05: forgot password identifies the user by name; an empty box is refused.
+        // Forgot password identifies the user by name; an empty box is refused.
         [Fact]
         public void ForgotPasswordIdentifiesTheUserAndAsksTwoQuestions()
         {
@@ -287,7 +287,7 @@ namespace ElreDor.Tests
             return HttpUtility.HtmlDecode(Regex.Match(mail, "https?://[^\"'<> ]*SecureLogin\\.aspx\\?token=[^\"'<> ]+").Value);
         }
 
-        // SA-06: wrong answers are refused; right answers mail the reset link.
+        // Wrong answers are refused; right answers mail the reset link.
         [Fact]
         public void RightSecurityAnswersMailTheResetLink()
         {
@@ -303,7 +303,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-07 and SA-08: the reset link opens the new-password form; the policy and "must differ" are checked.
+        // The reset link opens the new-password form; the policy and "must differ" are checked.
         [Fact]
         public void TheResetLinkSetsANewPassword()
         {
@@ -332,7 +332,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-09: registration of an employee-master e-mail: pending user, acknowledgement and admin mails.
+        // Registration of an employee-master e-mail: pending user, acknowledgement and admin mails.
         [Fact]
         public void RegisteringAnEmployeeMailsThemAndTheAdmins()
         {
@@ -365,7 +365,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-10: logging out revokes the remember-me token and ends the session.
+        // Logging out revokes the remember-me token and ends the session.
         [Fact]
         public void LoggingOutRevokesTheRememberMeToken()
         {
@@ -382,7 +382,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-11: a page the role may not open signs the user out.
+        // A page the role may not open signs the user out.
         [Fact]
         public void APageTheRoleMayNotOpenSignsTheUserOut()
         {
@@ -395,7 +395,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-12: the sidebar is built for the role.
+        // The sidebar is built for the role.
         [Fact]
         public void TheSidebarShowsTheMenusOfTheRole()
         {
@@ -413,7 +413,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-13: favourites are added, reordered and removed through MenuFavorites.ashx and listed in the sidebar.
+        // Favourites are added, reordered and removed through MenuFavorites.ashx and listed in the sidebar.
         [Fact]
         public void FavouriteMenusAreAddedReorderedAndRemoved()
         {
@@ -434,7 +434,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-14: the admin console opens the admin dashboard and closes back to the user dashboard.
+        // The admin console opens the admin dashboard and closes back to the user dashboard.
         [Fact]
         public void TheAdminConsoleOpensAndClosesTheAdminDashboard()
         {
@@ -448,7 +448,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-15: the user sets their own availability.
+        // The user sets their own availability.
         [Fact]
         public void TheUserSetsTheirAvailability()
         {
@@ -461,7 +461,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-16: the header lists the team's availability.
+        // The header lists the team's availability.
         [Fact]
         public void TheHeaderListsTheTeamsAvailability()
         {
@@ -476,7 +476,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-17 and SA-25: the bell counts unread announcements; viewing them all marks them read.
+        // The bell counts unread announcements; viewing them all marks them read.
         [Fact]
         public void TheBellCountsUnreadAnnouncementsUntilTheyAreViewed()
         {
@@ -496,7 +496,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-18: high-priority announcements scroll in the banner.
+        // High-priority announcements scroll in the banner.
         [Fact]
         public void HighPriorityAnnouncementsShowInTheBanner()
         {
@@ -509,7 +509,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-19: the missing-timesheet prompt rests on the weekdays of the past week without a timesheet.
+        // The missing-timesheet prompt rests on the weekdays of the past week without a timesheet.
         [Fact]
         public void AUserWithoutTimesheetsHasMissingWeekdays()
         {
@@ -524,7 +524,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-19: the prompt opens on the dashboard but not on the timesheet and expense-claim pages themselves.
+        // The prompt opens on the dashboard but not on the timesheet and expense-claim pages themselves.
         [Fact]
         public void TheMissingTimesheetPromptStaysOffTheTimesheetPages()
         {
@@ -536,7 +536,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-20: a first sign-in asks for three different security questions.
+        // A first sign-in asks for three different security questions.
         [Fact]
         public void FirstSignInSetsUpThreeDifferentSecurityQuestions()
         {
@@ -565,7 +565,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-21: the session check answers True while signed in, False without a session.
+        // The session check answers True while signed in, False without a session.
         [Fact]
         public void TheSessionCheckKnowsASignedInUser()
         {
@@ -578,7 +578,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-22: the profile shows the user's data, checks the form and saves it.
+        // The profile shows the user's data, checks the form and saves it.
         [Fact]
         public void TheProfileIsShownAndSaved()
         {
@@ -605,7 +605,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-23: the profile's page method checks the current password.
+        // The profile's page method checks the current password.
         [Fact]
         public void TheProfileChecksTheCurrentPassword()
         {
@@ -618,7 +618,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-24: the admin adds and edits an announcement.
+        // The admin adds and edits an announcement.
         [Fact]
         public void TheAdminAddsAndEditsAnAnnouncement()
         {
@@ -648,7 +648,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-26: notifications: a user sees their own and the general ones, 20 a page; the admin sees all.
+        // Notifications: a user sees their own and the general ones, 20 a page; the admin sees all.
         [Fact]
         public void NotificationsArePagedAndPerUser()
         {
@@ -676,7 +676,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-27: the admin dashboard shows counts, the top projects, the services chart data and announcements.
+        // The admin dashboard shows counts, the top projects, the services chart data and announcements.
         [Fact]
         public void TheAdminDashboardShowsCountsProjectsAndAnnouncements()
         {
@@ -691,7 +691,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-27: in a month with no task due, the monthly task counts read 0 (this month's tasks are set aside meanwhile).
+        // In a month with no task due, the monthly task counts read 0 (this month's tasks are set aside meanwhile).
         [Fact]
         public void TheAdminDashboardCountsAMonthWithoutTasksAsZero()
         {
@@ -710,7 +710,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-28: the admin dashboard's charts come from its page methods.
+        // The admin dashboard's charts come from its page methods.
         [Fact]
         public void TheAdminDashboardChartsComeFromPageMethods()
         {
@@ -723,7 +723,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-29: the widget layout is saved and loaded back.
+        // The widget layout is saved and loaded back.
         [Fact]
         public void TheAdminDashboardLayoutIsSavedAndLoaded()
         {
@@ -748,7 +748,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-30: the user dashboard: task counts, my tasks and the charts' page methods with the session.
+        // The user dashboard: task counts, my tasks and the charts' page methods with the session.
         [Fact]
         public void TheUserDashboardShowsTasksAndCharts()
         {
@@ -793,7 +793,7 @@ namespace ElreDor.Tests
             return Http(site).PostAsync(new Uri(new Uri(site.Url), HttpUtility.HtmlDecode(action.Groups[1].Value)), content).Result.Content.ReadAsStringAsync().Result;
         }
 
-        // SA-31: a ticket with a screenshot is saved and the support mail goes out.
+        // A ticket with a screenshot is saved and the support mail goes out.
         [Fact]
         public void ASupportTicketIsSavedAndMailed()
         {
@@ -810,7 +810,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-32: the support page lists the user's own tickets only.
+        // The support page lists the user's own tickets only.
         [Fact]
         public void TheSupportPageListsMyTickets()
         {
@@ -833,7 +833,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-33: the admin moves a ticket to In Progress, then resolves it.
+        // The admin moves a ticket to In Progress, then resolves it.
         [Fact]
         public void TheAdminReviewsAndResolvesATicket()
         {
@@ -860,7 +860,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-34: the quick links page lists the links, with the user's e-mail filled in.
+        // The quick links page lists the links, with the user's e-mail filled in.
         [Fact]
         public void QuickLinksAreListedWithTheUsersEmail()
         {
@@ -874,7 +874,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-35: the static pages open, signed in or not as each expects.
+        // The static pages open, signed in or not as each expects.
         [Fact]
         public void TheStaticPagesOpen()
         {
@@ -896,7 +896,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // SA-36: an unhandled error lands on the error page and in the error log.
+        // An unhandled error lands on the error page and in the error log.
         [Fact]
         public void AnUnhandledErrorLandsOnTheErrorPageAndInTheLog()
         {
@@ -910,7 +910,7 @@ namespace ElreDor.Tests
             Assert.True(Count("SELECT COUNT(*) FROM dbo.ZALREVIA_ErrorLog WHERE Id > @i AND ErrorMessage LIKE '%URL: /Project/Tier%'", "@i", before) > 0);
         }
 
-        // SA-37: the shared lookups fill the profile's lists, and the master gives every page its loader.
+        // The shared lookups fill the profile's lists, and the master gives every page its loader.
         [Fact]
         public void SharedLookupsAndThePageLoaderServeThePages()
         {

@@ -14,7 +14,7 @@ using static ElreDor.Tests.SiteClient;
 namespace ElreDor.Tests
 {
     /// <summary>
-    /// The timesheet jobs (TIMESHEET-LEAVE-01..30) through their pages on the running site, signed in through the
+    /// The timesheet jobs through their pages on the running site, signed in through the
     /// mailed link; results are read from the page and the database.
     /// </summary>
     public class TimesheetTests
