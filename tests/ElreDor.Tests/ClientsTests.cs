@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -57,41 +56,31 @@ namespace ElreDor.Tests
         /// <summary>Posts the page's form back with files, as a click on an upload button does.</summary>
         private static string PostFiles(SiteClient site, string button, string fileField, params Tuple<string, byte[]>[] files)
         {
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { site.Html });
-            var isSubmit = typeof(SiteClient).GetMethod("IsSubmit", BindingFlags.NonPublic | BindingFlags.Instance);
+            var fields = SiteClient.FormFields(site.Html);
             var content = new MultipartFormDataContent();
             string fileName = site.FindName(fileField);
-            foreach (var field in fields.Where(f => f.Key != fileName && !(bool)isSubmit.Invoke(site, new object[] { f.Key })))
+            foreach (var field in fields.Where(f => f.Key != fileName && !site.IsSubmit(f.Key)))
                 content.Add(new StringContent(field.Value), field.Key);
             content.Add(new StringContent(button), site.FindName(button));
             foreach (var file in files)
                 content.Add(new ByteArrayContent(file.Item2), site.FindName(fileField), file.Item1);
             var action = Regex.Match(site.Html, "<form[^>]*action=\"([^\"]*)\"");
             var response = Http(site).PostAsync(new Uri(new Uri(site.Url), HttpUtility.HtmlDecode(action.Groups[1].Value)), content).Result;
-            typeof(SiteClient).GetProperty("Html").SetValue(site, response.Content.ReadAsStringAsync().Result);
+            site.Html = response.Content.ReadAsStringAsync().Result;
             return site.Html;
         }
 
-        /// <summary>An Excel sheet (through the site's EPPlus) with the given header row and rows.</summary>
+        /// <summary>An Excel sheet (through EPPlus, as the site reads it) with the given header row and rows.</summary>
         private static byte[] Sheet(string[] header, params string[][] rows)
         {
-            var epplus = Assembly.LoadFrom(Path.Combine(SiteClient.RepoRoot(), "src", "bin", "EPPlus.dll"));
-            var packageType = epplus.GetType("OfficeOpenXml.ExcelPackage");
-            using (var package = (IDisposable)Activator.CreateInstance(packageType))
+            using (var package = new OfficeOpenXml.ExcelPackage())
             {
-                object workbook = packageType.GetProperty("Workbook").GetValue(package);
-                object sheets = workbook.GetType().GetProperty("Worksheets").GetValue(workbook);
-                object sheet = sheets.GetType().GetMethod("Add", new[] { typeof(string) }).Invoke(sheets, new object[] { "Clients" });
-                object cells = sheet.GetType().GetProperty("Cells").GetValue(sheet);
-                var item = cells.GetType().GetProperty("Item", new[] { typeof(int), typeof(int) });
+                var sheet = package.Workbook.Worksheets.Add("Clients");
                 var all = new[] { header }.Concat(rows).ToArray();
                 for (int r = 0; r < all.Length; r++)
                     for (int c = 0; c < all[r].Length; c++)
-                    {
-                        object cell = item.GetValue(cells, new object[] { r + 1, c + 1 });
-                        cell.GetType().GetProperty("Value").SetValue(cell, all[r][c]);
-                    }
-                return (byte[])packageType.GetMethod("GetAsByteArray", Type.EmptyTypes).Invoke(package, null);
+                        sheet.Cells[r + 1, c + 1].Value = all[r][c];
+                return package.GetAsByteArray();
             }
         }
 

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -169,7 +168,7 @@ namespace ElreDor.Tests
             string eventTarget = null, IDictionary<string, byte[]> files = null, string fileField = null)
         {
             string html = site.Html;
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { html });
+            var fields = SiteClient.FormFields(html);
             foreach (Match submit in Regex.Matches(html, "<input[^>]*type=\"(submit|button|image)\"[^>]*>"))
                 fields.Remove(HttpUtility.HtmlDecode(Regex.Match(submit.Value, "name=\"([^\"]+)\"").Groups[1].Value));
             if (button != null) fields[site.FindName(button)] = "x";
@@ -204,8 +203,8 @@ namespace ElreDor.Tests
             byte[] bytes = response.Content.ReadAsByteArrayAsync().Result;
             if ((response.Content.Headers.ContentType?.MediaType ?? "") == "text/html")
             {
-                typeof(SiteClient).GetProperty("Html").GetSetMethod(true).Invoke(site, new object[] { Encoding.UTF8.GetString(bytes) });
-                typeof(SiteClient).GetProperty("Url").GetSetMethod(true).Invoke(site, new object[] { response.RequestMessage.RequestUri.ToString() });
+                site.Html = Encoding.UTF8.GetString(bytes);
+                site.Url = response.RequestMessage.RequestUri.ToString();
             }
             return Tuple.Create(response, bytes);
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -61,7 +60,7 @@ namespace ElreDor.Tests
         /// </summary>
         private static string Post(SiteClient site, string button, IDictionary<string, string> values = null, string eventTarget = null)
         {
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { site.Html });
+            var fields = SiteClient.FormFields(site.Html);
             foreach (Match box in Regex.Matches(site.Html, "<input[^>]*type=\"checkbox\"[^>]*checked=\"checked\"[^>]*>"))
                 if (!box.Value.Contains(" value=\""))
                     fields[HttpUtility.HtmlDecode(Regex.Match(box.Value, "name=\"([^\"]+)\"").Groups[1].Value)] = "on";
@@ -78,9 +77,9 @@ namespace ElreDor.Tests
             var url = new Uri(new Uri(site.Url), form.Success ? HttpUtility.HtmlDecode(form.Groups[1].Value) : site.Url);
             string body = string.Join("&", fields.SelectMany(f => f.Value.Split('\n').Select(v => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(v))));
             var response = Http(site).PostAsync(url, new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
-            typeof(SiteClient).GetProperty("Url").SetValue(site, response.RequestMessage.RequestUri.ToString());
-            typeof(SiteClient).GetProperty("Html").SetValue(site, response.Content.ReadAsStringAsync().Result);
-            typeof(SiteClient).GetProperty("Bytes").SetValue(site, response.Content.ReadAsByteArrayAsync().Result);
+            site.Url = response.RequestMessage.RequestUri.ToString();
+            site.Html = response.Content.ReadAsStringAsync().Result;
+            site.Bytes = response.Content.ReadAsByteArrayAsync().Result;
             return site.Html;
         }
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -778,9 +777,8 @@ namespace ElreDor.Tests
             string categoryValue = Regex.Match(site.Html, "<option[^>]*value=\"(\\d+)\"[^>]*>" + category + "<").Groups[1].Value;
             site.PostBack(null, new Dictionary<string, string> { { "ddlPortal", categoryValue } }, "ddlPortal");
             string subValue = Regex.Match(site.Html, "<option[^>]*value=\"(\\d+)\"[^>]*>" + sub + "<").Groups[1].Value;
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { site.Html });
-            var isSubmit = typeof(SiteClient).GetMethod("IsSubmit", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (var name in fields.Keys.Where(k => (bool)isSubmit.Invoke(site, new object[] { k })).ToList())
+            var fields = SiteClient.FormFields(site.Html);
+            foreach (var name in fields.Keys.Where(k => site.IsSubmit(k)).ToList())
                 fields.Remove(name);
             fields[site.FindName("ddlPortal")] = categoryValue;
             fields[site.FindName("ddlSupportType")] = subValue;

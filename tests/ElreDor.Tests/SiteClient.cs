@@ -25,10 +25,10 @@ namespace ElreDor.Tests
         public static readonly string MailFolder = Path.Combine(RepoRoot(), "run", "mail");
 
         private readonly HttpClient http;
-        public string Url { get; private set; }
-        public string Html { get; private set; }
+        public string Url { get; internal set; }
+        public string Html { get; internal set; }
         /// <summary>The last answer as it came (a downloaded file's bytes).</summary>
-        public byte[] Bytes { get; private set; }
+        public byte[] Bytes { get; internal set; }
 
         public SiteClient()
         {
@@ -101,11 +101,11 @@ namespace ElreDor.Tests
             return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
         }
 
-        private bool IsSubmit(string name) =>
+        internal bool IsSubmit(string name) =>
             Regex.IsMatch(Html, "<input[^>]*type=\"(submit|button|image)\"[^>]*name=\"" + Regex.Escape(name) + "\"")
             || Regex.IsMatch(Html, "<input[^>]*name=\"" + Regex.Escape(name) + "\"[^>]*type=\"(submit|button|image)\"");
 
-        private static Dictionary<string, string> FormFields(string html)
+        internal static Dictionary<string, string> FormFields(string html)
         {
             var fields = new Dictionary<string, string>();
             foreach (Match input in Regex.Matches(html, "<input[^>]*>", RegexOptions.IgnoreCase))
