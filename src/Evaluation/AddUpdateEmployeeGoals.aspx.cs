@@ -26,8 +26,10 @@ namespace ElreDor.Evaluation
         {
             get
             {
-                // HR can view/edit another employee by passing UserId in query string.
-                if (int.TryParse(Request.QueryString["UserId"], out int uid)) return uid;
+                // HR (or Admin) can view/edit another employee by passing UserId in query string.
+                if (int.TryParse(Request.QueryString["UserId"], out int uid) && (uid == CurrentUserId
+                    || string.Equals(SessionState._User.role, "Admin", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(SessionState._User.role, "HR", StringComparison.OrdinalIgnoreCase))) return uid;
                 return CurrentUserId;
             }
         }
