@@ -17,10 +17,12 @@ namespace ElreDor.Calendar
         /// <summary>
         /// WebMethod to be called from JavaScript to get holidays and leaves
         /// </summary>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public static string GetHolidaysLeaves()
         {
+            if (SessionState._User == null)
+                return "[]";
 
 
             try

@@ -73,10 +73,12 @@ namespace ElreDor.Calendar
         /// <summary>
         /// WebMethod to be called from JavaScript to get holidays and leaves
         /// </summary>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public static string GetHolidaysLeaves()
         {
+            if (SessionState._User == null)
+                return "[]";
 
 
             try
