@@ -142,7 +142,7 @@ namespace ElreDor
                 txtMailingAddress1.Text = client["MailingAddress1"].ToString();
                 txtMailingAddress2.Text = client["MailingAddress2"].ToString();
                 txtMailingCity.Text = client["MailingCity"].ToString();
-                ddlMailingState.SelectedValue = client["MailingState"].ToString();
+                if (ddlMailingState.Items.FindByValue(client["MailingState"].ToString()) != null) ddlMailingState.SelectedValue = client["MailingState"].ToString();
                 txtMailingZip.Text = client["MailingZip"].ToString();
                 txtMailingPostalCode.Text = client["MailingPostalcode"].ToString();
                 txtMailingProvince.Text = client["MailingProvince"].ToString();
@@ -150,7 +150,7 @@ namespace ElreDor
                 txtPermanentAddress1.Text = client["PermanentAddress1"].ToString();
                 txtPermanentAddress2.Text = client["PermanentAddress2"].ToString();
                 txtPermanentCity.Text = client["PermanentCity"].ToString();
-                ddlPermanentState.SelectedValue = client["PermanentState"].ToString();
+                if (ddlPermanentState.Items.FindByValue(client["PermanentState"].ToString()) != null) ddlPermanentState.SelectedValue = client["PermanentState"].ToString();
                 txtPermanentZip.Text = client["PermanentZip"].ToString();
                 txtPermanentPostalCode.Text = client["PermanentPostalcode"].ToString();
                 txtPermanentProvince.Text = client["PermanentProvince"].ToString();
@@ -324,6 +324,7 @@ namespace ElreDor
                         return;
                     }
                     string fileName = Path.GetFileName(file.FileName); // Get file name
+                    if (File.Exists(Path.Combine(Server.MapPath("~/ClientDocs/"), fileName))) fileName = Guid.NewGuid().ToString("N") + "_" + fileName;
                     string filePath = Path.Combine(Server.MapPath("~/ClientDocs/"), fileName); // Define upload path
 
                     file.SaveAs(filePath); // Save the file in the ClientDocs folder
@@ -510,6 +511,19 @@ namespace ElreDor
             int index = int.Parse(btn.CommandArgument);
 
             List<AssociateContact> contactList = Session[ContactsSessionKey] as List<AssociateContact>;
+            foreach (RepeaterItem item in rptContacts.Items)
+            {
+                int i = item.ItemIndex;
+                if (contactList != null && i < contactList.Count)
+                {
+                    contactList[i].Name = ((TextBox)item.FindControl("txtContactName")).Text;
+                    contactList[i].PhoneNumber = ((TextBox)item.FindControl("txtContactPhone")).Text;
+                    contactList[i].Email = ((TextBox)item.FindControl("txtContactEmail")).Text;
+                    contactList[i].Notes = ((TextBox)item.FindControl("txtContactNotes")).Text;
+                    contactList[i].IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
+                    contactList[i].CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
+                }
+            }
 
             if (index >= 0 && index < contactList.Count)
             {
@@ -526,7 +540,7 @@ namespace ElreDor
             string ClientIDR = Request.QueryString["clientid"];
             if (!string.IsNullOrEmpty(ClientIDR))
             {
-                DataTable PortalDetail = _ClientClass.DeleteClientContact(Convert.ToInt32(ClientIDR));
+                _ClientClass.DeleteClientContact(Convert.ToInt32(ClientIDR));
             }
 
             foreach (RepeaterItem item in rptContacts.Items)
@@ -540,7 +554,7 @@ namespace ElreDor
                 contact.IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
                 contact.CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
                 updatedContactList.Add(contact);
-                DataTable PortalDetail = _ClientClass.InsertClientContact(ClientID, contact.Name, contact.CountryCode, contact.PhoneNumber, contact.Email, contact.Notes, contact.IsPrimary);
+                _ClientClass.InsertClientContact(ClientID, contact.Name, contact.CountryCode, contact.PhoneNumber, contact.Email, contact.Notes, contact.IsPrimary);
             }
 
             Session[ContactsSessionKey] = updatedContactList;

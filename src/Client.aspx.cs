@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.IO;
-using layout = OfficeOpenXml;
 using System.Linq;
 using System.Collections.Generic;
 using ElreDor.Classes;
@@ -62,9 +61,9 @@ namespace ElreDor
                 _ErrorLog.InsertErrorlog(ex);
                 string message = "Something went wrong. Please try again. - " + ex.Message;
                 string jsSafeMessage = HttpUtility.JavaScriptStringEncode(message);
-                string scriptt = "toastr.error('" + jsSafeMessage + "');";
+                string script = "toastr.error('" + jsSafeMessage + "');";
 
-                ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showErrorMessage", scriptt, true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
                 return;
             }
         }
@@ -90,7 +89,7 @@ namespace ElreDor
                     // ✅ If errors were found, stop here
                     if (ErrorMessages.Any())
                     {
-                        DataTable dtf = _ClientClass.Truncate_ClientInformation();
+                        _ClientClass.Truncate_ClientInformation();
                         string finalMessage = "<strong>Duplicate Records Found:</strong><ul>" +
                                       string.Join("", ErrorMessages.Select(msg => "<li>" + HttpUtility.HtmlEncode(msg) + "</li>")) + "</ul>";
 
@@ -114,7 +113,7 @@ namespace ElreDor
                         string script = $@"
                             toastr.success('{message}');";
 
-                        ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showSuccessMessage", script, true);
+                        ScriptManager.RegisterStartupScript(this, this.GetType(), "showSuccessMessage", script, true);
                     }
                 }
                 catch (Exception ex)
@@ -124,7 +123,7 @@ namespace ElreDor
                     string jsSafeMessage = HttpUtility.JavaScriptStringEncode(message);
                     string script = "toastr.error('" + jsSafeMessage + "');";
 
-                    ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showErrorMessage", script, true);
+                    ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
                     return;
                 }
             }
@@ -132,7 +131,7 @@ namespace ElreDor
             {
                 string message = "No file selected.";
                 string script = "toastr.error('" + message + "');";
-                ScriptManager.RegisterStartupScript((Page)this, this.GetType(), "showErrorMessage", script, true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
                 return;
             }
         }
@@ -1057,7 +1056,7 @@ namespace ElreDor
                 if (String.Equals(isChecked, "Yes", StringComparison.OrdinalIgnoreCase) || String.Equals(isChecked, "True", StringComparison.OrdinalIgnoreCase))
                 {
                     DateTime? dtdline = TryParseDate(client.LeadDeadline);// the lead deadline is reused as the service deadline
-                    DataTable dtprojectservice = _ProjectClass.InsertProjectServices(Project_id, serviceName, dtdline);
+                    _ProjectClass.InsertProjectServices(Project_id, serviceName, dtdline);
                 }
             }
         }

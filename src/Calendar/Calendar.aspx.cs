@@ -17,16 +17,18 @@ namespace ElreDor.Calendar
         /// <summary>
         /// WebMethod to be called from JavaScript to get holidays and leaves
         /// </summary>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json)]
         public static string GetHolidaysLeaves()
         {
+            if (SessionState._User == null)
+                return "[]";
 
 
             try
             {
-                HolidayClass availabilityClass = new HolidayClass();
-                List<Holidays> data = availabilityClass.GetHolidaysLeave();
+                HolidayClass holidayClass = new HolidayClass();
+                List<Holidays> data = holidayClass.GetHolidaysLeave();
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 return serializer.Serialize(data);
             }

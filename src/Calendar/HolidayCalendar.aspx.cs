@@ -46,8 +46,8 @@ namespace ElreDor.Calendar
 
                 if (result > 0)
                 {
-                    var errorMessage = "Added successfully.";
-                    string script = "toastr.success('" + errorMessage + "');";
+                    var successMessage = "Added successfully.";
+                    string script = "toastr.success('" + successMessage + "');";
                     ScriptManager.RegisterStartupScript(this, this.GetType(), "showSuccessMessage", script, true);
                     
                 }
@@ -73,16 +73,18 @@ namespace ElreDor.Calendar
         /// <summary>
         /// WebMethod to be called from JavaScript to get holidays and leaves
         /// </summary>
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public static string GetHolidaysLeaves()
         {
+            if (SessionState._User == null)
+                return "[]";
 
 
             try
             {
-                HolidayClass availabilityClass = new HolidayClass();
-                List<Holidays> data = availabilityClass.GetHolidaysLeave();
+                HolidayClass holidayClass = new HolidayClass();
+                List<Holidays> data = holidayClass.GetHolidaysLeave();
                 JavaScriptSerializer serializer = new JavaScriptSerializer();
                 return serializer.Serialize(data);
             }
@@ -96,12 +98,19 @@ namespace ElreDor.Calendar
 
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public static string DeleteHolidayEvent(int id)
         {
             try
             {
+                var user = SessionState._User;
+                if (user == null || (user.role != "Admin" && user.role != "Hr"))
+                {
+                    return new JavaScriptSerializer().Serialize(
+                        new { success = false, message = "Not authorized." });
+                }
+
                 var dal = new ElreDor.Classes.HolidayClass();
                 bool deleted = dal.DeleteHolidayById(id);
 

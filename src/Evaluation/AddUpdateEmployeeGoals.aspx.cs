@@ -26,8 +26,10 @@ namespace ElreDor.Evaluation
         {
             get
             {
-                // HR can view/edit another employee by passing UserId in query string.
-                if (int.TryParse(Request.QueryString["UserId"], out int uid)) return uid;
+                // HR (or Admin) can view/edit another employee by passing UserId in query string.
+                if (int.TryParse(Request.QueryString["UserId"], out int uid) && (uid == CurrentUserId
+                    || string.Equals(SessionState._User.role, "Admin", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(SessionState._User.role, "HR", StringComparison.OrdinalIgnoreCase))) return uid;
                 return CurrentUserId;
             }
         }
@@ -1029,15 +1031,15 @@ WHERE UserId = @UserId
 
                     string hostUrl = Request.Url.Scheme + "://" + Request.Url.Authority;
                     string link = hostUrl + "/Evaluation/EmployeeGoalsDetail.aspx";
-                    string trainee = SessionState._User.UserName;
-                    string subject = "Goal submitted by " + trainee;
+                    string submitterName = SessionState._User.UserName;
+                    string subject = "Goal submitted by " + submitterName;
 
                     var emailList = _userClass.GetAllEvaluatorMangerRecipientEmails(SelectedYear);
 
                     if (emailList.Count > 0)
                     {
                         _SendMail.GoalSubmit(
-                            trainee,
+                            submitterName,
                             SelectedYear.ToString(),
                             subject,
                             emailList,
@@ -1215,6 +1217,7 @@ WHERE UserId = @UserId
                 string script = "toastr.error('" + msg + ": " + safeMsg + "');";
 
                 ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);
+                throw;
             }
         }
 
@@ -2739,7 +2742,7 @@ $(function () {
                         .OrderByDescending(r => hasActionOn ? (r.Field<DateTime?>("ActionOn") ?? DateTime.MinValue) : DateTime.MinValue);
 
                     if (hasEmployeeGoalId)
-                        ordered = ordered.ThenByDescending(r => r.Field<int?>("EmployeeGoalId") ?? 0);
+                        ordered = ordered.ThenByDescending(r => r["EmployeeGoalId"] == DBNull.Value ? 0L : Convert.ToInt64(r["EmployeeGoalId"]));
 
                     return ordered.First();
                 })

@@ -263,8 +263,8 @@ namespace ElreDor.Evaluation
         {
             try
             {
-                DataTable dtCategory = _CommonClass.GetPosition().Tables[0];
-                _FillControls.FillDropDownList(ddlPositions, dtCategory, "Name", "Id", "Select", "0", "0");
+                DataTable dtPositions = _CommonClass.GetPosition().Tables[0];
+                _FillControls.FillDropDownList(ddlPositions, dtPositions, "Name", "Id", "Select", "0", "0");
                 if (Request.QueryString["IsManagerView"] == "1")
                 {
 
@@ -331,8 +331,8 @@ namespace ElreDor.Evaluation
         }
         private void FillEvaluator()
         {
-            DataTable dtCategory = _CommonClass.GetUsersDDL().Tables[0];
-            _FillControls.FillDropDownList(ddlEvaluator, dtCategory, "Name", "Id", "Select", "0", "0");
+            DataTable dtUsers = _CommonClass.GetUsersDDL().Tables[0];
+            _FillControls.FillDropDownList(ddlEvaluator, dtUsers, "Name", "Id", "Select", "0", "0");
         }
 
         protected void rptCategories_ItemDataBound(object sender, RepeaterItemEventArgs e)
@@ -625,15 +625,15 @@ namespace ElreDor.Evaluation
                 {
                     ReviewPeriod = rbYearEnd.Text;
                 }
-                string workflowsta = "";
+                string workflowState = "";
                 Button clickedButton = (Button)sender;
                 if (clickedButton.CommandArgument == "Submit")
                 {
-                    workflowsta = "Submitted";
+                    workflowState = "Submitted";
                 }
                 else if (clickedButton.CommandArgument == "Draft")
                 {
-                    workflowsta = "In Progress";
+                    workflowState = "In Progress";
                 }
 
                 EmployeeEvaluation objEvaluaiton = new EmployeeEvaluation();
@@ -642,16 +642,16 @@ namespace ElreDor.Evaluation
                 objEvaluaiton.Position = ddlPositions.SelectedItem.Text;
                 objEvaluaiton.ReviewPeriod = ReviewPeriod;
                 objEvaluaiton.FullTimeHireDate = DateTime.Parse(txtFullTimeHireDate.Text);
-                objEvaluaiton.LastPromotionDate = DateTime.Parse(txtLastPromotionDate.Text);
+                objEvaluaiton.LastPromotionDate = string.IsNullOrWhiteSpace(txtLastPromotionDate.Text) ? objEvaluaiton.FullTimeHireDate : DateTime.Parse(txtLastPromotionDate.Text);
                 objEvaluaiton.DateOfReview = DateTime.Parse(txtDateOfReview.Text);
                 objEvaluaiton.Engagements = "";
                 objEvaluaiton.ChargeabilityGoal = txtChargeabilityGoal.Text;
                 objEvaluaiton.ActualChargeability = txtActualChargeability.Text;
-                objEvaluaiton.WorkflowState = workflowsta;
-                objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue.ToString());
+                objEvaluaiton.WorkflowState = workflowState;
+                objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue);
                 objEvaluaiton.EvaluatorName = ddlEvaluator.SelectedItem.Text;
                 int eResult = _EvaluationClass.InsertEvaluation(objEvaluaiton);
-                _EvaluationClass.InsertEvaluationEvaluators(eResult, Convert.ToInt32(ddlEvaluator.SelectedValue.ToString()),ddlEvaluator.SelectedItem.Text, "", "");
+                _EvaluationClass.InsertEvaluationEvaluators(eResult, Convert.ToInt32(ddlEvaluator.SelectedValue),ddlEvaluator.SelectedItem.Text, "", "");
                 if (eResult > 0)
                 {
                     foreach (RepeaterItem cat in rptCategories.Items)
@@ -668,10 +668,10 @@ namespace ElreDor.Evaluation
                                 Category = category,
                                 Question = ((Literal)question.FindControl("LiteralQuestion")).Text,
                                 Evaluator = ddlEvaluator.SelectedItem.Text,
-                                EvaluatorID = Convert.ToInt32(ddlEvaluator.SelectedValue.ToString()),
+                                EvaluatorID = Convert.ToInt32(ddlEvaluator.SelectedValue),
                                 ReviewPeriod = ReviewPeriod,
-                                EmployeeRatingText = ((DropDownList)question.FindControl("ddlEmployeeRatingMidYear")).SelectedItem.Text,
-                                EmployeeRating = ((DropDownList)question.FindControl("ddlEmployeeRatingMidYear")).SelectedValue,
+                                EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedItem.Text,
+                                EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedValue,
                                 Note = ((TextBox)question.FindControl("txtNote")).Text
                             };
 
@@ -721,9 +721,9 @@ namespace ElreDor.Evaluation
                 objEvaluaiton.EvaluatorName = ddlEvaluator.SelectedItem.Text;
                 objEvaluaiton.Evaluator_Id = Convert.ToInt32(ddlEvaluator.SelectedValue);
                 objEvaluaiton.EvaluationID = EvaluationID;
-                bool iResul1t = _EvaluationClass.UpdateEvaluatorName(objEvaluaiton);
+                bool evaluatorNameUpdated = _EvaluationClass.UpdateEvaluatorName(objEvaluaiton);
 
-                if (iResult && iResul1t)
+                if (iResult && evaluatorNameUpdated)
                 {
                     ScriptManager.RegisterStartupScript(this, this.GetType(),
             "showSuccessMessage",
@@ -788,8 +788,8 @@ namespace ElreDor.Evaluation
                                     Evaluator = SessionState._User.UserName,
                                     EvaluatorID = SessionState._User.UserId,
                                     ReviewPeriod = ReviewPeriod,
-                                    EmployeeRatingText = ((DropDownList)question.FindControl("ddlEvaluatorRatingMidYear")).SelectedItem.Text,
-                                    EmployeeRating = ((DropDownList)question.FindControl("ddlEvaluatorRatingMidYear")).SelectedValue,
+                                    EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear")).SelectedItem.Text,
+                                    EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear")).SelectedValue,
                                     Note = ((TextBox)question.FindControl("txtNote")).Text
                                 };
 

@@ -64,7 +64,7 @@ namespace ElreDor.Project
                     lblClient.Text = project.Rows[0]["Client"].ToString();
                     lblEntity.Text = string.IsNullOrWhiteSpace(project.Rows[0]["Entity"]?.ToString()) ? "N/A" : project.Rows[0]["Entity"].ToString();
                     lblDeadline.Text = string.IsNullOrWhiteSpace(project.Rows[0]["DeadlineDate"]?.ToString()) ? "N/A" : Convert.ToDateTime(project.Rows[0]["DeadlineDate"]).ToString("MM/dd/yyyy");
-                    lblService.Text = Request.QueryString["service"].ToString();
+                    lblService.Text = Server.HtmlEncode(Request.QueryString["service"]);
                     hfStatus.Value = project.Rows[0]["ServiceStatus"]?.ToString() ?? "";
                 }
 
@@ -288,6 +288,7 @@ namespace ElreDor.Project
                                 string message1 = $"Please enter a valid Deadline.";
                                 string script1 = $"toastr.error('{message1}');";
                                 ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script1, true);
+                                ScriptManager.RegisterStartupScript(this, this.GetType(), "hideLoader", "hidePageLoader();", true);
                                 return;
                             }
 
@@ -303,6 +304,7 @@ namespace ElreDor.Project
                         catch (Exception ex)
                         {
                             _ErrorLog.InsertErrorlog(ex);
+                            ScriptManager.RegisterStartupScript(this, this.GetType(), "hideLoader", "hidePageLoader();", true);
                             string errorMessage = "Something went wrong. Please try again.";
                             string script = $"toastr.error('{errorMessage}');";
                             ScriptManager.RegisterStartupScript(this, this.GetType(), "showErrorMessage", script, true);

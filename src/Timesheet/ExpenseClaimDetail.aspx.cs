@@ -84,7 +84,7 @@ namespace ElreDor.Timesheet
                 {
                     string[] fileNames = receipt.Split(',');
                     string links = string.Join(" ", fileNames.Select(fileName =>
-                        $"<a href='{basePath}{fileName.Trim()}' target='_blank' class='text-success'>{fileName.Trim()}</a><br/>"
+                        $"<a href='{HttpUtility.HtmlEncode(basePath + fileName.Trim())}' target='_blank' class='text-success'>{HttpUtility.HtmlEncode(fileName.Trim())}</a><br/>"
                     ));
 
                     litReceipts.Text = links;
@@ -237,7 +237,7 @@ namespace ElreDor.Timesheet
         protected void ddlEmployee_SelectedIndexChanged(object sender, EventArgs e)
         {
             SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             BindRepeater();          
         }
         private void SetSelectedUser()

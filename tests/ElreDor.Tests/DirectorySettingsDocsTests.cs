@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -233,7 +232,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // DSD-48: Documents.aspx shows the folders of "Official Documents" as buttons, and a folder lists just its documents.
+        // Documents.aspx shows the folders of "Official Documents" as buttons, and a folder lists just its documents.
         [Fact]
         public void OfficialDocumentsAreBrowsedByFolder()
         {
@@ -266,7 +265,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // DSD-58 and DSD-69: right after a rename the grid links to the renamed paths, and they download.
+        // Right after a rename the grid links to the renamed paths, and they download.
         [Theory]
         [InlineData("/Document/OfficialDocuments.aspx", "Documents", "OfficialDocument", "Compliance", "Zalrevia_AdminDocuments")]
         [InlineData("/Marketing/Marketingstuff.aspx", "Marketing", "MarketingDocument", "Content", "Zalrevia_MarketingDocuments")]
@@ -449,7 +448,7 @@ namespace ElreDor.Tests
 
         private static string PageMethod(SiteClient site, string page, string method, string json = "{}")
         {
-            var http = (HttpClient)typeof(SiteClient).GetField("http", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(site);
+            var http = SiteClient.Http(site);
             return http.PostAsync(page + "/" + method, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
         }
 
@@ -649,7 +648,7 @@ namespace ElreDor.Tests
             }
         }
 
-        // DSD-19: a long reason reactivates the user and is audited under the one action.
+        // A long reason reactivates the user and is audited under the one action.
         [Fact]
         public void ALongReactivationReasonIsAuditedUnderOneAction()
         {

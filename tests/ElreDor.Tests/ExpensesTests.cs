@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -169,7 +168,7 @@ namespace ElreDor.Tests
             string eventTarget = null, IDictionary<string, byte[]> files = null, string fileField = null)
         {
             string html = site.Html;
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { html });
+            var fields = SiteClient.FormFields(html);
             foreach (Match submit in Regex.Matches(html, "<input[^>]*type=\"(submit|button|image)\"[^>]*>"))
                 fields.Remove(HttpUtility.HtmlDecode(Regex.Match(submit.Value, "name=\"([^\"]+)\"").Groups[1].Value));
             if (button != null) fields[site.FindName(button)] = "x";
@@ -204,8 +203,8 @@ namespace ElreDor.Tests
             byte[] bytes = response.Content.ReadAsByteArrayAsync().Result;
             if ((response.Content.Headers.ContentType?.MediaType ?? "") == "text/html")
             {
-                typeof(SiteClient).GetProperty("Html").GetSetMethod(true).Invoke(site, new object[] { Encoding.UTF8.GetString(bytes) });
-                typeof(SiteClient).GetProperty("Url").GetSetMethod(true).Invoke(site, new object[] { response.RequestMessage.RequestUri.ToString() });
+                site.Html = Encoding.UTF8.GetString(bytes);
+                site.Url = response.RequestMessage.RequestUri.ToString();
             }
             return Tuple.Create(response, bytes);
         }
@@ -271,7 +270,7 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-01 " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim " + Guid.NewGuid().ToString("N");
                 string first = NewFileName(), second = NewFileName();
                 string html = SaveClaimForm(site, "Bluebird Holdings LLC", "Travel", "2026-01-05", "45.50", remarks,
                     new Dictionary<string, byte[]> { { first, Pdf("one") }, { second, Pdf("two") } });
@@ -291,7 +290,7 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-01 bad " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim bad " + Guid.NewGuid().ToString("N");
                 string html = SaveClaimForm(site, "Bluebird Holdings LLC", "Travel", "2026-01-06", "10", remarks,
                     new Dictionary<string, byte[]> { { "notes.txt", Encoding.ASCII.GetBytes("not a pdf") } });
                 Assert.Contains("Only PDF files are allowed.", html);
@@ -327,7 +326,7 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-03 " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim " + Guid.NewGuid().ToString("N");
                 SaveClaimForm(site, "John Carter", "Meals", "2026-01-07", "20", remarks, new Dictionary<string, byte[]> { { NewFileName(), Pdf("a") } });
                 long id = Convert.ToInt64(ClaimsWithRemarks(remarks).Rows[0]["Id"]);
                 Query("UPDATE dbo.ZALREVIA_Expense_Claim SET Currency = 'EUR' WHERE Id = @Id", "@Id", id);
@@ -369,7 +368,7 @@ namespace ElreDor.Tests
                 site.Get("/Timesheet/ExpenseClaimDetail.aspx");
                 Post(site, new Dictionary<string, string> { { "ddlEmployee", Uma.ToString() } }, null, "ddlEmployee");
                 site.Get("/Timesheet/ExpenseClaim.aspx");
-                string remarks = "EXP-05 " + Guid.NewGuid().ToString("N");
+                string remarks = "Claim " + Guid.NewGuid().ToString("N");
                 string html = SaveClaimForm(site, "John Carter", "Meals", "2026-01-09", "12", remarks, new Dictionary<string, byte[]> { { NewFileName(), Pdf("u") } });
                 Assert.Equal(Uma, Convert.ToInt64(ClaimsWithRemarks(remarks).Rows[0]["User_Id"]));
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -13,7 +12,7 @@ using static ElreDor.Tests.SiteClient;
 namespace ElreDor.Tests
 {
     /// <summary>
-    /// The project and task jobs (PT-01..44) done through their pages on the running site, signed in as the seeded
+    /// The project and task jobs done through their pages on the running site, signed in as the seeded
     /// admin with the admin console on; results are read from the page and the database.
     /// </summary>
     public class ProjectsTasksTests
@@ -61,7 +60,7 @@ namespace ElreDor.Tests
         /// </summary>
         private static string Post(SiteClient site, string button, IDictionary<string, string> values = null, string eventTarget = null)
         {
-            var fields = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { site.Html });
+            var fields = SiteClient.FormFields(site.Html);
             foreach (Match box in Regex.Matches(site.Html, "<input[^>]*type=\"checkbox\"[^>]*checked=\"checked\"[^>]*>"))
                 if (!box.Value.Contains(" value=\""))
                     fields[HttpUtility.HtmlDecode(Regex.Match(box.Value, "name=\"([^\"]+)\"").Groups[1].Value)] = "on";
@@ -78,9 +77,9 @@ namespace ElreDor.Tests
             var url = new Uri(new Uri(site.Url), form.Success ? HttpUtility.HtmlDecode(form.Groups[1].Value) : site.Url);
             string body = string.Join("&", fields.SelectMany(f => f.Value.Split('\n').Select(v => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(v))));
             var response = Http(site).PostAsync(url, new StringContent(body, Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
-            typeof(SiteClient).GetProperty("Url").SetValue(site, response.RequestMessage.RequestUri.ToString());
-            typeof(SiteClient).GetProperty("Html").SetValue(site, response.Content.ReadAsStringAsync().Result);
-            typeof(SiteClient).GetProperty("Bytes").SetValue(site, response.Content.ReadAsByteArrayAsync().Result);
+            site.Url = response.RequestMessage.RequestUri.ToString();
+            site.Html = response.Content.ReadAsStringAsync().Result;
+            site.Bytes = response.Content.ReadAsByteArrayAsync().Result;
             return site.Html;
         }
 
@@ -91,7 +90,7 @@ namespace ElreDor.Tests
             return Http(site).PostAsync(url, new StringContent(json, Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
         }
 
-        /// <summary>PT-02's path: fills CreateProject for client 2 (Bluebird) and saves; returns the new Project_id.</summary>
+        /// <summary>Fills CreateProject for client 2 (Bluebird) and saves; returns the new Project_id.</summary>
         internal static int NewProject(SiteClient site, string entity = "Self", string lead = "2", string coLead = "3", params string[] services)
         {
             if (services.Length == 0) services = new[] { "Tax Compliance" };
@@ -125,7 +124,7 @@ namespace ElreDor.Tests
         private static string ManageTierUrl(int projectId, string service = "Tax Compliance") =>
             "/Project/ManageTier.aspx?projectid=" + projectId + "&service=" + HttpUtility.UrlEncode(service) + "&ServiceId=" + ServiceId(projectId, service);
 
-        /// <summary>PT-19's path: adds a task row on ManageTier; returns the new assignment ID.</summary>
+        /// <summary>Adds a task row on ManageTier; returns the new assignment ID.</summary>
         internal static long NewTask(SiteClient site, int projectId, string userId = "3", string deadline = "02/01/2027", string taskId = "1001")
         {
             site.Get(ManageTierUrl(projectId));
@@ -140,10 +139,10 @@ namespace ElreDor.Tests
 
         private static DateTime DbNow() => Convert.ToDateTime(Scalar("SELECT GETDATE()"));
 
-        // ---------------------------------------------------------------- projects (PT-01..16)
+        // ---------------------------------------------------------------- projects
 
         [Fact]
-        public void PT01_AllProjectsListsTheSavedProject()
+        public void AllProjectsListsTheSavedProject()
         {
             using (var site = Admin())
             {
@@ -153,7 +152,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT02_CreatingAProjectSavesItsServicesAndMailsLeadAndCoLead()
+        public void CreatingAProjectSavesItsServicesAndMailsLeadAndCoLead()
         {
             using (var site = Admin())
             {
@@ -170,7 +169,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT03_EditingAProjectLoadsItsFieldsServicesAndTiers()
+        public void EditingAProjectLoadsItsFieldsServicesAndTiers()
         {
             using (var site = Admin())
             {
@@ -189,7 +188,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT04_SavingServicesKeepsTheirDeadlinesAndAddsNewOnes()
+        public void SavingServicesKeepsTheirDeadlinesAndAddsNewOnes()
         {
             using (var site = Admin())
             {
@@ -203,9 +202,9 @@ namespace ElreDor.Tests
             }
         }
 
-        // PT-04: on edit, the page's script enables a service's disabled deadline box when its checkbox is ticked.
+        // On edit, the page's script enables a service's disabled deadline box when its checkbox is ticked.
         [Fact]
-        public void PT04_TickingAServiceOnEditEnablesItsDeadlineBox()
+        public void TickingAServiceOnEditEnablesItsDeadlineBox()
         {
             using (var site = Admin())
             {
@@ -217,7 +216,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT05_CopiesGoToAllEntitiesOrToTheChildrenOfOne()
+        public void CopiesGoToAllEntitiesOrToTheChildrenOfOne()
         {
             using (var site = Admin())
             {
@@ -235,7 +234,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT06_ClientAndEntityChoicesFillTheEntityList()
+        public void ClientAndEntityChoicesFillTheEntityList()
         {
             using (var site = Admin())
             {
@@ -250,7 +249,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT07_TiersAreAddedPickedAndRemoved()
+        public void TiersAreAddedPickedAndRemoved()
         {
             using (var site = Admin())
             {
@@ -261,11 +260,17 @@ namespace ElreDor.Tests
                 Post(site, "ctl00$MainContent$TierRepeater$ctl01$btnRemoveTier");
                 Assert.Contains("Tier 1:", site.Html);
                 Assert.DoesNotContain("Tier 2:", site.Html);
+                // With Tier 1 removed, the next tier added takes its free label, not Tier 2 again.
+                Post(site, "btnAddTier");
+                Post(site, "ctl00$MainContent$TierRepeater$ctl00$btnRemoveTier");
+                Post(site, "btnAddTier");
+                Assert.Contains("Tier 1:", site.Html);
+                Assert.Contains("Tier 2:", site.Html);
             }
         }
 
         [Fact]
-        public void PT08_CancelClearsTheForm()
+        public void CancelClearsTheForm()
         {
             using (var site = Admin())
             {
@@ -279,7 +284,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT09_MyProjectsShowsOneRowPerService()
+        public void MyProjectsShowsOneRowPerService()
         {
             using (var site = Admin())
             {
@@ -290,7 +295,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT10_ColumnLayoutIsKeptPerUser()
+        public void ColumnLayoutIsKeptPerUser()
         {
             using (var site = Admin())
             {
@@ -315,7 +320,7 @@ namespace ElreDor.Tests
             (string)Scalar("SELECT Status FROM Zalrevia_ProjectService WHERE ProjectID = @p AND TaskCategory = @c", "@p", projectId, "@c", service);
 
         [Fact]
-        public void PT11_SubstantiallyCompletedMailsTheAccountants()
+        public void SubstantiallyCompletedMailsTheAccountants()
         {
             using (var site = Admin())
             {
@@ -329,7 +334,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT12_CompletedMailsTheAdminsAndOpensProjectFeedback()
+        public void CompletedMailsTheAdminsAndOpensProjectFeedback()
         {
             using (var site = Admin())
             {
@@ -343,7 +348,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT13_PauseSuspendAndReactivateAService()
+        public void PauseSuspendAndReactivateAService()
         {
             using (var site = Admin())
             {
@@ -358,7 +363,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT14_BulkChangeOfLeadAndCoLead()
+        public void BulkChangeOfLeadAndCoLead()
         {
             using (var site = Admin())
             {
@@ -373,7 +378,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT15_BulkTierUsersAndDeadlines()
+        public void BulkTierUsersAndDeadlines()
         {
             using (var site = Admin())
             {
@@ -387,7 +392,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT16_BulkAssignOneTaskMailsTheAssignee()
+        public void BulkAssignOneTaskMailsTheAssignee()
         {
             using (var site = Admin())
             {
@@ -406,10 +411,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- tiers and task rows (PT-17..24)
+        // ---------------------------------------------------------------- tiers and task rows
 
         [Fact]
-        public void PT17_TierPageSavesTasksUsersAndDeadlines()
+        public void TierPageSavesTasksUsersAndDeadlines()
         {
             using (var site = Admin())
             {
@@ -424,7 +429,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT18_PT19_ManageTierAddsATaskRowAndMailsTheAssignee()
+        public void ManageTierAddsATaskRowAndMailsTheAssignee()
         {
             using (var site = Admin())
             {
@@ -440,7 +445,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT20_ManageTierChangesAssigneeAndDeadlineInline()
+        public void ManageTierChangesAssigneeAndDeadlineInline()
         {
             using (var site = Admin())
             {
@@ -463,7 +468,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT21_PT22_DeletingAPlainRowWorksButAStartedRecurrenceIsRefused()
+        public void DeletingAPlainRowWorksButAStartedRecurrenceIsRefused()
         {
             using (var site = Admin())
             {
@@ -473,7 +478,7 @@ namespace ElreDor.Tests
                 Assert.Contains("Task deleted successfully.", site.Html);
                 Assert.Equal(0, Count("SELECT COUNT(*) FROM Zalrevia_TaskAssignment WHERE ID = @t", "@t", plain));
 
-                // PT-22: a new recurring row, started two months ago
+                // A new recurring row, started two months ago
                 site.Get(ManageTierUrl(id));
                 Post(site, "btnAddNewRow");
                 Recurring(site, "", "btnRecurringSubmit", new Dictionary<string, string>
@@ -490,7 +495,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT22_PT23_PT24_AnExistingRowMadeRecurringChangedThenDeleted()
+        public void AnExistingRowMadeRecurringChangedThenDeleted()
         {
             using (var site = Admin())
             {
@@ -513,7 +518,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT24_AStartedRecurrenceIsStoppedNotDeleted()
+        public void AStartedRecurrenceIsStoppedNotDeleted()
         {
             using (var site = Admin())
             {
@@ -527,10 +532,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- task lists (PT-25..30)
+        // ---------------------------------------------------------------- task lists
 
         [Fact]
-        public void PT25_TaskDetailFiltersByProjectAndClient()
+        public void TaskDetailFiltersByProjectAndClient()
         {
             using (var site = Admin())
             {
@@ -547,7 +552,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT26_MyTasksListsTheSignedInUsersTasks()
+        public void MyTasksListsTheSignedInUsersTasks()
         {
             using (var site = Admin())
             {
@@ -563,7 +568,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT27_PT28_PT29_TeamTasksReassignThenRevertWithMails()
+        public void TeamTasksReassignThenRevertWithMails()
         {
             using (var site = Admin())
             {
@@ -587,7 +592,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT30_TaskMonitorShowsAllTasks()
+        public void TaskMonitorShowsAllTasks()
         {
             using (var site = Admin())
             {
@@ -597,10 +602,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- one task (PT-31..38)
+        // ---------------------------------------------------------------- one task
 
         [Fact]
-        public void PT31_PT32_TaskDetailsClientPopupAndStatusUpdateMailsLead()
+        public void TaskDetailsClientPopupAndStatusUpdateMailsLead()
         {
             using (var site = Admin())
             {
@@ -621,7 +626,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT33_PT34_CommentsAreAddedEditedAndDeletedOnlyByTheirAuthor()
+        public void CommentsAreAddedEditedAndDeletedOnlyByTheirAuthor()
         {
             using (var site = Admin())
             {
@@ -648,7 +653,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT35_PT36_PT37_SubtasksAreAddedEditedUpdatedCommentedAndDeleted()
+        public void SubtasksAreAddedEditedUpdatedCommentedAndDeleted()
         {
             using (var site = Admin())
             {
@@ -664,8 +669,13 @@ namespace ElreDor.Tests
                 Post(site, "btnEditSubTask");
                 Post(site, "btnAddSubTask", new Dictionary<string, string> { { "txtSubTaskDescription", "Collect all K-1s" } });
                 Assert.Contains("Collect all K-1s", site.Html);
+                // A subtask added after an edit is a new one, not the edited one again.
+                Post(site, "btnShowAddSubTaskPanel");
+                Post(site, "btnAddSubTask", new Dictionary<string, string> { { "txtSubTaskDescription", "Send the organizer" } });
+                Assert.Equal(2, Count("SELECT COUNT(*) FROM Zalrevia_SubTask WHERE TaskID = @t", "@t", task));
+                Assert.Contains("Collect all K-1s", site.Html);
 
-                // PT-36, PT-37: the subtask's own page
+                // The subtask's own page
                 site.Get("/Task/AddSubTaskNote.aspx?TaskID=" + task + "&SubTaskID=" + sub);
                 Post(site, "btnSaveAction", new Dictionary<string, string> { { "ddlInternalstatus", "5" }, { "txtInternalNote", "All received" } });
                 Assert.Equal("Completed", Scalar("SELECT InternalStatus FROM Zalrevia_SubTask WHERE SubTaskID = @s AND InternalStatusNote = 'All received'", "@s", sub));
@@ -680,7 +690,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT38_ATaskIsRatedOnce()
+        public void ATaskIsRatedOnce()
         {
             using (var site = Admin())
             {
@@ -697,10 +707,10 @@ namespace ElreDor.Tests
             }
         }
 
-        // ---------------------------------------------------------------- reports and feedback (PT-39..44)
+        // ---------------------------------------------------------------- reports and feedback
 
         [Fact]
-        public void PT39_PT40_TaskReportFiltersAndExportsToExcel()
+        public void TaskReportFiltersAndExportsToExcel()
         {
             using (var site = Admin())
             {
@@ -721,7 +731,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT41_PT42_ProjectFeedbackIsSavedAndShown()
+        public void ProjectFeedbackIsSavedAndShown()
         {
             using (var site = Admin())
             {
@@ -743,7 +753,7 @@ namespace ElreDor.Tests
         }
 
         [Fact]
-        public void PT43_PT44_RoleFeedbackFormsAndChecklistsOpen()
+        public void RoleFeedbackFormsAndChecklistsOpen()
         {
             using (var site = Admin())
             {

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -14,7 +13,7 @@ using static ElreDor.Tests.SiteClient;
 namespace ElreDor.Tests
 {
     /// <summary>
-    /// The timesheet jobs (TIMESHEET-LEAVE-01..30) through their pages on the running site, signed in through the
+    /// The timesheet jobs through their pages on the running site, signed in through the
     /// mailed link; results are read from the page and the database.
     /// </summary>
     public class TimesheetTests

@@ -377,12 +377,12 @@ setTimeout(function () {{
 
                 TableCell tdFromDate = (TableCell)e.Item.FindControl("tdFromDate");
                 DateTime FromDate = Convert.ToDateTime(drv["FromDate"]);
-                tdFromDate.Text = FromDate.ToString("MM/dd/yyyy hh:mm");
+                tdFromDate.Text = FromDate.ToString("MM/dd/yyyy hh:mm tt");
 
 
                 TableCell tdToDate = (TableCell)e.Item.FindControl("tdToDate");
                 DateTime ToDate = Convert.ToDateTime(drv["ToDate"]);
-                tdToDate.Text = ToDate.ToString("MM/dd/yyyy hh:mm");
+                tdToDate.Text = ToDate.ToString("MM/dd/yyyy hh:mm tt");
             }
         }
 
@@ -534,7 +534,7 @@ setTimeout(function () {{
             if (ddlEmployee.SelectedValue != "")
                 hdnUserId.Value = ddlEmployee.SelectedValue;
             ElreDor.Classes.SessionState._User.OtherUser = Convert.ToInt32(ddlEmployee.SelectedValue);
-            ElreDor.Classes.SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text.ToString();
+            ElreDor.Classes.SessionState._User.OtherUserName = ddlEmployee.SelectedItem.Text;
             // Optional: Perform actions based on the selected user
             GetUserEmail(Convert.ToInt32(ddlEmployee.SelectedValue));
             LeaveEntitlementBalance();
