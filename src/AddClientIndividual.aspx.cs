@@ -323,8 +323,7 @@ namespace ElreDor
                         GenericHelper.ShowToastrMessage(this, GenericHelper.FileValidationError, "error");
                         return;
                     }
-                    string fileName = Path.GetFileName(file.FileName); // Get file name
-                    if (File.Exists(Path.Combine(Server.MapPath("~/ClientDocs/"), fileName))) fileName = Guid.NewGuid().ToString("N") + "_" + fileName;
+                    string fileName = GenericHelper.GetUniqueFileName(Server.MapPath("~/ClientDocs/"), Path.GetFileName(file.FileName)); // Get file name
                     string filePath = Path.Combine(Server.MapPath("~/ClientDocs/"), fileName); // Define upload path
 
                     file.SaveAs(filePath); // Save the file in the ClientDocs folder

@@ -169,8 +169,7 @@ namespace ElreDor
                     return null;
                 }
 
-                string fileName = Path.GetFileName(fuScreenshot.PostedFile.FileName);
-                if (File.Exists(Server.MapPath("~/Uploads/") + fileName)) fileName = Guid.NewGuid().ToString("N") + "_" + fileName;
+                string fileName = GenericHelper.GetUniqueFileName(Server.MapPath("~/Uploads/"), Path.GetFileName(fuScreenshot.PostedFile.FileName));
                 string path = Server.MapPath("~/Uploads/") + fileName;
                 fuScreenshot.SaveAs(path);
                 return "~/Uploads/" + fileName;

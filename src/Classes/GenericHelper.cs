@@ -65,6 +65,27 @@ namespace ElreDor.Classes
         }
 
         /// <summary>
+        /// A name for the file that no file in the folder has yet: the name itself, else "a (1).pdf",
+        /// "a (2).pdf", ... The counter always starts from the original base name. If "a.pdf" and
+        /// "a (1).pdf" exist, the result is "a (2).pdf", never "a (1) (1).pdf".
+        /// </summary>
+        public static string GetUniqueFileName(string destinationFolderPath, string originalFileName)
+        {
+            string baseName = Path.GetFileNameWithoutExtension(originalFileName);
+            string ext = Path.GetExtension(originalFileName);
+            string finalName = originalFileName;
+            int counter = 1;
+
+            while (File.Exists(Path.Combine(destinationFolderPath, finalName)))
+            {
+                finalName = $"{baseName} ({counter}){ext}";
+                counter++;
+            }
+
+            return finalName;
+        }
+
+        /// <summary>
         /// Admin and HR act for other employees; everyone else sees only their own name.
         /// </summary>
         public static void SetEmployeeDropdownEnabled(DropDownList ddl)

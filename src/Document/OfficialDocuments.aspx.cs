@@ -148,7 +148,7 @@ namespace ElreDor.Document
                         originalFileName = System.Text.RegularExpressions.Regex.Replace(originalFileName, @"[^\w\-\. ]", "");
 
                         // Build final file name with correct extension
-                        string uniqueFileName = GetUniqueFileName(uploadFolderPath, originalFileName + extension);
+                        string uniqueFileName = GenericHelper.GetUniqueFileName(uploadFolderPath, originalFileName + extension);
 
                         string uploadedFilePath = Path.GetFullPath(Path.Combine(uploadFolderPath, uniqueFileName));
                         string dbUploadedFilePath = dbFilePath.TrimEnd('/') + "/" + uniqueFileName;
@@ -349,7 +349,7 @@ namespace ElreDor.Document
                     }
 
                     string desiredFileName = record.FileName;
-                    string uniqueFileName = GetUniqueFileName(destinationFolderPath, desiredFileName);
+                    string uniqueFileName = GenericHelper.GetUniqueFileName(destinationFolderPath, desiredFileName);
                     string destinationPhysicalPath = Path.Combine(destinationFolderPath, uniqueFileName);
                     string destinationRelativePath = (selectedTargetFolder + "/" + uniqueFileName).Replace("\\", "/");
 
@@ -901,22 +901,6 @@ namespace ElreDor.Document
             string normalized = relativePath.Trim('/');
             int idx = normalized.LastIndexOf('/');
             return idx > 0 ? normalized.Substring(0, idx) : string.Empty;
-        }
-
-        private static string GetUniqueFileName(string destinationFolderPath, string originalFileName)
-        {
-            string baseName = Path.GetFileNameWithoutExtension(originalFileName);
-            string ext = Path.GetExtension(originalFileName);
-            string finalName = originalFileName;
-            int counter = 1;
-
-            while (File.Exists(Path.Combine(destinationFolderPath, finalName)))
-            {
-                finalName = $"{baseName} ({counter}){ext}";
-                counter++;
-            }
-
-            return finalName;
         }
     }
 }

@@ -214,7 +214,7 @@ namespace ElreDor.Marketing
                         // Keeps word characters, hyphens, dots and spaces. Example: "Q3 report#1"
                         // becomes "Q3 report1".
                         newFileName = Regex.Replace(newFileName, @"[^\w\-\. ]", "");
-                        string fileName = GetUniqueFileName(destinationPath, newFileName + extension);
+                        string fileName = GenericHelper.GetUniqueFileName(destinationPath, newFileName + extension);
 
                         // Define the full path where the file will be saved
                         string fullFilePath = Path.GetFullPath(Path.Combine(destinationPath, fileName));
@@ -456,7 +456,7 @@ namespace ElreDor.Marketing
                         Directory.CreateDirectory(destinationFolderPhysicalPath);
                     }
 
-                    string destinationFileName = GetUniqueFileName(destinationFolderPhysicalPath, record.FileName);
+                    string destinationFileName = GenericHelper.GetUniqueFileName(destinationFolderPhysicalPath, record.FileName);
                     string destinationPhysicalPath = Path.Combine(destinationFolderPhysicalPath, destinationFileName);
                     // Example: target "Brand Guide/SubA" with "Logo (1).png" is stored as
                     // "MarketingDocument/Brand Guide/SubA/Logo (1).png".
@@ -1099,26 +1099,6 @@ namespace ElreDor.Marketing
             }
 
             return normalizedPath.Substring(0, lastSeparatorIndex);
-        }
-
-        /// <summary>
-        /// The counter always starts from the original base name. If "a.pdf" and "a (1).pdf" exist,
-        /// the result is "a (2).pdf", never "a (1) (1).pdf".
-        /// </summary>
-        private static string GetUniqueFileName(string destinationFolderPath, string originalFileName)
-        {
-            string fileNameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(originalFileName);
-            string extension = System.IO.Path.GetExtension(originalFileName);
-            string candidateFileName = originalFileName;
-            int counter = 1;
-
-            while (File.Exists(System.IO.Path.Combine(destinationFolderPath, candidateFileName)))
-            {
-                candidateFileName = $"{fileNameWithoutExtension} ({counter}){extension}";
-                counter++;
-            }
-
-            return candidateFileName;
         }
     }
 }

@@ -296,8 +296,7 @@ namespace ElreDor.Timesheet
                                 break;
                             }
 
-                            string storedReceiptName = Path.GetFileName(file.FileName);
-                            if (File.Exists(Server.MapPath("~/Expense Upload Files/" + storedReceiptName))) storedReceiptName = Guid.NewGuid().ToString("N") + "_" + storedReceiptName;
+                            string storedReceiptName = GenericHelper.GetUniqueFileName(folderPath, Path.GetFileName(file.FileName));
                             string expenseReceiptPath = "~/Expense Upload Files/" + storedReceiptName;
                             file.SaveAs(Server.MapPath(expenseReceiptPath));
                             long fileInsertResult = _ExpenseClaimClass.InsertOrUpdateExpenseFile(0, claimId, storedReceiptName);
@@ -436,8 +435,7 @@ namespace ElreDor.Timesheet
                                 break;
                             }
 
-                            string storedFileName = Path.GetFileName(file.FileName);
-                            if (File.Exists(Server.MapPath("~/Expense Upload Files/" + storedFileName))) storedFileName = Guid.NewGuid().ToString("N") + "_" + storedFileName;
+                            string storedFileName = GenericHelper.GetUniqueFileName(folderPath, Path.GetFileName(file.FileName));
                             string filePath = "~/Expense Upload Files/" + storedFileName;
                             file.SaveAs(Server.MapPath(filePath));
                             long result = _ExpenseClaimClass.InsertOrUpdateExpenseFile(null, claimId, storedFileName);
