@@ -463,6 +463,28 @@ namespace ElreDor
             }
 
             // Save the data from the repeater into the list before adding a new contact
+            KeepTypedContacts(currentContactList);
+            // Now add a new empty contact to the session list
+            currentContactList.Add(new AssociateContact());
+
+            // Save the updated list back to the session
+            Session[ContactsSessionKey] = currentContactList;
+
+            // Rebind the repeater with the updated list
+            BindContactsRepeater();
+            if (rptContacts.Items.Count > 0)
+            {
+                RepeaterItem firstItem = rptContacts.Items[0];
+                CheckBox chkPrimaryFirst = firstItem.FindControl("chkPrimary") as CheckBox;
+                if (chkPrimaryFirst != null)
+                {
+                    chkPrimaryFirst.Checked = true;
+                }
+            }
+        }
+        /// <summary>Copies what is typed in the contact rows into the list, row by row.</summary>
+        private void KeepTypedContacts(List<AssociateContact> currentContactList)
+        {
             foreach (RepeaterItem item in rptContacts.Items)
             {
                 if (item.ItemType == ListItemType.Item || item.ItemType == ListItemType.AlternatingItem)
@@ -486,23 +508,6 @@ namespace ElreDor
                     }
                 }
             }
-            // Now add a new empty contact to the session list
-            currentContactList.Add(new AssociateContact());
-
-            // Save the updated list back to the session
-            Session[ContactsSessionKey] = currentContactList;
-
-            // Rebind the repeater with the updated list
-            BindContactsRepeater();
-            if (rptContacts.Items.Count > 0)
-            {
-                RepeaterItem firstItem = rptContacts.Items[0];
-                CheckBox chkPrimaryFirst = firstItem.FindControl("chkPrimary") as CheckBox;
-                if (chkPrimaryFirst != null)
-                {
-                    chkPrimaryFirst.Checked = true;
-                }
-            }
         }
         protected void RemoveContact_Click(object sender, EventArgs e)
         {
@@ -510,19 +515,7 @@ namespace ElreDor
             int index = int.Parse(btn.CommandArgument);
 
             List<AssociateContact> contactList = Session[ContactsSessionKey] as List<AssociateContact>;
-            foreach (RepeaterItem item in rptContacts.Items)
-            {
-                int i = item.ItemIndex;
-                if (contactList != null && i < contactList.Count)
-                {
-                    contactList[i].Name = ((TextBox)item.FindControl("txtContactName")).Text;
-                    contactList[i].PhoneNumber = ((TextBox)item.FindControl("txtContactPhone")).Text;
-                    contactList[i].Email = ((TextBox)item.FindControl("txtContactEmail")).Text;
-                    contactList[i].Notes = ((TextBox)item.FindControl("txtContactNotes")).Text;
-                    contactList[i].IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
-                    contactList[i].CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
-                }
-            }
+            if (contactList != null) KeepTypedContacts(contactList);
 
             if (index >= 0 && index < contactList.Count)
             {

@@ -477,6 +477,30 @@ namespace ElreDor
             }
 
             // Loop to extract current values before adding the new one
+            KeepTypedContacts(contacts);
+
+            // Add a new empty contact entry
+            contacts.Add(new AssociateContact());
+            Session[ContactsSessionKey] = contacts;
+
+            BindContactsRepeater();
+            // Apply phone validation script if needed
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "phoneValidation", "applyPhoneNumberValidation();", true);
+
+            // Automatically mark the first one as primary
+            if (rptContacts.Items.Count > 0)
+            {
+                RepeaterItem firstItem = rptContacts.Items[0];
+                CheckBox chkPrimary = firstItem.FindControl("chkPrimary") as CheckBox;
+                if (chkPrimary != null)
+                    chkPrimary.Checked = true;
+            }
+        }
+
+
+        /// <summary>Copies what is typed in the contact rows into the list, row by row.</summary>
+        private void KeepTypedContacts(List<AssociateContact> contacts)
+        {
             foreach (RepeaterItem item in rptContacts.Items)
             {
                 if (item.ItemType == ListItemType.Item || item.ItemType == ListItemType.AlternatingItem)
@@ -500,45 +524,14 @@ namespace ElreDor
                     }
                 }
             }
-
-            // Add a new empty contact entry
-            contacts.Add(new AssociateContact());
-            Session[ContactsSessionKey] = contacts;
-
-            BindContactsRepeater();
-            // Apply phone validation script if needed
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "phoneValidation", "applyPhoneNumberValidation();", true);
-
-            // Automatically mark the first one as primary
-            if (rptContacts.Items.Count > 0)
-            {
-                RepeaterItem firstItem = rptContacts.Items[0];
-                CheckBox chkPrimary = firstItem.FindControl("chkPrimary") as CheckBox;
-                if (chkPrimary != null)
-                    chkPrimary.Checked = true;
-            }
         }
-
-
         protected void RemoveContact_Click(object sender, EventArgs e)
         {
             Button btn = (Button)sender;
             int index = int.Parse(btn.CommandArgument);
 
             var contacts = Session[ContactsSessionKey] as List<AssociateContact>;
-            foreach (RepeaterItem item in rptContacts.Items)
-            {
-                int i = item.ItemIndex;
-                if (contacts != null && i < contacts.Count)
-                {
-                    contacts[i].Name = ((TextBox)item.FindControl("txtContactName")).Text;
-                    contacts[i].PhoneNumber = ((TextBox)item.FindControl("txtContactPhone")).Text;
-                    contacts[i].Email = ((TextBox)item.FindControl("txtContactEmail")).Text;
-                    contacts[i].Notes = ((TextBox)item.FindControl("txtContactNotes")).Text;
-                    contacts[i].IsPrimary = ((CheckBox)item.FindControl("chkPrimary")).Checked;
-                    contacts[i].CountryCode = ((DropDownList)item.FindControl("ddlCode")).SelectedValue;
-                }
-            }
+            if (contacts != null) KeepTypedContacts(contacts);
             if (index >= 0 && index < contacts.Count)
             {
                 contacts.RemoveAt(index);
@@ -975,14 +968,7 @@ namespace ElreDor
             var stateList = Session["StateFormData"] as List<StateForm> ?? new List<StateForm>();
 
             // Save input from existing repeater items
-            foreach (RepeaterItem item in rptState.Items)
-            {
-                DropDownList ddlState = (DropDownList)item.FindControl("ddlStateForm");
-                if (ddlState != null && ddlState.SelectedItem != null && item.ItemIndex < stateList.Count)
-                {
-                    stateList[item.ItemIndex].State = ddlState.SelectedValue == "" ? "" : ddlState.SelectedItem.Text;
-                }
-            }
+            KeepChosenStates(stateList);
 
             // Add new blank state detail
             stateList.Add(new StateForm { FormDetails = new List<FormDetail>() });
@@ -1000,12 +986,9 @@ namespace ElreDor
         }
 
 
-        protected void btnRemoveState_Click(object sender, EventArgs e)
+        /// <summary>Copies the state chosen in each state row into the list, row by row.</summary>
+        private void KeepChosenStates(List<StateForm> stateList)
         {
-            Button btn = (Button)sender;
-            int index = int.Parse(btn.CommandArgument);
-
-            var stateList = Session["StateFormData"] as List<StateForm>;
             foreach (RepeaterItem item in rptState.Items)
             {
                 DropDownList ddlState = (DropDownList)item.FindControl("ddlStateForm");
@@ -1014,6 +997,15 @@ namespace ElreDor
                     stateList[item.ItemIndex].State = ddlState.SelectedValue == "" ? "" : ddlState.SelectedItem.Text;
                 }
             }
+        }
+
+        protected void btnRemoveState_Click(object sender, EventArgs e)
+        {
+            Button btn = (Button)sender;
+            int index = int.Parse(btn.CommandArgument);
+
+            var stateList = Session["StateFormData"] as List<StateForm>;
+            KeepChosenStates(stateList);
             if (index >= 0 && index < stateList.Count)
             {
                 stateList.RemoveAt(index);

@@ -171,6 +171,26 @@ namespace ElreDor
             }
 
             // Loop through the repeater items to keep the entered data in the list
+            KeepTypedDateDetails(dateDetails);
+
+            // Add a new empty object to the repeater
+            dateDetails.Add(new DateDetails());
+
+            // Update the session with the modified list of date details
+            Session[DateDetailsSessionKey] = dateDetails;
+
+            // Rebind the repeater to show the new empty item
+            BindDateDetailsRepeater();
+            // Rebinding creates new row controls, so their validators must be enabled again.
+            ToggleRepeaterValidation();  // Apply validation logic
+            // Runs statetaxfunction() again so the newly rendered row fields get its client-side
+            // handling.
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "statetaxmask", "statetaxfunction();", true);
+
+        }
+        /// <summary>Copies what is typed in the date rows into the list, row by row.</summary>
+        private void KeepTypedDateDetails(List<DateDetails> dateDetails)
+        {
             foreach (RepeaterItem item in rptDateDetail.Items)
             {
                 if (item.ItemType == ListItemType.Item || item.ItemType == ListItemType.AlternatingItem)
@@ -191,21 +211,6 @@ namespace ElreDor
                     }
                 }
             }
-
-            // Add a new empty object to the repeater
-            dateDetails.Add(new DateDetails());
-
-            // Update the session with the modified list of date details
-            Session[DateDetailsSessionKey] = dateDetails;
-
-            // Rebind the repeater to show the new empty item
-            BindDateDetailsRepeater();
-            // Rebinding creates new row controls, so their validators must be enabled again.
-            ToggleRepeaterValidation();  // Apply validation logic
-            // Runs statetaxfunction() again so the newly rendered row fields get its client-side
-            // handling.
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "statetaxmask", "statetaxfunction();", true);
-
         }
         protected void RemoveDateDetail_Click(object sender, EventArgs e)
         {
@@ -218,22 +223,7 @@ namespace ElreDor
             var dateDetails = Session[DateDetailsSessionKey] as List<DateDetails>;
 
             // Keep the entered data of every row in the list before removing one
-            foreach (RepeaterItem item in rptDateDetail.Items)
-            {
-                if (item.ItemType == ListItemType.Item || item.ItemType == ListItemType.AlternatingItem)
-                {
-                    TextBox txtDueDate = item.FindControl("txtDueDate") as TextBox;
-                    TextBox txtExtendedDueDate = item.FindControl("txtExtendedDueDate") as TextBox;
-                    TextBox txtExtendedMonth = item.FindControl("txtExtendedMonth") as TextBox;
-                    int itemIndex = item.ItemIndex;
-                    if (itemIndex < dateDetails.Count)
-                    {
-                        dateDetails[itemIndex].DueDate = txtDueDate.Text;
-                        dateDetails[itemIndex].ExtendedDueDate = txtExtendedDueDate.Text;
-                        dateDetails[itemIndex].ExtendedMonth = !string.IsNullOrEmpty(txtExtendedMonth.Text) ? Convert.ToInt32(txtExtendedMonth.Text) : (int?)null;
-                    }
-                }
-            }
+            KeepTypedDateDetails(dateDetails);
 
             // Remove the date detail at the specified index
             if (index >= 0 && index < dateDetails.Count)
