@@ -1276,6 +1276,24 @@ ORDER BY g.GoalNumber, g.ActionOn DESC, g.EmployeeGoalId DESC;";
             }
         }
 
+        /// <summary>
+        /// Keeps an update of one goal row (by the EmployeeGoalId the page posts) to the goal set and
+        /// evaluator the page was opened for, as BulkUpdateGoalGroupStatus does for a whole set.
+        /// </summary>
+        private const string OpenedSetFilter = @"
+  AND UserId = @UserId
+  AND GoalYear = @GoalYear
+  AND GoalNo = @GoalNo
+  AND COALESCE(ManagerId, EvaluatorId) = @EvaluatorId";
+
+        private void AddOpenedSetParameters(SqlCommand cmd)
+        {
+            cmd.Parameters.AddWithValue("@UserId", QUserId);
+            cmd.Parameters.AddWithValue("@GoalYear", QGoalYear);
+            cmd.Parameters.AddWithValue("@GoalNo", QGoalNo);
+            cmd.Parameters.AddWithValue("@EvaluatorId", QManagerId > 0 ? QManagerId : CurrentUserId);
+        }
+
         private void UpdateApprovalStatusOnly(long employeeGoalId, string newStatus)
         {
             using (SqlConnection con = new SqlConnection(CS))
@@ -1284,19 +1302,12 @@ UPDATE dbo.EmployeeGoals
 SET ApprovalStatus = @Status,
     ActionBy = @ActionBy,
     ActionOn = GETDATE()
-WHERE EmployeeGoalId = @EmployeeGoalId
-  AND UserId = @UserId
-  AND GoalYear = @GoalYear
-  AND GoalNo = @GoalNo
-  AND COALESCE(ManagerId, EvaluatorId) = @EvaluatorId;", con))
+WHERE EmployeeGoalId = @EmployeeGoalId" + OpenedSetFilter + ";", con))
             {
                 cmd.Parameters.AddWithValue("@Status", newStatus);
                 cmd.Parameters.AddWithValue("@ActionBy", CurrentUserId);
                 cmd.Parameters.AddWithValue("@EmployeeGoalId", employeeGoalId);
-                cmd.Parameters.AddWithValue("@UserId", QUserId);
-                cmd.Parameters.AddWithValue("@GoalYear", QGoalYear);
-                cmd.Parameters.AddWithValue("@GoalNo", QGoalNo);
-                cmd.Parameters.AddWithValue("@EvaluatorId", QManagerId > 0 ? QManagerId : CurrentUserId);
+                AddOpenedSetParameters(cmd);
                 con.Open();
                 cmd.ExecuteNonQuery();
             }
@@ -1314,11 +1325,7 @@ SET {ratingSql},
     ApprovalStatus = @Status,
     ActionBy = @ActionBy,
     ActionOn = GETDATE()
-WHERE EmployeeGoalId = @EmployeeGoalId
-  AND UserId = @UserId
-  AND GoalYear = @GoalYear
-  AND GoalNo = @GoalNo
-  AND COALESCE(ManagerId, EvaluatorId) = @EvaluatorId;";
+WHERE EmployeeGoalId = @EmployeeGoalId{OpenedSetFilter};";
 
             using (SqlConnection con = new SqlConnection(CS))
             using (SqlCommand cmd = new SqlCommand(sql, con))
@@ -1328,10 +1335,7 @@ WHERE EmployeeGoalId = @EmployeeGoalId
                 cmd.Parameters.AddWithValue("@Status", newStatus);
                 cmd.Parameters.AddWithValue("@ActionBy", CurrentUserId);
                 cmd.Parameters.AddWithValue("@EmployeeGoalId", employeeGoalId);
-                cmd.Parameters.AddWithValue("@UserId", QUserId);
-                cmd.Parameters.AddWithValue("@GoalYear", QGoalYear);
-                cmd.Parameters.AddWithValue("@GoalNo", QGoalNo);
-                cmd.Parameters.AddWithValue("@EvaluatorId", QManagerId > 0 ? QManagerId : CurrentUserId);
+                AddOpenedSetParameters(cmd);
                 con.Open();
                 return cmd.ExecuteNonQuery();
             }
