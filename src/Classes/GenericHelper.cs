@@ -90,9 +90,10 @@ namespace ElreDor.Classes
         /// </summary>
         public static void SetEmployeeDropdownEnabled(DropDownList ddl)
         {
-            string role = SessionState._User.role;
-            ddl.Enabled = role == "Admin" || role == "Hr" || role == "HR";
+            ddl.Enabled = ActsForOtherEmployees(SessionState._User.role);
         }
+
+        public static bool ActsForOtherEmployees(string role) => role == "Admin" || role == "Hr" || role == "HR";
 
         public static void BindUserDropdown(DropDownList ddl)
         {

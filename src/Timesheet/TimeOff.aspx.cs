@@ -32,7 +32,7 @@ namespace ElreDor.Timesheet
         {
 
             if (SessionState._User == null || string.IsNullOrEmpty(SessionState._User.role)
-                || (userId != SessionState._User.UserId && SessionState._User.role != "Admin" && SessionState._User.role != "Hr" && SessionState._User.role != "HR"))
+                || (userId != SessionState._User.UserId && !GenericHelper.ActsForOtherEmployees(SessionState._User.role)))
 
             {
 
