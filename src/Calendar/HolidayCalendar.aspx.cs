@@ -77,25 +77,8 @@ namespace ElreDor.Calendar
         [ScriptMethod(ResponseFormat = ResponseFormat.Json)]
         public static string GetHolidaysLeaves()
         {
-            if (SessionState._User == null)
-                return "[]";
-
-
-            try
-            {
-                HolidayClass holidayClass = new HolidayClass();
-                List<Holidays> data = holidayClass.GetHolidaysLeave();
-                JavaScriptSerializer serializer = new JavaScriptSerializer();
-                return serializer.Serialize(data);
-            }
-
-            catch (Exception ex)
-            {
-                System.Diagnostics.Trace.WriteLine(ex.Message);
-
-                return new JavaScriptSerializer().Serialize(new { error = ex.Message });
-            }
-
+            // The same holidays and leaves as the calendar page gives.
+            return Calendar.GetHolidaysLeaves();
         }
 
         [WebMethod(EnableSession = true)]
