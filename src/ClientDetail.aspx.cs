@@ -90,7 +90,7 @@ namespace ElreDor
             if (SessionState._User == null)
                 return new JavaScriptSerializer().Serialize(nodes);
 
-            if (showAssignedOnly && SessionState._User != null)
+            if (showAssignedOnly)
                 userId = Convert.ToInt32(SessionState._User.UserId);
 
             using (SqlConnection conn = new SqlConnection(connStr))

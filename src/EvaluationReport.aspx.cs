@@ -36,12 +36,8 @@ namespace ElreDor
             {
                 // The dropdown must be filled before BindRepeater reads ddlEmployee.SelectedValue.
                 FirstPos();
-                BindRepeater();
             }
-            else
-            {
-                BindRepeater();
-            }
+            BindRepeater();
         }
 
         private void BindRepeater()
