@@ -654,6 +654,8 @@ namespace ElreDor.Evaluation
                 _EvaluationClass.InsertEvaluationEvaluators(eResult, Convert.ToInt32(ddlEvaluator.SelectedValue),ddlEvaluator.SelectedItem.Text, "", "");
                 if (eResult > 0)
                 {
+                    // The review period picks which of the employee's rating lists is saved.
+                    string employeeRatingListId = rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear";
                     foreach (RepeaterItem cat in rptCategories.Items)
                     {
                         string category = ((Literal)cat.FindControl("LiteralCategory")).Text;
@@ -670,8 +672,8 @@ namespace ElreDor.Evaluation
                                 Evaluator = ddlEvaluator.SelectedItem.Text,
                                 EvaluatorID = Convert.ToInt32(ddlEvaluator.SelectedValue),
                                 ReviewPeriod = ReviewPeriod,
-                                EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedItem.Text,
-                                EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear")).SelectedValue,
+                                EmployeeRatingText = ((DropDownList)question.FindControl(employeeRatingListId)).SelectedItem.Text,
+                                EmployeeRating = ((DropDownList)question.FindControl(employeeRatingListId)).SelectedValue,
                                 Note = ((TextBox)question.FindControl("txtNote")).Text
                             };
 
@@ -772,6 +774,8 @@ namespace ElreDor.Evaluation
 
                         // Delete existing ratings for this evaluation
                         _EvaluationClass.DeleteEmployeeEvaluationRating(EvaluationID, SessionState._User.UserId);
+                        // The review period picks which of the evaluator's rating lists is saved.
+                        string evaluatorRatingListId = rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear";
                         foreach (RepeaterItem cat in rptCategories.Items)
                         {
                             string category = ((Literal)cat.FindControl("LiteralCategory")).Text;
@@ -788,8 +792,8 @@ namespace ElreDor.Evaluation
                                     Evaluator = SessionState._User.UserName,
                                     EvaluatorID = SessionState._User.UserId,
                                     ReviewPeriod = ReviewPeriod,
-                                    EmployeeRatingText = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear")).SelectedItem.Text,
-                                    EmployeeRating = ((DropDownList)question.FindControl(rbYearEnd.Checked ? "ddlEvaluatorRatingYear" : "ddlEvaluatorRatingMidYear")).SelectedValue,
+                                    EmployeeRatingText = ((DropDownList)question.FindControl(evaluatorRatingListId)).SelectedItem.Text,
+                                    EmployeeRating = ((DropDownList)question.FindControl(evaluatorRatingListId)).SelectedValue,
                                     Note = ((TextBox)question.FindControl("txtNote")).Text
                                 };
 
