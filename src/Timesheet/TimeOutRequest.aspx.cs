@@ -148,7 +148,7 @@ namespace ElreDor.Timesheet
             using (SqlConnection con = new SqlConnection(connectionString))
             {
                 con.Open();
-                string selectQuery = "SELECT Id, UserId, CategoryId, EmpAppliedLeaves FROM dbo.ZALREVIA_EmployeeLeaves WHERE(Id = @ApplicationID)";
+                string selectQuery = "SELECT Id, UserId, CategoryId, EmpAppliedLeaves FROM dbo.ZALREVIA_EmployeeLeaves WHERE(Id = @ApplicationID) AND ApprovalStatus NOT IN ('Withdrawn', 'Rejected')";
 
                 string userId;
                 int categoryId;
@@ -168,6 +168,11 @@ namespace ElreDor.Timesheet
                         categoryId = Convert.ToInt32(reader["CategoryID"]);
                         hours = Convert.ToDecimal(reader["EmpAppliedLeaves"]);
                     }
+                }
+
+                if (SessionState._User == null || (userId != SessionState._User.UserId.ToString() && !GenericHelper.ActsForOtherEmployees(SessionState._User.role)))
+                {
+                    return "You are not allowed to withdraw this leave application.";
                 }
 
                 string LeaveCategory = null;
@@ -203,7 +208,7 @@ namespace ElreDor.Timesheet
                 using (SqlCommand cmd3 = new SqlCommand(updateCategoryQuery, con))
                 {
                     cmd3.Parameters.AddWithValue("@Hours", hours);
-                    cmd3.Parameters.AddWithValue("@UserEmail", GetUserEmail(UserId));
+                    cmd3.Parameters.AddWithValue("@UserEmail", GetUserEmail(Convert.ToInt32(userId)));
                     cmd3.ExecuteNonQuery();
                 }
 
@@ -292,6 +297,11 @@ namespace ElreDor.Timesheet
            
             try
             {
+                // The balances are read from the database; the form's hidden fields only show them.
+                DataTable balance = new TimeOffClass().GetEmployeeLeaveComparison(Convert.ToInt64(ddlEmployee.SelectedValue), Convert.ToInt64(ddlCategory.SelectedValue));
+                decimal.TryParse(balance.Rows.Count > 0 && balance.Columns.Count > 1 ? Convert.ToString(balance.Rows[0][1]) : "0", out decimal available);
+                hdnAvailableBalance.Value = available.ToString();
+                hdnNewBalance.Value = (available - decimal.Parse(hdnTotalHours.Value)).ToString();
                 decimal balanceCheck = decimal.Parse(hdnNewBalance.Value);
 
                 string categoryText = ddlCategory.SelectedItem.Text.ToLower();

@@ -63,6 +63,13 @@ namespace ElreDor.Tests
                 site.PostBack("btnSend", tooMuch);
                 Assert.Contains("Balance is not available", site.Html);
 
+                // the balance was used up after the form was opened: its fields still hold the balance it showed
+                site.Get("/Timesheet/TimeOff.aspx");
+                Scalar("UPDATE Employee_LeaveBalance SET [Sick Time Off] = 4 WHERE UserEmail = @e", "@e", Uma);
+                site.PostBack("btnSend", form);
+                Scalar("UPDATE Employee_LeaveBalance SET [Sick Time Off] = @b WHERE UserEmail = @e", "@b", sickBefore, "@e", Uma);
+                Assert.Contains("Balance is not available", site.Html);
+
                 site.Get("/Timesheet/TimeOff.aspx");
                 site.PostBack("btnSend", form);
                 object id = Scalar("SELECT MAX(Id) FROM ZALREVIA_EmployeeLeaves WHERE UserId = 3 AND ApprovalStatus = 'Pending' AND CategoryId = 4 AND CAST(FromTime AS date) = @d", "@d", day.Date);
@@ -87,6 +94,41 @@ namespace ElreDor.Tests
                    "VALUES (6, @f, @t, 'Pending', 1, @c, 1, 'Out of office', @s, 80, 8, 72, @e, 6)",
                    "@f", day.Date, "@t", day.Date.AddHours(23).AddMinutes(59), "@c", day.Year + " Vacation (Paid Time Off)", "@s", subject, "@e", Iqbal);
             return Scalar("SELECT MAX(Id) FROM ZALREVIA_EmployeeLeaves WHERE UserId = 6 AND Subject = @s", "@s", subject);
+        }
+
+        [Fact]
+        public void RequestPageChecksTheBalanceAndGivesAWithdrawnRequestsHoursBackOnce()
+        {
+            var day = FreeWeekday(12);
+            Scalar("INSERT INTO ZALREVIA_EmployeeLeaves (UserId, FromTime, ToTime, ApprovalStatus, CategoryId, CategoryName, ShowTimeAsId, ShowTimeAsName, Subject, EmpAvailableBalance, EmpAppliedLeaves, EmpNewBalance, UserEmail, SubmittedBy) " +
+                   "VALUES (3, @f, @t, 'Pending', 1, @c, 1, 'Out of office', 'Test withdraw twice', 80, 8, 72, @e, 3)",
+                   "@f", day.Date, "@t", day.Date.AddHours(23).AddMinutes(59), "@c", day.Year + " Vacation (Paid Time Off)", "@e", Uma);
+            object id = Scalar("SELECT MAX(Id) FROM ZALREVIA_EmployeeLeaves WHERE UserId = 3 AND Subject = 'Test withdraw twice'");
+            string vacation = "SELECT Vacation FROM Employee_LeaveBalance WHERE UserEmail = @e";
+            decimal before = Convert.ToDecimal(Scalar(vacation, "@e", Uma));
+            using (var site = new SiteClient())
+            {
+                site.SignIn(Uma);
+                site.Get("/Timesheet/TimeOutRequest.aspx");
+                string opened = site.Html, withdraw = LinkAfter(site, Us(day), "lnkWithdraw");
+
+                // more hours than the balance, with the fields of a form opened when the balance was larger
+                var tooMuch = new Dictionary<string, string> {
+                    { "ddlCategory", "1" }, { "ddlShowTime", "1" }, { "txtSubject", "Trip" }, { "txtStartDate", Us(day.AddDays(1)) }, { "txtEnd", Us(day.AddDays(1)) },
+                    { "hdnTotalHours", (before + 8).ToString(CultureInfo.InvariantCulture) }, { "hdnAvailableBalance", (before + 80).ToString(CultureInfo.InvariantCulture) }, { "hdnNewBalance", "72" } };
+                site.PostBack("btnSend", tooMuch);
+                Assert.Contains("Balance is not available", site.Html);
+
+                site.Html = opened;
+                site.PostBack(null, null, withdraw);
+                Assert.Equal("Withdrawn", Scalar("SELECT ApprovalStatus FROM ZALREVIA_EmployeeLeaves WHERE Id = @id", "@id", id));
+                // the same link again, from the page as it was opened (a second tab)
+                site.Html = opened;
+                site.PostBack(null, null, withdraw);
+                Assert.Equal(before + 8, Convert.ToDecimal(Scalar(vacation, "@e", Uma)));
+            }
+            Scalar("UPDATE Employee_LeaveBalance SET Vacation = @b WHERE UserEmail = @e", "@b", before, "@e", Uma);
+            Scalar("DELETE FROM ZALREVIA_EmployeeLeaves WHERE Id = @id", "@id", id);
         }
 
         [Fact]
