@@ -827,7 +827,7 @@ WITH TimeSheetReportSource AS
             }           
         }
 
-        public void DeleteTimesheetByIds(string ids)
+        public void DeleteTimesheetByIds(string ids, long userId)
         {
            
             using (SqlConnection conn = new SqlConnection(connectionString))
@@ -836,6 +836,7 @@ WITH TimeSheetReportSource AS
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@Ids", ids);
+                    cmd.Parameters.AddWithValue("@UserId", userId);
 
                     conn.Open();
                     cmd.ExecuteNonQuery();

@@ -1601,6 +1601,11 @@ namespace ElreDor.Timesheet
 
         protected void btnDelete_Click(object sender, EventArgs e)
         {
+            if (BlockIfTimesheetLocked())
+            {
+                return;
+            }
+
             DeleteTimeSheetByIds();
             this.Client.Text = "";
             this.Task.Text = "";
@@ -1618,7 +1623,7 @@ namespace ElreDor.Timesheet
             List<int> ids = hfDeleteIds.Value.Split(',').Select(int.Parse).ToList();
 
             // Call delete with those ids
-            _timeSheetClass.DeleteTimesheetByIds(string.Join(",", ids));
+            _timeSheetClass.DeleteTimesheetByIds(string.Join(",", ids), Convert.ToInt64(ddlEmployee.SelectedValue));
 
             hfDeleteIds.Value = ""; // Clear after delete
         }
@@ -1682,9 +1687,10 @@ namespace ElreDor.Timesheet
             LoadTimesheet();
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static string SaveHoursAjax(string employeeId, string employeeName, string client, string task, string date, decimal hours, string description)
         {
+            EnsureTimesheetEditable(employeeId, Convert.ToDateTime(date));
             try
             {
                 TimeSheetClass _TimeSheetClass = new TimeSheetClass();
@@ -1735,9 +1741,10 @@ namespace ElreDor.Timesheet
             LoadTimesheet();
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static void SaveDescAjax(string userId, string userName, string client, string task, string date, string description, string fromTime, string toTime, string duration)
         {
+            EnsureTimesheetEditable(userId, Convert.ToDateTime(date));
             TimeSpan parsedFromTime, parsedToTime;
             bool hasFrom = TimeSpan.TryParse(fromTime, out parsedFromTime);
             bool hasTo = TimeSpan.TryParse(toTime, out parsedToTime);
@@ -1750,7 +1757,24 @@ namespace ElreDor.Timesheet
 
         }
 
-        [WebMethod]
+        /// <summary>
+        /// The page methods' counterpart of the employee list and BlockIfTimesheetLocked: another employee's hours only for
+        /// Admin or HR, and none in a half-month period that is submitted (Pending) or approved (Completed).
+        /// </summary>
+        private static void EnsureTimesheetEditable(string employeeId, DateTime date)
+        {
+            var user = SessionState._User;
+            if (user == null || (Convert.ToInt64(employeeId) != user.UserId && !GenericHelper.ActsForOtherEmployees(user.role)))
+                throw new UnauthorizedAccessException("Only Admin or HR can change another employee's timesheet.");
+
+            DateTime from = new DateTime(date.Year, date.Month, date.Day <= 15 ? 1 : 16);
+            DateTime to = date.Day <= 15 ? from.AddDays(14) : new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month));
+            string status = new TimeSheetClass().GetTimesheetStatus(Convert.ToInt64(employeeId), from, to);
+            if (status == "Completed" || status == "Pending")
+                throw new InvalidOperationException("This timesheet is '" + status + "' and can no longer be modified.");
+        }
+
+        [WebMethod(EnableSession = true)]
         public static string ToggleFavorite(string type, string id, string isFav)
         {
             var dal = new TimeSheetClass();
@@ -1787,7 +1811,7 @@ namespace ElreDor.Timesheet
             }
         }
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static List<object> GetClientsForDropdown()
         {
             long UserId = Convert.ToInt32(SessionState._User.UserId);
@@ -1810,7 +1834,7 @@ namespace ElreDor.Timesheet
                 IsFav = r["IsFavorite"].ToString()
             }).Cast<object>().ToList();
         }
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public static List<object> GetTasksForDropdown()
         {
             long userId = Convert.ToInt32(SessionState._User.UserId);

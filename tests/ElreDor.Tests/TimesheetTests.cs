@@ -112,6 +112,29 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void APeriodSubmittedMeanwhileIsNotChangedFromThePageOpenedBefore()
+        {
+            var today = DateTime.Today;
+            var day = new DateTime(today.Year, today.Month, today.Day <= 15 ? 1 : 16);
+            Scalar("DELETE FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate = @d", "@d", day);
+            using (var site = new SiteClient())
+            {
+                site.SignIn(Hana);
+                site.Get("/Timesheet/Timesheet.aspx");
+                Scalar("INSERT INTO ZALREVIA_TimeSheet (User_Id, EmployeeID, Client, Project, Task, TimeSheetDate, No_Of_Hours, [Status], Chargeable, [Description], SubmittedBy) " +
+                       "VALUES (4, 'Hana HR', 2, 'Project 2025', 1001, @d, 8, 'Pending', 1, '', 4)", "@d", day);
+                object id = Scalar("SELECT MAX(ID) FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate = @d", "@d", day);
+                site.PostBack("btnDelete", new Dictionary<string, string> { { "hfDeleteIds", id.ToString() } });
+                Assert.Contains("can no longer be modified", site.Html);
+                string saved = PageMethod(site, "/Timesheet/Timesheet.aspx/SaveHoursAjax",
+                    "{\"employeeId\":\"4\",\"employeeName\":\"Hana HR\",\"client\":\"2\",\"task\":\"1001\",\"date\":\"" + day.ToString("yyyy-MM-dd") + "\",\"hours\":0,\"description\":\"\"}");
+                Assert.DoesNotContain("Success", saved);
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate = @d", "@d", day)));
+            }
+            Scalar("DELETE FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate = @d", "@d", day);
+        }
+
+        [Fact]
         public void StopwatchSaveAddsItsHoursForTodayAndStaysOnTheTimesheet()
         {
             Scalar("DELETE FROM ZALREVIA_TimeSheet WHERE User_Id = 1 AND TimeSheetDate = @d", "@d", DateTime.Today);
