@@ -15,7 +15,9 @@ namespace ElreDor.FirmDirectory
         UserClass _UserClass = new UserClass();
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (SessionState._User == null || string.IsNullOrEmpty(SessionState._User.role))
+            // The master page checks the page's role access on the first load only; a postback's lock or reset is checked here.
+            if (SessionState._User == null || string.IsNullOrEmpty(SessionState._User.role)
+                || (IsPostBack && !_UserClass.IsPageAccessible(Request.Url.AbsolutePath, SessionState._User.role)))
             {
                 Response.Redirect("~/Login.aspx", true);
                 return;

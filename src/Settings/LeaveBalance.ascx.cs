@@ -13,9 +13,9 @@ namespace ElreDor.Settings
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            AuthorizeUser();
             if (!IsPostBack)
             {
-                AuthorizeUser();
                 BindLeaveBalances();
             }
         }
