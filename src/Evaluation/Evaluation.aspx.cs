@@ -2570,6 +2570,7 @@ rptQuestions.DataBind();
 
         protected void btnHr_Click(object sender, EventArgs e)
         {
+            if (!GenericHelper.ActsForOtherEmployees(SessionState._User?.role)) return;
             try
             {
                 int id = Convert.ToInt32(Request.QueryString["EvaluationID"]);

@@ -711,6 +711,7 @@ namespace ElreDor.Evaluation
 
         protected void btnHr_Click(object sender, EventArgs e)
         {
+            if (!GenericHelper.ActsForOtherEmployees(SessionState._User?.role)) return;
 
             try
             {

@@ -230,6 +230,9 @@ namespace ElreDor.Tests
         {
             SelfEvaluate("btnSubmit");
             int id = EvaluationId();
+            // the HR view's link opened by the employee forwards nothing
+            people.Open(EvaluationPeople.EmployeeEmail, "/Evaluation/Evaluation.aspx?EvaluationID=" + id + "&IsHrView=1").PostBack("btnHr");
+            Assert.NotEqual("Forwarded to Line Manager", Scalar("SELECT WorkflowState FROM dbo.Employee_Evaluation WHERE EvaluationID = @i", "@i", id));
             var site = people.Open(EvaluationPeople.HrEmail, "/Evaluation/Evaluation.aspx?EvaluationID=" + id + "&IsHrView=1");
             site.PostBack("btnHr");
             Assert.Contains("Successfully forwarded to line manager", site.Html);
