@@ -16,6 +16,12 @@ namespace ElreDor.Task
 
         protected void Page_Load(object sender, EventArgs e)
         {
+            if (SessionState._User == null)
+            {
+                Response.Redirect("~/Login.aspx", true);
+                return;
+            }
+
             if (!Page.IsPostBack)
             {
                 string taskId = Request.QueryString["TaskID"];
