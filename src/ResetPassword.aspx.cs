@@ -338,7 +338,7 @@ namespace ElreDor
 
             string encodedToken = HttpUtility.UrlEncode(token);
 
-            string baseUrl = Request.Url.Scheme + "://" + Request.Url.Authority;
+            string baseUrl = SessionState.WebsiteURL.TrimEnd('/');
             string loginLink = baseUrl + "/SecureLogin.aspx?token=" + encodedToken + "?Reset";
             _SendMail.SendLoginSecureLinkMailPassword(username, loginLink, email, Server.MapPath("~/Template/"));
         }

@@ -376,7 +376,7 @@ namespace ElreDor.Classes
             }
 
             string encodedToken = HttpUtility.UrlEncode(token);
-            string currentUrl = HttpContext.Current.Request.Url.Scheme + "://" + HttpContext.Current.Request.Url.Authority;
+            string currentUrl = SessionState.WebsiteURL;
             currentUrl = currentUrl.TrimEnd('/');
             string secureLoginUrl = currentUrl + "/SecureLogin.aspx?token=" + encodedToken;
 

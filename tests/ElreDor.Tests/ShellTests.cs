@@ -129,17 +129,19 @@ namespace ElreDor.Tests
                 Assert.Contains("txtUsername", site.Get("/"));
         }
 
-        // A user name reaches the mail too; an unknown name is refused.
+        // A user name reaches the mail too, with a link to the site's own address whatever name the site was opened by;
+        // an unknown name is refused.
         [Fact]
         public void SigningInByUserNameMailsTheLinkToTheUsersAddress()
         {
             using (var site = new SiteClient())
             {
                 DateTime asked = DateTime.UtcNow;
+                Http(site).DefaultRequestHeaders.Host = "localhost:8080";
                 site.Get("/Login.aspx");
                 site.PostBack("btnLogin", new Dictionary<string, string> { { "txtUsername", "Hana HR" } });
                 Assert.Contains("/SecureLinkNotification", site.Url);
-                Assert.Contains("SecureLogin.aspx?token=", SiteClient.WaitForMail(Hana, asked).Replace("=\r\n", "").Replace("=3D", "="));
+                Assert.Contains(BaseUrl + "/SecureLogin.aspx?token=", SiteClient.WaitForMail(Hana, asked).Replace("=\r\n", "").Replace("=3D", "="));
 
                 site.Get("/Login.aspx");
                 string html = site.PostBack("btnLogin", new Dictionary<string, string> { { "txtUsername", "nobody" + Unique() } });
