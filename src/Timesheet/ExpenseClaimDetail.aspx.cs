@@ -94,9 +94,9 @@ namespace ElreDor.Timesheet
                 var phEdit = (PlaceHolder)e.Item.FindControl("phEdit");
 
                 // Initial visibility
-                if (SessionState._User.UserName == username)
+                if (SessionState._User.UserName == username && status != "Approved")
                 {
-                    // Owner of the claim can edit and delete
+                    // Owner of the claim can edit and delete it until it is approved
                     if (lnkDelete != null) lnkDelete.Visible = true;
                     if (phEdit != null) phEdit.Visible = true;
                 }

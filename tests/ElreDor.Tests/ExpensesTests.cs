@@ -380,12 +380,15 @@ namespace ElreDor.Tests
             using (var site = Admin())
             {
                 long id = NewClaim(1, new DateTime(2026, 1, 10), "7", "In Progress", NewFileName());
+                long approved = NewClaim(1, new DateTime(2026, 1, 9), "6", "Approved", NewFileName());
                 string html = site.Get("/Timesheet/ExpenseClaimDetail.aspx");
                 var delete = Regex.Match(html, "data-id=['\"]" + id + "['\"].*?__doPostBack\\((?:'|&#39;)([^'&]*lnkDelete)", RegexOptions.Singleline);
                 Assert.True(delete.Success, "no delete link");
+                Assert.DoesNotMatch("lnkDelete", Regex.Match(html, "data-id=['\"]" + approved + "['\"][\\s\\S]*?</tr>").Value);
                 Post(site, null, null, delete.Groups[1].Value);
                 Assert.Equal(0, Query("SELECT Id FROM dbo.ZALREVIA_Expense_Claim WHERE Id = @Id", "@Id", id).Rows.Count);
                 Assert.DoesNotMatch("data-id=['\"]" + id + "['\"]", site.Html);
+                Query("DELETE FROM dbo.ZALREVIA_Expense_Claim WHERE Id = @Id", "@Id", approved);
             }
         }
 
