@@ -452,7 +452,7 @@ namespace ElreDor
                         DataSet ds1 = _ClientClass.CheckTaxNumberExists(client.Number);
                         int ClientparentID = 0;
                         string ParentDisplayName = "";
-                        if (ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0 || ds_exists.Tables.Count > 0 && ds_exists.Tables[0].Rows.Count > 0)
+                        if (ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0 && ds_exists.Tables.Count > 0 && ds_exists.Tables[0].Rows.Count > 0)
                         {
                             DataRow dr = ds1.Tables[0].Rows[0];
                             DataRow dr1 = ds_exists.Tables[0].Rows[0];
@@ -477,7 +477,7 @@ namespace ElreDor
                               ErrorMessages.Add($"Parent Name '{client.ParentName}' does not exist in the system.");
                               continue;
                             }
-                            if (dr["ParentEntityID"] != DBNull.Value && Convert.ToInt64(dr["ParentEntityID"]) == 0)
+                            if (dr["ParentEntityID"] == DBNull.Value || Convert.ToInt64(dr["ParentEntityID"]) == 0)
                             {
                                 intParentEntityId = null;
                             }
@@ -516,7 +516,7 @@ namespace ElreDor
                         DataSet ds1 = _ClientClass.CheckTaxNumberExists(client.Number);
                         int ClientparentID = 0;
                         string ParentDisplayName = "";
-                        if (ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0)
+                        if (ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0 && ds_exists.Tables.Count > 0 && ds_exists.Tables[0].Rows.Count > 0)
                         {
                             DataRow dr = ds1.Tables[0].Rows[0];
                             DataRow parentCheck = ds_exists.Tables[0].Rows[0];
@@ -537,7 +537,7 @@ namespace ElreDor
 
                             intParentClientId = Convert.ToInt32(dr["ClientID"].ToString());
 
-                            if (dr["ParentEntityID"] != DBNull.Value &&
+                            if (dr["ParentEntityID"] == DBNull.Value ||
                                 Convert.ToInt64(dr["ParentEntityID"]) == 0)
                             {
                                 intParentEntityId = null;

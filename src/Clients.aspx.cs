@@ -313,9 +313,9 @@ namespace ElreDor
                                     continue;
                                 }
 
-                                // A ParentEntityID of zero is passed on as null rather than as an
+                                // A missing or zero ParentEntityID is passed on as null rather than as an
                                 // ID.
-                                if (drS["ParentEntityID"] != DBNull.Value && Convert.ToInt64(drS["ParentEntityID"]) == 0)
+                                if (drS["ParentEntityID"] == DBNull.Value || Convert.ToInt64(drS["ParentEntityID"]) == 0)
                                 {
                                     entityID = null;
                                 }
@@ -389,7 +389,7 @@ namespace ElreDor
                             {
                                 DataRow drS = dsSearch.Tables[0].Rows[0];
                                 clientClientID = Convert.ToInt32(drS["ClientID"].ToString());
-                                if (drS["ParentEntityID"] != DBNull.Value && Convert.ToInt64(drS["ParentEntityID"]) == 0)
+                                if (drS["ParentEntityID"] == DBNull.Value || Convert.ToInt64(drS["ParentEntityID"]) == 0)
                                 {
                                     entityID = null;
                                 }
