@@ -704,11 +704,12 @@ namespace ElreDor.Tests
                 Post(site, "btnSubmit", new Dictionary<string, string> { { "ddlRating1", "1" } });
                 Assert.Contains("Feedback already exist for this task.", site.Html);
                 Assert.Equal(4, Convert.ToInt32(Scalar("SELECT Q1_Rating FROM Zalrevia_TaskFeedback WHERE TaskID = @t", "@t", task)));
-                using (var visitor = new SiteClient())
+                // a visitor without a session is sent to login, and the redirect's body holds no feedback
+                using (var visitor = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) })
                 {
-                    visitor.Get("/Task/TaskFeedback.aspx?TaskID=" + task + "&Success=1");
-                    Assert.Contains("/Login", visitor.Url);
-                    Assert.DoesNotContain("Good work", visitor.Html);
+                    var response = visitor.GetAsync("/Task/TaskFeedback?TaskID=" + task + "&Success=1").Result;
+                    Assert.Contains("/Login", response.Headers.Location.ToString());
+                    Assert.DoesNotContain("Good work", response.Content.ReadAsStringAsync().Result);
                 }
             }
         }
