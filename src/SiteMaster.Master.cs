@@ -73,8 +73,10 @@ namespace ElreDor
                         {
                             ElreDor.Classes.SessionState._User = null;
                             // Redirect with false does not end the response, so the return is what
-                            // stops the rest of the load from running.
+                            // stops the rest of the load from running, and the page is not rendered
+                            // so that the redirect's body does not carry its content.
                             Response.Redirect("~/Login.aspx", false);
+                            Page.Visible = false;
                             return;
                         }
 
@@ -138,8 +140,9 @@ namespace ElreDor
                     else
                     {
                         // Without a session user or a role, nothing is bound and the browser is
-                        // sent to login.
+                        // sent to login, without the page's content.
                         Response.Redirect("~/Login.aspx", false);
+                        Page.Visible = false;
                     }
                 }
                 catch (Exception ex)
