@@ -95,6 +95,12 @@ namespace ElreDor.Classes
 
         public static bool ActsForOtherEmployees(string role) => role == "Admin" || role == "Hr" || role == "HR";
 
+        /// <summary>
+        /// The signed-in user may act on this employee's records: their own, or anyone's as Admin or HR.
+        /// </summary>
+        public static bool MayActFor(long employeeId) => SessionState._User != null
+            && (employeeId == SessionState._User.UserId || ActsForOtherEmployees(SessionState._User.role));
+
         public static void BindUserDropdown(DropDownList ddl)
         {
             DataTable users = new Common().GetAllUsersDDL().Tables[0];

@@ -86,5 +86,15 @@ namespace ElreDor.Classes
                 throw;
             }
         }
+
+        /// <summary>
+        /// The employee's balance of the category: the second column of GetEmployeeLeaveComparison, 0 when none is stored.
+        /// </summary>
+        public decimal GetEmployeeLeaveBalance(long userId, long leaveCategoryId)
+        {
+            DataTable dt = GetEmployeeLeaveComparison(userId, leaveCategoryId);
+            decimal.TryParse(dt.Rows.Count > 0 && dt.Columns.Count > 1 ? Convert.ToString(dt.Rows[0][1]) : "0", out decimal balance);
+            return balance;
+        }
     }
 }

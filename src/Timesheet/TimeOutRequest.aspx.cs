@@ -170,7 +170,7 @@ namespace ElreDor.Timesheet
                     }
                 }
 
-                if (SessionState._User == null || (userId != SessionState._User.UserId.ToString() && !GenericHelper.ActsForOtherEmployees(SessionState._User.role)))
+                if (!GenericHelper.MayActFor(Convert.ToInt64(userId)))
                 {
                     return "You are not allowed to withdraw this leave application.";
                 }
@@ -298,8 +298,7 @@ namespace ElreDor.Timesheet
             try
             {
                 // The balances are read from the database; the form's hidden fields only show them.
-                DataTable balance = new TimeOffClass().GetEmployeeLeaveComparison(Convert.ToInt64(ddlEmployee.SelectedValue), Convert.ToInt64(ddlCategory.SelectedValue));
-                decimal.TryParse(balance.Rows.Count > 0 && balance.Columns.Count > 1 ? Convert.ToString(balance.Rows[0][1]) : "0", out decimal available);
+                decimal available = new TimeOffClass().GetEmployeeLeaveBalance(Convert.ToInt64(ddlEmployee.SelectedValue), Convert.ToInt64(ddlCategory.SelectedValue));
                 hdnAvailableBalance.Value = available.ToString();
                 hdnNewBalance.Value = (available - decimal.Parse(hdnTotalHours.Value)).ToString();
                 decimal balanceCheck = decimal.Parse(hdnNewBalance.Value);

@@ -1763,8 +1763,7 @@ namespace ElreDor.Timesheet
         /// </summary>
         private static void EnsureTimesheetEditable(string employeeId, DateTime date)
         {
-            var user = SessionState._User;
-            if (user == null || (Convert.ToInt64(employeeId) != user.UserId && !GenericHelper.ActsForOtherEmployees(user.role)))
+            if (!GenericHelper.MayActFor(Convert.ToInt64(employeeId)))
                 throw new UnauthorizedAccessException("Only Admin or HR can change another employee's timesheet.");
 
             DateTime from = new DateTime(date.Year, date.Month, date.Day <= 15 ? 1 : 16);

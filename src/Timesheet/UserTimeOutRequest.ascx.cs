@@ -152,7 +152,7 @@ namespace ElreDor.Timesheet
             DataTable dt = obj.GetLeaveDetails(applicationId);
             if (dt.Rows.Count == 0) return "Invalid or already withdrawn Time Off request.";
             DataRow row = dt.Rows[0];
-            if (SessionState._User == null || (Convert.ToInt64(row["UserId"]) != SessionState._User.UserId && !GenericHelper.ActsForOtherEmployees(SessionState._User.role)))
+            if (!GenericHelper.MayActFor(Convert.ToInt64(row["UserId"])))
                 return "You are not allowed to withdraw this Time Off request.";
 
             int categoryId = Convert.ToInt32(row["CategoryID"]);
@@ -198,8 +198,7 @@ namespace ElreDor.Timesheet
             {
                 decimal newLeaveBalance;
                 // The balances are read from the database; the form's hidden fields only show them.
-                DataTable balance = new TimeOffClass().GetEmployeeLeaveComparison(Convert.ToInt64(ddlEmployee.SelectedValue), Convert.ToInt64(ddlCategory.SelectedValue));
-                decimal.TryParse(balance.Rows.Count > 0 && balance.Columns.Count > 1 ? Convert.ToString(balance.Rows[0][1]) : "0", out decimal available);
+                decimal available = new TimeOffClass().GetEmployeeLeaveBalance(Convert.ToInt64(ddlEmployee.SelectedValue), Convert.ToInt64(ddlCategory.SelectedValue));
                 hdnAvailableBalance.Value = available.ToString();
                 hdnNewBalance.Value = (available - decimal.Parse(hdnTotalHours.Value)).ToString();
                 newLeaveBalance = decimal.Parse(hdnNewBalance.Value);
