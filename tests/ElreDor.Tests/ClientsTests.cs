@@ -282,12 +282,9 @@ namespace ElreDor.Tests
                 Assert.DoesNotContain("Mia Lopez", PageMethod(visitor, "/ClientDetail.aspx", "GetProjectAccordionHtml", "{\"id\":2}"));
             }
             // a client's page opened without a session redirects to login, and the redirect's body holds none of the client
-            using (var visitor = new System.Net.Http.HttpClient(new System.Net.Http.HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) })
-            {
-                var response = visitor.GetAsync("/AddClientIndividual?clientid=1").Result;
-                Assert.Contains("/Login", response.Headers.Location.ToString());
-                Assert.DoesNotContain("Carter", response.Content.ReadAsStringAsync().Result);
-            }
+            var redirect = VisitorGet("/AddClientIndividual?clientid=1");
+            Assert.Contains("/Login", redirect.Item1);
+            Assert.DoesNotContain("Carter", redirect.Item2);
         }
 
         [Fact]

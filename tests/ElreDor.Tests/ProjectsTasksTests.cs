@@ -705,12 +705,9 @@ namespace ElreDor.Tests
                 Assert.Contains("Feedback already exist for this task.", site.Html);
                 Assert.Equal(4, Convert.ToInt32(Scalar("SELECT Q1_Rating FROM Zalrevia_TaskFeedback WHERE TaskID = @t", "@t", task)));
                 // a visitor without a session is sent to login, and the redirect's body holds no feedback
-                using (var visitor = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) })
-                {
-                    var response = visitor.GetAsync("/Task/TaskFeedback?TaskID=" + task + "&Success=1").Result;
-                    Assert.Contains("/Login", response.Headers.Location.ToString());
-                    Assert.DoesNotContain("Good work", response.Content.ReadAsStringAsync().Result);
-                }
+                var redirect = VisitorGet("/Task/TaskFeedback?TaskID=" + task + "&Success=1");
+                Assert.Contains("/Login", redirect.Item1);
+                Assert.DoesNotContain("Good work", redirect.Item2);
             }
         }
 

@@ -135,6 +135,16 @@ namespace ElreDor.Tests
         /// <summary>The HTTP client of a signed-in site, for page methods and file posts.</summary>
         public static HttpClient Http(SiteClient site) => site.http;
 
+        /// <summary>A visitor's GET without a session that does not follow a redirect: the Location (or null) and the body.</summary>
+        public static Tuple<string, string> VisitorGet(string path)
+        {
+            using (var visitor = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri(BaseUrl) })
+            {
+                var response = visitor.GetAsync(path).Result;
+                return Tuple.Create(response.Headers.Location?.ToString(), response.Content.ReadAsStringAsync().Result);
+            }
+        }
+
         /// <summary>One value read from the database the running site uses.</summary>
         public static object Scalar(string sql, params object[] nameValues)
         {
