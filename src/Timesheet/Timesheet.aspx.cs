@@ -209,6 +209,11 @@ namespace ElreDor.Timesheet
         // Save the timesheet entry
         protected void btnSave_Click(object sender, EventArgs e)
         {
+            if (BlockIfTimesheetLocked())
+            {
+                return;
+            }
+
             SaveUpdateDeleteEntry();
 
             EntryDate.Text = "";
@@ -1727,6 +1732,7 @@ namespace ElreDor.Timesheet
             }
             catch (Exception)
             {
+                throw;
             }
             return "Success";
         }

@@ -124,6 +124,9 @@ namespace ElreDor.Tests
                 Scalar("INSERT INTO ZALREVIA_TimeSheet (User_Id, EmployeeID, Client, Project, Task, TimeSheetDate, No_Of_Hours, [Status], Chargeable, [Description], SubmittedBy) " +
                        "VALUES (4, 'Hana HR', 2, 'Project 2025', 1001, @d, 8, 'Pending', 1, '', 4)", "@d", day);
                 object id = Scalar("SELECT MAX(ID) FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate = @d", "@d", day);
+                site.PostBack("btnSave", new Dictionary<string, string> { { "Client", "2" }, { "Task", "1001" }, { "EntryDate", day.ToString("yyyy-MM-dd") }, { "EntryValue", "0" } });
+                Assert.Contains("can no longer be modified", site.Html);
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ZALREVIA_TimeSheet WHERE User_Id = 4 AND TimeSheetDate = @d", "@d", day)));
                 site.PostBack("btnDelete", new Dictionary<string, string> { { "hfDeleteIds", id.ToString() } });
                 Assert.Contains("can no longer be modified", site.Html);
                 string saved = PageMethod(site, "/Timesheet/Timesheet.aspx/SaveHoursAjax",
