@@ -359,14 +359,14 @@ namespace ElreDor.Timesheet
         }
 
         /// <summary>
-        /// Embedded quotes are doubled, and the value is wrapped in quotes when it holds a comma or
-        /// a line break. For example, a,"b" becomes "a,""b""".
+        /// Embedded quotes are doubled, and the value is wrapped in quotes when it holds a comma, a
+        /// quote or a line break. For example, a,"b" becomes "a,""b""".
         /// </summary>
         private static string EscapeCsvValue(string value)
         {
             if (value == null) return "";
             if (value.Contains("\"")) value = value.Replace("\"", "\"\"");
-            if (value.Contains(",") || value.Contains("\n") || value.Contains("\r")) value = "\"" + value + "\"";
+            if (value.Contains(",") || value.Contains("\"") || value.Contains("\n") || value.Contains("\r")) value = "\"" + value + "\"";
             return value;
         }
 

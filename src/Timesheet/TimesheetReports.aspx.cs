@@ -369,8 +369,8 @@ namespace ElreDor.Timesheet
 
         /// <summary>
         /// Embedded quotes are doubled. The value is wrapped in quotes only when it contains a
-        /// comma, CR or LF, so He said "hi", ok becomes "He said ""hi"", ok". Null becomes an empty
-        /// field.
+        /// comma, quote, CR or LF, so He said "hi", ok becomes "He said ""hi"", ok". Null becomes an
+        /// empty field.
         /// </summary>
         private static string EscapeCsvValue(string value)
         {
@@ -384,7 +384,7 @@ namespace ElreDor.Timesheet
                 value = value.Replace("\"", "\"\"");
             }
 
-            if (value.Contains(",") || value.Contains("\n") || value.Contains("\r"))
+            if (value.Contains(",") || value.Contains("\"") || value.Contains("\n") || value.Contains("\r"))
             {
                 value = "\"" + value + "\"";
             }

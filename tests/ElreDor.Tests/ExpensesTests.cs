@@ -674,7 +674,8 @@ namespace ElreDor.Tests
         [Fact]
         public void ExpenseReportExportsExcelCsvAndWord()
         {
-            NewClaim(Mary, DateTime.Today, "66.60", "Pending", NewFileName());
+            long id = NewClaim(Mary, DateTime.Today, "66.60", "Pending", NewFileName());
+            Query("UPDATE dbo.ZALREVIA_Expense_Claim SET [Description] = 'Taxi \"airport\"' WHERE Id = @Id", "@Id", id);
             using (var site = Admin())
             {
                 Func<string, byte[]> export = format =>
@@ -687,6 +688,7 @@ namespace ElreDor.Tests
                 string csv = Encoding.UTF8.GetString(export("csv"));
                 Assert.StartsWith("ID,Expense By,EmployeeName", csv);
                 Assert.Contains("66.60", csv);
+                Assert.Contains(",\"Taxi \"\"airport\"\"\"", csv);
                 Assert.DoesNotContain("<html", csv);
                 string word = Encoding.UTF8.GetString(export("word"));
                 Assert.Contains("<table", word);

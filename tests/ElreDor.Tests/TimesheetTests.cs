@@ -309,6 +309,7 @@ namespace ElreDor.Tests
         public void ReportExportsAreWholeFilesEveryTime()
         {
             var period = SeedPendingTimesheetOfHana();
+            Scalar("UPDATE ZALREVIA_TimeSheet SET [Description] = 'Met \"Acme\"' WHERE User_Id = 4 AND TimeSheetDate BETWEEN @f AND @t", "@f", period.Item1, "@t", period.Item1.AddDays(14));
             using (var site = Admin())
                 for (int i = 0; i < 3; i++)
                     foreach (string format in new[] { "excel", "csv", "word" })
@@ -323,6 +324,8 @@ namespace ElreDor.Tests
                         {
                             AssertWholeFile(site.Bytes);
                             Assert.Contains("Hana HR", site.Html);
+                            if (format == "csv")
+                                Assert.Contains(",\"Met \"\"Acme\"\"\"", site.Html);
                         }
                     }
         }
