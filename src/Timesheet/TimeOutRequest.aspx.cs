@@ -305,7 +305,7 @@ namespace ElreDor.Timesheet
 
                 string categoryText = ddlCategory.SelectedItem.Text.ToLower();
 
-                if (balanceCheck <= 0 && !categoryText.Contains("unpaid"))
+                if (balanceCheck < 0 && !categoryText.Contains("unpaid"))
                 {                    
                     string errorMessage = "Balance is not available";
                     string scriptError = $@"
@@ -508,7 +508,7 @@ namespace ElreDor.Timesheet
         SELECT 1
         FROM ZALREVIA_EmployeeLeaves
         WHERE UserId = @UserId
-          AND @CheckDate BETWEEN FromTime AND ToTime
+          AND @CheckDate BETWEEN CAST(FromTime AS DATE) AND ToTime
           AND ApprovalStatus NOT IN ('Withdrawn', 'Rejected')
     ";
 

@@ -132,6 +132,37 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void RequestPageTakesTheLastHoursAndRefusesADayHoldingAPartDayLeave()
+        {
+            DateTime day = FreeWeekday(20), next = FreeWeekday(27);
+            Scalar("DELETE FROM ZALREVIA_EmployeeLeaves WHERE UserId = 3 AND CAST(FromTime AS date) IN (@d, @n)", "@d", day.Date, "@n", next.Date);
+            Scalar("INSERT INTO ZALREVIA_EmployeeLeaves (UserId, FromTime, ToTime, ApprovalStatus, CategoryId, CategoryName, ShowTimeAsId, ShowTimeAsName, Subject, EmpAvailableBalance, EmpAppliedLeaves, EmpNewBalance, UserEmail, SubmittedBy) " +
+                   "VALUES (3, @f, @t, 'Pending', 1, @c, 1, 'Out of office', 'Morning off', 80, 4, 76, @e, 3)",
+                   "@f", day.Date.AddHours(9), "@t", day.Date.AddHours(13), "@c", day.Year + " Vacation (Paid Time Off)", "@e", Uma);
+            string vacation = "SELECT Vacation FROM Employee_LeaveBalance WHERE UserEmail = @e";
+            decimal before = Convert.ToDecimal(Scalar(vacation, "@e", Uma));
+            Func<DateTime, Dictionary<string, string>> form = d => new Dictionary<string, string> {
+                { "ddlCategory", "1" }, { "ddlShowTime", "1" }, { "txtSubject", "Trip" }, { "txtStartDate", Us(d) }, { "txtEnd", Us(d) },
+                { "hdnTotalHours", "8" }, { "hdnAvailableBalance", "8" }, { "hdnNewBalance", "0" } };
+            using (var site = new SiteClient())
+            {
+                site.SignIn(Uma);
+                site.Get("/Timesheet/TimeOutRequest.aspx");
+                site.PostBack("btnSend", form(day));
+                Assert.Contains("already applied", site.Html);
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ZALREVIA_EmployeeLeaves WHERE UserId = 3 AND CAST(FromTime AS date) = @d", "@d", day.Date)));
+
+                Scalar("UPDATE Employee_LeaveBalance SET Vacation = 8 WHERE UserEmail = @e", "@e", Uma);
+                site.Get("/Timesheet/TimeOutRequest.aspx");
+                site.PostBack("btnSend", form(next));
+                Assert.DoesNotContain("Balance is not available", site.Html);
+                Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM ZALREVIA_EmployeeLeaves WHERE UserId = 3 AND ApprovalStatus = 'Pending' AND CAST(FromTime AS date) = @n", "@n", next.Date)));
+            }
+            Scalar("UPDATE Employee_LeaveBalance SET Vacation = @b WHERE UserEmail = @e", "@b", before, "@e", Uma);
+            Scalar("DELETE FROM ZALREVIA_EmployeeLeaves WHERE UserId = 3 AND CAST(FromTime AS date) IN (@d, @n)", "@d", day.Date, "@n", next.Date);
+        }
+
+        [Fact]
         public void ApproverApprovesOneRequestAndRejectsAnother()
         {
             var day1 = FreeWeekday(2);
