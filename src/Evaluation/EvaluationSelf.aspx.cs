@@ -654,6 +654,9 @@ namespace ElreDor.Evaluation
                 _EvaluationClass.InsertEvaluationEvaluators(eResult, Convert.ToInt32(ddlEvaluator.SelectedValue),ddlEvaluator.SelectedItem.Text, "", "");
                 if (eResult > 0)
                 {
+                    // A reopened draft is replaced by the evaluation just saved.
+                    if (long.TryParse(Request.QueryString["EvaluationID"], out long draftId))
+                        _EvaluationClass.DeleteEmployeeEvaluationDraft(draftId, SessionState._User.UserId);
                     // The review period picks which of the employee's rating lists is saved.
                     string employeeRatingListId = rbYearEnd.Checked ? "ddlEmployeeRatingYear" : "ddlEmployeeRatingMidYear";
                     foreach (RepeaterItem cat in rptCategories.Items)

@@ -282,14 +282,14 @@ namespace ElreDor.Tests
         }
 
         /// <summary>The older form: the employee submits (a new form lists every question), then the evaluator.</summary>
-        private int OlderFormSubmitted()
+        private int OlderFormSubmitted(string button = "btnSubmit", string draft = "")
         {
-            var site = people.Open(EvaluationPeople.EmployeeEmail, "/Evaluation/EvaluationSelf.aspx?IsEvaluation=1");
+            var site = people.Open(EvaluationPeople.EmployeeEmail, "/Evaluation/EvaluationSelf.aspx?IsEvaluation=1" + draft);
             var values = new Dictionary<string, string> { { "ddlEvaluator", EvaluationPeople.EvaluatorId.ToString() }, { "txtDateOfReview", DateTime.Now.ToString("MM/dd/yyyy") } };
             values[Names(site.Html, "ReviewPeriod").Single()] = "rbMidYear";
             foreach (var name in Names(site.Html, "ddlEmployeeRatingMidYear"))
                 values[name] = OptionValue(site.Html, "ddlEmployeeRatingMidYear", "Highly Successful");
-            site.PostBack("btnSubmit", values);
+            site.PostBack(button, values);
             return EvaluationId();
         }
 
@@ -313,6 +313,15 @@ namespace ElreDor.Tests
             OlderFormReview(id, "Fully Satisfactory", "");
             Assert.Equal(9, Count("SELECT COUNT(*) FROM dbo.Evaluation_Rating WHERE EvaluationID = @i AND IsEmployee = 1", "@i", id));
             Assert.Equal(9, Count("SELECT COUNT(*) FROM dbo.Evaluation_Rating WHERE EvaluationID = @i AND IsEmployee = 0 AND EvaluatorID = @v", "@i", id, "@v", EvaluationPeople.EvaluatorId));
+        }
+
+        [Fact]
+        public void OlderFormDraftReopenedAndSubmittedIsOneEvaluation()
+        {
+            int draft = OlderFormSubmitted("btnSave");
+            int id = OlderFormSubmitted("btnSubmit", "&EvaluationID=" + draft);
+            Assert.Equal(0, Count("SELECT COUNT(*) FROM dbo.Employee_Evaluation WHERE EvaluationID = @i", "@i", draft));
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM dbo.Employee_Evaluation WHERE EvaluationID = @i AND WorkflowState = 'Submitted'", "@i", id));
         }
 
         [Fact]
