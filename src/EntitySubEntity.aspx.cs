@@ -1454,6 +1454,8 @@ namespace ElreDor
                 {
                     foreach (DataRow row in ds.Tables[0].Rows)
                     {
+                        // Only the forms stored for the entity; one removed before the save stays removed.
+                        if (!group.Any(stored => stored["FormName"].ToString() == row["FormName"].ToString())) continue;
 
                         ElreDor.Classes.FormDetail formDetail = new ElreDor.Classes.FormDetail
                         {

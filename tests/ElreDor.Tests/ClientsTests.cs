@@ -461,6 +461,8 @@ namespace ElreDor.Tests
         {
             string u = Unique();
             int client = NewClient(u), entity = NewEntity(client, u);
+            // one of California's three forms was kept when the entity was saved before
+            Scalar("INSERT INTO Zalrevia_StateTaxDetail (ClientID, EntityID, State, FormType, FormName, DueDate, ExtendedMonth, ExtensionDueDate) VALUES (0, @e, 'California', 'Income Tax', 'Form 100S', '2025-03-15', '6', '2025-03-17')", "@e", entity);
             using (var site = SignedIn("/Entity.aspx?clientid=" + client))
             {
                 site.Get("/EntitySubEntity.aspx?entityid=" + entity);
@@ -469,6 +471,7 @@ namespace ElreDor.Tests
                 Assert.Contains("Entity information updated successfully.", site.PostBack("btnSave"));
             }
             Assert.Equal("Renamed " + u, Scalar("SELECT CompanyNickName FROM Zalrevia_Entity WHERE EntityID = @e", "@e", entity));
+            Assert.Equal("1 Form 100S", Scalar("SELECT CAST(COUNT(*) AS NVARCHAR(10)) + ' ' + MAX(FormName) FROM Zalrevia_StateTaxDetail WHERE EntityID = @e", "@e", entity));
         }
 
         [Fact]
