@@ -99,7 +99,6 @@ namespace ElreDor
                         // Show the error in the toastr
                         var safeMsg = HttpUtility.JavaScriptStringEncode(errorMsg);
                         GenericHelper.ShowToastrMessage(this, errorMsg, "error");
-                        return;
                     }
 
                     BindRepeater();
@@ -111,7 +110,7 @@ namespace ElreDor
                         lblDuplicate.Text = duplicateMessage;
                         dvDuplicate.Visible = true;
                     }
-                    else
+                    else if (!ErrorMessages.Any())
                     {
                         // Display success message
                         string successMessage = "The client has been added successfully.";
@@ -163,12 +162,12 @@ namespace ElreDor
                 ExcelWorksheet clientSheet = package.Workbook.Worksheets.First();
                 // 1. Read all client rows from the sheet
                 List<ReadClient> clients = ReadClients(clientSheet);
-                string countryCode = "";
 
                 // Rows arrive parent-first from ReadClients. A child's parent from the same sheet
                 // is therefore already saved when the child's row is reached.
                 foreach (var client in clients)
                 {
+                    string countryCode = "";
                     DataTable dt = _CommonClass.GetCountryCodeByName(client.CountryOfCitizenship).Tables[0];
                     if (dt.Rows.Count > 0)
                     {
@@ -305,13 +304,6 @@ namespace ElreDor
                             {
                                 DataRow drS = dsSearch.Tables[0].Rows[0];
                                 clientClientID = Convert.ToInt32(drS["ClientID"].ToString());
-                                // A ClientID of zero from the lookup means the Parent Name matched
-                                // no saved client. The row is skipped with a message.
-                                if (clientClientID == 0)
-                                {
-                                    ErrorMessages.Add($"Parent Name '{client.ParentName}' does not exist in the system.");
-                                    continue;
-                                }
 
                                 // A missing or zero ParentEntityID is passed on as null rather than as an
                                 // ID.
@@ -323,6 +315,13 @@ namespace ElreDor
                                 {
                                     entityID = Convert.ToInt32(drS["ParentEntityID"]);
                                 }
+                            }
+                            // A ClientID of zero, or no row, from the lookup means the Parent Name
+                            // matched no saved client. The row is skipped with a message.
+                            if (clientClientID == 0)
+                            {
+                                ErrorMessages.Add($"Parent Name '{client.ParentName}' does not exist in the system.");
+                                continue;
                             }
 
                             DataTable dtEntityInd = _EntityClass.InsertOrUpdateEntityIndividual(null, entityID, clientClientID, client.FirstName, client.LastName, client.CountryOfCitizenship,
@@ -466,8 +465,10 @@ namespace ElreDor
 
                 // The key is the display name that the Parent Name column refers to: "First Last"
                 // for individuals and Business Name for every other type, matched
-                // case-insensitively. When two rows share a name, the later row replaces the
-                // earlier one here, so only one of them is read.
+                // case-insensitively. When two rows share a name, the later row is kept under its
+                // row number as well, so both are read and Parent Name refers to the first.
+                if (nameToRowMap.ContainsKey(key))
+                    key += "#" + row1;
                 nameToRowMap[key] = (row1, parentName);
 
                 if (!string.IsNullOrEmpty(parentName))
@@ -484,10 +485,11 @@ namespace ElreDor
 
             // 3. Top-level clients: have no parent
             HashSet<string> allClientNames = new HashSet<string>(nameToRowMap.Keys, StringComparer.OrdinalIgnoreCase);
-            // Top-level rows are the keys that never appear as a child under any Parent Name. They
-            // stay in sheet row order, so unrelated clients are saved in the order the sheet lists
-            // them.
-            List<string> topLevelClients = allClientNames.Except(allParents).OrderBy(n => nameToRowMap[n].rowIndex).ToList();
+            // Top-level rows are the keys that never appear as a child under any Parent Name, and
+            // children whose Parent Name is not in the sheet (their parent is looked up among the
+            // saved clients). They stay in sheet row order, so unrelated clients are saved in the
+            // order the sheet lists them.
+            List<string> topLevelClients = allClientNames.Where(n => !allParents.Contains(n) || !nameToRowMap.ContainsKey(nameToRowMap[n].parentName)).OrderBy(n => nameToRowMap[n].rowIndex).ToList();
 
             // 4. Topological sort (DFS)
             List<string> sortedKeys = new List<string>();

@@ -210,15 +210,23 @@ namespace ElreDor.Tests
             Func<string, string, string, string[]> person = (first, last, number) =>
                 header.Select(h => h == "Record Type" ? "Individual" : h == "First Name" ? first : h == "Last Name" ? last : h == "Number" ? number
                     : h == "Country of Citizenship" ? "USA" : h == "Permanent address is the same" ? "Yes" : "").ToArray();
-            byte[] sheet = Sheet(header, person("Olga", u, "9" + u), person("Copy", u, "123-45-6789"));
+            // a namesake from a country the list lacks, and a child of a client saved before
+            var twin = person("Olga", u, "8" + u);
+            twin[Array.IndexOf(header, "Country of Citizenship")] = "Atlantis";
+            var child = person("Kid", u, "7" + u);
+            child[Array.IndexOf(header, "Parent Name")] = "Bluebird Holdings LLC";
+            byte[] sheet = Sheet(header, person("Olga", u, "9" + u), person("Copy", u, "123-45-6789"), twin, child);
             using (var site = SignedIn("/Client.aspx"))
             {
                 site.PostBack(null, null, "ctl00$lnkAdminConsole");
                 site.Get("/Clients.aspx");
                 string html = PostFiles(site, "btnUpload", "fileUpload", Tuple.Create("older.xlsx", sheet));
                 Assert.Contains("with Tax Number (123-45-6789) already exists in the system", html);
+                Assert.Contains("9" + u, html);
             }
             Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Zalrevia_Client WHERE Number = @n AND FirstName = 'Olga'", "@n", "9" + u)));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Zalrevia_Client WHERE Number = @n AND FirstName = 'Olga' AND ISNULL(CountryCode, '') = ''", "@n", "8" + u)));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Zalrevia_Entity WHERE Number = @n AND FirstName = 'Kid'", "@n", "7" + u)));
             Assert.Equal(0, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Zalrevia_Client WHERE LastName = @n AND FirstName = 'Copy'", "@n", u)));
         }
 
