@@ -86,7 +86,7 @@ namespace ElreDor
                     // 📊 Process master sheet
                     ProcessUploadedFile(filePath);
 
-                    // ✅ If errors were found, stop here
+                    // ✅ If errors were found, clear the staging rows and report them; the saved rows are still listed
                     if (ErrorMessages.Any())
                     {
                         _ClientClass.Truncate_ClientInformation();
@@ -98,7 +98,6 @@ namespace ElreDor
 
                         // Show toastr
                         GenericHelper.ShowToastrMessage(this, finalMessage, "error");
-                        return;
                     }
                     DataTable dt = _ClientClass.Import_Project_Tiers();
                     BindRepeater();
@@ -107,7 +106,7 @@ namespace ElreDor
                         lblDuplicate.Text = duplicateMessage;
                         dvDuplicate.Visible = true;
                     }
-                    else
+                    else if (!ErrorMessages.Any())
                     {
                         string message = "The client has been added successfully.";
                         string script = $@"
@@ -302,12 +301,11 @@ namespace ElreDor
                     "Administrative Tasks (NonChg)", "Client Name Timesheet"
                 };
 
-                // Keep only the known columns, in the expected order
+                // Keep only the known columns, in the expected order; a column the sheet lacks stays empty
                 DataTable filtered = new DataTable();
                 foreach (string col in requiredColumns)
                 {
-                    if (dt.Columns.Contains(col))
-                        filtered.Columns.Add(col, typeof(string));
+                    filtered.Columns.Add(col, typeof(string));
                 }
 
                 foreach (DataRow sourceRow in dt.Rows)
@@ -384,9 +382,9 @@ namespace ElreDor
                 DataTable clientTable = _ClientClass.GetClientBackupData();
                 List<ReadClient> clients = ReadClients(clientTable);
 
-                string country = "";
                 foreach (ReadClient client in clients)
                 {
+                    string country = "";
                     DataTable dt_country = _CommonClass.GetCountryCodeByName(client.CountryOfCitizenship).Tables[0];
                     if (dt_country.Rows.Count > 0)
                     {
@@ -472,11 +470,6 @@ namespace ElreDor
                         {
                             DataRow dr = dsParentInfo.Tables[0].Rows[0];
                             intParentClientId = Convert.ToInt32(dr["ClientID"].ToString());
-                            if (intParentClientId == 0)
-                            {
-                              ErrorMessages.Add($"Parent Name '{client.ParentName}' does not exist in the system.");
-                              continue;
-                            }
                             if (dr["ParentEntityID"] == DBNull.Value || Convert.ToInt64(dr["ParentEntityID"]) == 0)
                             {
                                 intParentEntityId = null;
@@ -485,6 +478,11 @@ namespace ElreDor
                             {
                                 intParentEntityId = Convert.ToInt32(dr["ParentEntityID"]);
                             }
+                        }
+                        if (intParentClientId == 0)
+                        {
+                          ErrorMessages.Add($"Parent Name '{client.ParentName}' does not exist in the system.");
+                          continue;
                         }
 
                         DataTable dt2 = _EntityClass.InsertOrUpdateEntityIndividual(null, intParentEntityId, intParentClientId, client.FirstName, client.LastName, client.CountryOfCitizenship, client.StateofHeadquarter, client.LifecycleStage, client.SignedDate, client.TypeOfTaxNumber, country, client.Number, client.Phone, client.DateOfBirth, client.Email, client.Notes, "", "", client.MailingCountry, client.MailingAddress1, client.MailingAddress2, client.MailingCity, client.MailingState, client.MailingProvince, client.MailingZipCode, client.MailingPostalCode, client.PermanentCountry, client.PermanentAddress1, client.PermanentAddress2, client.PermanentCity, client.PermanentState, client.PermanentProvince, client.PermanentZipCode, client.PermanentPostalCode, null, client.Tags, client.ClientNameTimesheet);

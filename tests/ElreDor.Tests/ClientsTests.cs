@@ -184,6 +184,19 @@ namespace ElreDor.Tests
         }
 
         [Fact]
+        public void BulkImportReadsASheetWithoutATagColumnAndKeepsEachRowsCountry()
+        {
+            string u = Unique();
+            int tag = Array.IndexOf(ImportHeader, "Client TAG");
+            Func<string, string, string, string[]> entity = (name, number, country) => ImportRow("SrNo", "1", "Record Type", "Entity", "Client", name, "Business Name", name,
+                "Number", number, "Country of Citizenship", country, "Permanent address is the same", "No").Where((v, i) => i != tag).ToArray();
+            byte[] sheet = Sheet(ImportHeader.Where((h, i) => i != tag).ToArray(), entity("Tagless A " + u, "61-" + u, "USA"), entity("Tagless B " + u, "62-" + u, "Atlantis"));
+            using (var site = SignedIn("/Client.aspx"))
+                Assert.Contains("The client has been added successfully.", PostFiles(site, "btnUpload", "fileUpload", Tuple.Create("tagless.xlsx", sheet)));
+            Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM Zalrevia_Entity WHERE Number = @n AND ISNULL(CountryCode, '') = ''", "@n", "62-" + u)));
+        }
+
+        [Fact]
         public void BulkImportRefusesAChildOfAnUnknownParent()
         {
             string u = Unique();
