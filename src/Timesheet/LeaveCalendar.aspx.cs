@@ -106,6 +106,13 @@ WHERE el.ApprovalStatus IN ('Approved','Pending')
             FROM STRING_SPLIT(@EmployeeIds, ',')
         )
       )
+  AND (
+        @HasLocations = 0
+        OR (CASE WHEN LOWER(LTRIM(RTRIM(u.BusinessAddress))) = 'islamabad' THEN 'Pakistan' ELSE 'USA' END) IN (
+            SELECT value
+            FROM STRING_SPLIT(@LocationNames, ',')
+        )
+      )
 
 UNION ALL
 
@@ -135,6 +142,13 @@ WHERE h.[Date] BETWEEN @Start AND DATEADD(DAY, -1, @End)
         OR u.user_id IN (
             SELECT CAST(value AS INT)
             FROM STRING_SPLIT(@EmployeeIds, ',')
+        )
+      )
+  AND (
+        @HasLocations = 0
+        OR h.Location IN (
+            SELECT value
+            FROM STRING_SPLIT(@LocationNames, ',')
         )
       );
 

@@ -301,6 +301,10 @@ namespace ElreDor.Tests
                 Assert.Contains("Team Leave Calendar", site.Html);
                 string holidays = TimesheetTests.PageMethod(site, "/Calendar/HolidayCalendar.aspx/GetHolidaysLeaves", "{}");
                 Assert.Contains("Holiday", holidays);
+                string pakistan = TimesheetTests.PageMethod(site, "/Timesheet/LeaveCalendar.aspx/GetLeaveEvents",
+                    "{\"fromDate\":\"2026-01-01\",\"toDate\":\"2026-02-28\",\"employeeIds\":[],\"locationNames\":[\"Pakistan\"]}");
+                Assert.Contains("Kashmir Day (Pakistan)", pakistan);
+                Assert.DoesNotContain("(USA)", pakistan);
             }
         }
     }
